@@ -1,0 +1,12 @@
+using System.Web.Http;
+
+namespace API.Controller
+{
+    /// <summary>
+    /// Attribute routes on this controller's actions all start with the Vendas segment.
+    /// </summary>
+    [RoutePrefix("Vendas")]
+    public class VendasController : ApiController
+    {
+    }
+}
