@@ -21,11 +21,11 @@ namespace API.Controller
             try
             {
                 funcoes.ValidaDocumento(cnpj.ToString());
-                cGeradorSql gerador = new cAPI();
                 cEmpresaAPI emp = new cEmpresaAPI();
+                cGeradorSql gerador = emp;
 
                 string retorno = "";
-                emp.addWhere("cnpj", cnpj);
+                emp.addWhere("cnpj", cnpj.Value<string>("cnpj"));
                 emp.addWhere("ativo", 1);
                 gerador.CarregarObj();
                 if (gerador.temregistro)

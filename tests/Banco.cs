@@ -1,0 +1,128 @@
+using System;
+using System.Configuration;
+using System.Data;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Web.Http;
+using System.Xml.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Starts the SQL Server stand-in (stubs/sqlserver, built by the README's test command) on a
+    /// free port with 001_Seguranca/sql loaded, points the configuration's connection strings at
+    /// it, and joins the API in memory as the program does (WebApiConfig.Register).
+    /// </summary>
+    public class Banco : IDisposable
+    {
+        public static readonly string Raiz = RaizDoRepositorio();
+        private readonly Process servidor;
+        public readonly HttpClient Api;
+
+        public Banco()
+        {
+            int porta = PortaLivre();
+            servidor = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(Raiz, "stubs", "sqlserver", "bin", "SqlServerStub.dll")}\" {porta} \"{Path.Combine(Raiz, "001_Seguranca", "sql")}\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            string linha;
+            while ((linha = servidor.StandardOutput.ReadLine()) != null && !linha.StartsWith("ready")) { }
+            if (linha == null)
+                throw new InvalidOperationException("the SQL Server stand-in did not start");
+
+            string arquivo = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            XDocument cfg = XDocument.Load(arquivo);
+            foreach (XElement add in cfg.Root.Element("connectionStrings").Elements("add"))
+                add.SetAttributeValue("connectionString", $"Data Source=127.0.0.1,{porta};Initial Catalog=seguranca;User ID=sa;Password=standin;Pooling=true");
+            cfg.Save(arquivo);
+            ConfigurationManager.RefreshSection("connectionStrings");
+
+            var config = new HttpConfiguration();
+            API.WebApiConfig.Register(config);
+            config.IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always;
+            config.EnsureInitialized();
+            Api = new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
+        }
+
+        /// <summary>Runs SQL on a connection of its own; the first column of the first row, if any.</summary>
+        public object Sql(string sql)
+        {
+            using (var cn = new SqlConnection(ConfigurationManager.ConnectionStrings["Seguranca"].ConnectionString))
+            {
+                cn.Open();
+                return new SqlCommand(sql, cn).ExecuteScalar();
+            }
+        }
+
+        public DataTable Tabela(string sql)
+        {
+            var dt = new DataTable();
+            using (var cn = new SqlConnection(ConfigurationManager.ConnectionStrings["Seguranca"].ConnectionString))
+                new SqlDataAdapter(sql, cn).Fill(dt);
+            return dt;
+        }
+
+        /// <summary>A user with this login and password; its id.</summary>
+        public int NovoUsuario(string login, string senha, int idunidade = 0)
+        {
+            return Convert.ToInt32(Sql($"INSERT INTO usuarios (nmusuario, dssenha, idunidade, flativo) VALUES ('{login}', '{Seguranca.cUsuario.HashSenha(senha)}', {(idunidade == 0 ? "NULL" : idunidade.ToString())}, 1); SELECT SCOPE_IDENTITY()"));
+        }
+
+        /// <summary>POST /Token as a client does; the answer's status and body.</summary>
+        public (HttpStatusCode status, JObject corpo) PedeToken(string login, string senha)
+        {
+            var resposta = Api.PostAsync("Token", new FormUrlEncodedContent(new[]
+            {
+                new System.Collections.Generic.KeyValuePair<string, string>("grant_type", "password"),
+                new System.Collections.Generic.KeyValuePair<string, string>("username", login),
+                new System.Collections.Generic.KeyValuePair<string, string>("password", senha),
+            })).Result;
+            return (resposta.StatusCode, JObject.Parse(resposta.Content.ReadAsStringAsync().Result));
+        }
+
+        /// <summary>A request carrying the user's bearer token.</summary>
+        public HttpRequestMessage Pedido(HttpMethod metodo, string url, string token)
+        {
+            var pedido = new HttpRequestMessage(metodo, url);
+            if (token != null)
+                pedido.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            return pedido;
+        }
+
+        public void Dispose()
+        {
+            Api.Dispose();
+            if (!servidor.HasExited)
+                servidor.Kill();
+        }
+
+        private static int PortaLivre()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int porta = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return porta;
+        }
+
+        private static string RaizDoRepositorio()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "001_Seguranca")))
+                dir = dir.Parent;
+            return dir.FullName;
+        }
+    }
+
+    [CollectionDefinition("banco")]
+    public class ColecaoBanco : ICollectionFixture<Banco> { }
+}
