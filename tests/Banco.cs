@@ -114,12 +114,9 @@ namespace Tests
             return porta;
         }
 
-        private static string RaizDoRepositorio()
+        private static string RaizDoRepositorio([System.Runtime.CompilerServices.CallerFilePath] string arquivo = "")
         {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "001_Seguranca")))
-                dir = dir.Parent;
-            return dir.FullName;
+            return Path.GetDirectoryName(Path.GetDirectoryName(arquivo));
         }
     }
 

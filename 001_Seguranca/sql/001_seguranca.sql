@@ -29,3 +29,9 @@ CREATE TABLE EmpresaAPI (
     ativo BIT NOT NULL DEFAULT 1
 )
 GO
+CREATE TABLE parametros (
+    idparametro INT IDENTITY(1,1) PRIMARY KEY,
+    nmparametro NVARCHAR(100) NOT NULL,
+    vlparametro NVARCHAR(500) NULL
+)
+GO

@@ -283,6 +283,13 @@ namespace Seguranca
             return valor == DBNull.Value ? 0 : Convert.ToDecimal(valor);
         }
 
+        /// <summary>True for 1, "1", "S" or "true" (any case).</summary>
+        public bool getValorAsBool(string campo)
+        {
+            string valor = getValorAsString(campo).Trim();
+            return valor == "1" || valor.Equals("S", StringComparison.OrdinalIgnoreCase) || valor.Equals("true", StringComparison.OrdinalIgnoreCase);
+        }
+
         public DataTable executaQuerySql(string sql, bool fechaConexao = false, params SqlParameter[] parametros)
         {
             SqlCommand cmd = comando(sql, false);

@@ -1,0 +1,40 @@
+using System.Data.SqlClient;
+
+namespace Seguranca
+{
+    /// <summary>System settings (table parametros): one value, vlparametro, for each name, nmparametro.</summary>
+    public class cParametros : cGeradorSql
+    {
+        public cParametros() : base("parametros") { }
+        public cParametros(SqlTransaction ttransacao) : base("parametros")
+        {
+            if (ttransacao != null)
+            {
+                trasacao = ttransacao;
+                conexao = ttransacao.Connection;
+            }
+        }
+
+        [Atributo(IsPk = true)]
+        public int idparametro { get; set; }
+        public string nmparametro { get; set; }
+        public string vlparametro { get; set; }
+
+        /// <summary>The setting's value read through parametro (its connection and transaction), or padrao when it is not set.</summary>
+        public string getParametroPorChaveString(cParametros parametro, string chave, string padrao = "")
+        {
+            parametro.AllClean();
+            parametro.addWhere("nmparametro", chave);
+            parametro.Carregar();
+            string valor = parametro.getValorAsString("vlparametro");
+            return parametro.temregistro && valor != "" ? valor : padrao;
+        }
+
+        /// <summary>The setting as a number, or padrao when it is not set or not a number.</summary>
+        public int getParametroPorChaveInt(cParametros parametro, string chave, int padrao = 0)
+        {
+            int valor;
+            return int.TryParse(getParametroPorChaveString(parametro, chave), out valor) ? valor : padrao;
+        }
+    }
+}
