@@ -8,7 +8,7 @@ using System.Web;
 
 namespace Seguranca
 {
-    public class cContas : cGeradorSql
+    public partial class cContas : cGeradorSql
     {
 
         /// <summary>

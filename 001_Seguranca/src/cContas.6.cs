@@ -11,7 +11,7 @@ namespace Seguranca
     /// give each entry a distinct number. All helper objects are built on trasacao, so lookups and
     /// inserts share it.
     /// </summary>
-    public class cContas : cGeradorSql
+    public partial class cContas : cGeradorSql
     {
         /// <summary>
         /// Creates agent bonus entries (FATPAGARBONUS). When faturadotabelacv is "1", each

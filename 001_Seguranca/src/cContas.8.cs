@@ -7,7 +7,7 @@ using Model;
 namespace Seguranca
 {
     //nsAPI_Vendas
-    public class cContas : cGeradorSql
+    public partial class cContas : cGeradorSql
     {
         /// <summary>
         /// Builds supplier payable titles (FATPAGARITEM) for the listed items of a sale. It returns

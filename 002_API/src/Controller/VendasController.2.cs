@@ -14,8 +14,7 @@ namespace API.Controller
     /// Routes resolve as Vendas/VendasFRTporPeriodo/. [Authorize] on the action rejects
     /// unauthenticated callers before the body runs.
     /// </summary>
-    [RoutePrefix("Vendas")]
-    public class VendasController : ApiController
+    public partial class VendasController : ApiController
     {
         /// <summary>
         /// Metodo que busca os dados de venda de acordo com os parametros que foram passados no filtro

@@ -17,8 +17,7 @@ using Microsoft.IdentityModel.Tokens;
 
 namespace API.Controller
 {
-    [RoutePrefix("Vendas")]
-    public class VendasController : ApiController
+    public partial class VendasController : ApiController
     {
         [Authorize]
         [HttpPost]

@@ -5,8 +5,7 @@ namespace API.Controller
     /// <summary>
     /// Attribute routes on this controller's actions all start with the Vendas segment.
     /// </summary>
-    [RoutePrefix("Vendas")]
-    public class VendasController : ApiController
+    public partial class VendasController : ApiController
     {
     }
 }

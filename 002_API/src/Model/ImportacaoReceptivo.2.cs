@@ -7,13 +7,8 @@ using System.Net;
 
 namespace API.Model
 {
-    public class ImportacaoReceptivo : cSessionControl
+    public partial class ImportacaoReceptivo : cSessionControl
     {
-        /// <summary>
-        /// Static, so one value is shared by every caller of this class; the catch below sets it.
-        /// </summary>
-        public static string Mensagem { get; set; }
-
         /// <summary>
         /// Writes one sale passenger row per traveller of one booked item. Each traveller takes a
         /// pre-created passenger id from the pool matching its fare code. Any exception, including

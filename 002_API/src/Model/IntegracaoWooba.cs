@@ -23,12 +23,6 @@ namespace API.Model
         private static MonetaryInfo AdditionalOver;
         private static MonetaryInfo Tax;
         private static List<Emd> EMDS;
-        private static int Operadora;
-        private static int Markup = 0;
-        private static decimal Comissao = 0;
-        private static bool CartaoCCCF = false;
-        private static bool FornecedorCiaAerea = false;
-        private static bool CartaoCorporativo = false;
         public static HttpStatusCode StatusCodeWooba { get; set; }
         public static string MenssagemWooba { get; set; }
         public static int VendaWooba { get; set; }
