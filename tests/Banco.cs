@@ -9,7 +9,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Web.Http;
-using System.Xml.Linq;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -39,12 +39,14 @@ namespace Tests
             if (linha == null)
                 throw new InvalidOperationException("the SQL Server stand-in did not start");
 
-            string arquivo = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
-            XDocument cfg = XDocument.Load(arquivo);
-            foreach (XElement add in cfg.Root.Element("connectionStrings").Elements("add"))
-                add.SetAttributeValue("connectionString", $"Data Source=127.0.0.1,{porta};Initial Catalog=seguranca;User ID=sa;Password=standin;Pooling=true");
-            cfg.Save(arquivo);
-            ConfigurationManager.RefreshSection("connectionStrings");
+            // The configuration is read-only once loaded (and Mono does not reload a refreshed
+            // section): its flag is cleared to point the connection strings at this port.
+            foreach (ConnectionStringSettings cs in ConfigurationManager.ConnectionStrings)
+            {
+                foreach (string campo in new[] { "readOnly", "_bReadOnly" })
+                    typeof(ConfigurationElement).GetField(campo, BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(cs, false);
+                cs.ConnectionString = $"Data Source=127.0.0.1,{porta};Initial Catalog=seguranca;User ID=sa;Password=standin;Pooling=true";
+            }
 
             var config = new HttpConfiguration();
             API.WebApiConfig.Register(config);
