@@ -1,4 +1,3 @@
-using DAL.SqlDAL;
 using System;
 using System.Data;
 

@@ -1,5 +1,3 @@
-using Seguranca.Models.Classes;
-using Seguranca.Utils;
 using System;
 using System.CodeDom;
 using System.Data;
@@ -529,6 +527,22 @@ namespace Seguranca
 
             return nrParcela;
         }
+        /// <summary>
+        /// The ledger account of a person's category: idcategoria holds the person's category
+        /// siglas joined by '-'; the first one found in tipocategoria gives the account (0 for none).
+        /// </summary>
+        public int getPartidaContasPessoa(string idcategoria)
+        {
+            foreach (string sigla in (idcategoria ?? "").Split('-'))
+            {
+                object conta = executaEscalar("SELECT TOP 1 idcontacontabil FROM tipocategoria WHERE siglatpcategoria = @sigla", false,
+                    new SqlParameter("@sigla", sigla.Trim()));
+                if (conta != null && conta != DBNull.Value)
+                    return Convert.ToInt32(conta);
+            }
+            return 0;
+        }
+
         /// <summary>
         /// Posts one ledger entry for the pass-on commission of a refund's items. Only the first
         /// row returned is used. The query excludes sales in situation 3 and items with no pass-on.

@@ -373,6 +373,12 @@ namespace Seguranca
             insere(campos);
         }
 
+        /// <summary>Insert for callers that hand the user id over as an object.</summary>
+        public void Insert(object idUsuario)
+        {
+            Insert(Convert.ToInt32(idUsuario));
+        }
+
         /// <summary>Updates the rows that the filters select with the fields given by addCampo.</summary>
         public void Update(int idUsuario = 0)
         {

@@ -1,4 +1,3 @@
-using Ipify;
 using Newtonsoft.Json;
 using RestSharp;
 using System;

@@ -271,7 +271,7 @@ namespace Seguranca
             /*-------------------------------
              * Reembolsos
              ---------------------------------*/
-            cUsuarioFenix usuario = new cUsuarioFenix();
+            cUsuario usuario = new cUsuario();
             usuario.addWhere("idusuario", idusuarioSession);
             usuario.Carregar();
 

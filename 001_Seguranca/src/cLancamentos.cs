@@ -7,6 +7,39 @@ namespace Seguranca
 {
     public partial class cLancamentos : cGeradorSql
     {
+        public cLancamentos() : base("lancamentos") { }
+
+        public cLancamentos(SqlTransaction ttransacao) : base("lancamentos")
+        {
+            if (ttransacao != null)
+            {
+                this.trasacao = ttransacao;
+                this.conexao = ttransacao.Connection;
+            }
+        }
+
+        [Atributo(IsPk = true)]
+        public int idlancamento { get; set; }
+        public int idvenda { get; set; }
+        public int idItem { get; set; }
+        public int idunidade { get; set; }
+        public int idempresa { get; set; }
+        public DateTime dtmovimento { get; set; }
+        public DateTime dtCompetencia { get; set; }
+        public string dscomplemento { get; set; }
+        public decimal vlvalor { get; set; }
+        public decimal vlvalormo { get; set; }
+        public string dsoperacao { get; set; }
+        public string idcontacontabil { get; set; }
+        public int idreduzido { get; set; }
+        public int idexterno { get; set; }
+        public int idmoeda { get; set; }
+        public string dssistemagerou { get; set; }
+        public string dsoperacaocontas { get; set; }
+        public int idusuario { get; set; }
+        public int idlancamentodavenda { get; set; }
+        public int? idescala { get; set; }
+
         /// <summary>
         /// Posts every ledger entry for one sale inside the caller's transaction. With
         /// iditemalterado = 0 it posts the payment side and then every item. With an item id it

@@ -47,6 +47,7 @@ namespace Seguranca
             try
             {                foreach (DataRow i in dtTemplate.Rows)
                 {
+                    ostemplateanexos.WhereClean();
                     // dsfrequencia is a comma-separated list whose meaning depends on the
                     // periodicity: weekday numbers for "S", two-digit days for "M" and "dd/MM"
                     // dates for "A"; daily templates ignore it.
@@ -242,6 +243,7 @@ namespace Seguranca
                     }
 
                 }
+                ostemplates.fechaTransacao();
             }
             catch { ostemplateanexos.cancelaTransacao(); }
         }

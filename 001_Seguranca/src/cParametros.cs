@@ -36,5 +36,27 @@ namespace Seguranca
             int valor;
             return int.TryParse(getParametroPorChaveString(parametro, chave), out valor) ? valor : padrao;
         }
+
+        /// <summary>The sales commission percentage of the system (setting "percomissao"); 0 when not set.</summary>
+        public decimal BuscarPercentualComissao(bool fechaConexao = false)
+        {
+            decimal percentual = valorDecimal("percomissao");
+            if (fechaConexao)
+                this.fechaConexao();
+            return percentual;
+        }
+
+        /// <summary>The percentage of the extras kept as profit (setting "perextralucro"); 0 when not set.</summary>
+        public decimal BuscarPercentualComissionamentoExtra()
+        {
+            return valorDecimal("perextralucro");
+        }
+
+        private decimal valorDecimal(string chave)
+        {
+            decimal valor;
+            return decimal.TryParse(getParametroPorChaveString(this, chave).Replace(",", "."), System.Globalization.NumberStyles.Number,
+                System.Globalization.CultureInfo.InvariantCulture, out valor) ? valor : 0;
+        }
     }
 }

@@ -87,7 +87,7 @@ namespace Seguranca
 
 
             // When no item has a guide, the languages flagged flidioma = 1 are used instead.
-            if (Resultset.Any() && Resultset[0]["idiomas"] != "")
+            if (Resultset.Any() && !string.IsNullOrEmpty((string)Resultset[0]["idiomas"]))
             {
                 idIdioma = Resultset[0]["idiomas"];
             }

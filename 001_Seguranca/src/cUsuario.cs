@@ -48,5 +48,46 @@ namespace Seguranca
             using (SHA256 sha = SHA256.Create())
                 return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(senha ?? "")).Select(b => b.ToString("x2")));
         }
+
+        /// <summary>The e-mail (DSEMAIL) and categories (IDCATEGORIA) of the person with this id; empty when none.</summary>
+        public Dictionary<string, dynamic> BuscaEmailEmissor(int idPessoa)
+        {
+            return registro("SELECT p.idPessoa AS IDPESSOA, p.dsEmail AS DSEMAIL, p.idCategoria AS IDCATEGORIA FROM pessoas p WHERE p.idPessoa = @id",
+                new SqlParameter("@id", idPessoa));
+        }
+
+        /// <summary>The issuer (a user) whose person has this id: Id, IdUsuario, Nome, Email, Unidade; empty when none.</summary>
+        public Dictionary<string, object> BuscarDadosEmissor(int idPessoa)
+        {
+            return registro(camposEmissor + "WHERE p.idPessoa = @id", new SqlParameter("@id", idPessoa));
+        }
+
+        /// <summary>The issuer whose person has this e-mail; operadora 1: active users only.</summary>
+        public Dictionary<string, object> BuscarDadosEmissor(string email, int operadora)
+        {
+            return registro(camposEmissor + "WHERE p.dsEmail = @email AND (@operadora <> 1 OR u.flativo = 1)",
+                new SqlParameter("@email", email ?? ""), new SqlParameter("@operadora", operadora));
+        }
+
+        /// <summary>The issuer whose person has this e-mail or, failing that, this document (CPF); empty when none.</summary>
+        public Dictionary<string, object> PegarDadosEmissor(string email, string documento)
+        {
+            return registro(camposEmissor + "WHERE (@email <> '' AND p.dsEmail = @email) OR (@documento <> '' AND p.dsCnpjCpf = @documento) ORDER BY CASE WHEN p.dsEmail = @email THEN 0 ELSE 1 END",
+                new SqlParameter("@email", email ?? ""), new SqlParameter("@documento", documento ?? ""));
+        }
+
+        private const string camposEmissor = @"SELECT TOP 1 p.idPessoa AS Id, u.idusuario AS IdUsuario, p.dsRazao AS Nome, p.dsEmail AS Email,
+                                                      ISNULL(u.idunidade, p.idunidade) AS Unidade, p.idCategoria AS Categoria
+                                               FROM usuarios u JOIN pessoas p ON p.idPessoa = u.idpessoa ";
+
+        private Dictionary<string, object> registro(string sql, params SqlParameter[] parametros)
+        {
+            System.Data.DataTable dt = executaQuerySql(sql, true, parametros);
+            var resultado = new Dictionary<string, object>(System.StringComparer.OrdinalIgnoreCase);
+            if (dt.Rows.Count > 0)
+                foreach (System.Data.DataColumn c in dt.Columns)
+                    resultado[c.ColumnName] = dt.Rows[0][c] == System.DBNull.Value ? null : dt.Rows[0][c];
+            return resultado;
+        }
     }
 }

@@ -1,4 +1,3 @@
-using Seguranca.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -140,6 +139,21 @@ namespace Seguranca
             }
 
             return "";
+        }
+
+        /// <summary>
+        /// The WHERE fragments of the sales search for a filter type and text, each in the ref
+        /// that FiltarListagemDeVendas gives its query: passenger fragments (name, e-ticket,
+        /// ticket), item fragments (supplier locator, portal locator), supplier and client; for
+        /// "numvenda", vendasPadrao receives the sale number itself.
+        /// </summary>
+        private static void MontarFiltrosPesquisa(string tipoFiltro, string textoPesquisa, int localizadorPortais,
+            ref string filtroPax1, ref string filtroPax2, ref string filtroItens1, ref string filtroPax3,
+            ref string filtroFornecedor, ref string filtroCliente, ref string filtroItens2, ref string vendasPadrao)
+        {
+            FiltroPesquisa f = new FiltroPesquisa { tipoFiltro = tipoFiltro, textoPesquisa = textoPesquisa ?? "", localizadorPortais = localizadorPortais };
+            FiltroPesquisaListagemVendasEmissivo(ref filtroPax1, ref filtroPax2, ref filtroItens1, ref filtroPax3,
+                ref filtroFornecedor, ref filtroCliente, ref filtroItens2, ref vendasPadrao, ref f);
         }
 
         /// <summary>

@@ -6,9 +6,17 @@ namespace Seguranca
     using Microsoft.VisualBasic;
     using System.Collections.Generic;
     using Newtonsoft.Json;
-    using Bibliotecas;
     public partial class cVendasEmissivo : cGeradorSql
     {
+        /// <summary>
+        /// Recalculates the card fees, provision, profit and issuer commission of the sale's items
+        /// and their supplier due dates (the calculation in atualizarTaxaCartaoeEmissor_BACKUP).
+        /// </summary>
+        private void atualizarTaxaCartaoeEmissor(int idUsuarioSession, int nSistema, int idEmissor, int idPacote, string dsOpcaoPacote, DateTime dtEmissao)
+        {
+            atualizarTaxaCartaoeEmissor_BACKUP(idUsuarioSession, nSistema, idEmissor, idPacote, dsOpcaoPacote, dtEmissao);
+        }
+
         /// <summary>
         /// Recalculates card fees, provision, profit and issuer commission for every item of the
         /// sale, then sets supplier due dates and saves each item. It runs in the shared

@@ -30,5 +30,40 @@ namespace Seguranca
                     throw new ArgumentException("Documento inválido");
             }
         }
+
+        /// <summary>
+        /// Converts valor with an exchange rate: operador "/" divides by cambio (a zero rate leaves
+        /// the value as it is), any other operator ("*" or empty) multiplies; rounded to casas places.
+        /// </summary>
+        public static decimal calculacambio(string operador, decimal valor, decimal cambio, int casas = 2)
+        {
+            decimal resultado;
+            if ((operador ?? "").Trim() == "/")
+                resultado = cambio == 0 ? valor : valor / cambio;
+            else
+                resultado = valor * cambio;
+            return Math.Round(resultado, casas);
+        }
+
+        /// <summary>The text without its last quantidade characters ("" when it is not longer than that).</summary>
+        public static string RemoverUltimosCaracteres(string texto, int quantidade)
+        {
+            if (texto == null || texto.Length <= quantidade)
+                return "";
+            return texto.Substring(0, texto.Length - quantidade);
+        }
+
+        /// <summary>True when dataFinal is not before dataInicial.</summary>
+        public static bool ValidacaoEntreDatas(DateTime dataInicial, DateTime dataFinal)
+        {
+            return dataFinal >= dataInicial;
+        }
+
+        /// <summary>True when the text is a date (current culture).</summary>
+        public static bool ValidarData(string data)
+        {
+            DateTime d;
+            return DateTime.TryParse(data, out d);
+        }
     }
 }
