@@ -13,7 +13,7 @@ dotnet build 002_API/API.csproj -nologo -v q
 sed -i "s/127.0.0.1,[0-9]*;/127.0.0.1,$sql;/" 002_API/Web.config
 dotnet stubs/sqlserver/bin/SqlServerStub.dll "$sql" 001_Seguranca/sql > run/sqlserver.log 2>&1 &
 echo $! > run/sqlserver.pid
-until grep -q '^ready' run/sqlserver.log; do sleep 0.2; done
+until grep -q '^ready' run/sqlserver.log; do kill -0 "$(cat run/sqlserver.pid)" || exit 1; sleep 0.2; done
 fastcgi-mono-server4 /applications=/:"$root/002_API" /socket=tcp:127.0.0.1:$fcgi > run/fastcgi.log 2>&1 &
 echo $! > run/fastcgi.pid
 sed -e "s|@ROOT@|$root|g" -e "s|@HTTP@|$http|g" -e "s|@FCGI@|$fcgi|g" nginx.conf > run/nginx.conf
