@@ -68,8 +68,10 @@ namespace Tests
             // The client pays 10 days after issue (its nDiaVencimento 11).
             Assert.Equal(new DateTime(2024, 5, 20), cVendasEmissivo.calculaDataVencimento(null, unidade, new DateTime(2024, 5, 10), 0, cliente));
 
+            // The copy takes its number from the control sequence: it goes past the numbers the other tests gave their sales.
             banco.Sql("SET IDENTITY_INSERT sequenciacontrole ON; INSERT INTO sequenciacontrole (idsequencia, dsprocedimento) " +
-                      "SELECT ISNULL(MAX(idvenda), 0) + 1, 'TESTE L5' FROM vendames; SET IDENTITY_INSERT sequenciacontrole OFF");
+                      "SELECT (SELECT ISNULL(MAX(idvenda), 0) FROM vendames) + (SELECT ISNULL(MAX(idsequencia), 0) FROM sequenciacontrole) + 1, 'TESTE L5'; " +
+                      "SET IDENTITY_INSERT sequenciacontrole OFF");
             var copiadora = new cVendasEmissivo();
             int copia = copiadora.copiarVenda(venda, usuario, copiadora.trasacao, 0, 0, 0, 0, 0);
             copiadora.fechaTransacao();
@@ -197,6 +199,53 @@ namespace Tests
             // The client's payment is on an account of the sale, so it counts among the sale's card accounts too.
             Assert.Equal("#A venda possui pagamentos de Cliente, Operadora", Recusa(venda, usuario));
             Assert.Equal(1, Convert.ToInt32(banco.Sql($"SELECT nSituacao FROM vendames WHERE idVenda = {venda}")));
+        }
+
+        /// <summary>An item row for the calculations: every column 0 but the ones given.</summary>
+        private static DataRow Linha(params (string coluna, object valor)[] valores)
+        {
+            var t = new DataTable();
+            foreach (string c in ("NFORMALANCAMENTO NTARIFAMO NTAXADUMO NTAXAEMBARQUEMO NSEGUROSMO NOUTRASTAXASMO NVALORDESCONTOMO NCAMBIOFORNECEDOR NADICLUCROMO NADICDESPESAMO " +
+                                  "NDIFERENCACAMBIOMO NADICBONUSMO NADICBRINDESMO NADICEXTRASLUCROMO NVALORIRRFMO NVALORIOFMO NPAX NNOITES NPAGODIRETO NPAGOOUTROS NPAGODIRETOMO " +
+                                  "NCOMISSAOOVERMO NCOMISSAONORMALMO NTAXACCCFMO NQUANTIDADE NRAVMO NRAV NADICEXTRASMO NCOMISSAONORMALREPASSEMO NCOMISSAOOVERREPASSEMO").Split(' '))
+                t.Columns.Add(c);
+            t.Columns.Add("DSFATORCONVERSAO");
+            DataRow r = t.NewRow();
+            foreach (DataColumn c in t.Columns)
+                r[c] = c.ColumnName == "DSFATORCONVERSAO" ? (object)"*" : 0;
+            foreach (var v in valores)
+                r[v.coluna] = v.valor;
+            return r;
+        }
+
+        [Fact]
+        public void Totais_do_item_na_moeda_do_fornecedor_e_na_local()
+        {
+            var vendas = new cVendasEmissivo();
+            // Entry mode 0: the unit value (100 + RAV 10) goes to local currency at rate 2, times 3 nights and 2 pax; the extras count once.
+            DataRow convertido = Linha(("NTARIFAMO", 100), ("NCAMBIOFORNECEDOR", 2), ("NPAX", 2), ("NNOITES", 3), ("NADICLUCROMO", 10));
+            var total = vendas.CalculaCampoTotalItem(convertido, 10, 5);
+            Assert.Equal(670m, total.NTOTALITEMMO);
+            Assert.Equal(1340m, total.NTOTALITEM);
+            Assert.Equal(640m, total.NETCLIENTEMO);      // less 5 passed on per night and pax
+            Assert.Equal(670m, total.NPAGOOUTROSMO);     // nothing paid directly: all to others
+            // Another mode converts only the fare; no nights count as one; a direct payment alone takes the whole total.
+            var direto = vendas.CalculaCampoTotalItem(Linha(("NFORMALANCAMENTO", 1), ("NTARIFAMO", 100), ("NTAXADUMO", 7), ("NCAMBIOFORNECEDOR", 2), ("NPAX", 1), ("NPAGODIRETO", 1)), 0, 0);
+            Assert.Equal(207m, direto.NTOTALITEM);
+            Assert.Equal(207m, direto.NPAGODIRETO);
+            Assert.Equal(0m, direto.NPAGOOUTROS);
+
+            // The supplier's net: fare and taxes less the company commission (over + normal - card fee), times quantity, less paid directly.
+            var net = vendas.CalculaCampoNetFornecedor(Linha(("NTARIFAMO", 100), ("NTAXADUMO", 10), ("NTAXAEMBARQUEMO", 5), ("NCOMISSAOOVERMO", 10), ("NCOMISSAONORMALMO", 5),
+                ("NTAXACCCFMO", 2), ("NQUANTIDADE", 2), ("NPAGODIRETOMO", 50), ("NCAMBIOFORNECEDOR", 3)));
+            Assert.Equal(new[] { 13m, 154m, 87m }, new[] { net.NCOMISSAOEMPRESAMO, net.NTOTALNETMO, net.NTARIFANETMO });
+            Assert.Equal(462m, net.NTOTALNET);
+
+            // Extras: 20% is kept as profit and the rest, per unit, becomes RAV passed on with the commission, less the card fee.
+            var cliente = vendas.CalculaCampoNetCliente(Linha(("NADICEXTRASMO", 300), ("NADICEXTRASLUCROMO", 60), ("NQUANTIDADE", 3), ("NCOMISSAONORMALREPASSEMO", 20),
+                ("NTAXACCCFMO", 2), ("NFORMALANCAMENTO", 1)), 0.2m);
+            Assert.Equal(new[] { 60m, 80m, 98m }, new[] { cliente.NADICEXTRASLUCROMO, cliente.NRAVMO, cliente.NCOMISSAOREPASSEMO });
+            Assert.Equal(0m, vendas.CalculaCampoNetCliente(Linha(("NTAXACCCFMO", 2)), 0.2m).NCOMISSAOREPASSEMO);   // no commission: no fee taken
         }
 
         [Fact]

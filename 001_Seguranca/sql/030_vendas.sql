@@ -823,6 +823,13 @@ CREATE TABLE reembolsosreceptivos_itens (
     idItemOriginal INT NULL
 )
 GO
+-- Credits of clients (titles paid in advance, by card: nTaxaCC is the card fee).
+CREATE TABLE creditos (
+    idcredito INT IDENTITY(1,1) PRIMARY KEY,
+    idTitulo INT NULL,
+    nTaxaCC DECIMAL(18,6) NULL
+)
+GO
 -- Lookups that the sale listings and vouchers name.
 CREATE TABLE statusservicos (
     idstatusservico INT IDENTITY(1,1) PRIMARY KEY,
