@@ -65,6 +65,14 @@ namespace Tests
             }
         }
 
+        /// <summary>Runs an INSERT; the new row's identity.</summary>
+        public int Id(string insert) => Convert.ToInt32(Sql(insert + "; SELECT SCOPE_IDENTITY()"));
+
+        /// <summary>A sale (vendames) with the next sale number and these columns; its idVenda.</summary>
+        public int NovaVenda(string colunas, string valores) =>
+            Convert.ToInt32(Sql("DECLARE @venda INT = (SELECT ISNULL(MAX(idVenda), 0) + 1 FROM vendames); " +
+                                $"INSERT INTO vendames (idVenda, {colunas}) VALUES (@venda, {valores}); SELECT @venda"));
+
         public DataTable Tabela(string sql)
         {
             var dt = new DataTable();

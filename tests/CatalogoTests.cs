@@ -13,26 +13,27 @@ namespace Tests
         private readonly Banco banco;
         public CatalogoTests(Banco banco) { this.banco = banco; }
 
-        private int Id(string insert) => Convert.ToInt32(banco.Sql(insert + "; SELECT SCOPE_IDENTITY()"));
+
+        /// <summary>A sale header (vendames) with these columns, numbered after the highest sale; its idVenda (the key, codVenda, is the identity's).</summary>
 
         [Fact]
         public void L9_pacote_com_item_bloqueio_e_precos()
         {
-            int hotel = Id("INSERT INTO pessoas (dsRazao, idCategoria, tpimposto) VALUES ('Hotel Mar L9', 'HOT', 'ISS')");
-            int promotor = Id("INSERT INTO pessoas (dsRazao) VALUES ('Promotor L9')");
+            int hotel = banco.Id("INSERT INTO pessoas (dsRazao, idCategoria, tpimposto) VALUES ('Hotel Mar L9', 'HOT', 'ISS')");
+            int promotor = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Promotor L9')");
             banco.Sql($"INSERT INTO perpromotor (idpromotor, percomissao) VALUES ({promotor}, 3.5)");
-            int servico = Id("INSERT INTO Servicos (dsNome, dsCateg) VALUES ('Hospedagem L9', 'H')");
-            int cidade = Id("INSERT INTO cepcidades (dscidade) VALUES ('Natal L9')");
-            int moeda = Id("INSERT INTO Moedas (dsNome) VALUES ('Real L9')");
-            int quarto = Id("INSERT INTO TipoQuartos (dsNome) VALUES ('Luxo L9')");
-            int pacote = Id("INSERT INTO Pacotes (DsNome, nativo, nNacInt, nSistema) VALUES ('Reveillon L9', 1, 0, 2)");
+            int servico = banco.Id("INSERT INTO Servicos (dsNome, dsCateg) VALUES ('Hospedagem L9', 'H')");
+            int cidade = banco.Id("INSERT INTO cepcidades (dscidade) VALUES ('Natal L9')");
+            int moeda = banco.Id("INSERT INTO Moedas (dsNome) VALUES ('Real L9')");
+            int quarto = banco.Id("INSERT INTO TipoQuartos (dsNome) VALUES ('Luxo L9')");
+            int pacote = banco.Id("INSERT INTO Pacotes (DsNome, nativo, nNacInt, nSistema) VALUES ('Reveillon L9', 1, 0, 2)");
             banco.Sql($@"INSERT INTO Pacotes_Itens (idPacote, idServico, idFornecedor, idMoeda, idDestino, dsLocalizador, nTarifa, nTarifaNet)
                          VALUES ({pacote}, {servico}, {hotel}, {moeda}, {cidade}, 'LOC9', 200, 150)");
-            int bloqueio = Id($"INSERT INTO Pacotes_Bloq_Hotel (idPacote, idHotel, qtdias) VALUES ({pacote}, {hotel}, 2)");
+            int bloqueio = banco.Id($"INSERT INTO Pacotes_Bloq_Hotel (idPacote, idHotel, qtdias) VALUES ({pacote}, {hotel}, 2)");
             banco.Sql($@"INSERT INTO Pacotes_Bloqueio_Quartos (idPacoteBloqHotel, dia, qtdQuartos, quartosDisponiveis)
                          VALUES ({bloqueio}, '2025-12-30', 10, 7), ({bloqueio}, '2025-12-31', 10, 4)");
             banco.Sql($"INSERT INTO Pacotes_TarifaHotel (idpacote, idPacoteBloqHotel, dsOpcao, nOrdemPrecos) VALUES ({pacote}, {bloqueio}, 'Opcao A', 1)");
-            int valor = Id($"INSERT INTO Pacotes_ValorVenda (idpacote, idMoeda, idtipoquarto, qtdeVagas, dsOpcao) VALUES ({pacote}, {moeda}, {quarto}, 20, 'Opcao A')");
+            int valor = banco.Id($"INSERT INTO Pacotes_ValorVenda (idpacote, idMoeda, idtipoquarto, qtdeVagas, dsOpcao) VALUES ({pacote}, {moeda}, {quarto}, 20, 'Opcao A')");
 
             DataRow item = new cPacotes().getDadosPacoteItem(pacote, "loc9", promotor).Rows.Cast<DataRow>().Single();
             Assert.Equal("Hospedagem L9", item["nmServico"]);
@@ -61,12 +62,12 @@ namespace Tests
         [Fact]
         public void L9_filtros_de_pacotes_itens_e_fornecedores()
         {
-            int pacote = Id("INSERT INTO Pacotes (DsNome, nativo, nNacInt) VALUES ('Serra Gaucha L9', 1, 1)");
-            Id("INSERT INTO Pacotes (DsNome, nativo) VALUES ('Serra Gaucha L9 velho', 0)");
-            int aereo = Id("INSERT INTO Servicos (dsNome, dsCateg) VALUES ('Voo L9', 'A')");
-            int outro = Id("INSERT INTO Servicos (dsNome, dsCateg) VALUES ('Seguro L9', 'X')");
-            int cia = Id("INSERT INTO pessoas (dsRazao, nmfantasia, idCategoria) VALUES ('Cia Aerea L9', 'Voa L9', 'FAC')");
-            int cliente = Id("INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Cliente Aereo L9', 'CLI')");
+            int pacote = banco.Id("INSERT INTO Pacotes (DsNome, nativo, nNacInt) VALUES ('Serra Gaucha L9', 1, 1)");
+            banco.Id("INSERT INTO Pacotes (DsNome, nativo) VALUES ('Serra Gaucha L9 velho', 0)");
+            int aereo = banco.Id("INSERT INTO Servicos (dsNome, dsCateg) VALUES ('Voo L9', 'A')");
+            int outro = banco.Id("INSERT INTO Servicos (dsNome, dsCateg) VALUES ('Seguro L9', 'X')");
+            int cia = banco.Id("INSERT INTO pessoas (dsRazao, nmfantasia, idCategoria) VALUES ('Cia Aerea L9', 'Voa L9', 'FAC')");
+            int cliente = banco.Id("INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Cliente Aereo L9', 'CLI')");
             banco.Sql($@"INSERT INTO Pacotes_Itens (idPacote, idServico, idFornecedor, dsDestinos, dsLocalizador) VALUES
                          ({pacote}, {aereo}, {cia}, 'POA-GRU', 'AR1'), ({pacote}, {outro}, {cliente}, 'nada', 'SG1'), ({pacote}, NULL, {cia}, NULL, 'SEM')");
 
@@ -93,8 +94,8 @@ namespace Tests
         [Fact]
         public void L9_fechamento_bloqueios_por_hotel_e_opcoes_de_venda()
         {
-            int pacote = Id("INSERT INTO Pacotes (DsNome, nativo) VALUES ('Fechamento L9', 1)");
-            int conta = Id("INSERT INTO contascontabeis (nmcontacontabil) VALUES ('Receita L9')");
+            int pacote = banco.Id("INSERT INTO Pacotes (DsNome, nativo) VALUES ('Fechamento L9', 1)");
+            int conta = banco.Id("INSERT INTO contascontabeis (nmcontacontabil) VALUES ('Receita L9')");
             banco.Sql($@"INSERT INTO lancamentos (idvenda, idpacote, idreduzido, vlvalor, dsoperacao) VALUES
                          (1, {pacote}, {conta}, 100, 'C'), (2, {pacote}, {conta}, 50, 'C'), (2, {pacote}, {conta}, 30, 'D')");
             Assert.Equal(3, new cPacotes().gridFecha(pacote).Rows.Count);
@@ -103,8 +104,8 @@ namespace Tests
             Assert.Equal("Receita L9", porConta[0]["nmcontacontabil"]);
             Assert.Equal(3, new cPacotes().gridFechamento(pacote, 2).Rows.Count);  // per sale and operation
 
-            int hotel = Id("INSERT INTO pessoas (dsRazao) VALUES ('Pousada L9')");
-            int bloqueio = Id($"INSERT INTO Pacotes_Bloq_Hotel (idPacote, idHotel, qtdias) VALUES ({pacote}, {hotel}, 1)");
+            int hotel = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Pousada L9')");
+            int bloqueio = banco.Id($"INSERT INTO Pacotes_Bloq_Hotel (idPacote, idHotel, qtdias) VALUES ({pacote}, {hotel}, 1)");
             banco.Sql($"INSERT INTO Pacotes_Bloqueio_Quartos (idPacoteBloqHotel, dia, qtdQuartos, quartosDisponiveis) VALUES ({bloqueio}, '2026-01-10', 8, 5)");
             DataRow lista = new cPacote_Bloq_Hotel().getListaBloqueioHotel(pacote).Rows.Cast<DataRow>().Single();
             Assert.Equal("Pousada L9", lista["hotel"]);
@@ -122,12 +123,12 @@ namespace Tests
         [Fact]
         public void L10_tarifario_de_guias_e_de_hotel()
         {
-            int ingles = Id("INSERT INTO Idiomas (dsNome) VALUES ('Ingles L10')");
-            int espanhol = Id("INSERT INTO Idiomas (dsNome) VALUES ('Espanhol L10')");
+            int ingles = banco.Id("INSERT INTO Idiomas (dsNome) VALUES ('Ingles L10')");
+            int espanhol = banco.Id("INSERT INTO Idiomas (dsNome) VALUES ('Espanhol L10')");
             banco.Sql($"INSERT INTO TarifarioGuia (idIdioma, valor) VALUES ({ingles}, 300), ({espanhol}, 250)");
-            int venda = Id($"INSERT INTO vendames (ididioma) VALUES ({ingles})");
-            int guiado = Id($"INSERT INTO VendaItens (idvenda, idguia) VALUES ({venda}, 5)");
-            int semGuia = Id($"INSERT INTO VendaItens (idvenda, idguia) VALUES ({venda}, 0)");
+            int venda = banco.NovaVenda("ididioma", $"{ingles}");
+            int guiado = banco.Id($"INSERT INTO VendaItens (idvenda, idguia) VALUES ({venda}, 5)");
+            int semGuia = banco.Id($"INSERT INTO VendaItens (idvenda, idguia) VALUES ({venda}, 0)");
 
             var guia = new cTarifarioGuia().BuscarTarifarioGuia($"{guiado},{semGuia}", "");
             Assert.Equal(300m, (decimal)guia["valor"]);  // the dearer of the sale's languages: English
@@ -139,10 +140,10 @@ namespace Tests
             var itemGuia = new cTarifarioItemGuia().BuscarTarifarioItemGuia("77", guiado.ToString(), $"{ingles},{espanhol}");
             Assert.Equal(55m, (decimal)itemGuia["Valor"]);
 
-            int regime = Id("INSERT INTO RegimeHotel (dsNome) VALUES ('Cafe L10')");
-            int quarto = Id("INSERT INTO TipoQuartos (dsNome) VALUES ('Standard L10')");
-            int moeda = Id("INSERT INTO Moedas (dsNome, dsSimbolo, dsFatorConversao, cultureinfo) VALUES ('Dolar L10', 'US$', '5.1', 'en-US')");
-            int tarifario = Id("INSERT INTO Tarifario (idServico, idForncedor, dtVendaInicial, dtVendaFinal) VALUES (10, 20, '2025-01-01', '2025-12-31')");
+            int regime = banco.Id("INSERT INTO RegimeHotel (dsNome) VALUES ('Cafe L10')");
+            int quarto = banco.Id("INSERT INTO TipoQuartos (dsNome) VALUES ('Standard L10')");
+            int moeda = banco.Id("INSERT INTO Moedas (dsNome, dsSimbolo, dsFatorConversao, cultureinfo) VALUES ('Dolar L10', 'US$', '5.1', 'en-US')");
+            int tarifario = banco.Id("INSERT INTO Tarifario (idServico, idForncedor, dtVendaInicial, dtVendaFinal) VALUES (10, 20, '2025-01-01', '2025-12-31')");
             banco.Sql($@"INSERT INTO TarifarioItemHotel (idTarifario, idSeqItensHotel, idTipoRegime, idTipoQuarto, idMoedaVenda, idMoedaNet, nValorVendaSgl, nValorNetSgl)
                          VALUES ({tarifario}, 1, {regime}, {quarto}, {moeda}, {moeda}, 120, 90)");
             var hotel = new cTarifarioItemHotel();
@@ -162,19 +163,19 @@ namespace Tests
         [Fact]
         public void L10_regras_do_tarifario()
         {
-            int portugues = Id("INSERT INTO Idiomas (dsNome, flidioma) VALUES ('Portugues L10', 1)");
+            int portugues = banco.Id("INSERT INTO Idiomas (dsNome, flidioma) VALUES ('Portugues L10', 1)");
             banco.Sql($"INSERT INTO TarifarioGuia (idIdioma, valor) VALUES ({portugues}, 180)");
-            int venda = Id("INSERT INTO vendames (ididioma) VALUES (NULL)");
-            int item = Id($"INSERT INTO VendaItens (idvenda, idguia) VALUES ({venda}, 0)");
+            int venda = banco.NovaVenda("ididioma", "NULL");
+            int item = banco.Id($"INSERT INTO VendaItens (idvenda, idguia) VALUES ({venda}, 0)");
             var guia = new cTarifarioGuia().BuscarTarifarioGuia(item.ToString(), "");  // no guided item: the default language
             Assert.Equal(180m, (decimal)guia["valor"]);
             Assert.Null(guia["Itens"]);
 
-            int regime = Id("INSERT INTO RegimeHotel (dsNome) VALUES ('Meia L10')");
-            int quarto = Id("INSERT INTO TipoQuartos (dsNome) VALUES ('Master L10')");
-            int moeda = Id("INSERT INTO Moedas (dsNome, dsSimbolo, dsFatorConversao, cultureinfo) VALUES ('Real L10', 'R$', '1', 'pt-BR')");
-            int tarifario = Id("INSERT INTO Tarifario (idServico, idForncedor, dtVendaInicial, dtVendaFinal) VALUES (11, 21, '2025-03-01', '2025-03-31')");
-            int id = Id($@"INSERT INTO TarifarioItemHotel (idTarifario, idSeqItensHotel, idTipoRegime, idTipoQuarto, idMoedaVenda, idMoedaNet, nValorVendaDpl, nValorNetDpl)
+            int regime = banco.Id("INSERT INTO RegimeHotel (dsNome) VALUES ('Meia L10')");
+            int quarto = banco.Id("INSERT INTO TipoQuartos (dsNome) VALUES ('Master L10')");
+            int moeda = banco.Id("INSERT INTO Moedas (dsNome, dsSimbolo, dsFatorConversao, cultureinfo) VALUES ('Real L10', 'R$', '1', 'pt-BR')");
+            int tarifario = banco.Id("INSERT INTO Tarifario (idServico, idForncedor, dtVendaInicial, dtVendaFinal) VALUES (11, 21, '2025-03-01', '2025-03-31')");
+            int id = banco.Id($@"INSERT INTO TarifarioItemHotel (idTarifario, idSeqItensHotel, idTipoRegime, idTipoQuarto, idMoedaVenda, idMoedaNet, nValorVendaDpl, nValorNetDpl)
                            VALUES ({tarifario}, 3, {regime}, {quarto}, {moeda}, {moeda}, 210, 160)");
             var hotel = new cTarifarioItemHotel();
             Assert.Equal(id, hotel.listaIdTarifarioItemHotelPorIDQuarto(tarifario, regime, quarto));

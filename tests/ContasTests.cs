@@ -13,13 +13,14 @@ namespace Tests
         private readonly Banco banco;
         public ContasTests(Banco banco) { this.banco = banco; }
 
-        private int Id(string sql) => Convert.ToInt32(banco.Sql(sql + "; SELECT SCOPE_IDENTITY()"));
+
+        /// <summary>A sale header (vendames) with these columns, numbered after the highest sale; its idVenda (the key, codVenda, is the identity's).</summary>
 
         /// <summary>A sale of the unit to the client paid on credit (nPagoCreditoLoja), with one item and the given instalments.</summary>
         private int Venda(int unidade, int cliente, decimal faturado, params (decimal valor, string vencimento)[] parcelas)
         {
-            int venda = Id($"INSERT INTO vendames (idEmpresa, idCliente, nSistema, nSituacao, nPagoCreditoLoja, nValorRepasse, DifFaturamento, dDataEmissao, dDataContabil, nNotaFiscal, idbanco, IdPacote, idCentroCusto, idMoeda, idPromotor) " +
-                           $"VALUES ({unidade}, {cliente}, 0, 0, {faturado}, 0, 0, '2024-05-02', '2024-05-02', 0, 1, 0, 0, 1, 0)");
+            int venda = banco.NovaVenda("idEmpresa, idCliente, nSistema, nSituacao, nPagoCreditoLoja, nValorRepasse, DifFaturamento, dDataEmissao, dDataContabil, nNotaFiscal, idbanco, IdPacote, idCentroCusto, idMoeda, idPromotor",
+                                  $"{unidade}, {cliente}, 0, 0, {faturado}, 0, 0, '2024-05-02', '2024-05-02', 0, 1, 0, 0, 1, 0");
             banco.Sql($"INSERT INTO vendaitens (IDVENDA, IDSEQITENS, IDUNIDADE, TIPOVENDA, NQUANTIDADE, NADICBONUS, NADICBONUSMO, NCOMISSAOPROMOTOR, DDATAEMISSAOITEM, DDATAIN, DDATAOUT, IDMOEDA) " +
                       $"VALUES ({venda}, 1, {unidade}, 'FATURADO', 1, 0, 0, 0, '2024-05-02', '2024-06-01', '2024-06-05', 1)");
             banco.Sql($"INSERT INTO vendapax (idVenda, idSeqItens, idSeqPax, dsNome, dsSobrenome) VALUES ({venda}, 1, 1, 'ANA', 'SILVA')");
@@ -47,9 +48,9 @@ namespace Tests
 
         private (int unidade, int cliente, int contaClientes) Cenario(string nome)
         {
-            int unidade = Id($"INSERT INTO unidades (nmunidade) VALUES ('{nome}')");
-            int cliente = Id($"INSERT INTO pessoas (dsRazao) VALUES ('Cliente {nome}')");
-            int contaClientes = Id($"INSERT INTO contascontabeis (dscodcontabil, nmcontacontabil, flexterno) VALUES ('1.1.3.{unidade}', 'CLIENTES {nome}', 1)");
+            int unidade = banco.Id($"INSERT INTO unidades (nmunidade) VALUES ('{nome}')");
+            int cliente = banco.Id($"INSERT INTO pessoas (dsRazao) VALUES ('Cliente {nome}')");
+            int contaClientes = banco.Id($"INSERT INTO contascontabeis (dscodcontabil, nmcontacontabil, flexterno) VALUES ('1.1.3.{unidade}', 'CLIENTES {nome}', 1)");
             banco.Sql($"UPDATE tipocategoria SET idcontacontabil = {contaClientes} WHERE idtpcategoria = 1");
             banco.Sql($"INSERT INTO parametroscontabeis (idunidade, idempresa, nCliente, nForIRRF, nForBonus) VALUES ({unidade}, {unidade}, {contaClientes}, 0, 0)");
             return (unidade, cliente, contaClientes);
@@ -119,8 +120,8 @@ namespace Tests
         [Fact]
         public void Conferencia_marca_so_contas_abertas_e_pode_ser_desfeita()
         {
-            int a = Id("INSERT INTO contas (idtitulo, tpconta, vltitulo, naberfech) VALUES (401, 2, 10, 0)");
-            int b = Id("INSERT INTO contas (idtitulo, tpconta, vltitulo, naberfech, nrfatura) VALUES (402, 2, 20, 0, 99)");
+            int a = banco.Id("INSERT INTO contas (idtitulo, tpconta, vltitulo, naberfech) VALUES (401, 2, 10, 0)");
+            int b = banco.Id("INSERT INTO contas (idtitulo, tpconta, vltitulo, naberfech, nrfatura) VALUES (402, 2, 20, 0, 99)");
             var contas = new cContas();
             contas.marcarConferidos(8001, a + "," + b, 0, "2024-07-01", "2024-06-20", "F1", "1", 0);
             DataTable t = banco.Tabela($"SELECT idconta, nrfatura, naberfech FROM contas WHERE idconta IN ({a},{b}) ORDER BY idconta");
@@ -135,7 +136,7 @@ namespace Tests
         [Fact]
         public void Parcelas_do_cartao_dividem_o_liquido_por_mes()
         {
-            int cartao = Id("INSERT INTO cartoesdavenda (IdVenda, nNumParcelas, nValorLiquido, nValorLiquidoMO, dDataEmissao, dPrimeiroVcto) VALUES (1, 3, 100, 100, '2024-01-20', '2024-03-05')");
+            int cartao = banco.Id("INSERT INTO cartoesdavenda (IdVenda, nNumParcelas, nValorLiquido, nValorLiquidoMO, dDataEmissao, dPrimeiroVcto) VALUES (1, 3, 100, 100, '2024-01-20', '2024-03-05')");
             using (var parcelas = new cCartoesDaVendaParcela())
                 parcelas.GerarParcelasCartao(cartao, 1, parcelas.trasacao, 10, "OPE", true);
             DataTable p = new cCartoesDaVendaParcela().getParcelasdoCartao(cartao.ToString());
@@ -144,12 +145,12 @@ namespace Tests
                 p.Rows.Cast<DataRow>().Select(r => Convert.ToDateTime(r["dVencimento"])).ToArray());
 
             // a client grouping falls due from the payment's first due date
-            int crediario = Id("INSERT INTO cartoesdavenda (IdVenda, nNumParcelas, nValorLiquido, dDataEmissao, dPrimeiroVcto) VALUES (1, 2, 50, '2024-01-20', '2024-03-05')");
+            int crediario = banco.Id("INSERT INTO cartoesdavenda (IdVenda, nNumParcelas, nValorLiquido, dDataEmissao, dPrimeiroVcto) VALUES (1, 2, 50, '2024-01-20', '2024-03-05')");
             using (var cli = new cCartoesDaVendaParcela())
                 cli.GerarParcelasCartao(crediario, 1, cli.trasacao, 10, "CLI", true);
             Assert.Equal(new DateTime(2024, 4, 5), Convert.ToDateTime(new cCartoesDaVendaParcela().getParcelasdoCartao(crediario.ToString()).Rows[1]["dVencimento"]));
 
-            int semParcelas = Id("INSERT INTO cartoesdavenda (IdVenda, nNumParcelas, nValorLiquido) VALUES (1, 0, 50)");
+            int semParcelas = banco.Id("INSERT INTO cartoesdavenda (IdVenda, nNumParcelas, nValorLiquido) VALUES (1, 0, 50)");
             using (var falha = new cCartoesDaVendaParcela())
                 Assert.Throws<Exception>(() => falha.GerarParcelasCartao(semParcelas, 1, null, 10, "OPE", false));
         }
@@ -168,7 +169,7 @@ namespace Tests
             Assert.Equal(new[] { "ANA", "BIA" }, pax.BuscarPaxReceptivoPorQuantidadeETipo(venda, "ADT", 2).Select(p => (string)p["nmPax"]).ToArray());
             Assert.Equal(1, pax.BuscarQuantidadePax(venda, "CHD"));
 
-            int conta = Id("INSERT INTO contascontabeis (dscodcontabil, nmcontacontabil) VALUES ('2.1.9', 'VENDEDORES EXTERNOS')");
+            int conta = banco.Id("INSERT INTO contascontabeis (dscodcontabil, nmcontacontabil) VALUES ('2.1.9', 'VENDEDORES EXTERNOS')");
             banco.Sql($"INSERT INTO tipocategoria (siglatpcategoria, idcontacontabil) VALUES ('USUVX', {conta})");
             Assert.Equal(conta, new cContas().getPartidaContasPessoa("NADA-USUVX"));
             Assert.Equal(0, new cContas().getPartidaContasPessoa("NADA"));

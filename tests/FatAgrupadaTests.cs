@@ -13,11 +13,10 @@ namespace Tests
         private readonly Banco banco;
         public FatAgrupadaTests(Banco banco) { this.banco = banco; }
 
-        private int Id(string sql) => Convert.ToInt32(banco.Sql(sql + "; SELECT SCOPE_IDENTITY()"));
 
         /// <summary>An account of the person: tpconta 1 receivable, 2 payable.</summary>
         private int Conta(int unidade, int pessoa, int tpconta, decimal valor, string emissao, int titulo) =>
-            Id($"INSERT INTO contas (idtitulo, idparcela, idunidade, idempresa, idcreddev, tpconta, vltitulo, vltitulomo, idmoeda, dtemissao, dtvencimento, naberfech, idtptitulo, idcategoria) " +
+            banco.Id($"INSERT INTO contas (idtitulo, idparcela, idunidade, idempresa, idcreddev, tpconta, vltitulo, vltitulomo, idmoeda, dtemissao, dtvencimento, naberfech, idtptitulo, idcategoria) " +
                $"VALUES ({titulo}, 1, {unidade}, {unidade}, {pessoa}, {tpconta}, {valor}, {valor}, 1, '{emissao}', '{emissao}', 0, 1, 8)");
 
         private void Pagamento(int idconta, decimal valor, string data, int fatagrupada = 0) =>
@@ -26,8 +25,8 @@ namespace Tests
         [Fact]
         public void L3_fechamento_do_fornecedor_na_data()
         {
-            int unidade = Id("INSERT INTO unidades (nmunidade) VALUES ('Unidade L3')");
-            int fornecedor = Id("INSERT INTO pessoas (dsRazao) VALUES ('Fornecedor L3')");
+            int unidade = banco.Id("INSERT INTO unidades (nmunidade) VALUES ('Unidade L3')");
+            int fornecedor = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Fornecedor L3')");
             int aberta = Conta(unidade, fornecedor, 2, 1000m, "2024-01-10", 301);
             Pagamento(aberta, 300m, "2024-01-20");
             Pagamento(aberta, 200m, "2024-02-15");                 // after the date: still owed on it
@@ -49,8 +48,8 @@ namespace Tests
         [Fact]
         public void Saldo_retroativo_do_fornecedor_e_da_pessoa_no_periodo()
         {
-            int unidade = Id("INSERT INTO unidades (nmunidade) VALUES ('Unidade L3b')");
-            int fornecedor = Id("INSERT INTO pessoas (dsRazao) VALUES ('Fornecedor L3b')");
+            int unidade = banco.Id("INSERT INTO unidades (nmunidade) VALUES ('Unidade L3b')");
+            int fornecedor = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Fornecedor L3b')");
             int antiga = Conta(unidade, fornecedor, 2, 400m, "2023-12-01", 311);
             Pagamento(antiga, 100m, "2023-12-20");
             Pagamento(antiga, 150m, "2024-01-08");
@@ -76,15 +75,15 @@ namespace Tests
         [Fact]
         public void Baixa_agrupada_lista_titulos_e_contabiliza_o_saldo()
         {
-            int unidade = Id("INSERT INTO unidades (nmunidade) VALUES ('Unidade L3c')");
-            int pessoa = Id("INSERT INTO pessoas (dsRazao) VALUES ('Pessoa L3c')");
-            int contaCategoria = Id("INSERT INTO contascontabeis (dscodcontabil, nmcontacontabil, flexterno) VALUES ('2.1.03', 'FORNECEDORES L3c', 1)");
-            int contaDespesa = Id("INSERT INTO contascontabeis (dscodcontabil, nmcontacontabil, flexterno) VALUES ('4.1.03', 'DESPESA L3c', 0)");
-            int categoria = Id($"INSERT INTO tipocategoria (siglatpcategoria, idcontacontabil) VALUES ('FORL3C', {contaCategoria})");
-            int c1 = Id($"INSERT INTO contas (idtitulo, idparcela, idunidade, idempresa, idcreddev, tpconta, vltitulo, vltitulomo, vlfaturamo, idmoeda, dtemissao, dtvencimento, naberfech, idcategoria, idpartida, idcontrapartida, flprovisao, dsobservacao) " +
+            int unidade = banco.Id("INSERT INTO unidades (nmunidade) VALUES ('Unidade L3c')");
+            int pessoa = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Pessoa L3c')");
+            int contaCategoria = banco.Id("INSERT INTO contascontabeis (dscodcontabil, nmcontacontabil, flexterno) VALUES ('2.1.03', 'FORNECEDORES L3c', 1)");
+            int contaDespesa = banco.Id("INSERT INTO contascontabeis (dscodcontabil, nmcontacontabil, flexterno) VALUES ('4.1.03', 'DESPESA L3c', 0)");
+            int categoria = banco.Id($"INSERT INTO tipocategoria (siglatpcategoria, idcontacontabil) VALUES ('FORL3C', {contaCategoria})");
+            int c1 = banco.Id($"INSERT INTO contas (idtitulo, idparcela, idunidade, idempresa, idcreddev, tpconta, vltitulo, vltitulomo, vlfaturamo, idmoeda, dtemissao, dtvencimento, naberfech, idcategoria, idpartida, idcontrapartida, flprovisao, dsobservacao) " +
                         $"VALUES (321, 1, {unidade}, {unidade}, {pessoa}, 2, 500, 500, 500, 1, '2024-03-01', '2024-03-10', 0, {categoria}, {contaCategoria}, {contaDespesa}, 0, 'HOTEL')");
             int c2 = Conta(unidade, pessoa, 2, 90m, "2024-03-02", 322);
-            int fatura = Id($"INSERT INTO FatAgrupadaContas (IDPESSOA, DTPAGAMENTO, VLTOTAL) VALUES ({pessoa}, '2024-03-15', 590)");
+            int fatura = banco.Id($"INSERT INTO FatAgrupadaContas (IDPESSOA, DTPAGAMENTO, VLTOTAL) VALUES ({pessoa}, '2024-03-15', 590)");
             Pagamento(c1, 200m, "2024-03-15", fatura);
             Pagamento(c2, 90m, "2024-03-15", fatura);
 
@@ -117,7 +116,7 @@ namespace Tests
         [Fact]
         public void Contabilizacao_agrupada_recusa_conta_nao_numerica()
         {
-            int pessoa = Id("INSERT INTO pessoas (dsRazao) VALUES ('Pessoa L3d')");
+            int pessoa = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Pessoa L3d')");
             int c = Conta(1, pessoa, 2, 50m, "2024-03-01", 331);
             DataRow m = new cFatAgrupadaContas().getSaldoPorConta(c.ToString(), true).Rows[0];
             Assert.Throws<FormatException>(() => new cFatAgrupadaContas().reContabilizaContasAgrupada(1, m, 1, 0, "2024-03-20", 1m, "", "", "77"));

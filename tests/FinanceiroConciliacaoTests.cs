@@ -13,7 +13,8 @@ namespace Tests
         private readonly Banco banco;
         public FinanceiroConciliacaoTests(Banco banco) { this.banco = banco; }
 
-        private int Id(string insert) => Convert.ToInt32(banco.Sql(insert + "; SELECT SCOPE_IDENTITY()"));
+
+        /// <summary>A sale header (vendames) with these columns, numbered after the highest sale; its idVenda (the key, codVenda, is the identity's).</summary>
 
         private static DataRow Linha(DataTable dt, string coluna, object valor) =>
             dt.Rows.Cast<DataRow>().Single(r => Convert.ToString(r[coluna]) == Convert.ToString(valor));
@@ -80,8 +81,8 @@ namespace Tests
 
             // Ledger entries of account 7401: the credit is linked to the statement line, the
             // debit is not; one falls outside the period and one belongs to another account.
-            int lCredito = Id($"INSERT INTO lancamentos (idreduzido, dtmovimento, dsoperacao, vlvalor, dscomplemento, idFluxoCaixaConciliacaoDetalhes) VALUES (7401, '2031-03-05', 'C', 500, 'RECEBIMENTO CLIENTE', {credito})");
-            int lDebito = Id("INSERT INTO lancamentos (idreduzido, dtmovimento, dsoperacao, vlvalor, dscomplemento) VALUES (7401, '2031-03-10', 'D', 200, 'PAGAMENTO FORNECEDOR')");
+            int lCredito = banco.Id($"INSERT INTO lancamentos (idreduzido, dtmovimento, dsoperacao, vlvalor, dscomplemento, idFluxoCaixaConciliacaoDetalhes) VALUES (7401, '2031-03-05', 'C', 500, 'RECEBIMENTO CLIENTE', {credito})");
+            int lDebito = banco.Id("INSERT INTO lancamentos (idreduzido, dtmovimento, dsoperacao, vlvalor, dscomplemento) VALUES (7401, '2031-03-10', 'D', 200, 'PAGAMENTO FORNECEDOR')");
             banco.Sql("INSERT INTO lancamentos (idreduzido, dtmovimento, dsoperacao, vlvalor, dscomplemento) VALUES (7401, '2031-04-02', 'C', 90, 'FORA DO PERIODO')");
             banco.Sql("INSERT INTO lancamentos (idreduzido, dtmovimento, dsoperacao, vlvalor, dscomplemento) VALUES (7402, '2031-03-06', 'C', 70, 'OUTRA CONTA')");
 
@@ -149,15 +150,15 @@ namespace Tests
         [Fact]
         public void L4_titulos_pagamentos_e_contas_em_aberto_do_periodo()
         {
-            int pessoa = Id("INSERT INTO pessoas (dsRazao, ChavePix, dsBancoDeposito) VALUES ('Cliente L4', 'cliente@l4', '341')");
-            int moeda = Id("INSERT INTO Moedas (dsNome, dssigla) VALUES ('Real', 'BRL')");
-            int tipo = Id("INSERT INTO tipotitulo (dstipotitulo) VALUES ('BOLETO L4')");
-            int pacote = Id("INSERT INTO Pacotes (DsNome) VALUES ('Pacote Serra L4')");
-            int venda = Id($"INSERT INTO VendaMes (IdPacote, nSituacao) VALUES ({pacote}, 1)");
+            int pessoa = banco.Id("INSERT INTO pessoas (dsRazao, ChavePix, dsBancoDeposito) VALUES ('Cliente L4', 'cliente@l4', '341')");
+            int moeda = banco.Id("INSERT INTO Moedas (dsNome, dssigla) VALUES ('Real', 'BRL')");
+            int tipo = banco.Id("INSERT INTO tipotitulo (dstipotitulo) VALUES ('BOLETO L4')");
+            int pacote = banco.Id("INSERT INTO Pacotes (DsNome) VALUES ('Pacote Serra L4')");
+            int venda = banco.NovaVenda("IdPacote, nSituacao", $"{pacote}, 1");
             string conta = "INSERT INTO contas (idtitulo, idparcela, tpconta, dsoperacao, idcreddev, idtptitulo, idmoeda, idvenda, nrfatura, dtemissao, dtvencimento, vltitulo, vltitulomo, naberfech) VALUES ";
-            int c1 = Id(conta + $"(84101, 1, 1, 'RECEBERFATURADO', {pessoa}, {tipo}, {moeda}, {venda}, 94101, '2031-05-02', '2031-05-20', 300, 300, 0)");
-            int c2 = Id(conta + $"(84102, 1, 1, 'RECEBERFATURADO', {pessoa}, {tipo}, {moeda}, {venda}, 94101, '2031-05-02', '2031-05-20', 200, 200, 0)");
-            int c3 = Id(conta + $"(84103, 1, 2, 'PAGAR', {pessoa}, {tipo}, {moeda}, NULL, NULL, '2031-05-03', '2031-05-25', 150, 150, 0)");
+            int c1 = banco.Id(conta + $"(84101, 1, 1, 'RECEBERFATURADO', {pessoa}, {tipo}, {moeda}, {venda}, 94101, '2031-05-02', '2031-05-20', 300, 300, 0)");
+            int c2 = banco.Id(conta + $"(84102, 1, 1, 'RECEBERFATURADO', {pessoa}, {tipo}, {moeda}, {venda}, 94101, '2031-05-02', '2031-05-20', 200, 200, 0)");
+            int c3 = banco.Id(conta + $"(84103, 1, 2, 'PAGAR', {pessoa}, {tipo}, {moeda}, NULL, NULL, '2031-05-03', '2031-05-25', 150, 150, 0)");
             banco.Sql($"INSERT INTO Pagamentos (idconta, ddata, nvalor, nvalorMo, ntaxacambio, Idfatagrupada, dsbaixapartot, dsobs) VALUES ({c1}, '2031-05-10', 100, 100, 1, 7741, 'P', 'parcial')");
             banco.Sql($"INSERT INTO Pagamentos (idconta, ddata, nvalor, nvalorMo, ntaxacambio, Idfatagrupada, dsbaixapartot) VALUES ({c2}, '2031-05-10', 200, 200, 1, 7741, 'T')");
             banco.Sql($"INSERT INTO Pagamentos (idconta, ddata, nvalor, nvalorMo, ntaxacambio, njurosdesc) VALUES ({c3}, '2031-05-12', 50, 50, 1, 2)");
@@ -219,10 +220,10 @@ namespace Tests
         [Fact]
         public void L4_contas_contabeis_da_fatura_agrupada()
         {
-            int caixa = Id("INSERT INTO contascontabeis (nmcontacontabil) VALUES ('CAIXA L4')");
-            int banco1 = Id("INSERT INTO contascontabeis (nmcontacontabil) VALUES ('BANCO L4')");
-            int fat = Id($"INSERT INTO FatAgrupadaContas (CONTA1, PAGOVALCONTA1, CAMBIOCONTA1, VALORNAMOEDA1, CONTA2, PAGOVALCONTA2, CAMBIOCONTA2, VALORNAMOEDA2) VALUES ({caixa}, 120, 1, 120, {banco1}, 380, 1, 380)");
-            int semContas = Id("INSERT INTO FatAgrupadaContas (CONTA1) VALUES (NULL)");
+            int caixa = banco.Id("INSERT INTO contascontabeis (nmcontacontabil) VALUES ('CAIXA L4')");
+            int banco1 = banco.Id("INSERT INTO contascontabeis (nmcontacontabil) VALUES ('BANCO L4')");
+            int fat = banco.Id($"INSERT INTO FatAgrupadaContas (CONTA1, PAGOVALCONTA1, CAMBIOCONTA1, VALORNAMOEDA1, CONTA2, PAGOVALCONTA2, CAMBIOCONTA2, VALORNAMOEDA2) VALUES ({caixa}, 120, 1, 120, {banco1}, 380, 1, 380)");
+            int semContas = banco.Id("INSERT INTO FatAgrupadaContas (CONTA1) VALUES (NULL)");
 
             DataTable contas = new cFluxoCaixaConciliacao().getContasContabeisFatAgrupada(fat);
             Assert.Equal(2, contas.Rows.Count);

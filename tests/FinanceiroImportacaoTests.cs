@@ -14,16 +14,17 @@ namespace Tests
         private readonly Banco banco;
         public FinanceiroImportacaoTests(Banco banco) { this.banco = banco; }
 
-        private int Id(string insert) => Convert.ToInt32(banco.Sql(insert + "; SELECT SCOPE_IDENTITY()"));
+
+        /// <summary>A sale header (vendames) with these columns, numbered after the highest sale; its idVenda (the key, codVenda, is the identity's).</summary>
 
         [Fact]
         public void L15_bilhetes_importados_do_arquivo_e_troca_de_fornecedor()
         {
-            int fornecedor = Id("INSERT INTO pessoas (dsRazao) VALUES ('GOL L15')");
-            int consolidadora = Id("INSERT INTO pessoas (dsRazao) VALUES ('Consolidadora L15')");
+            int fornecedor = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('GOL L15')");
+            int consolidadora = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Consolidadora L15')");
             string b = "INSERT INTO importacaobilhetes (idusuario, idFornecedor, arquivo, dssigla, dsbilhete, loc, tarifacc, tarifainv, taxasembarque, valornet, utilizado, TrocarFornecedorInter, nomepax) VALUES ";
-            int b1 = Id(b + $"(1, {fornecedor}, 'gol-l15.csv', 'G3', '1272100000002', 'ABC123', 100, 400, 30, 450, NULL, {consolidadora}, 'SILVA/ANA')");
-            int b2 = Id(b + $"(1, {fornecedor}, 'gol-l15.csv', 'G3', '1272100000001', 'ABC124', 0, 300, 30, 310, NULL, NULL, 'SOUZA/RUI')");
+            int b1 = banco.Id(b + $"(1, {fornecedor}, 'gol-l15.csv', 'G3', '1272100000002', 'ABC123', 100, 400, 30, 450, NULL, {consolidadora}, 'SILVA/ANA')");
+            int b2 = banco.Id(b + $"(1, {fornecedor}, 'gol-l15.csv', 'G3', '1272100000001', 'ABC124', 0, 300, 30, 310, NULL, NULL, 'SOUZA/RUI')");
             banco.Sql(b + $"(1, {fornecedor}, 'gol-l15.csv', 'G3', '1272100000003', 'ABC125', 0, 200, 30, 210, 'S', NULL, 'JA USADO')");
             banco.Sql(b + $"(1, {fornecedor}, 'gol-l15.csv', 'LA', '0452100000004', 'LAT126', 0, 200, 30, 210, NULL, NULL, 'OUTRA CIA')");
             banco.Sql(b + $"(1, {fornecedor}, 'gol-l15-b.csv', 'G3', '1272100000005', 'ABC127', 0, 200, 30, 210, NULL, NULL, 'OUTRO ARQUIVO')");
@@ -41,10 +42,10 @@ namespace Tests
             imp.fechaConexao();
 
             // The sale of a ticket changes supplier, in the item and in the entries.
-            int venda = Id("INSERT INTO VendaMes (nSituacao) VALUES (1)");
-            int item = Id($"INSERT INTO VendaItens (IDVENDA, IDSEQITENS, IDFORNECEDOR, IDPRESTADOR, dsnomeprestador) VALUES ({venda}, 1, {fornecedor}, {fornecedor}, 'GOL L15')");
-            int lanc = Id($"INSERT INTO lancamentos (idlancamentodavenda, idexterno, dsoperacao, vlvalor) VALUES ({venda}, {fornecedor}, 'D', 450)");
-            int outro = Id($"INSERT INTO lancamentos (idlancamentodavenda, idexterno, dsoperacao, vlvalor) VALUES ({venda}, 1, 'C', 500)");
+            int venda = banco.NovaVenda("nSituacao", "1");
+            int item = banco.Id($"INSERT INTO VendaItens (IDVENDA, IDSEQITENS, IDFORNECEDOR, IDPRESTADOR, dsnomeprestador) VALUES ({venda}, 1, {fornecedor}, {fornecedor}, 'GOL L15')");
+            int lanc = banco.Id($"INSERT INTO lancamentos (idlancamentodavenda, idexterno, dsoperacao, vlvalor) VALUES ({venda}, {fornecedor}, 'D', 450)");
+            int outro = banco.Id($"INSERT INTO lancamentos (idlancamentodavenda, idexterno, dsoperacao, vlvalor) VALUES ({venda}, 1, 'C', 500)");
             using (var troca = new cImportacaoBilhete())
             {
                 troca.SubstituirFornecedornaVenda(consolidadora, "Consolidadora L15", item);
@@ -64,10 +65,10 @@ namespace Tests
         [Fact]
         public void L15_localizadores_duplicados_do_cliente_no_periodo()
         {
-            string vm = "INSERT INTO VendaMes (idcliente, ddataemissao, nSituacao, nsituacaoprocessada) VALUES ";
-            int v1 = Id(vm + "(10977, '2019-02-01', 1, NULL)");
-            int v2 = Id(vm + "(10977, '2019-02-03', 1, NULL)");
-            int processada = Id(vm + "(10977, '2019-02-03', 1, 1)");
+            string vm = "idcliente, ddataemissao, nSituacao, nsituacaoprocessada";
+            int v1 = banco.NovaVenda(vm, "10977, '2019-02-01', 1, NULL");
+            int v2 = banco.NovaVenda(vm, "10977, '2019-02-03', 1, NULL");
+            int processada = banco.NovaVenda(vm, "10977, '2019-02-03', 1, 1");
             string vp = "INSERT INTO VendaPax (idVenda, idSeqItens, dsNome, dsLocalizador, dsBilheteLocInicial) VALUES ";
             banco.Sql(vp + $"({v1}, 1, 'ANA', 'DUPL15', '9570000000015')");
             banco.Sql(vp + $"({v2}, 1, 'ANA', 'DUPL15', '9570000000015')");
@@ -89,19 +90,19 @@ namespace Tests
         public void L15_extrato_do_cartao_conferido_com_as_parcelas_das_vendas()
         {
             int usuario = banco.NovoUsuario("importador.l15", "x");
-            int operadora = Id("INSERT INTO pessoas (dsRazao) VALUES ('Rede L15')");
-            int outraOperadora = Id("INSERT INTO pessoas (dsRazao) VALUES ('Stone L15')");
-            int venda = Id("INSERT INTO VendaMes (nSituacao) VALUES (1)");
-            int cartao = Id($"INSERT INTO CartoesDaVenda (IdVenda, IdOperadora, dsAutorizacao, nValorCartao) VALUES ({venda}, {operadora}, '001234', 750)");
-            int vencimento = Id($"INSERT INTO CartoesDaVendaVencimento (IdLancamento, nParcela, dVencimento, nValorParcela) VALUES ({cartao}, 2, '2031-08-15', 250)");
-            int conta = Id($"INSERT INTO contas (idtitulo, idparcela, tpconta, dsoperacao, idcreddev, idvenda, vltitulo, naberfech, dsnfautorizacao, idsequenciaparcela, nrparcelas, idVencimentoParcela) VALUES (71501, 2, 1, 'RECEBERCARTAO', {operadora}, {venda}, 250, 0, '001234', 2, 3, {vencimento})");
+            int operadora = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Rede L15')");
+            int outraOperadora = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Stone L15')");
+            int venda = banco.NovaVenda("nSituacao", "1");
+            int cartao = banco.Id($"INSERT INTO CartoesDaVenda (IdVenda, IdOperadora, dsAutorizacao, nValorCartao) VALUES ({venda}, {operadora}, '001234', 750)");
+            int vencimento = banco.Id($"INSERT INTO CartoesDaVendaVencimento (IdLancamento, nParcela, dVencimento, nValorParcela) VALUES ({cartao}, 2, '2031-08-15', 250)");
+            int conta = banco.Id($"INSERT INTO contas (idtitulo, idparcela, tpconta, dsoperacao, idcreddev, idvenda, vltitulo, naberfech, dsnfautorizacao, idsequenciaparcela, nrparcelas, idVencimentoParcela) VALUES (71501, 2, 1, 'RECEBERCARTAO', {operadora}, {venda}, 250, 0, '001234', 2, 3, {vencimento})");
 
             string ic = "INSERT INTO importacaoCartoes (idUsuario, idOperadora, nmarquivo, nrAutorizacao, NumParcela, descricao, vlBruto, vltaxas, dtPagamento, dtVenda, nrCartao, Bandeira, nrDocumento, nomepax, loc, nrFatura) VALUES ";
-            int m1 = Id(ic + $"({usuario}, {operadora}, 'rede-l15.csv', '001234', 2, 'VENDA-2/3', 255, 5, '15/08/2031', '01/06/2031', '4111****1111', 'VISA', 'DOC1', 'ANA', 'LOC1', NULL)");
-            int m2 = Id(ic + $"({usuario}, {operadora}, 'rede-l15.csv', '999999', 1, 'VENDA-1/1', 100, 2, '15/08/2031', '02/06/2031', '5500****0000', 'MASTER', 'DOC2', NULL, NULL, NULL)");
-            int m3 = Id(ic + $"({usuario}, {outraOperadora}, 'rede-l15.csv', '001234', 2, 'VENDA-2/3', 255, 5, '15/08/2031', '01/06/2031', '4111****1111', 'VISA', 'DOC3', NULL, NULL, NULL)");
-            Id(ic + $"({usuario}, {operadora}, 'rede-l15.csv', '001234', 2, 'VENDA-2/3', 255, 5, '15/08/2031', '01/06/2031', '4111****1111', 'VISA', 'DOC4', NULL, NULL, 88)");
-            int m5 = Id(ic + $"({usuario}, {operadora}, 'cielo-l15.csv', '1234', 2, 'VENDA-2/3', 250, 4, '15/08/2031', '01/06/2031', '4111****1111', 'VISA', 'DOC5', NULL, NULL, NULL)");
+            int m1 = banco.Id(ic + $"({usuario}, {operadora}, 'rede-l15.csv', '001234', 2, 'VENDA-2/3', 255, 5, '15/08/2031', '01/06/2031', '4111****1111', 'VISA', 'DOC1', 'ANA', 'LOC1', NULL)");
+            int m2 = banco.Id(ic + $"({usuario}, {operadora}, 'rede-l15.csv', '999999', 1, 'VENDA-1/1', 100, 2, '15/08/2031', '02/06/2031', '5500****0000', 'MASTER', 'DOC2', NULL, NULL, NULL)");
+            int m3 = banco.Id(ic + $"({usuario}, {outraOperadora}, 'rede-l15.csv', '001234', 2, 'VENDA-2/3', 255, 5, '15/08/2031', '01/06/2031', '4111****1111', 'VISA', 'DOC3', NULL, NULL, NULL)");
+            banco.Id(ic + $"({usuario}, {operadora}, 'rede-l15.csv', '001234', 2, 'VENDA-2/3', 255, 5, '15/08/2031', '01/06/2031', '4111****1111', 'VISA', 'DOC4', NULL, NULL, 88)");
+            int m5 = banco.Id(ic + $"({usuario}, {operadora}, 'cielo-l15.csv', '1234', 2, 'VENDA-2/3', 250, 4, '15/08/2031', '01/06/2031', '4111****1111', 'VISA', 'DOC5', NULL, NULL, NULL)");
 
             var imp = new cImportacaoCartoes();
             Assert.Equal(5, imp.carregarImportacao(usuario).Rows.Count);
@@ -142,14 +143,14 @@ namespace Tests
         [Fact]
         public void L15_extrato_de_boletos_sicoob_e_de_fornecedor_receptivo()
         {
-            int operadora = Id("INSERT INTO pessoas (dsRazao) VALUES ('Sicoob L15')");
-            int venda = Id("INSERT INTO VendaMes (nSituacao) VALUES (1)");
-            int cancelada = Id("INSERT INTO VendaMes (nSituacao) VALUES (3)");
-            int cartao = Id($"INSERT INTO CartoesDaVenda (IdVenda, dsnome, localizador, dscpfcnpj, nValorCartao) VALUES ({venda}, 'MARIA SILVA', 'LOCS15', '12345678909', 480.5)");
+            int operadora = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Sicoob L15')");
+            int venda = banco.NovaVenda("nSituacao", "1");
+            int cancelada = banco.NovaVenda("nSituacao", "3");
+            int cartao = banco.Id($"INSERT INTO CartoesDaVenda (IdVenda, dsnome, localizador, dscpfcnpj, nValorCartao) VALUES ({venda}, 'MARIA SILVA', 'LOCS15', '12345678909', 480.5)");
             banco.Sql($"INSERT INTO CartoesDaVenda (IdVenda, dsnome, localizador, dscpfcnpj, nValorCartao) VALUES ({cancelada}, 'JOAO LIMA', 'LOCC15', '98765432100', 90)");
             string ic = "INSERT INTO importacaoCartoes (nmarquivo, valor, dssacado, nImportadorVenda, descricao, dtPagamento, dtVencimento, dtVenda, nrDocumento, SeuNumero, NossoNumero, vlMora) VALUES ";
-            int s1 = Id(ic + "('sicoob-l15.ret', 480.5, 'MARIA SILVA', 'LOCS15', 'BOLETO-1/2', '10/09/2031', '05/09/2031', '01/08/2031', '111', 'S1', 'N1', 1.5)");
-            int s2 = Id(ic + "('sicoob-l15.ret', 90, 'JOAO LIMA', 'LOCC15', 'BOLETO-1/1', '10/09/2031', '05/09/2031', '01/08/2031', '222', 'S2', 'N2', NULL)");
+            int s1 = banco.Id(ic + "('sicoob-l15.ret', 480.5, 'MARIA SILVA', 'LOCS15', 'BOLETO-1/2', '10/09/2031', '05/09/2031', '01/08/2031', '111', 'S1', 'N1', 1.5)");
+            int s2 = banco.Id(ic + "('sicoob-l15.ret', 90, 'JOAO LIMA', 'LOCC15', 'BOLETO-1/1', '10/09/2031', '05/09/2031', '01/08/2031', '222', 'S2', 'N2', NULL)");
 
             var linhas = new cImportacaoCartoes().carregaImportacaoCartao("sicoob-l15.ret", operadora.ToString(), "sicoob", "");
             Assert.Equal(3, linhas.Count);
@@ -166,10 +167,10 @@ namespace Tests
             Assert.Equal(0m, Convert.ToDecimal(linhas.Single(l => l["idImportacao"] == s2.ToString())["vlMora"]));
 
             // A receptive supplier's statement, matched by booking locator to the item's payable.
-            int fornecedor = Id("INSERT INTO pessoas (dsRazao) VALUES ('Receptivo L15')");
+            int fornecedor = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Receptivo L15')");
             banco.Sql($"INSERT INTO VendaItens (IDVENDA, IDSEQITENS, DSRESERVA, NTOTALNET) VALUES ({venda}, 1, 'RSV15', 300)");
-            int contaItem = Id($"INSERT INTO contas (tpconta, dsoperacao, idcreddev, idvenda, idseqitens, vltitulo, naberfech, idparcela) VALUES (2, 'FATPAGARITEM', {fornecedor}, {venda}, 1, 300, 0, 1)");
-            int r1 = Id($"INSERT INTO importacaoCartoes (nmarquivo, idOperadora, Localizador, vlBruto, vltaxas, dtPagamento) VALUES ('recep-l15.csv', {fornecedor}, 'RSV15', 310, 10, '20/09/2031')");
+            int contaItem = banco.Id($"INSERT INTO contas (tpconta, dsoperacao, idcreddev, idvenda, idseqitens, vltitulo, naberfech, idparcela) VALUES (2, 'FATPAGARITEM', {fornecedor}, {venda}, 1, 300, 0, 1)");
+            int r1 = banco.Id($"INSERT INTO importacaoCartoes (nmarquivo, idOperadora, Localizador, vlBruto, vltaxas, dtPagamento) VALUES ('recep-l15.csv', {fornecedor}, 'RSV15', 310, 10, '20/09/2031')");
             var recep = new cImportacaoCartoes().carregaImportacaoFornecedorRecep("recep-l15.csv", fornecedor.ToString(), "receptivo");
             Assert.Equal(2, recep.Count);
             var casada = recep.Single(l => l["idConta"] != "0");

@@ -15,20 +15,21 @@ namespace Tests
         private readonly Banco banco;
         public FinanceiroNotasTests(Banco banco) { this.banco = banco; }
 
-        private int Id(string insert) => Convert.ToInt32(banco.Sql(insert + "; SELECT SCOPE_IDENTITY()"));
+
+        /// <summary>A sale header (vendames) with these columns, numbered after the highest sale; its idVenda (the key, codVenda, is the identity's).</summary>
 
         [Fact]
         public void L16_dados_de_nota_fiscal_dos_passageiros_da_venda()
         {
-            int fornecedor = Id("INSERT INTO pessoas (dsRazao) VALUES ('Pousada L16')");
-            int servico = Id("INSERT INTO Servicos (dsNome) VALUES ('Hospedagem L16')");
-            int venda = Id("INSERT INTO VendaMes (nSituacao) VALUES (1)");
+            int fornecedor = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Pousada L16')");
+            int servico = banco.Id("INSERT INTO Servicos (dsNome) VALUES ('Hospedagem L16')");
+            int venda = banco.NovaVenda("nSituacao", "1");
             banco.Sql($"INSERT INTO VendaItens (IDVENDA, IDSEQITENS, IDFORNECEDOR, IDSERVICO) VALUES ({venda}, 1, {fornecedor}, {servico})");
             string vp = "INSERT INTO VendaPax (idVenda, idSeqItens, dsNome, dsSobrenome) VALUES ";
-            int ana = Id(vp + $"({venda}, 1, 'ANA', 'SILVA')");
-            int rui = Id(vp + $"({venda}, 1, 'RUI', 'COSTA')");
-            Id(vp + $"({venda}, 7, 'SEM', 'ITEM')");   // no sale item: left out by the joins
-            int nota = Id($"INSERT INTO VendaPax_NotaFiscal (idvendapax, valorpagamento, cep, estado, cidade, bairro, endereco, numero, idibge, complemento) VALUES ({ana}, 850.40, '40000000', 'BA', 'Salvador', 'Barra', 'Av. Oceanica', '100', '2927408', 'ap 1')");
+            int ana = banco.Id(vp + $"({venda}, 1, 'ANA', 'SILVA')");
+            int rui = banco.Id(vp + $"({venda}, 1, 'RUI', 'COSTA')");
+            banco.Id(vp + $"({venda}, 7, 'SEM', 'ITEM')");   // no sale item: left out by the joins
+            int nota = banco.Id($"INSERT INTO VendaPax_NotaFiscal (idvendapax, valorpagamento, cep, estado, cidade, bairro, endereco, numero, idibge, complemento) VALUES ({ana}, 850.40, '40000000', 'BA', 'Salvador', 'Barra', 'Av. Oceanica', '100', '2927408', 'ap 1')");
 
             var paxs = new cVendaPaxNota().getVendaPaxNotaPorIDVenda(venda);
             Assert.Equal(2, paxs.Count);
@@ -146,11 +147,11 @@ namespace Tests
         [Fact]
         public void L16_custos_de_veiculo_do_titulo_com_o_pagamento()
         {
-            int carro = Id("INSERT INTO pessoas (dsRazao) VALUES ('Van ABC-1D16')");
-            int onibus = Id("INSERT INTO pessoas (dsRazao) VALUES ('Onibus XYZ-9E16')");
-            int paga = Id("INSERT INTO contas (idtitulo, tpconta, vltitulo) VALUES (71603, 2, 260)");
-            int aberta = Id("INSERT INTO contas (idtitulo, tpconta, vltitulo) VALUES (71603, 2, 140)");
-            int pagamento = Id($"INSERT INTO Pagamentos (idconta, ddata, nvalor, nvalorMo) VALUES ({paga}, '2031-09-06', 260, 260)");
+            int carro = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Van ABC-1D16')");
+            int onibus = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Onibus XYZ-9E16')");
+            int paga = banco.Id("INSERT INTO contas (idtitulo, tpconta, vltitulo) VALUES (71603, 2, 260)");
+            int aberta = banco.Id("INSERT INTO contas (idtitulo, tpconta, vltitulo) VALUES (71603, 2, 140)");
+            int pagamento = banco.Id($"INSERT INTO Pagamentos (idconta, ddata, nvalor, nvalorMo) VALUES ({paga}, '2031-09-06', 260, 260)");
             string cv = "INSERT INTO contasVeiculos (idConta, idtitulo, idVeiculoPessoa, qtdeLitros, quilometragem, valor) VALUES ";
             banco.Sql(cv + $"({paga}, '71603', {carro}, 40.5, 120500, 260)");
             banco.Sql(cv + $"({aberta}, '71603', {onibus}, 20, 98000, 140)");

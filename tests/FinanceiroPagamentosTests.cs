@@ -15,13 +15,14 @@ namespace Tests
         private readonly Banco banco;
         public FinanceiroPagamentosTests(Banco banco) { this.banco = banco; }
 
-        private int Id(string insert) => Convert.ToInt32(banco.Sql(insert + "; SELECT SCOPE_IDENTITY()"));
+
+        /// <summary>A sale header (vendames) with these columns, numbered after the highest sale; its idVenda (the key, codVenda, is the identity's).</summary>
 
         [Fact]
         public void L7_pagamentos_de_uma_conta_saldo_fatura_e_creditos()
         {
-            int conta = Id("INSERT INTO contas (idtitulo, tpconta, dsoperacao, vltitulo, vltitulomo, idFatComissao, naberfech) VALUES (7701, 1, 'RECEBERFATURADO', 500, 500, 47701, 0)");
-            int semPagamento = Id("INSERT INTO contas (idtitulo, tpconta, vltitulo, vltitulomo, idFatComissao, naberfech) VALUES (7702, 1, 80, 80, 47702, 0)");
+            int conta = banco.Id("INSERT INTO contas (idtitulo, tpconta, dsoperacao, vltitulo, vltitulomo, idFatComissao, naberfech) VALUES (7701, 1, 'RECEBERFATURADO', 500, 500, 47701, 0)");
+            int semPagamento = banco.Id("INSERT INTO contas (idtitulo, tpconta, vltitulo, vltitulomo, idFatComissao, naberfech) VALUES (7702, 1, 80, 80, 47702, 0)");
 
             // Two payments saved through cPagamentos, as cContas does.
             var ids = new List<int>();
@@ -62,13 +63,13 @@ namespace Tests
         [Fact]
         public void L7_lote_multipag_lista_as_contas_a_pagar_abertas_com_dados_bancarios()
         {
-            int fornecedor = Id("INSERT INTO pessoas (dsRazao, dscpfcnpj, ChavePix, dsTipoChavePix, dsBancoDeposito, dsAgenciaDeposito, nAgenciaDepositoDig, dsContaDeposito, nContaDepositoDig, dsTipoContaOperacao) VALUES ('Hotel Mar L7', '11222333000181', 'pix@hotelmar', 'EMAIL', '001', '1234', '5', '99887', '1', 'CORRENTE')");
-            int moeda = Id("INSERT INTO Moedas (dsNome, dssigla) VALUES ('Real', 'BRL')");
-            int tipo = Id("INSERT INTO tipotitulo (dstipotitulo) VALUES ('HOSPEDAGEM')");
+            int fornecedor = banco.Id("INSERT INTO pessoas (dsRazao, dscpfcnpj, ChavePix, dsTipoChavePix, dsBancoDeposito, dsAgenciaDeposito, nAgenciaDepositoDig, dsContaDeposito, nContaDepositoDig, dsTipoContaOperacao) VALUES ('Hotel Mar L7', '11222333000181', 'pix@hotelmar', 'EMAIL', '001', '1234', '5', '99887', '1', 'CORRENTE')");
+            int moeda = banco.Id("INSERT INTO Moedas (dsNome, dssigla) VALUES ('Real', 'BRL')");
+            int tipo = banco.Id("INSERT INTO tipotitulo (dstipotitulo) VALUES ('HOSPEDAGEM')");
             string conta = "INSERT INTO contas (idtitulo, tpconta, idcreddev, idmoeda, idtptitulo, nrfatura, dtvencimento, vltitulo, vltitulomo, naberfech) VALUES ";
-            int c1 = Id(conta + $"(7711, 2, {fornecedor}, {moeda}, {tipo}, 97711, '2031-06-20', 900, 900, 0)");
-            int c2 = Id(conta + $"(7712, 2, {fornecedor}, {moeda}, {tipo}, NULL, '2031-06-21', 400, 400, 0)");
-            int fechada = Id(conta + $"(7713, 2, {fornecedor}, {moeda}, {tipo}, NULL, '2031-06-21', 300, 300, 1)");
+            int c1 = banco.Id(conta + $"(7711, 2, {fornecedor}, {moeda}, {tipo}, 97711, '2031-06-20', 900, 900, 0)");
+            int c2 = banco.Id(conta + $"(7712, 2, {fornecedor}, {moeda}, {tipo}, NULL, '2031-06-21', 400, 400, 0)");
+            int fechada = banco.Id(conta + $"(7713, 2, {fornecedor}, {moeda}, {tipo}, NULL, '2031-06-21', 300, 300, 1)");
             banco.Sql($"INSERT INTO Pagamentos (idconta, ddata, nvalor, nvalorMo) VALUES ({c1}, '2031-06-01', 150, 150)");
             foreach (var (c, forma) in new[] { (c1, "PIX"), (c2, "TED"), (fechada, "PIX") })
                 banco.Sql($"INSERT INTO MultiPagLotes (idLote, idconta, idBancoPagante, dsFormaPagamento) VALUES (7710, {c}, 3, '{forma}')");
@@ -98,16 +99,16 @@ namespace Tests
         {
             banco.Sql("DELETE FROM parametros WHERE nmparametro = 'statusservicoscancelados'");
             banco.Sql("INSERT INTO parametros (nmparametro, vlparametro) VALUES ('statusservicoscancelados', '9')");
-            int emissor = Id("INSERT INTO pessoas (dsRazao) VALUES ('Operadora L7')");
-            int servico = Id("INSERT INTO Servicos (dsNome) VALUES ('Passeio de barco L7')");
-            int venda = Id("INSERT INTO VendaMes (nSituacao) VALUES (1)");
+            int emissor = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Operadora L7')");
+            int servico = banco.Id("INSERT INTO Servicos (dsNome) VALUES ('Passeio de barco L7')");
+            int venda = banco.NovaVenda("nSituacao", "1");
             string item = "INSERT INTO VendaItens (IDVENDA, IDSEQITENS, IDSERVICO, idEmissorItem, tipovenda, NTOTALITEM, NPAGODIRETO, NPAGOCCCREDITO, nimportadorvenda, IDSTATUSSERVICO) VALUES ";
-            int i1 = Id(item + $"({venda}, 1, {servico}, {emissor}, 'RECEPTIVO', 100, 0, 100, 'LOC1', 1)");
-            int i2 = Id(item + $"({venda}, 2, {servico}, {emissor}, 'RECEPTIVO', 60, 10, 50, 'LOC2', 1)");
-            int cancelado = Id(item + $"({venda}, 3, {servico}, {emissor}, 'RECEPTIVO', 70, 0, 0, 'LOC3', 9)");
-            int card1 = Id($"INSERT INTO CartoesDaVenda (IdVenda, dsAutorizacao, nValorCartao) VALUES ({venda}, 'A1', 120)");
-            int card2 = Id($"INSERT INTO CartoesDaVenda (IdVenda, dsAutorizacao, nValorCartao) VALUES ({venda}, 'B2', 40)");
-            int conta = Id($"INSERT INTO contas (tpconta, dsoperacao, idvenda, idseqitens, nrfatura, vltitulo) VALUES (1, 'RECEBERFATURADO', {venda}, 1, 97720, 100)");
+            int i1 = banco.Id(item + $"({venda}, 1, {servico}, {emissor}, 'RECEPTIVO', 100, 0, 100, 'LOC1', 1)");
+            int i2 = banco.Id(item + $"({venda}, 2, {servico}, {emissor}, 'RECEPTIVO', 60, 10, 50, 'LOC2', 1)");
+            int cancelado = banco.Id(item + $"({venda}, 3, {servico}, {emissor}, 'RECEPTIVO', 70, 0, 0, 'LOC3', 9)");
+            int card1 = banco.Id($"INSERT INTO CartoesDaVenda (IdVenda, dsAutorizacao, nValorCartao) VALUES ({venda}, 'A1', 120)");
+            int card2 = banco.Id($"INSERT INTO CartoesDaVenda (IdVenda, dsAutorizacao, nValorCartao) VALUES ({venda}, 'B2', 40)");
+            int conta = banco.Id($"INSERT INTO contas (tpconta, dsoperacao, idvenda, idseqitens, nrfatura, vltitulo) VALUES (1, 'RECEBERFATURADO', {venda}, 1, 97720, 100)");
             banco.Sql($"INSERT INTO Pagamentos (idconta, ddata, nvalor, nvalorMo) VALUES ({conta}, '2031-06-05', 100, 100)");
 
             // Before any distribution both cards are missing it.
@@ -175,12 +176,12 @@ namespace Tests
         [Fact]
         public void L7_item_pago_por_dois_cartoes_mostra_o_total_e_as_autorizacoes()
         {
-            int venda = Id("INSERT INTO VendaMes (nSituacao) VALUES (1)");
-            int item = Id($"INSERT INTO VendaItens (IDVENDA, IDSEQITENS, NTOTALITEM) VALUES ({venda}, 1, 90)");
-            int semDistribuicao = Id($"INSERT INTO VendaItens (IDVENDA, IDSEQITENS, NTOTALITEM) VALUES ({venda}, 2, 10)");
-            int card1 = Id($"INSERT INTO CartoesDaVenda (IdVenda, dsAutorizacao, nValorCartao) VALUES ({venda}, 'AUT111', 60)");
-            int card2 = Id($"INSERT INTO CartoesDaVenda (IdVenda, dsAutorizacao, nValorCartao) VALUES ({venda}, 'AUT222', 30)");
-            int semAutorizacao = Id($"INSERT INTO CartoesDaVenda (IdVenda, dsAutorizacao, nValorCartao) VALUES ({venda}, NULL, 5)");
+            int venda = banco.NovaVenda("nSituacao", "1");
+            int item = banco.Id($"INSERT INTO VendaItens (IDVENDA, IDSEQITENS, NTOTALITEM) VALUES ({venda}, 1, 90)");
+            int semDistribuicao = banco.Id($"INSERT INTO VendaItens (IDVENDA, IDSEQITENS, NTOTALITEM) VALUES ({venda}, 2, 10)");
+            int card1 = banco.Id($"INSERT INTO CartoesDaVenda (IdVenda, dsAutorizacao, nValorCartao) VALUES ({venda}, 'AUT111', 60)");
+            int card2 = banco.Id($"INSERT INTO CartoesDaVenda (IdVenda, dsAutorizacao, nValorCartao) VALUES ({venda}, 'AUT222', 30)");
+            int semAutorizacao = banco.Id($"INSERT INTO CartoesDaVenda (IdVenda, dsAutorizacao, nValorCartao) VALUES ({venda}, NULL, 5)");
             foreach (var (pg, valor) in new[] { (card1, 55m), (card2, 30m), (semAutorizacao, 5m) })
                 banco.Sql($"INSERT INTO PagamentosDistribuidos (Pagamento, Venda, Item, Valor) VALUES ({pg}, {venda}, {item}, {valor})");
 
@@ -196,7 +197,7 @@ namespace Tests
         [Fact]
         public void L7_pagamentos_ao_fornecedor_por_item_e_por_venda()
         {
-            int venda = Id("INSERT INTO VendaMes (nSituacao) VALUES (1)");
+            int venda = banco.NovaVenda("nSituacao", "1");
             banco.Sql($"INSERT INTO VendaItens (IDVENDA, IDSEQITENS, NTOTALNETCOB, NVALORPREPAGTO, NVALORPREPAGTOCOB) VALUES ({venda}, 1, 1000, 100, 50)");
             banco.Sql($"INSERT INTO VendaItens (IDVENDA, IDSEQITENS, NTOTALNETCOB, NVALORPREPAGTO) VALUES ({venda}, 2, 300, NULL)");
             banco.Sql($"INSERT INTO PagamentosPax (IdVenda, IdSeqItens, IdSeqPax, nValor, nValorMo) VALUES ({venda}, 1, NULL, 250, 240)");
@@ -229,8 +230,8 @@ namespace Tests
         [Fact]
         public void L7_links_de_pagamento_log_do_pagarme_televendas_e_reservas()
         {
-            int cliente = Id("INSERT INTO pessoas (dsRazao, tppessoa) VALUES ('Cliente Link L7', 'F')");
-            int venda = Id("INSERT INTO VendaMes (nSituacao) VALUES (1)");
+            int cliente = banco.Id("INSERT INTO pessoas (dsRazao, tppessoa) VALUES ('Cliente Link L7', 'F')");
+            int venda = banco.NovaVenda("nSituacao", "1");
             int link;
             using (var novo = new cPagamentosPixPagSeguro())
             {

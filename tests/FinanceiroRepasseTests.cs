@@ -13,7 +13,6 @@ namespace Tests
         private readonly Banco banco;
         public FinanceiroRepasseTests(Banco banco) { this.banco = banco; }
 
-        private int Id(string insert) => Convert.ToInt32(banco.Sql(insert + "; SELECT SCOPE_IDENTITY()"));
 
         private static decimal Sugestao(string fornecedor, string servico, string empresa, string cliente)
         {
@@ -25,11 +24,11 @@ namespace Tests
         [Fact]
         public void L8_sugestao_de_repasse_pela_empresa_pela_unidade_zero_pelo_cliente_e_pelo_parametro_geral()
         {
-            int cliente = Id("INSERT INTO pessoas (dsRazao, nPerRepasse) VALUES ('Agencia Cliente L8', 7)");
-            int semRepasse = Id("INSERT INTO pessoas (dsRazao, nPerRepasse) VALUES ('Agencia Sem Repasse L8', 0)");
-            int fornecedor = Id("INSERT INTO pessoas (dsRazao) VALUES ('Fornecedor L8')");
-            int servico = Id("INSERT INTO Servicos (dsNome) VALUES ('Transfer L8')");
-            int outroServico = Id("INSERT INTO Servicos (dsNome) VALUES ('City tour L8')");
+            int cliente = banco.Id("INSERT INTO pessoas (dsRazao, nPerRepasse) VALUES ('Agencia Cliente L8', 7)");
+            int semRepasse = banco.Id("INSERT INTO pessoas (dsRazao, nPerRepasse) VALUES ('Agencia Sem Repasse L8', 0)");
+            int fornecedor = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Fornecedor L8')");
+            int servico = banco.Id("INSERT INTO Servicos (dsNome) VALUES ('Transfer L8')");
+            int outroServico = banco.Id("INSERT INTO Servicos (dsNome) VALUES ('City tour L8')");
             string pr = "INSERT INTO PerRepasse (idcliente, idfornecedor, idservico, idempresa, perrepasse, over_repasse, indice_repasse) VALUES ";
             banco.Sql(pr + $"({cliente}, {fornecedor}, {servico}, 5, 12, 1.5, 0.9)");
             banco.Sql(pr + $"({cliente}, {fornecedor}, {servico}, 0, 10, 0, 1)");
@@ -58,15 +57,15 @@ namespace Tests
         [Fact]
         public void L8_repasse_cadastrado_procura_do_mais_ao_menos_especifico()
         {
-            int cliente = Id("INSERT INTO pessoas (dsRazao) VALUES ('Cliente Busca L8')");
-            int fornecedor = Id("INSERT INTO pessoas (dsRazao) VALUES ('Fornecedor Busca L8')");
-            int prestador = Id("INSERT INTO pessoas (dsRazao) VALUES ('Prestador Busca L8')");
-            int servico = Id("INSERT INTO Servicos (dsNome) VALUES ('Mergulho L8')");
-            int estado = Id("INSERT INTO estados (dsestado, idpais) VALUES ('Bahia', 1)");
+            int cliente = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Cliente Busca L8')");
+            int fornecedor = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Fornecedor Busca L8')");
+            int prestador = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Prestador Busca L8')");
+            int servico = banco.Id("INSERT INTO Servicos (dsNome) VALUES ('Mergulho L8')");
+            int estado = banco.Id("INSERT INTO estados (dsestado, idpais) VALUES ('Bahia', 1)");
             string pr = "INSERT INTO PerRepasse (idcliente, IdEstado, idservico, idfornecedor, idprestador, perrepasse, over_repasse, indice_repasse, taxaduate, pertaxadu, temtaxadu) VALUES ";
-            int porCliente = Id(pr + $"({cliente}, 0, {servico}, {fornecedor}, {prestador}, 11, 1, 1, 100, 3, 'S')");
-            int porEstado = Id(pr + $"(0, {estado}, {servico}, {fornecedor}, {prestador}, 9, 0, 1, 0, 0, 'N')");
-            int clienteSemPrestador = Id(pr + $"({cliente}, 0, {servico}, {fornecedor}, 0, 7, 0, 1, 0, 0, 'N')");
+            int porCliente = banco.Id(pr + $"({cliente}, 0, {servico}, {fornecedor}, {prestador}, 11, 1, 1, 100, 3, 'S')");
+            int porEstado = banco.Id(pr + $"(0, {estado}, {servico}, {fornecedor}, {prestador}, 9, 0, 1, 0, 0, 'N')");
+            int clienteSemPrestador = banco.Id(pr + $"({cliente}, 0, {servico}, {fornecedor}, 0, 7, 0, 1, 0, 0, 'N')");
             banco.Sql(pr + $"(0, 0, {servico}, {fornecedor}, {prestador}, 5, 0, 1, 0, 0, 'N')");
 
             var repasse = new cPerRepasse();
@@ -88,13 +87,13 @@ namespace Tests
         [Fact]
         public void L8_cadastro_de_repasse_grava_e_lista_com_os_nomes()
         {
-            int unidade = Id("INSERT INTO unidades (nmunidade) VALUES ('Filial Repasse L8')");
-            int cliente = Id("INSERT INTO pessoas (dsRazao) VALUES ('Cliente Cadastro L8')");
-            int fornecedor = Id("INSERT INTO pessoas (dsRazao) VALUES ('Fornecedor Cadastro L8')");
-            int prestador = Id("INSERT INTO pessoas (dsRazao) VALUES ('Guia Cadastro L8')");
-            int servico = Id("INSERT INTO Servicos (dsNome) VALUES ('Trilha L8')");
-            int estado = Id("INSERT INTO estados (dsestado, idpais) VALUES ('Pernambuco', 1)");
-            Id("INSERT INTO Empresas (dsRazao) VALUES ('Empresa Repasse L8')");
+            int unidade = banco.Id("INSERT INTO unidades (nmunidade) VALUES ('Filial Repasse L8')");
+            int cliente = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Cliente Cadastro L8')");
+            int fornecedor = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Fornecedor Cadastro L8')");
+            int prestador = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Guia Cadastro L8')");
+            int servico = banco.Id("INSERT INTO Servicos (dsNome) VALUES ('Trilha L8')");
+            int estado = banco.Id("INSERT INTO estados (dsestado, idpais) VALUES ('Pernambuco', 1)");
+            banco.Id("INSERT INTO Empresas (dsRazao) VALUES ('Empresa Repasse L8')");
 
             int id;
             using (var cadastro = new cPerRepasse())
@@ -131,7 +130,7 @@ namespace Tests
             Assert.Equal(servico, Convert.ToInt32(um["idservico"]));
 
             // A rate with no client, supplier or service still lists, with empty names.
-            int generico = Id("INSERT INTO PerRepasse (perrepasse) VALUES (3)");
+            int generico = banco.Id("INSERT INTO PerRepasse (perrepasse) VALUES (3)");
             DataRow g = new cPerRepasse().listaCadastroParametrosClientes().Rows.Cast<DataRow>().Single(r => Convert.ToInt32(r["idparamcliente"]) == generico);
             Assert.Equal(DBNull.Value, g["nomecliente"]);
 

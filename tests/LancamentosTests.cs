@@ -14,22 +14,21 @@ namespace Tests
         private readonly Banco banco;
         public LancamentosTests(Banco banco) { this.banco = banco; }
 
-        private int Id(string sql) => Convert.ToInt32(banco.Sql(sql + "; SELECT SCOPE_IDENTITY()"));
 
         private int Conta(string codigo, string nome, string tipo) =>
-            Id($"INSERT INTO contascontabeis (dscodcontabil, nmcontacontabil, dstipo, idmoeda, flexterno) VALUES ('{codigo}', '{nome}', '{tipo}', 1, 0)");
+            banco.Id($"INSERT INTO contascontabeis (dscodcontabil, nmcontacontabil, dstipo, idmoeda, flexterno) VALUES ('{codigo}', '{nome}', '{tipo}', 1, 0)");
 
         [Fact]
         public void L2_partida_dobrada_lista_estorno_e_balancete()
         {
-            int unidade = Id("INSERT INTO unidades (nmunidade) VALUES ('Unidade L2')");
+            int unidade = banco.Id("INSERT INTO unidades (nmunidade) VALUES ('Unidade L2')");
             int caixa = Conta("1.1.02.001", "CAIXA L2", "A");
             int receita = Conta("3.1.02.001", "RECEITA L2", "R");
             int banco1 = Conta("1.1.02.002", "BANCO L2", "A");
             int cancelamento = Conta("3.9.02.001", "CANCELAMENTOS L2", "R");
-            int pessoa = Id("INSERT INTO pessoas (dsRazao) VALUES ('Cliente L2')");
+            int pessoa = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Cliente L2')");
             banco.Sql($"INSERT INTO parametroscontabeis (idunidade, idempresa, idcancelamento) VALUES ({unidade}, {unidade}, {cancelamento})");
-            int idbanco = Id($"INSERT INTO bancos (dsbanco, idunidade, idcontacontabil) VALUES ('Banco L2', {unidade}, {banco1})");
+            int idbanco = banco.Id($"INSERT INTO bancos (dsbanco, idunidade, idcontacontabil) VALUES ('Banco L2', {unidade}, {banco1})");
 
             // post: debit the cash, credit the revenue, each leg pointing at the other
             int idDebito, idCredito;
@@ -92,7 +91,7 @@ namespace Tests
         [Fact]
         public void Balancete_filtra_contas_periodo_e_saldo_anterior()
         {
-            int unidade = Id("INSERT INTO unidades (nmunidade) VALUES ('Unidade L2b')");
+            int unidade = banco.Id("INSERT INTO unidades (nmunidade) VALUES ('Unidade L2b')");
             int a = Conta("5.1.01", "ATIVO L2b", "A"), b = Conta("5.2.01", "PASSIVO L2b", "A"), fora = Conta("6.1.01", "FORA L2b", "A");
             foreach (var (conta, op, valor, data) in new[] { (a, "D", 100m, "2024-01-10"), (b, "C", 100m, "2024-01-10"), (a, "D", 40m, "2024-02-05"), (b, "C", 40m, "2024-02-05"), (fora, "D", 9m, "2024-02-05"), (a, "C", 5m, "2024-03-01") })
                 banco.Sql($"INSERT INTO lancamentos (idunidade, idempresa, dtmovimento, dtcompetencia, vlvalor, dsoperacao, idreduzido, dssistemagerou) VALUES ({unidade}, {unidade}, '{data}', '{data}', {valor.ToString(System.Globalization.CultureInfo.InvariantCulture)}, '{op}', {conta}, 'N')");
@@ -113,7 +112,7 @@ namespace Tests
         [Fact]
         public void Dre_mes_a_mes_so_contas_de_resultado()
         {
-            int unidade = Id("INSERT INTO unidades (nmunidade) VALUES ('Unidade DRE')");
+            int unidade = banco.Id("INSERT INTO unidades (nmunidade) VALUES ('Unidade DRE')");
             int receita = Conta("7.1.01", "RECEITA DRE", "R"), despesa = Conta("7.2.01", "DESPESA DRE", "R"), caixa = Conta("7.0.01", "CAIXA DRE", "A");
             foreach (var (conta, op, valor, data) in new[] { (receita, "C", 300m, "2024-04-03"), (caixa, "D", 300m, "2024-04-03"), (despesa, "D", 120m, "2024-04-20"), (receita, "C", 50m, "2024-05-02") })
                 banco.Sql($"INSERT INTO lancamentos (idunidade, idempresa, dtmovimento, dtcompetencia, vlvalor, dsoperacao, idreduzido, dssistemagerou) VALUES ({unidade}, {unidade}, '{data}', '{data}', {valor}, '{op}', {conta}, 'N')");

@@ -13,18 +13,17 @@ namespace Tests
         private readonly Banco banco;
         public ReembolsosTests(Banco banco) { this.banco = banco; }
 
-        private int Id(string insert) => Convert.ToInt32(banco.Sql(insert + "; SELECT SCOPE_IDENTITY()"));
 
         /// <summary>An emissive sale of a new client with one item and two passengers; its id, client and passengers.</summary>
         private (int venda, int cliente, int pax1, int pax2) Venda(string sufixo)
         {
-            int cliente = Id($"INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Cliente {sufixo}', 'CLI')");
-            int fornecedor = Id($"INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Cia {sufixo}', 'FOR')");
+            int cliente = banco.Id($"INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Cliente {sufixo}', 'CLI')");
+            int fornecedor = banco.Id($"INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Cia {sufixo}', 'FOR')");
             int venda = Convert.ToInt32(banco.Sql("SELECT ISNULL(MAX(idvenda), 0) + 1 FROM vendames"));
-            banco.Sql($"INSERT INTO vendames (idVenda, codVenda, idCliente, idEmpresa, nSistema, nSituacao, dDataEmissao) VALUES ({venda}, {venda}, {cliente}, 1, 0, 0, '2024-06-01')");
-            int item = Id($"INSERT INTO vendaitens (IDVENDA, IDSEQITENS, IDFORNECEDOR, NQUANTIDADE, NTOTALITEM) VALUES ({venda}, 1, {fornecedor}, 2, 800)");
-            int pax1 = Id($"INSERT INTO vendapax (idVenda, IDITEM, idSeqItens, idSeqPax, dsNome, dsSobrenome) VALUES ({venda}, {item}, 1, 1, 'JOAO', 'SOUZA')");
-            int pax2 = Id($"INSERT INTO vendapax (idVenda, IDITEM, idSeqItens, idSeqPax, dsNome, dsSobrenome) VALUES ({venda}, {item}, 1, 2, 'LIA', 'SOUZA')");
+            banco.Sql($"INSERT INTO vendames (idVenda, idCliente, idEmpresa, nSistema, nSituacao, dDataEmissao) VALUES ({venda}, {cliente}, 1, 0, 0, '2024-06-01')");
+            int item = banco.Id($"INSERT INTO vendaitens (IDVENDA, IDSEQITENS, IDFORNECEDOR, NQUANTIDADE, NTOTALITEM) VALUES ({venda}, 1, {fornecedor}, 2, 800)");
+            int pax1 = banco.Id($"INSERT INTO vendapax (idVenda, IDITEM, idSeqItens, idSeqPax, dsNome, dsSobrenome) VALUES ({venda}, {item}, 1, 1, 'JOAO', 'SOUZA')");
+            int pax2 = banco.Id($"INSERT INTO vendapax (idVenda, IDITEM, idSeqItens, idSeqPax, dsNome, dsSobrenome) VALUES ({venda}, {item}, 1, 2, 'LIA', 'SOUZA')");
             return (venda, cliente, pax1, pax2);
         }
 
@@ -95,9 +94,9 @@ namespace Tests
         [Fact]
         public void Outros_reembolsos_filtros_da_lista_e_saldo_do_cliente()
         {
-            int cliente = Id("INSERT INTO pessoas (dsRazao) VALUES ('Cliente O6')");
-            int fornecedor = Id("INSERT INTO pessoas (dsRazao) VALUES ('Hotel O6')");
-            int conta = Id("INSERT INTO contascontabeis (dscodcontabil, nmcontacontabil) VALUES ('2.1.9', 'Reembolsos O6')");
+            int cliente = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Cliente O6')");
+            int fornecedor = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Hotel O6')");
+            int conta = banco.Id("INSERT INTO contascontabeis (dscodcontabil, nmcontacontabil) VALUES ('2.1.9', 'Reembolsos O6')");
             var outro = new cReembolsosOutros
             {
                 idfornecedor = fornecedor, idcliente = cliente, idcontacontabil = conta, idempresa = 1, ddata = new DateTime(2024, 6, 5),

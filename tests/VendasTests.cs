@@ -13,29 +13,28 @@ namespace Tests
         private readonly Banco banco;
         public VendasTests(Banco banco) { this.banco = banco; }
 
-        private int Id(string insert) => Convert.ToInt32(banco.Sql(insert + "; SELECT SCOPE_IDENTITY()"));
 
-        /// <summary>A draft emissive sale of the client, numbered after the highest one; codVenda (its key) = idVenda.</summary>
+        /// <summary>A draft emissive sale of the client, numbered after the highest one (its key, codVenda, is the identity's).</summary>
         private int Venda(int cliente, int unidade, string colunas = "", string valores = "")
         {
             int id = Convert.ToInt32(banco.Sql("SELECT ISNULL(MAX(idvenda), 0) + 1 FROM vendames"));
-            banco.Sql($"INSERT INTO vendames (idVenda, codVenda, idCliente, idEmpresa, nSistema, nSituacao, dDataEmissao{colunas}) " +
-                      $"VALUES ({id}, {id}, {cliente}, {unidade}, 0, 1, '2024-05-10'{valores})");
+            banco.Sql($"INSERT INTO vendames (idVenda, idCliente, idEmpresa, nSistema, nSituacao, dDataEmissao{colunas}) " +
+                      $"VALUES ({id}, {cliente}, {unidade}, 0, 1, '2024-05-10'{valores})");
             return id;
         }
 
         private int Item(int venda, int seq, string colunas, string valores) =>
-            Id($"INSERT INTO vendaitens (IDVENDA, IDSEQITENS, {colunas}) VALUES ({venda}, {seq}, {valores})");
+            banco.Id($"INSERT INTO vendaitens (IDVENDA, IDSEQITENS, {colunas}) VALUES ({venda}, {seq}, {valores})");
 
         private int Pessoa(string nome, string colunas = "", string valores = "") =>
-            Id($"INSERT INTO pessoas (dsRazao{colunas}) VALUES ('{nome}'{valores})");
+            banco.Id($"INSERT INTO pessoas (dsRazao{colunas}) VALUES ('{nome}'{valores})");
 
         /// <summary>A sale of 1000 (repasse 50 × 2, net 600, expenses 50, issuer 25 × 2) with one passenger and a refund item.</summary>
         private (int venda, int unidade, int cliente) VendaComItens(string sufixo)
         {
             int cliente = Pessoa("Cliente " + sufixo, ", idCategoria, ndiasPrazo, nDiaVencimento", ", 'CLI', 10, 11");
             int fornecedor = Pessoa("Hotel " + sufixo, ", idCategoria", ", 'FOR'");
-            int unidade = Id($"INSERT INTO unidades (nmunidade) VALUES ('Filial {sufixo}')");
+            int unidade = banco.Id($"INSERT INTO unidades (nmunidade) VALUES ('Filial {sufixo}')");
             int venda = Venda(cliente, unidade, ", TotalPortal", ", 900");
             int item = Item(venda, 1, "IDFORNECEDOR, IDMOEDA, NQUANTIDADE, NTOTALITEM, NCOMISSAOREPASSE, NTOTALNET, NADICBONUS, NADICDESPESA, NTAXAPROVISAO, NTAXACCEMPRESA, NCOMISSAOEMISSOR, NPAGODIRETO, DSLOCALIZADORHOTEL",
                 $"{fornecedor}, 1, 2, 1000, 50, 600, 10, 15, 5, 10, 25, 0, 'LOC-{sufixo}'");
@@ -82,7 +81,7 @@ namespace Tests
             Assert.Equal(1300m, Convert.ToDecimal(banco.Sql($"SELECT SUM(NTOTALITEM) FROM vendaitens WHERE IDVENDA = {copia}")));
             Assert.Equal(1, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM vendapax p JOIN vendaitens i ON i.IDITEM = p.IDITEM WHERE p.idVenda = {copia} AND i.IDVENDA = {copia}")));
 
-            int integracao = Id($"INSERT INTO integracao (idVenda, DSIGNORAR) VALUES ({venda}, 'N')");
+            int integracao = banco.Id($"INSERT INTO integracao (idVenda, DSIGNORAR) VALUES ({venda}, 'N')");
             var cancela = new cVendasEmissivo();
             cancela.cancelarVenda(venda, usuario, "INTEGRACAO", 0, 0);
             cancela.fechaTransacao();
@@ -94,7 +93,7 @@ namespace Tests
         [Fact]
         public void Vencimento_pelas_regras_do_dia_e_pelos_calendarios_da_unidade()
         {
-            int unidade = Id("INSERT INTO unidades (nmunidade) VALUES ('Filial V5')");
+            int unidade = banco.Id("INSERT INTO unidades (nmunidade) VALUES ('Filial V5')");
             banco.Sql($"INSERT INTO parametroscontabeis (idunidade, nVcto1Cliente, nVcto2Cliente, nVcto3Cliente, nVcto1Fornec, nVcto2Fornec, nVcto3Fornec, nDiasRepasse) VALUES ({unidade}, 10, 20, 5, 7, 17, 27, 15)");
             Func<int, int, DateTime, DateTime> regra = (dia, prazo, emissao) =>
                 cVendasEmissivo.calculaDataVencimento(null, unidade, emissao, 0, 0, "2024-04-25", "2024-04-28", prazo, dia, dataApresentacao: "2024-05-02");
@@ -129,7 +128,7 @@ namespace Tests
         public void Rentabilidade_por_moeda_e_venda_so_de_reembolso()
         {
             int cliente = Pessoa("Cliente R5");
-            int dolar = Id("INSERT INTO Moedas (dsNome, dsSimbolo, dssigla, dsFatorConversao, dsFatorConversaoInverso) VALUES ('Dolar R5', 'US$', 'USD', '*', '/')");
+            int dolar = banco.Id("INSERT INTO Moedas (dsNome, dsSimbolo, dssigla, dsFatorConversao, dsFatorConversaoInverso) VALUES ('Dolar R5', 'US$', 'USD', '*', '/')");
             int venda = Venda(cliente, 1);
             Item(venda, 1, "IDMOEDA, NQUANTIDADE, NTOTALITEM, NTOTALITEMMO, NTOTALNETMO, NCOMISSAOREPASSEMO, NPAGODIRETOMO", $"{dolar}, 1, 2500, 500, 300, 0, 100");
             banco.Sql($"INSERT INTO cartoesdavenda (IdVenda, idMoeda, tpConta, nValorCartao, nValorCartaoMO) VALUES ({venda}, {dolar}, 1, 1500, 300)");
@@ -194,7 +193,7 @@ namespace Tests
             Assert.Contains("ITEM ESCALADO", Recusa(venda, usuario));
 
             banco.Sql($"UPDATE vendaitens SET IDESCALA = NULL WHERE IDVENDA = {venda}");
-            int conta = Id($"INSERT INTO contas (idvenda, idcategoria, tpconta, vltitulo, naberfech) VALUES ({venda}, 1, 1, 500, 0)");
+            int conta = banco.Id($"INSERT INTO contas (idvenda, idcategoria, tpconta, vltitulo, naberfech) VALUES ({venda}, 1, 1, 500, 0)");
             banco.Sql($"INSERT INTO pagamentos (idconta, nvalor) VALUES ({conta}, 200)");
             // The client's payment is on an account of the sale, so it counts among the sale's card accounts too.
             Assert.Equal("#A venda possui pagamentos de Cliente, Operadora", Recusa(venda, usuario));

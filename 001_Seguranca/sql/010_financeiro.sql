@@ -2,8 +2,8 @@
 -- reconciliation, payments and their distribution, pass-on percentages, imports of tickets and
 -- card statements, traveller invoice data, NF-e batches, affiliates' tickets, linked devices
 -- and vehicle costs. Columns are those that the classes and their callers read and write.
--- The columns that the same SQL needs in tables that other files define (people, sales, items,
--- accounts, entries, payments ...) are in 090_financeiro_colunas.sql.
+-- The columns that the same SQL reads in tables that other files define (people, sales, items,
+-- accounts, entries, payments ...) are in those tables' CREATE TABLE.
 
 -- L4: bank statements imported for reconciliation, their lines and the lines' split by unit.
 CREATE TABLE FluxoCaixaConciliacao (
@@ -264,6 +264,19 @@ CREATE TABLE contasVeiculos (
     qtdeLitros DECIMAL(18,3) NULL,
     quilometragem INT NULL,
     valor DECIMAL(18,2) NULL
+)
+GO
+
+-- Supplier checks: the amounts of a sale item's passengers conferred against a supplier's
+-- invoice (dsfaturaconferencia), until a grouped settlement (idfatagrupada) pays them.
+CREATE TABLE conferenciapax (
+    idconferencia INT IDENTITY(1,1) PRIMARY KEY,
+    idvenda INT NOT NULL,
+    idseqitens INT NOT NULL,
+    idvendapax INT NULL,
+    nvalor DECIMAL(18,2) NULL,
+    dsfaturaconferencia NVARCHAR(50) NULL,
+    idfatagrupada INT NULL
 )
 GO
 
