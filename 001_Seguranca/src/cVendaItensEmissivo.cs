@@ -207,12 +207,16 @@ namespace Seguranca
             return executaQuerySql("SELECT * FROM vendaitens WHERE IDVENDA = @venda ORDER BY IDSEQITENS", false, new SqlParameter("@venda", idVenda));
         }
 
-        /// <summary>The sale's items with every column, as the API returns them.</summary>
+        /// <summary>
+        /// The sale's items with every column (names in any case), as the API maps them onto its
+        /// typed fields: a NULL comes as its column type's default (0, 0001-01-01) or, for text, null.
+        /// </summary>
         public List<Dictionary<string, dynamic>> getVendaItensAPI(object idVenda, bool fechaConexao = false)
         {
             return executaQuerySql("SELECT * FROM vendaitens WHERE IDVENDA = @venda ORDER BY IDSEQITENS", fechaConexao, new SqlParameter("@venda", Convert.ToInt32(idVenda)))
                 .Rows.Cast<DataRow>()
-                .Select(r => r.Table.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => (dynamic)(r[c] == DBNull.Value ? null : r[c])))
+                .Select(r => r.Table.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName,
+                    c => (dynamic)(r[c] != DBNull.Value ? r[c] : c.DataType.IsValueType ? Activator.CreateInstance(c.DataType) : null), StringComparer.OrdinalIgnoreCase))
                 .ToList();
         }
 

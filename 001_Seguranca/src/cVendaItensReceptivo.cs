@@ -354,29 +354,32 @@ namespace Seguranca
             WHERE vm.nSistema = 1 AND vm.nSituacao <> 3
               AND (vm.idVenda = @venda OR (@venda = 0 AND vm.dDataEmissao BETWEEN @inicio AND @fim)) ";
 
-        private static SqlParameter[] parametrosPeriodo(int idVenda, string dataInicial, string dataFinal)
+        /// <summary>The sale and the issue period (whole days; a date not given leaves that end open).</summary>
+        private static SqlParameter[] parametrosPeriodo(int idVenda, DateTime dataInicial, DateTime dataFinal)
         {
-            DateTime inicio, fim;
-            if (!DateTime.TryParse(dataInicial, out inicio)) inicio = DateTime.MinValue.AddYears(1900);
-            if (!DateTime.TryParse(dataFinal, out fim)) fim = DateTime.MaxValue.AddYears(-1);
-            return new[] { new SqlParameter("@venda", idVenda), new SqlParameter("@inicio", inicio), new SqlParameter("@fim", fim.Date.AddDays(1).AddSeconds(-1)) };
+            DateTime inicio = dataInicial == DateTime.MinValue ? new DateTime(1900, 1, 1) : dataInicial.Date;
+            DateTime fim = dataFinal == DateTime.MinValue ? new DateTime(9999, 12, 30) : dataFinal.Date;
+            return new[] { new SqlParameter("@venda", idVenda), new SqlParameter("@inicio", inicio), new SqlParameter("@fim", fim.AddDays(1).AddSeconds(-1)) };
         }
 
-        /// <summary>The receptive sales (one sale, or those issued in the period) with each item's service, supplier and passengers.</summary>
-        public List<Dictionary<string, string>> CarregarVendasReceptivo(int idVenda, string dataInicial, string dataFinal)
+        /// <summary>
+        /// The receptive sales (one sale, or those issued in the period) with each item's service,
+        /// supplier and passengers; the issue and presentation dates as yyyy-MM-dd.
+        /// </summary>
+        public List<Dictionary<string, string>> CarregarVendasReceptivo(int idVenda, DateTime dataInicial, DateTime dataFinal)
         {
-            string sql = @"SELECT vm.idVenda, vi.IDITEM AS idItem, CONVERT(VARCHAR(10), vm.dDataEmissao, 103) AS dataEmissao,
+            string sql = @"SELECT vm.idVenda, vi.IDITEM AS idItem, CONVERT(VARCHAR(10), vm.dDataEmissao, 120) AS dataEmissao,
                                   CONVERT(VARCHAR(10), vm.dDataContabil, 103) AS dataContabil, vm.dsIncluiu AS dataInclusao,
                                   cli.dsRazao AS cliente, emi.dsRazao AS emissor, u.nmunidade AS unidade, pac.dsNome AS pacote, tt.dsNome AS tipoTurismo,
                                   vm.dsObservacoes1 AS observacoes, hot.dsRazao AS hotel, s.dsNome AS servico, forn.dsRazao AS fornecedor,
-                                  CONVERT(VARCHAR(10), vi.DATAAPRESENTACAO, 103) AS dataApreserntacao, vi.HORAAPRESENTACAO AS horaApresentacao,
+                                  CONVERT(VARCHAR(10), vi.DATAAPRESENTACAO, 120) AS dataApreserntacao, vi.HORAAPRESENTACAO AS horaApresentacao,
                                   ISNULL(vi.NADT, 0) AS nADT, ISNULL(vi.NCHD, 0) AS nCHD, ISNULL(vi.NCOLO, 0) AS nINF, ISNULL(vi.NMIDADE, 0) AS nMI, ISNULL(vi.FREE, 0) AS nFREE"
                 + filtroReceptivo + " ORDER BY vm.idVenda, vi.IDSEQITENS";
             return executaQuerySqlList(sql, true, parametrosPeriodo(idVenda, dataInicial, dataFinal));
         }
 
         /// <summary>The receptive sales' general data (one row a sale).</summary>
-        public List<Dictionary<string, string>> CarregarDadosGeraisDaVenda(int idVenda, string dataInicial, string dataFinal)
+        public List<Dictionary<string, string>> CarregarDadosGeraisDaVenda(int idVenda, DateTime dataInicial, DateTime dataFinal)
         {
             string sql = @"SELECT DISTINCT vm.idVenda, CONVERT(VARCHAR(10), vm.dDataEmissao, 103) AS dataEmissao, CONVERT(VARCHAR(10), vm.dDataContabil, 103) AS dataContabil,
                                   vm.dsIncluiu AS dataInclusao, cli.dsRazao AS cliente, emi.dsRazao AS emissor, u.nmunidade AS unidade, pac.dsNome AS pacote,

@@ -37,12 +37,23 @@ namespace Seguranca
         [Atributo(IsFk = true)]
         public int IdPacote { get; set; }
 
-        /// <summary>The sale's header with the client's and issuer's names.</summary>
+        /// <summary>
+        /// The sale's header with the client's and issuer's names, as the API maps it onto its
+        /// typed fields: dDataEmissao and dDataContabil as text (yyyy-MM-dd HH:mm:ss, empty when
+        /// none), any other NULL as its column type's default (0, 0001-01-01) or, for text, null.
+        /// </summary>
         public List<Dictionary<string, dynamic>> buscaCabecaVenda(object idVenda, bool fechaConexao = false)
         {
-            return lista(@"SELECT vm.*, cli.dsRazao AS dsCliente, emi.dsRazao AS dsEmissor
+            DataTable dt = executaQuerySql(@"SELECT vm.*, cli.dsRazao AS dsCliente, emi.dsRazao AS dsEmissor
                            FROM vendames vm LEFT JOIN pessoas cli ON cli.idPessoa = vm.idCliente LEFT JOIN pessoas emi ON emi.idPessoa = vm.idEmissor
                            WHERE vm.idVenda = @venda", fechaConexao, new SqlParameter("@venda", Convert.ToInt32(idVenda)));
+            var datasComoTexto = new HashSet<string>(new[] { "dDataEmissao", "dDataContabil" }, StringComparer.OrdinalIgnoreCase);
+            return dt.Rows.Cast<DataRow>()
+                .Select(r => dt.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => (dynamic)(datasComoTexto.Contains(c.ColumnName)
+                        ? (r[c] == DBNull.Value ? "" : Convert.ToDateTime(r[c]).ToString("yyyy-MM-dd HH:mm:ss"))
+                        : r[c] != DBNull.Value ? r[c] : c.DataType.IsValueType ? Activator.CreateInstance(c.DataType) : null),
+                    StringComparer.OrdinalIgnoreCase))
+                .ToList();
         }
 
         /// <summary>
@@ -117,7 +128,7 @@ namespace Seguranca
         {
             return lista(@"SELECT CAST(vi.IDITEM AS VARCHAR(10)) AS Voucher, vi.IDSEQITENS AS idSeqItens, vi.IDSERVICO AS IdServico, s.dsNome AS NomeServico,
                                   vi.IDFORNECEDOR, forn.dsRazao AS NomeFornecedor, vi.DSDESCRICAO1 AS descricaoservico, vi.idTipoTransfer AS TipoTransfer,
-                                  vi.DSCIAIN AS Cia, vi.DSLOCALIZADORHOTEL AS LocFornecedor, vi.DSRESERVA AS Reserva,
+                                  vi.DSCIAIN AS Cia, vi.DSLOCALIZADORHOTEL AS LocFornecedor, ISNULL(vi.DSRESERVA, '') AS Reserva,
                                   CONVERT(VARCHAR(10), vi.DATAAPRESENTACAO, 103) AS dataapresentacao, vi.HORAAPRESENTACAO AS horaapresentacao,
                                   ISNULL(vi.NPAX, 0) AS NPAX, vi.DSOBSINTERNA AS obsPax, vi.NIMPORTADORVENDA AS LocPortal, vi.DSFILECLIENTE AS FileCliente,
                                   vi.IDSTATUSSERVICO, st.dsNome AS StatusServico,

@@ -65,5 +65,45 @@ namespace Seguranca
             DateTime d;
             return DateTime.TryParse(data, out d);
         }
+
+        /// <summary>
+        /// Records an error line (with date and time) in the error log, seguranca-erros.log in the
+        /// temp folder; a failure to write is ignored.
+        /// </summary>
+        public static void GravarErro(string mensagem)
+        {
+            string arquivo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "seguranca-erros.log");
+            try
+            {
+                System.IO.File.AppendAllText(arquivo, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + mensagem + Environment.NewLine);
+            }
+            catch (Exception) { }
+        }
+
+        /// <summary>The object as JSON (Newtonsoft), leaving out null members and references back to an object already written.</summary>
+        public static string Serialize(object objeto)
+        {
+            return Newtonsoft.Json.JsonConvert.SerializeObject(objeto, new Newtonsoft.Json.JsonSerializerSettings
+            {
+                NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore,
+                ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore,
+            });
+        }
+
+        /// <summary>
+        /// Calls a payment gateway's URL with its bearer token (JSON, x-api-version 4.0), sending
+        /// corpo as the JSON body when there is one; the gateway's answer.
+        /// </summary>
+        public static RestSharp.IRestResponse APIConsultaPagamento(string token, RestSharp.Method metodo, string uri, string corpo)
+        {
+            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
+            RestSharp.RestRequest request = new RestSharp.RestRequest(metodo);
+            request.AddHeader("accept", "application/json");
+            request.AddHeader("x-api-version", "4.0");
+            request.AddHeader("Authorization", "Bearer " + token);
+            if (!string.IsNullOrEmpty(corpo))
+                request.AddJsonBody(corpo);
+            return new RestSharp.RestClient(uri).Execute(request);
+        }
     }
 }

@@ -85,7 +85,7 @@ namespace API.Controller
             Seguranca.cVendaItensReceptivo nseq = new cVendaItensReceptivo(venda.trasacao);
             Seguranca.cPessoas pessoa = new Seguranca.cPessoas(venda.trasacao);
             Seguranca.cStatusServicos ss = new Seguranca.cStatusServicos(venda.trasacao);
-            string sqlSeq = string.Format("isnull(select max(idseqitens)+1 as Seq from vendaitens where idvenda = {0},0) ", vendas.Venda);
+            string sqlSeq = string.Format("select isnull((select max(idseqitens)+1 as Seq from vendaitens where idvenda = {0}),0) ", vendas.Venda);
 
             foreach (VendaItens itens in vendas.Itens)
             {
@@ -115,7 +115,7 @@ namespace API.Controller
                 {
                     // Salva Itens
                     // Ajusta o sequencial do item
-                    item.IDSEQITENS = Convert.ToInt32(nseq.executaQuerySql(sqlSeq, true));
+                    item.IDSEQITENS = Convert.ToInt32(nseq.executaEscalar(sqlSeq));
                     item.IDVENDA = vendas.Venda;
 
 

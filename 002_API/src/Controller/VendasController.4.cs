@@ -1,7 +1,5 @@
-using API.Filters;
 using API.Model;
 using Seguranca;
-using Seguranca.Entidades;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;

@@ -53,6 +53,8 @@ namespace API.Controller
         public Boolean VerificaNotaEmitida { get; set; }
         public string Comissao { get; set; }
         public List<int> Navio { get; set; }
+        public string Localizador { get; set; }
+        public string Integrador { get; set; }
 
     }
 }

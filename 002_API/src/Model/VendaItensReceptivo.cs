@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+
+namespace API.Model
+{
+    /// <summary>
+    /// An item of a receptive sale: as Vendas/ImportarVendas lists it (service, supplier, hotel,
+    /// flights, times, guide, driver, vehicle, passengers per type) and as the receptive import
+    /// builds it (the vendaitens columns).
+    /// </summary>
+    public class VendaItensReceptivo
+    {
+        public string dataApresentacao { get; set; }
+        public string dataIn { get; set; }
+        public string dataOut { get; set; }
+        public DateTime DDATAEMISSAOITEM { get; set; }
+        public DateTime DDATAIN { get; set; }
+        public DateTime DDATARESERVA { get; set; }
+        public string descricao { get; set; }
+        public string DSDESCRICAO1 { get; set; }
+        public string DSDESCRICAO2 { get; set; }
+        public string DSLOCALIZADORHOTEL { get; set; }
+        public string DSRESERVA { get; set; }
+        public string fornecedor { get; set; }
+        public int FREE { get; set; }
+        public string horaApresentacao { get; set; }
+        public string horaIn { get; set; }
+        public string horaOut { get; set; }
+        public string hotel { get; set; }
+        public int IDCATEGORIACOMISSAO { get; set; }
+        public int idEmissorItem { get; set; }
+        public int IDFORNECEDOR { get; set; }
+        public int idFornecedor { get; set; }
+        public int IDHOTELITEM { get; set; }
+        public int idItem { get; set; }
+        public int IDMOEDA { get; set; }
+        public int IDMOEDANET { get; set; }
+        public int idPacoteItem { get; set; }
+        public int IDPROMOTORITEM { get; set; }
+        public int idReserva { get; set; }
+        public int idReservaAfiliados { get; set; }
+        public int idSeqItens { get; set; }
+        public int IDSERVICO { get; set; }
+        public int idServico { get; set; }
+        public int IDSTATUSSERVICO { get; set; }
+        public int IDTARIFASERVICO { get; set; }
+        public int IDTIPOTARIFARIO { get; set; }
+        public int idTipoTransfer { get; set; }
+        public int idtipovenda { get; set; }
+        public int IDUNIDADE { get; set; }
+        public int idVenda { get; set; }
+        public string motorista { get; set; }
+        public int NADT { get; set; }
+        public int nADT { get; set; }
+        public decimal NCAMBIOCLIENTE { get; set; }
+        public decimal NCAMBIOFORNECEDOR { get; set; }
+        public int NCHD { get; set; }
+        public int nCHD { get; set; }
+        public int NCOLO { get; set; }
+        public decimal NCOMISSAOEMISSOR { get; set; }
+        public decimal NCOMISSAOEMISSORMO { get; set; }
+        public decimal NCOMISSAOEMPRESA { get; set; }
+        public decimal NCOMISSAOEMPRESACOB { get; set; }
+        public decimal NCOMISSAOEMPRESAMO { get; set; }
+        public decimal NCOMISSAONORMAL { get; set; }
+        public decimal NCOMISSAONORMALMO { get; set; }
+        public decimal NCOMISSAONORMALREPASSE { get; set; }
+        public decimal NCOMISSAONORMALREPASSEMO { get; set; }
+        public decimal NCOMISSAOPROMOTOR { get; set; }
+        public decimal NCOMISSAOREPASSE { get; set; }
+        public decimal NCOMISSAOREPASSEMO { get; set; }
+        public decimal NETCLIENTE { get; set; }
+        public decimal NETCLIENTEMO { get; set; }
+        public int nFREE { get; set; }
+        public string nimportadorvenda { get; set; }
+        public int nINF { get; set; }
+        public decimal NLUCROVENDA { get; set; }
+        public decimal NLUCROVENDAMO { get; set; }
+        public decimal NMARKUP { get; set; }
+        public int nMI { get; set; }
+        public int NMIDADE { get; set; }
+        public int NPAX { get; set; }
+        public decimal NPERCOMISSAOREPASSE { get; set; }
+        public decimal NPERDESCONTO { get; set; }
+        public decimal NPEREMISSOR { get; set; }
+        public decimal NPERORIGINAL { get; set; }
+        public int NQUANTIDADE { get; set; }
+        public decimal NTARIFA { get; set; }
+        public decimal NTARIFAADT { get; set; }
+        public decimal NTARIFAADTMO { get; set; }
+        public decimal NTARIFACHD { get; set; }
+        public decimal NTARIFACHDMO { get; set; }
+        public decimal NTARIFACOLO { get; set; }
+        public decimal NTARIFACOLOMO { get; set; }
+        public decimal NTARIFAMIDADE { get; set; }
+        public decimal NTARIFAMIDADEMO { get; set; }
+        public decimal NTARIFAMO { get; set; }
+        public decimal NTARIFANET { get; set; }
+        public decimal NTARIFANETADT { get; set; }
+        public decimal NTARIFANETADTBASE { get; set; }
+        public decimal NTARIFANETADTBASEMO { get; set; }
+        public decimal NTARIFANETADTMO { get; set; }
+        public decimal NTARIFANETCHD { get; set; }
+        public decimal NTARIFANETCHDBASE { get; set; }
+        public decimal NTARIFANETCHDBASEMO { get; set; }
+        public decimal NTARIFANETCHDMO { get; set; }
+        public decimal NTARIFANETCOLO { get; set; }
+        public decimal NTARIFANETCOLOBASE { get; set; }
+        public decimal NTARIFANETCOLOBASEMO { get; set; }
+        public decimal NTARIFANETCOLOMO { get; set; }
+        public decimal NTARIFANETFREE { get; set; }
+        public decimal NTARIFANETFREEMO { get; set; }
+        public decimal NTARIFANETMIBASE { get; set; }
+        public decimal NTARIFANETMIBASEMO { get; set; }
+        public decimal NTARIFANETMIDADE { get; set; }
+        public decimal NTARIFANETMIDADEMO { get; set; }
+        public decimal NTARIFANETMO { get; set; }
+        public decimal NTARIFANETRED { get; set; }
+        public decimal NTARIFANETREDBASE { get; set; }
+        public decimal NTARIFANETREDBASEMO { get; set; }
+        public decimal NTARIFANETREDMO { get; set; }
+        public decimal NTARIFARED { get; set; }
+        public decimal NTARIFAREDMO { get; set; }
+        public decimal NTAXAANTECCCEMPRESA { get; set; }
+        public decimal NTAXACCEMPRESA { get; set; }
+        public decimal NTOTALDESCONTO { get; set; }
+        public decimal NTOTALDESCONTOMO { get; set; }
+        public decimal NTOTALITEM { get; set; }
+        public decimal NTOTALITEMMO { get; set; }
+        public decimal NTOTALNET { get; set; }
+        public decimal NTOTALNETMO { get; set; }
+        public decimal NTOTALREPASSE { get; set; }
+        public decimal NTOTALREPASSEMO { get; set; }
+        public decimal NVALORDESCONTO { get; set; }
+        public decimal NVALORDESCONTOMO { get; set; }
+        public string ondegravou { get; set; }
+        public string ORIGEM { get; set; }
+        public int RED { get; set; }
+        public string servico { get; set; }
+        public string tipoTransfer { get; set; }
+        public string TIPOVENDA { get; set; }
+        public string veiculo { get; set; }
+        public decimal VLADULTOVENDABASEMO { get; set; }
+        public decimal VLCHDVENDABASEMO { get; set; }
+        public decimal VLESTACIONAMENTO { get; set; }
+        public decimal VLGUIA { get; set; }
+        public decimal VLINFVENDABASEMO { get; set; }
+        public decimal VLREDVENDABASEMO { get; set; }
+        public decimal VLSENIORVENDABASEMO { get; set; }
+        public string vooIn { get; set; }
+        public string vooOut { get; set; }
+    }
+}
