@@ -4,4 +4,5 @@ set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build stubs/sqlserver/SqlServerStub.csproj -nologo -v q
+dotnet build stubs/services/ServicesStub.csproj -nologo -v q
 dotnet test tests/Tests.csproj -nologo

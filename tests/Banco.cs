@@ -20,7 +20,7 @@ namespace Tests
     /// free port with 001_Seguranca/sql loaded, points the configuration's connection strings at
     /// it, and joins the API in memory as the program does (WebApiConfig.Register).
     /// </summary>
-    public class Banco : IDisposable
+    public partial class Banco : IDisposable
     {
         public static readonly string Raiz = RaizDoRepositorio();
         private readonly Process servidor;
@@ -110,6 +110,7 @@ namespace Tests
 
         public void Dispose()
         {
+            PararServicos();
             Api.Dispose();
             if (!servidor.HasExited)
                 servidor.Kill();

@@ -293,7 +293,9 @@ CREATE TABLE faturacliente (
     dtfinal DATETIME NULL,
     dtvencimento DATETIME NULL,
     dtemissao DATETIME NULL,
-    vlfatura DECIMAL(18,2) NULL
+    vlfatura DECIMAL(18,2) NULL,
+    idtptitulo INT NULL,
+    flenviado BIT NOT NULL DEFAULT 0
 )
 GO
 -- Refunds of emissive sales: idVendaPax lists the refunded passengers (comma separated).
@@ -423,7 +425,8 @@ GO
 CREATE TABLE statusservicos (
     idstatusservico INT IDENTITY(1,1) PRIMARY KEY,
     dsNome NVARCHAR(100) NULL,
-    flinterno NVARCHAR(30) NULL
+    flinterno NVARCHAR(30) NULL,
+    dsstatusservico NVARCHAR(100) NULL
 )
 GO
 CREATE TABLE TipoTurismo (

@@ -8,6 +8,20 @@ CREATE TABLE tarifaservicos (
     nValorADT DECIMAL(18,2) NULL,
     nValorCHD DECIMAL(18,2) NULL,
     nValorReduzida DECIMAL(18,2) NULL,
-    nValorMelhorIdade DECIMAL(18,2) NULL
+    nValorMelhorIdade DECIMAL(18,2) NULL,
+    -- the import's tariff lookup (cTarifarios): infant value, net values, validity, kind of
+    -- transfer (1 regular, 2 private; NULL both), currency and group size (NULL: open)
+    nValorINF DECIMAL(18,2) NULL,
+    nNetADT DECIMAL(18,2) NULL,
+    nNetCHD DECIMAL(18,2) NULL,
+    nNetINF DECIMAL(18,2) NULL,
+    nNetMelhorIdade DECIMAL(18,2) NULL,
+    nNetReduzida DECIMAL(18,2) NULL,
+    dtInicial DATETIME NULL,
+    dtFinal DATETIME NULL,
+    idTipoTransfer INT NULL,
+    idMoeda INT NULL,
+    nPaxMin INT NULL,
+    nPaxMax INT NULL
 )
 GO

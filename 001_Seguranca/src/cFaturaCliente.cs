@@ -73,11 +73,36 @@ namespace Seguranca
             return lista(sqlVendasFatura, fechaConexao, new SqlParameter("@fatura", fatura));
         }
 
-        /// <summary>The invoice's header: number, client, period, due date and value.</summary>
+        /// <summary>
+        /// The invoice's header: number, period, due date and value (vltotaldevido: what the client
+        /// owes, negative when the agency owes the client), the client's and the issuing unit's
+        /// registration data, and the invoice's totals as ListaFaturasAPI computes them.
+        /// </summary>
         public List<Dictionary<string, dynamic>> CabecaFatura(int fatura, bool fechaConexao)
         {
-            return lista(@"SELECT f.nrfatura, f.idcliente, cli.dsRazao AS dscliente, cli.dsCnpjCpf, cli.dsEndereco, f.dtinicial, f.dtfinal, f.dtvencimento, f.dtemissao, f.vlfatura
-                           FROM faturacliente f LEFT JOIN pessoas cli ON cli.idPessoa = f.idcliente WHERE f.nrfatura = @fatura", fechaConexao, new SqlParameter("@fatura", fatura));
+            var cabeca = lista(@"SELECT f.nrfatura, f.idcliente, f.dtinicial, f.dtfinal, f.dtvencimento, f.dtemissao, f.vlfatura, ISNULL(f.vlfatura, 0) AS vltotaldevido,
+                                        cli.dsRazao AS dsCliente, cli.dsEndereco AS EnderecoCliente, cli.dsNumero AS NrCliente, cli.dsBairro AS BairroCliente,
+                                        cid.dscidade AS CidadeCliente, cli.nrcep AS CepCliente, est.dsestado AS UFCliente, cli.dstelefones AS dsTelefones,
+                                        cli.dsEmail AS dsEmail, cli.dsCnpjCpf AS CnpjCliente,
+                                        u.dsrazao AS empresa, u.nmunidade AS unidade, u.dsendereco AS enderecounidade, u.dsnumero AS numpredialunidade,
+                                        u.dsbairro AS bairrounidade, u.dscnpj AS cnpjunidade, u.dsemail AS emailunidade, u.dstelefone AS telefoneunidade,
+                                        u.dscidade AS cidadeUnidade, u.dsuf AS UFunidade, u.dsdadosbancarios, u.dslogo AS logounidade
+                                 FROM faturacliente f
+                                      LEFT JOIN pessoas cli ON cli.idPessoa = f.idcliente
+                                      LEFT JOIN cidades cid ON cid.idcidade = cli.IdCidade
+                                      LEFT JOIN estados est ON est.idestado = cid.idestado
+                                      LEFT JOIN unidades u ON u.idunidade = f.idunidade
+                                 WHERE f.nrfatura = @fatura", false, new SqlParameter("@fatura", fatura));
+            DataTable totais = ListaFaturasAPI(new ParametrosManuaisAPI { Fatura = fatura });
+            foreach (Dictionary<string, dynamic> linha in cabeca)
+            {
+                linha["vltotaldevido"] = Convert.ToDecimal(linha["vltotaldevido"]);
+                foreach (string total in new[] { "valorpago", "saldo", "vltarifas", "vltaxas", "vltaxasdu", "vlrepassado", "vlccfinanciado", "vlentrada", "vlimpostos", "vlreembolsos" })
+                    linha[total] = totais.Rows.Count > 0 ? Convert.ToDecimal(totais.Rows[0][total]) : 0m;
+            }
+            if (fechaConexao)
+                this.fechaConexao();
+            return cabeca;
         }
 
         /// <summary>

@@ -158,13 +158,11 @@ namespace Seguranca
             wheres.Clear();
         }
 
-        /// <summary>Forgets the loaded row and sets the object's column properties back to their defaults.</summary>
+        /// <summary>Forgets the values of the loaded row (getValor); the object's properties keep theirs.</summary>
         public void valoresClean()
         {
             registro = null;
             temregistro = false;
-            foreach (PropertyInfo p in propriedades())
-                p.SetValue(this, p.PropertyType.IsValueType ? Activator.CreateInstance(p.PropertyType) : null);
         }
 
         public void AllClean()
@@ -212,6 +210,11 @@ namespace Seguranca
             return sb.ToString();
         }
 
+        /// <summary>
+        /// The value as a parameter takes it: null as DBNull, an enum as its number, a char as
+        /// text, and a value of another convertible type (a JSON value read from an answer) as the
+        /// plain value it holds.
+        /// </summary>
         private static object valorParametro(object valor)
         {
             if (valor == null)
@@ -220,6 +223,9 @@ namespace Seguranca
                 return Convert.ToInt32(valor);
             if (valor is char)
                 return valor.ToString();
+            IConvertible convertivel = valor as IConvertible;
+            if (convertivel != null && valor.GetType().Namespace != "System")
+                return convertivel.GetTypeCode() == TypeCode.Empty ? DBNull.Value : Convert.ChangeType(valor, convertivel.GetTypeCode());
             return valor;
         }
 
@@ -414,7 +420,8 @@ namespace Seguranca
 
         /// <summary>
         /// Updates the table's columns from the object's properties: the row is the one of the
-        /// [Atributo(IsPk)] key, or those that the filters select where the class has no key.
+        /// [Atributo(IsPk)] key, or those that the filters select where the class has no key or
+        /// its key is not set (0) and there are filters.
         /// </summary>
         public void UpdateObj(int idUsuario = 0, bool somenteObj = false)
         {
@@ -424,7 +431,7 @@ namespace Seguranca
             for (int i = 0; i < valores.Count; i++)
                 cmd.Parameters.AddWithValue("@c" + i, valores[i].Value);
             PropertyInfo pk = propriedades().FirstOrDefault(p => atributo(p).IsPk);
-            if (pk != null)
+            if (pk != null && (wheres.Count == 0 || Convert.ToInt64(pk.GetValue(this)) != 0))
             {
                 cmd.CommandText += " WHERE " + pk.Name + " = @pk";
                 cmd.Parameters.AddWithValue("@pk", pk.GetValue(this));

@@ -105,5 +105,58 @@ namespace Seguranca
                 request.AddJsonBody(corpo);
             return new RestSharp.RestClient(uri).Execute(request);
         }
+
+        /// <summary>
+        /// A value written with either decimal separator ("12.5" or "12,5") as a decimal; a number
+        /// is taken as it is.
+        /// </summary>
+        public static decimal PontoPorVirgula(object valor)
+        {
+            if (valor is decimal)
+                return (decimal)valor;
+            string texto = Convert.ToString(valor, System.Globalization.CultureInfo.InvariantCulture).Trim().Replace(",", ".");
+            return decimal.Parse(texto, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The back office's records that an integrator's code stands for (table Integrador: dsChave
+        /// such as "clientenaolocalizado" or a payment method): each row with "onasys" (the back
+        /// office's id) and "agrupamento" (the payment grouping, "" when none). somenteAtivos leaves
+        /// out the rows that are not active.
+        /// </summary>
+        public static System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>> BuscarDadosIntegrador(string chave, bool somenteAtivos = true)
+        {
+            using (cGeradorSql integrador = new cGeradorSql("Integrador"))
+            {
+                return integrador.executaQuerySqlList("SELECT onasys, agrupamento FROM Integrador WHERE dsChave = @chave" +
+                    (somenteAtivos ? " AND flativo = 1" : "") + " ORDER BY idIntegrador", true,
+                    new System.Data.SqlClient.SqlParameter("@chave", chave ?? ""));
+            }
+        }
+
+        /// <summary>
+        /// The operator ("onasys") and payment grouping ("agrupamento") of a payment method or card
+        /// brand, from its active Integrador row; empty when there is none.
+        /// </summary>
+        public static System.Collections.Generic.Dictionary<string, string> BuscarTipoPagamento(string tipo)
+        {
+            var linhas = BuscarDadosIntegrador(tipo, true);
+            return linhas.Count > 0 ? linhas[0] : new System.Collections.Generic.Dictionary<string, string>();
+        }
+
+        /// <summary>
+        /// A CPF or CNPJ with its first and last digits hidden ("***.456.789-**",
+        /// "**.345.678/0001-**"); any other text keeps only its last 3 characters.
+        /// </summary>
+        public static string MascararDocumento(string documento)
+        {
+            string d = new string((documento ?? "").Where(char.IsDigit).ToArray());
+            if (d.Length == 11)
+                return $"***.{d.Substring(3, 3)}.{d.Substring(6, 3)}-**";
+            if (d.Length == 14)
+                return $"**.{d.Substring(2, 3)}.{d.Substring(5, 3)}/{d.Substring(8, 4)}-**";
+            string texto = documento ?? "";
+            return texto.Length <= 3 ? texto : new string('*', texto.Length - 3) + texto.Substring(texto.Length - 3);
+        }
     }
 }

@@ -84,7 +84,7 @@ namespace API.Controller
                                 fat.dataEnvio = DateTime.Now;
                                 fat.InsertObj(1, true);
                                 fatAux.addCampo("flenviado", 1, true);
-                                fatAux.addWhere("idfatura", Convert.ToInt32(item["idfatura"]));
+                                fatAux.addWhere("nrfatura", Convert.ToInt32(item["idfatura"]));
                                 fatAux.Update(1);
                                 fat.fechaTransacao();
 

@@ -102,7 +102,7 @@ namespace API.Controller
                     vendasFatura.Pax = venda["Pax"];
                     vendasFatura.Bilhete = venda["Bilhete"];
                     vendasFatura.Localizador = venda["LocPortal"];
-                    vendasFatura.Emissor = venda["LocPortal"];
+                    vendasFatura.Emissor = venda["NomeEmissor"];
                     vendasFatura.Descricao = venda["Descricao"];
                     vendasFatura.In = venda["DataIn"];
                     vendasFatura.Out = venda["DataOut"];

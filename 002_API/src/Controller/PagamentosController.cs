@@ -416,7 +416,7 @@ namespace API.Controller
 
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                RestClient restClient1 = new RestClient("https://api.pagseguro.com/orders/" + referenceid);
+                RestClient restClient1 = new RestClient((System.Configuration.ConfigurationManager.AppSettings["UrlPagSeguro"] ?? "https://api.pagseguro.com") + "/orders/" + referenceid);
                 RestRequest restRequest1 = new RestRequest(Method.GET);
                 restRequest1.AddHeader("accept", "application/json");
                 restRequest1.AddHeader("x-api-version", "4.0");
@@ -554,7 +554,7 @@ namespace API.Controller
                                         pagamentoPix.dataCriacao = order.charges[0].created_at;
                                         pagamentoPix.UpdateObj();
                                     }
-
+                                    pagamentos.fechaTransacao();
                                     return "IN_ANALYSIS";
 
                                 }
@@ -571,12 +571,13 @@ namespace API.Controller
                                             pagamentoPix.dataCriacao = order.charges[0].created_at;
                                             pagamentoPix.UpdateObj();
                                         }
+                                        pagamentos.fechaTransacao();
                                         return "PENDENTE";
                                     }
                                     var x = order.charges[i].amount.value.ToString();
                                     string beginningOfX = x.Substring(x.Length - 2, 2);
                                     int lenghtToRemove = x.Length - 2;
-                                    x = x.Substring(0, lenghtToRemove) + "," + beginningOfX;
+                                    x = x.Substring(0, lenghtToRemove) + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + beginningOfX;
 
                                     string bandeira = order.charges[i].payment_method.card.brand;
                                     
@@ -665,7 +666,7 @@ namespace API.Controller
                                 var x = order.charges[i].amount.value.ToString();
                                 string beginningOfX = x.Substring(x.Length - 2, 2);
                                 int lenghtToRemove = x.Length - 2;
-                                x = x.Substring(0, lenghtToRemove) + "," + beginningOfX;
+                                x = x.Substring(0, lenghtToRemove) + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + beginningOfX;
 
                                 moedaSelecionada = API.Model.IntegracaoPagSeguro.BuscarTipoPagamento(ContaOperadora);
                                 using (Seguranca.cTaxasJurosOperCC taxa = new Seguranca.cTaxasJurosOperCC())
@@ -963,7 +964,7 @@ namespace API.Controller
                 var x = charge.amount.ToString();
                 string beginningOfX = x.Substring(x.Length - 2, 2);
                 int lenghtToRemove = x.Length - 2;
-                x = x.Substring(0, lenghtToRemove) + "," + beginningOfX;
+                x = x.Substring(0, lenghtToRemove) + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + beginningOfX;
 
                 using (Seguranca.cTaxasJurosOperCC taxa = new Seguranca.cTaxasJurosOperCC())
                 {
@@ -1046,7 +1047,7 @@ namespace API.Controller
                     var x = charge.amount.ToString();
                     string beginningOfX = x.Substring(x.Length - 2, 2);
                     int lenghtToRemove = x.Length - 2;
-                    x = x.Substring(0, lenghtToRemove) + "," + beginningOfX;
+                    x = x.Substring(0, lenghtToRemove) + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + beginningOfX;
 
                     double taxaCC = 0;
                     moedaSelecionada = API.Model.IntegracaoPagSeguro.BuscarTipoPagamento(ContaOperadora);
@@ -1651,6 +1652,7 @@ namespace API.Controller
 
                 if (!orders.IsSuccessful)
                 {
+                    pagamentos.cancelaTransacao();
                     return orders.Content;
                 }
 
@@ -1669,6 +1671,7 @@ namespace API.Controller
             }
             catch (Exception ex)
             {
+                pagamentos.cancelaTransacao();
                 using (Seguranca.cPagSeguroLog log = new Seguranca.cPagSeguroLog())
                 {
                     log.addCampo("idPagSeguro", retorno.MerchantOrderId, true);
@@ -1720,7 +1723,7 @@ namespace API.Controller
                                 var x = order.Payment.CapturedAmount.ToString();
                                 string beginningOfX = x.Substring(x.Length - 2, 2);
                                 int lenghtToRemove = x.Length - 2;
-                                x = x.Substring(0, lenghtToRemove) + "," + beginningOfX;
+                                x = x.Substring(0, lenghtToRemove) + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator + beginningOfX;
 
                                 string ContaOperadora = "CIELO";
                                 double taxaCC = 0;

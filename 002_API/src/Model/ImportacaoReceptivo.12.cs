@@ -1,4 +1,3 @@
-using API.Controllers;
 using RestSharp;
 using System;
 using System.Collections.Generic;

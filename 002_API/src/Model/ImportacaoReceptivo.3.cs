@@ -1,4 +1,3 @@
-using ApiEmissivo;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft.Json;
 using RestSharp;
@@ -219,7 +218,7 @@ namespace API.Model
 
                             // operacao "I" marks an invoiced tariff. Its item gets the "NAO
                             // EMITIDO" service status.
-                            tarifaEscolhida = BuscarTarifaPorServico(dicPax, tipoTransfer, produto.InfoProduto[0].idServico, 1, produto.DataAtividade, out operacao);
+                            tarifaEscolhida = BuscarTarifaPorServico(dicPax, tipoTransfer, produto.InfoProduto[0].idServico, 1, produto.DataAtividade, ref operacao);
 
                             //Se for invoice buscar o Status Servico equivalente #NAO EMITIDO#
                             if (operacao == "I")

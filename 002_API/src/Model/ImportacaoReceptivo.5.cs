@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.Http;
 using System.Data;
 using Seguranca;
-using API.Controllers;
 using System.Data.SqlClient;
 
 namespace API.Model

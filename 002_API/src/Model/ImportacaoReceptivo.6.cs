@@ -8,7 +8,6 @@ using System.Web.Configuration;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using API.Controller;
-using DTO;
 using Newtonsoft.Json;
 using RestSharp;
 using Seguranca;

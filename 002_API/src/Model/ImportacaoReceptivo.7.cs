@@ -1,4 +1,3 @@
-using API.Controllers;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -34,9 +34,9 @@ namespace API.Model
             // reuses the same counts and the same Paxs instance, which is also the value stored in
             // arrayPaxs for each item.
             int idTipoPacote = MontarDadosDosPaxsDoItemAfiliados(itemAf, ref paxs);
-            int itemOnasys = !(string.IsNullOrEmpty(itemAf.COD_ONASYS_ITEM)) ? Convert.ToInt32(itemAf.COD_ONASYS_ITEM) : 0;
+            int itemOnasys = !(string.IsNullOrEmpty(itemAf.COD_BRIVERIX_ITEM)) ? Convert.ToInt32(itemAf.COD_BRIVERIX_ITEM) : 0;
             string itemDtServico = itemAf.ITEM_DATA_SERVICO;
-            int idCliente = !string.IsNullOrEmpty(reserva.cliente_cod_onasys) ? Convert.ToInt32(reserva.cliente_cod_onasys) : 0;
+            int idCliente = !string.IsNullOrEmpty(reserva.cliente_cod_briverix) ? Convert.ToInt32(reserva.cliente_cod_briverix) : 0;
             int idUnidade = 7;
 
             // An issuer id of zero falls back to the default issuer of the active
@@ -122,7 +122,7 @@ namespace API.Model
                 _item.idReserva = reserva.id_reserva;
                 _item.idReservaAfiliados = !string.IsNullOrEmpty(itemAf.RESERVA_ITEM_ID) ? Convert.ToInt32(itemAf.RESERVA_ITEM_ID) : 0;
                 _item.DSRESERVA = "";
-                _item.IDTIPOTARIFARIO = itemAf.TARIFAS[0].TIPO_TARIFA_ONASYS_ID != null ? Convert.ToInt32(itemAf.TARIFAS[0].TIPO_TARIFA_ONASYS_ID) : 0;
+                _item.IDTIPOTARIFARIO = itemAf.TARIFAS[0].TIPO_TARIFA_BRIVERIX_ID != null ? Convert.ToInt32(itemAf.TARIFAS[0].TIPO_TARIFA_BRIVERIX_ID) : 0;
 
                 using (cPessoas u = new cPessoas())
                 {
@@ -135,12 +135,12 @@ namespace API.Model
                 _item.DSDESCRICAO2 = reserva.hospedagem_nome;
                 _item.idPacoteItem = itemOnasys;
                 _item.ORIGEM = "ITENS";
-                var idEmissorParceiro = !string.IsNullOrEmpty(itemAf.COD_ID_PARCEIRO_ONASYS) ? Convert.ToInt32(itemAf.COD_ID_PARCEIRO_ONASYS) : 0;
+                var idEmissorParceiro = !string.IsNullOrEmpty(itemAf.COD_ID_PARCEIRO_BRIVERIX) ? Convert.ToInt32(itemAf.COD_ID_PARCEIRO_BRIVERIX) : 0;
                 _item.idEmissorItem = idEmissor;
                 _item.IDUNIDADE = idUnidade;
                 _item.IDSERVICO = Convert.ToInt32(itemPacote["idServico"]);
                 _item.idFornecedor = Convert.ToInt32(itemPacote["idFornecedor"]);
-                _item.IDTIPOTARIFARIO = itemAf.TARIFAS[0].TIPO_TARIFA_ONASYS_ID != null ? Convert.ToInt32(itemAf.TARIFAS[0].TIPO_TARIFA_ONASYS_ID) : 0;
+                _item.IDTIPOTARIFARIO = itemAf.TARIFAS[0].TIPO_TARIFA_BRIVERIX_ID != null ? Convert.ToInt32(itemAf.TARIFAS[0].TIPO_TARIFA_BRIVERIX_ID) : 0;
                 // Only ticket services ("I" category) start with the "NAO EMITIDO" service status.
                 // Other categories keep the default status.
                 if (itemPacote["dsCateg"].ToString() == "I")

@@ -1,5 +1,4 @@
 using API.Controller;
-using API.RestClient;
 using System;
 using System.Data;
 using RestSharp;

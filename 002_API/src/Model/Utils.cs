@@ -18,5 +18,44 @@ namespace API.Model
                 Content = new StringContent(mensagem ?? "", Encoding.UTF8, "text/plain")
             });
         }
+
+        /// <summary>The outside service's row of table ws (dssigla, active); throws when there is none.</summary>
+        public static Seguranca.cWS DadosAPI(string sigla)
+        {
+            using (Seguranca.cWS ws = new Seguranca.cWS())
+            {
+                ws.addWhere("dssigla", sigla);
+                ws.addWhere("flativo", 1);
+                ws.CarregarObj();
+                if (!ws.temregistro)
+                    throw new System.Exception("Serviço " + sigla + " não cadastrado");
+                return ws;
+            }
+        }
+
+        /// <summary>Records the message in the error log (Seguranca.funcoes.GravarErro).</summary>
+        public static void GravarErro(string mensagem)
+        {
+            Seguranca.funcoes.GravarErro(mensagem);
+        }
+
+        /// <summary>
+        /// Records the message with the data it is about (as JSON) in the error log, then ends the
+        /// request as OnException does.
+        /// </summary>
+        public static void OnException(object dados, string mensagem, HttpStatusCode status)
+        {
+            Seguranca.funcoes.GravarErro(mensagem + " " + Seguranca.funcoes.Serialize(dados));
+            OnException(mensagem, status);
+        }
+
+        /// <summary>
+        /// A tariff with a discount factor: operador "/" divides by fator (a zero factor leaves the
+        /// value as it is), any other ("*") multiplies; rounded to 2 places.
+        /// </summary>
+        public static decimal CalcularDescontoItem(string operador, decimal valor, decimal fator)
+        {
+            return Seguranca.funcoes.calculacambio(operador, valor, fator, 2);
+        }
     }
 }
