@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts the program on this machine: the SQL Server stand-in (schema of 001_Seguranca/sql), the
 # outside services' stand-in (stubs/services: HTTP APIs and SMTP; the ws rows and the mail point at it),
-# fastcgi-mono-server4 serving 002_API as IIS would, and nginx in front; prints the URL.
+# fastcgi-mono-server4 serving 002_API as IIS would (from a copy in run/app), and nginx in front; prints the URL.
 # Stop everything with: kill $(cat run/*.pid)
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -13,9 +13,11 @@ export MONO_IOMAP=all TMPDIR="$root/run/tmp"
 dotnet build stubs/sqlserver/SqlServerStub.csproj -nologo -v q
 dotnet build stubs/services/ServicesStub.csproj -nologo -v q
 dotnet build 002_API/API.csproj -nologo -v q
-sed -i "s/127.0.0.1,[0-9]*;/127.0.0.1,$sql;/" 002_API/Web.config
-sed -i -E "s/(key=\"(portagmail|portaFRT_AWS)\" value=\")[0-9]*/\1$smtp/" 002_API/Web.config
-sed -i -E "s|(key=\"UrlPagSeguro\" value=\"http://127.0.0.1:)[0-9]*|\1$svc|" 002_API/Web.config
+# the application as IIS would have it (bin, Global.asax, Web.config), its Web.config at this run's ports
+rm -rf run/app && mkdir -p run/app && cp -r 002_API/bin 002_API/Global.asax 002_API/Web.config run/app/
+sed -i "s/127.0.0.1,[0-9]*;/127.0.0.1,$sql;/" run/app/Web.config
+sed -i -E "s/(key=\"(portagmail|portaFRT_AWS)\" value=\")[0-9]*/\1$smtp/" run/app/Web.config
+sed -i -E "s|(key=\"UrlPagSeguro\" value=\"http://127.0.0.1:)[0-9]*|\1$svc|" run/app/Web.config
 # the schema, with the ws rows (seeded at the services stand-in's port 9100) at this run's port
 rm -rf run/sql && mkdir -p run/sql && cp 001_Seguranca/sql/*.sql run/sql/
 sed -i "s|127\.0\.0\.1:9100/|127.0.0.1:$svc/|g" run/sql/*.sql
@@ -29,7 +31,7 @@ until grep -q '^ready' run/services.log; do kill -0 "$(cat run/services.pid)" ||
 mkdir -p run/mono/.mono/new-certs/Trust
 curl -sf "http://127.0.0.1:$svc/smtp/certificado" > run/stand-in.pem
 cp run/stand-in.pem "run/mono/.mono/new-certs/Trust/$(openssl x509 -hash -noout -in run/stand-in.pem).0"
-XDG_CONFIG_HOME="$root/run/mono" fastcgi-mono-server4 /applications=/:"$root/002_API" /socket=tcp:127.0.0.1:$fcgi > run/fastcgi.log 2>&1 &
+XDG_CONFIG_HOME="$root/run/mono" fastcgi-mono-server4 /applications=/:"$root/run/app" /socket=tcp:127.0.0.1:$fcgi > run/fastcgi.log 2>&1 &
 echo $! > run/fastcgi.pid
 sed -e "s|@ROOT@|$root|g" -e "s|@HTTP@|$http|g" -e "s|@FCGI@|$fcgi|g" nginx.conf > run/nginx.conf
 nginx -c "$root/run/nginx.conf"

@@ -120,7 +120,7 @@ namespace Tests
         {
             _ = Servicos;
             pastaPrograma = Path.Combine(Path.GetTempPath(), "programa-" + Guid.NewGuid().ToString("N"));
-            string app = Path.Combine(pastaPrograma, "002_API"), bin = Path.Combine(app, "bin"), run = Path.Combine(pastaPrograma, "run");
+            string run = Path.Combine(pastaPrograma, "run"), app = Path.Combine(run, "app"), bin = Path.Combine(app, "bin");
             Directory.CreateDirectory(bin);
             Directory.CreateDirectory(Path.Combine(run, "tmp"));
             string[] deTeste = { "Tests.", "xunit", "Microsoft.TestPlatform", "Microsoft.VisualStudio", "testhost", "Microsoft.CodeCoverage", "NuGet." };
