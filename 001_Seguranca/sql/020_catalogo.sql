@@ -76,7 +76,9 @@ CREATE TABLE Moedas (
 GO
 CREATE TABLE cepcidades (
     idcepcidade INT IDENTITY(1,1) PRIMARY KEY,
-    dscidade NVARCHAR(100) NOT NULL
+    dscidade NVARCHAR(100) NOT NULL,
+    IdEstado INT NULL,
+    idPais INT NULL
 )
 GO
 CREATE TABLE TipoQuartos (
@@ -97,7 +99,9 @@ GO
 CREATE TABLE perpromotor (
     idperpromotor INT IDENTITY(1,1) PRIMARY KEY,
     idpromotor INT NOT NULL,
-    percomissao DECIMAL(18,2) NOT NULL
+    percomissao DECIMAL(18,2) NOT NULL,
+    dtinicio DATETIME NULL,
+    dtfim DATETIME NULL
 )
 GO
 -- Sale headers. codVenda is the row key (cVendasEmissivo and cVendasMes update a sale by it);

@@ -99,7 +99,9 @@ CREATE TABLE cartoesdavenda (
     idcontareembolsos INT NULL,
     contrato NVARCHAR(50) NULL,
     pagamentoId NVARCHAR(100) NULL,
-    idpagamento INT NULL
+    idpagamento INT NULL,
+    statusContrato NVARCHAR(50) NULL,
+    dtHora DATETIME NULL
 )
 GO
 -- Each row takes the next number of the sequence; sales take their idvenda from it.

@@ -4,13 +4,25 @@
 -- What an integrator's code stands for in the back office (funcoes.BuscarDadosIntegrador and
 -- BuscarTipoPagamento): dsChave such as "clientenaolocalizado", "fornecedornaolocalizado" or a
 -- payment method / card brand; onasys is the back office's id (client, supplier or operator),
--- agrupamento the payment grouping of a payment method.
+-- agrupamento the payment grouping of a payment method. For cIntegrador: the integrator's person
+-- and unit, provider name (emissor), air services (nacional, internacional), markup, and the kind
+-- of service the row is the default for (servicopadrao). For API.Model.Integrador: how a payment
+-- method's onasys is grouped (tipoagrupamento "pessoas": the card operator, else the accounting
+-- account).
 CREATE TABLE Integrador (
     idIntegrador INT IDENTITY(1,1) PRIMARY KEY,
     dsChave NVARCHAR(100) NOT NULL,
     onasys INT NOT NULL,
     agrupamento INT NULL,
-    flativo BIT NOT NULL DEFAULT 1
+    flativo BIT NOT NULL DEFAULT 1,
+    pessoa INT NULL,
+    unidade INT NULL,
+    emissor NVARCHAR(200) NULL,
+    nacional INT NULL,
+    internacional INT NULL,
+    markup INT NULL,
+    servicopadrao NVARCHAR(50) NULL,
+    tipoagrupamento NVARCHAR(20) NULL
 )
 GO
 -- What the affiliates portal sent and the failures importing it (cAfiliadosLog).

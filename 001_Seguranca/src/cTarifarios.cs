@@ -68,6 +68,16 @@ namespace Seguranca
                 new SqlParameter("@categ", dsCateg ?? ""))));
         }
 
+        /// <summary>As BuscarTarifario; fechaConexao closes the connection after the query.</summary>
+        public List<Dictionary<string, object>> BuscarTarifario(int ADT, int CHD, int COLO, int MI, int RED, int FREE,
+            string DataServico, int idFornecedor, int idTipoTransfer, int idMoeda, int idServico, string dsCateg, bool fechaConexao)
+        {
+            var tarifas = BuscarTarifario(ADT, CHD, COLO, MI, RED, FREE, DataServico, idFornecedor, idTipoTransfer, idMoeda, idServico, dsCateg);
+            if (fechaConexao)
+                this.fechaConexao();
+            return tarifas;
+        }
+
         /// <summary>The first (most specific) of the tariffs that BuscarTarifario found.</summary>
         public TarifaItem MontarTarifa(List<Dictionary<string, object>> tarifas)
         {

@@ -43,6 +43,16 @@ namespace Seguranca
                 new SqlParameter("@categ", CategServico ?? ""))));
         }
 
+        /// <summary>As BuscarTarifarioCombo; fechaConexao closes the connection after the query.</summary>
+        public List<Dictionary<string, object>> BuscarTarifarioCombo(int ADT, int CHD, int COLO, int MI, int RED, int FREE,
+            string DataServico, int idFornecedor, int idTipoTransfer, int idMoeda, int idPacoteServico, string CategServico, bool fechaConexao)
+        {
+            var tarifas = BuscarTarifarioCombo(ADT, CHD, COLO, MI, RED, FREE, DataServico, idFornecedor, idTipoTransfer, idMoeda, idPacoteServico, CategServico);
+            if (fechaConexao)
+                this.fechaConexao();
+            return tarifas;
+        }
+
         /// <summary>The first (most specific) of the prices that BuscarTarifarioCombo found.</summary>
         public cTarifarios.TarifaItem MontarTarifa(List<Dictionary<string, object>> tarifas)
         {

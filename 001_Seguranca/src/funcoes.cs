@@ -7,6 +7,39 @@ namespace Seguranca
     public static class funcoes
     {
         /// <summary>
+        /// The whole intervals from inicio to fim (negative when fim is earlier): 'd' days (of the
+        /// dates, the hours left aside), 'm' months, 'y' years, 'h' hours, 'n' minutes, 's' seconds.
+        /// </summary>
+        public static int dateDiff(char intervalo, DateTime inicio, DateTime fim)
+        {
+            switch (char.ToLowerInvariant(intervalo))
+            {
+                case 'y': return fim.Year - inicio.Year;
+                case 'm': return (fim.Year - inicio.Year) * 12 + fim.Month - inicio.Month;
+                case 'h': return (int)(fim - inicio).TotalHours;
+                case 'n': return (int)(fim - inicio).TotalMinutes;
+                case 's': return (int)(fim - inicio).TotalSeconds;
+                default: return (int)(fim.Date - inicio.Date).TotalDays;
+            }
+        }
+
+        /// <summary>The days between two dates (of the dates, the hours left aside): 10th to 13th gives 3.</summary>
+        public static int PegarIntervaloDeDias(DateTime inicio, DateTime fim)
+        {
+            return dateDiff('d', inicio, fim);
+        }
+
+        /// <summary>The age in whole years, today, of someone born on nascimento.</summary>
+        public static int calculaIdade(this DateTime nascimento)
+        {
+            DateTime hoje = DateTime.Today;
+            int idade = hoje.Year - nascimento.Year;
+            if (nascimento.Date > hoje.AddYears(-idade))
+                idade--;
+            return idade;
+        }
+
+        /// <summary>
         /// Checks the digits of a CPF (11) or CNPJ (14) found in the text; throws when there is
         /// neither or a check digit is wrong.
         /// </summary>
@@ -42,6 +75,20 @@ namespace Seguranca
                 resultado = cambio == 0 ? valor : valor / cambio;
             else
                 resultado = valor * cambio;
+            return Math.Round(resultado, casas);
+        }
+
+        /// <summary>
+        /// Undoes calculacambio with the same operator: "/" multiplies by cambio, any other divides
+        /// by it (a zero rate leaves the value as it is); rounded to casas places.
+        /// </summary>
+        public static decimal calculacambioinverso(string operador, decimal valor, decimal cambio, int casas = 2)
+        {
+            decimal resultado;
+            if ((operador ?? "").Trim() == "/")
+                resultado = valor * cambio;
+            else
+                resultado = cambio == 0 ? valor : valor / cambio;
             return Math.Round(resultado, casas);
         }
 
@@ -88,6 +135,57 @@ namespace Seguranca
                 NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore,
                 ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore,
             });
+        }
+
+        /// <summary>A list (or any object) as JSON; formatado indents it.</summary>
+        public static string List2Json(object lista, bool formatado = false)
+        {
+            return Newtonsoft.Json.JsonConvert.SerializeObject(lista, formatado ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
+        }
+
+        /// <summary>
+        /// A value per unit: operador "/" divides valor by quantidade and, when noites is more than
+        /// 0, by noites too (a zero quantidade gives 0); "*" multiplies by them; any other operator
+        /// leaves valor as it is. Rounded to casas places.
+        /// </summary>
+        public static decimal CalcularValorItem(string operador, decimal valor, decimal quantidade, decimal noites = 0, int casas = 2)
+        {
+            decimal fator = quantidade * (noites > 0 ? noites : 1);
+            decimal resultado;
+            switch ((operador ?? "").Trim())
+            {
+                case "/": resultado = fator == 0 ? 0 : valor / fator; break;
+                case "*": resultado = valor * fator; break;
+                default: resultado = valor; break;
+            }
+            return Math.Round(resultado, casas);
+        }
+
+        /// <summary>
+        /// The text without what the flags name: acentos turns accented letters into plain ones
+        /// (and drops other marks), pontuacao drops punctuation (. , - / : ; etc.), simbolos drops
+        /// other symbols, espacos drops spaces, numeros drops digits, letras drops letters. Null
+        /// gives "".
+        /// </summary>
+        public static string RemoveCaracterEspeciais(string texto, bool acentos, bool pontuacao, bool simbolos, bool espacos = false, bool numeros = false, bool letras = false)
+        {
+            if (string.IsNullOrEmpty(texto))
+                return "";
+            string resultado = texto;
+            if (acentos)
+            {
+                var sb = new System.Text.StringBuilder();
+                foreach (char c in resultado.Normalize(System.Text.NormalizationForm.FormD))
+                    if (System.Globalization.CharUnicodeInfo.GetUnicodeCategory(c) != System.Globalization.UnicodeCategory.NonSpacingMark)
+                        sb.Append(c);
+                resultado = sb.ToString().Normalize(System.Text.NormalizationForm.FormC);
+            }
+            return new string(resultado.Where(c =>
+                !(pontuacao && char.IsPunctuation(c)) &&
+                !(simbolos && (char.IsSymbol(c) || (!char.IsLetterOrDigit(c) && !char.IsWhiteSpace(c) && !char.IsPunctuation(c)))) &&
+                !(espacos && char.IsWhiteSpace(c)) &&
+                !(numeros && char.IsDigit(c)) &&
+                !(letras && char.IsLetter(c))).ToArray());
         }
 
         /// <summary>

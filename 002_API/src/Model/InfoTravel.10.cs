@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using System.Data.SqlClient;
-using API.Controllers;
 using Seguranca;
 
 namespace API.Model

@@ -195,7 +195,7 @@ namespace API.Model
 				ConverterTarifas(bookingDetail, null, null, null, servico, _servico, _ValorTarifas);
 				// The INTERNAL locator code must be numeric. With no such locator,
 				// Convert.ToInt32(null) yields 0.
-				_servico.IDINFOTRAVEL = Convert.ToInt32(servico.locators.Where(x => x.type == "INTERNAL").Select(x => x.code).FirstOrDefault());
+				_servico.IDINFOTRAVEL = Convert.ToInt32(servico.locators.Where(x => x.type == "INTERNAL").Select(x => x.code).FirstOrDefault()).ToString();
 				// The issue date is taken from the first payment, so a booking without payments
 				// throws here.
 				_servico.DDATAEMISSAOITEM = bookingDetail.payments[0].include;

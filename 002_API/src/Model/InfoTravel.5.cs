@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Web.Script.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Seguranca;
@@ -50,7 +49,7 @@ namespace API.Model
                 ItemEmissivo.NFORMAPAGAMENTO = 1;
                 // Only the first INTERNAL locator is used. If there is none, FirstOrDefault gives
                 // null and Convert.ToInt32 turns it into 0.
-                ItemEmissivo.IDINFOTRAVEL = Convert.ToInt32(Servico.locators.Where(x => x.type == "INTERNAL").Select(x => x.code).FirstOrDefault());
+                ItemEmissivo.IDINFOTRAVEL = Convert.ToInt32(Servico.locators.Where(x => x.type == "INTERNAL").Select(x => x.code).FirstOrDefault()).ToString();
                 dynamic fornecedor = Integrador.PegarDadoIntegrador(Servico.provider.name, ServicosPadroes["Aereo"]);
                 ItemEmissivo.IDFORNECEDOR = fornecedor["Id"];
                 dynamic CiaAerea = Integrador.PegarDadoIntegrador(Servico.bookingAir.flights[0].segments[0].airline.code, ServicosPadroes["Aereo"]);

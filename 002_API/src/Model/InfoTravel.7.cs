@@ -8,11 +8,9 @@ using System.Linq;
 using System.Web;
 using Seguranca;
 using System.Runtime.Remoting.Contexts;
-using API.Integracoes;
 using Microsoft.SqlServer.Server;
 using System.Net.Mail;
 using RestSharp;
-using API.Models.DAO;
 using System.Data.SqlClient;
 
 
@@ -98,7 +96,7 @@ namespace API.Model
                          select
                                  x
                                  into x
-                         select x.code).FirstOrDefault());
+                         select x.code).FirstOrDefault()).ToString();
                     item.NFORMAPAGAMENTO = 1;
                     item.NFORMALANCAMENTO = 0;
                     item.DVENCIMENTOFORNECEDOR = DataVencimento;

@@ -745,8 +745,8 @@ namespace API.Model
             // A timeout of -1 removes the client's time limit, so a slow postal service blocks
             // this call for as long as it takes.
             client.Timeout = -1;
-            // The request is built with a full address of its own.
-            var request = new RestSharp.RestRequest($"https://opencep.com/v1/{CEP}", RestSharp.Method.GET);
+            // The request is built with a full address of its own: OpenCEP's (setting UrlOpenCEP).
+            var request = new RestSharp.RestRequest($"{System.Configuration.ConfigurationManager.AppSettings["UrlOpenCEP"] ?? "https://opencep.com/v1/"}{CEP}", RestSharp.Method.GET);
             request.AddHeader("Content-Type", "application/json; charset=UTF-8");
             RestSharp.IRestResponse response = client.Execute(request);
             // Any status other than 200 or 404 throws. The exception message is the response body,

@@ -1,28 +1,17 @@
-using API.Model.Services;
 using Newtonsoft.Json.Linq;
 using RestSharp;
 using RestSharp.Serialization.Json;
 using Seguranca;
-using Seguranca.Servicos.Integracao;
-using Seguranca.Servicos.Integracao.Models;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Web;
-using static Seguranca.Integracao;
-using static Seguranca.Servicos.Integracao.IntegracaoCompreFacil.Retorno;
 using RestRequest = RestSharp.RestRequest;
 using static Seguranca.cTarifarios;
-using Seguranca.Servicos.Integracao.Util;
-using Seguranca.Servicos.Integracao.spInserts;
 using System.Data.SqlTypes;
-using Nivel = Seguranca.Nivel;
-using Helper = Seguranca.HelperApi;
-using cAgCadastro = Seguranca.cAgCadastro;
 using DateTime = System.DateTime;
 using Exception = System.Exception;
 using Thread = System.Threading.Thread;
-using Utils = API.Util.Utils;
 
 namespace API.Model
 {

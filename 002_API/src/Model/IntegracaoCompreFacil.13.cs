@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using static API.Model.IntegracaoCompreFacil;
 
 namespace API.Model
 {

@@ -8,9 +8,6 @@ using Newtonsoft.Json;
 using System.Net.Mail;
 using System.Net.Mime;
 using System.Data.SqlTypes;
-using static ControllerBase;
-using API.Controllers.model;
-using API.Model.Service.InterfaceRest;
 using System.Web.Http.Results;
 
 namespace API.Model

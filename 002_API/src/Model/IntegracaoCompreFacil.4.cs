@@ -1,6 +1,3 @@
-using JWT_Bearer_Token_API.Ajustes;
-using JWT_Bearer_Token_API.Models;
-using LogSErvico;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
@@ -14,7 +11,6 @@ using RestSharp;
 using RestSharp.Serialization;
 using Seguranca;
 using static System.Net.WebRequestMethods;
-using static Seguranca.cAC;
 using System.Net.Http;
 
 #pragma warning disable CA1707

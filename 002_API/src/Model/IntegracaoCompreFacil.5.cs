@@ -7,16 +7,10 @@ using System.Web;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using Seguranca;
-using System.Web.Mvc;
 using RestSharp;
-using API.Controllers.Services;
 using System.Data.Common;
-using static API.Model.Reservas;
-using static API.Model.IntegracaoTechLog;
 using System.Numerics;
 using static API.Model.IntegracaoCompreFacil;
-using static API.Model.VariaveisParametros;
-using API.Controllers;
 using static System.Net.WebRequestMethods;
 using System.Security.Cryptography;
 

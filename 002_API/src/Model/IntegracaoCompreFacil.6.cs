@@ -12,13 +12,7 @@ using System.Net;
 using Seguranca;
 using Microsoft.IdentityModel.Tokens;
 using System.Drawing;
-using API.Model.DTO;
-using API.RoundTrip;
-using API.Transfer;
-using API.Bus;
-using API.Passeios;
 using Image = System.Drawing.Image;
-using GARTEDOR.Reservas;
 
 namespace API.Model
 {

@@ -1,6 +1,4 @@
-using API.Controllers;
 using Microsoft.CSharp.RuntimeBinder;
-using Microsoft.Owin.Security.DataHandler;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;

@@ -566,6 +566,44 @@ namespace API.Model
             public List<dynamic> Erros { get; set; }
         }
 
+        /// <summary>A currency as the portal sends it (Taxa.Moeda, BloqueioAereo.Moeda).</summary>
+        public class Moeda
+        {
+            public string Nome { get; set; }
+            public string Simbolo { get; set; }
+            public string Sigla { get; set; }
+            public int Id { get; set; }
+            public List<dynamic> Erros { get; set; }
+        }
+
+        /// <summary>A block of air seats that an air item was sold from (Aereo.BloqueioAereo).</summary>
+        public class BloqueioAereo
+        {
+            public string Descricao { get; set; }
+            public string CiaValidadora { get; set; }
+            public double Tarifa { get; set; }
+            public Moeda Moeda { get; set; }
+            public int MoedaId { get; set; }
+            public double Markup { get; set; }
+            public double Taxa { get; set; }
+            public string LocalizadorAereo { get; set; }
+            public string AeroportoPartida { get; set; }
+            public string AeroportoChegada { get; set; }
+            public DateTime DataIn { get; set; }
+            public DateTime DataOut { get; set; }
+            public DateTime PrazoEmissaoAte { get; set; }
+            public int TotalAssentos { get; set; }
+            public int Disponivel { get; set; }
+            public int Reservado { get; set; }
+            public int Emitido { get; set; }
+            public bool Ativo { get; set; }
+            public bool Deletado { get; set; }
+            public int Bagagem { get; set; }
+            public Alteracoes Alteracoes { get; set; }
+            public int Id { get; set; }
+            public List<dynamic> Erros { get; set; }
+        }
+
         /// <summary>
         /// Adt, Chd and Inf are plain ints and default to 0. ReservaId and Status are plain ints as
         /// well.

@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Seguranca;
 using System.Data.Common;
 using System.Data;
-using Utilitarios;
 
 namespace API.Model
 {

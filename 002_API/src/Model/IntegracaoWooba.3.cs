@@ -1,7 +1,6 @@
 using System;
 using System.Web.Http;
 using RestSharp;
-using WebGrid.Model;
 using Seguranca;
 using System.Net.Http;
 using Newtonsoft.Json;

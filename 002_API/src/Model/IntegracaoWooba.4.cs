@@ -1,11 +1,7 @@
-using Cotacao;
-using Voucher;
 using RestSharp;
 using Seguranca;
 using System;
 using System.Web;
-using static Cotacao.cAPIHotel;
-using static Cotacao.cAPIAir;
 using API;
 
 namespace API.Model
@@ -428,12 +424,12 @@ namespace API.Model
             using (cParametros Parametros = new cParametros())
             {
                 Parametros.AllClean();
-                Parametros.addWhere(Parametros.nmparametro.column, "inicioimposto");
+                Parametros.addWhere("nmparametro", "inicioimposto");
                 Parametros.Carregar();
 
                 if (Parametros.temregistro)
                 {
-                    dataSistema = Parametros.getValorAsString(Parametros.vlparametro.column);
+                    dataSistema = Parametros.getValorAsString("vlparametro");
                 }
             }
 
@@ -441,13 +437,13 @@ namespace API.Model
             using (cParametrosContabeis parametrosContabeis = new cParametrosContabeis())
             {
                 parametrosContabeis.AllClean();
-                parametrosContabeis.addWhere(parametrosContabeis.idempresa.column, idEmpresa);
+                parametrosContabeis.addWhere("idempresa", idEmpresa);
                 parametrosContabeis.Carregar();
                 if (parametrosContabeis.temregistro)
                 {
-                    if (!parametrosContabeis.getValorAsDecimal(parametrosContabeis.nTaxaProvisaoEmiss.column).Equals(DBNull.Value))
+                    if (!parametrosContabeis.getValorAsDecimal("nTaxaProvisaoEmiss").Equals(DBNull.Value))
                     {
-                        nTaxaProvisao = parametrosContabeis.getValorAsDecimal(parametrosContabeis.nTaxaProvisaoEmiss.column);
+                        nTaxaProvisao = parametrosContabeis.getValorAsDecimal("nTaxaProvisaoEmiss");
                     }
                 }
             }
@@ -462,6 +458,15 @@ namespace API.Model
             item.NTAXAPROVISAOMO = provisao;
         }
 
+        /// <summary>How an item is paid (NFORMAPAGAMENTO).</summary>
+        private enum Metodo
+        {
+            Cash = 1,
+            CPF = 2,
+            Faturado = 3,
+            Credito = 4
+        }
+
         /// <summary>
         /// The local Cliente hides the class-level Cliente tuple, which is why the client id is
         /// read through the full name.
@@ -471,7 +476,7 @@ namespace API.Model
             cPessoas Cliente = new cPessoas();
             using (Cliente)
             {
-                Cliente.addWhere(Cliente.idpessoa.column, API.Model.IntegracaoWooba.Cliente.Item1);
+                Cliente.addWhere("idpessoa", API.Model.IntegracaoWooba.Cliente.Item1);
                 Cliente.CarregarObj();
             }
 

@@ -74,7 +74,7 @@ namespace API.Model
                 // The sales contact is filled only for Operadora 1, and only when the lookup
                 // returned data.
                 if (Operadora == 1 && comercialResponsavel.Any())
-                    venda.idComercial = comercialResponsavel["Id"];
+                    venda.idComercial = Convert.ToInt32(comercialResponsavel["Id"]);
 
                 venda.idEmpresa = empresa;
                 venda.dsIncluiu = $"Wooba - {DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss")}";

@@ -10,7 +10,7 @@ using System.Net.Security;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using static API.Controller.IntegradorController;
+using API.Controller;
 
 namespace API.Model
 {
@@ -55,9 +55,9 @@ namespace API.Model
             using (perRepasse = new cPerRepasse())
             {
                 //Busca o estado da pessoa
-                int estado = new cPessoas(perRepasse.trasacao).BuscarEstadoCliente(Cliente.pessoa);
+                int estado = new cPessoas(perRepasse.trasacao).BuscarEstadoCliente(Cliente.id);
 
-                var busca = perRepasse.BuscarRepasseCadastrado(DadosGerais.idEmpresa, item.IDSERVICO, item.IDFORNECEDOR, item.IDPRESTADOR, Cliente.pessoa, estado);
+                Dictionary<string, dynamic> busca = perRepasse.BuscarRepasseCadastrado(DadosGerais.idEmpresa, item.IDSERVICO, item.IDFORNECEDOR, item.IDPRESTADOR, Cliente.id, estado);
 
                 if (busca.Any())
                 {

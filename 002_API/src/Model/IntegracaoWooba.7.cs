@@ -177,6 +177,85 @@ namespace API.Model
         private static bool CartaoCorporativo = false;
 
         #endregion
+        /// <summary>
+        /// What the item writers share: the sale's item being written (item), the object whose
+        /// transaction the sale is written in (vendas), and for BancoJuros the card payment, its
+        /// integrator row (_integrador, keys "Id" and "Agrupamento"), the integrator lookup and
+        /// the rates it loads.
+        /// </summary>
+        private class ParametrosIntegracaoWooba
+        {
+            public cVendaItensEmissivo item { get; set; }
+            public cGeradorSql vendas { get; set; }
+            public Payment pagamentosCartao { get; set; }
+            public Dictionary<string, dynamic> _integrador { get; set; } = new Dictionary<string, dynamic>();
+            public cIntegrador integrador { get; set; }
+            public cTaxasJurosOperCC juros { get; set; }
+        }
+
+        /// <summary>
+        /// Writes an air item and its passengers (Itens), and, once per sale, the card the
+        /// integrator sent (fk). The sale and its locator are kept for SalvarLocalizador.
+        /// </summary>
+        private static void AdicionarItem(cVendaItensEmissivo _item, VendaItensEmissivo _aereo, int _id, ref int _sequencia, bool TemSeatFee, ref cCartoesDaVenda vendaCartoes, ref cIntegracaoCartoes cartoes, IntegracaoCartoes integracaoCartoes)
+        {
+            var e = new ParametrosIntegracaoWooba { item = _item, vendas = vendaCartoes };
+            Itens(_item, _aereo, _id, ref _sequencia, TemSeatFee, e);
+            LembrarVenda(_id, _aereo);
+            // The card row is written with the first item only: InsertObj sets its Id.
+            if (cartoes.Id == 0 && integracaoCartoes != null)
+            {
+                var b = new bo { id = _id, item = _item, IntegracaoCartoes = integracaoCartoes, _integracaoCartoes = cartoes };
+                fk(ref b);
+            }
+        }
+
+        /// <summary>Writes the flights of the air item with this sequence, in the sale's transaction.</summary>
+        private static void AdicionarItemDetalhes(VendaItensEmissivo _aereo, int _id, int _sequencia, List<Flight> Voos, ref cCartoesDaVenda vendaCartoes)
+        {
+            VoosItens(_aereo, _id, _sequencia, Voos, new ParametrosIntegracaoWooba { vendas = vendaCartoes });
+        }
+
+        /// <summary>The issue date of the sale being written (for its integracao row).</summary>
+        private static DateTime EmissaoWooba;
+
+        /// <summary>
+        /// Keeps the sale being written (VendaWooba), its issue date and its items' locators
+        /// (Localizador); a new sale starts a new list.
+        /// </summary>
+        private static void LembrarVenda(int _id, VendaItensEmissivo _item)
+        {
+            if (VendaWooba != _id || Localizador == null)
+                Localizador = new List<string>();
+            VendaWooba = _id;
+            EmissaoWooba = _item.DDATAEMISSAOITEM;
+            if (!string.IsNullOrEmpty(_item.DSLOCALIZADORHOTEL) && !Localizador.Contains(_item.DSLOCALIZADORHOTEL))
+                Localizador.Add(_item.DSLOCALIZADORHOTEL);
+        }
+
+        /// <summary>
+        /// Records the imported booking linked to its sale: one integracao row for VendaWooba and
+        /// one integracao_trechos row for each of its locators, in the sale's transaction (that of
+        /// vendaCartoes). Cancelling the sale later unlinks it (cVendasEmissivo).
+        /// </summary>
+        private static void SalvarLocalizador(ref cCartoesDaVenda vendaCartoes)
+        {
+            if (VendaWooba == 0 || Localizador == null || !Localizador.Any())
+                return;
+            var integracao = new cIntegracao(vendaCartoes.trasacao);
+            integracao.addCampo("idVenda", VendaWooba);
+            integracao.addCampo("dataemissao", EmissaoWooba);
+            integracao.addCampo("DSIGNORAR", "N");
+            integracao.Insert(Cons.TipoInsert.INICIAL);
+            foreach (string loc in Localizador)
+            {
+                var trecho = new cGeradorSql("integracao_trechos", vendaCartoes.trasacao, "");
+                trecho.addCampo("idintegracao", integracao.chave);
+                trecho.addCampo("loc", loc);
+                trecho.Insert(Cons.TipoInsert.INICIAL);
+            }
+        }
+
         internal static MonetaryInfo TarifaAdulto(List<MonetaryInfo> valores, string tipoTarifa)
         {
             // First throws InvalidOperationException when no value has this type description;

@@ -12,6 +12,26 @@ namespace API.Model
     public static partial class IntegracaoWooba
     {
         /// <summary>
+        /// What the hotel writers share: the sale (id), the item being written (item), and the
+        /// card the integrator sent (IntegracaoCartoes) with the row it goes to (_integracaoCartoes).
+        /// </summary>
+        private class bo
+        {
+            public int id { get; set; }
+            public cVendaItensEmissivo item { get; set; }
+            public IntegracaoCartoes IntegracaoCartoes { get; set; }
+            public cIntegracaoCartoes _integracaoCartoes { get; set; }
+        }
+
+        /// <summary>Writes a hotel item and its passengers (fi) in the sale's transaction.</summary>
+        private static void AdicionarHotel(Seguranca.cVendaItensEmissivo _item, API.Model.VendaItensEmissivo _hotel, int _id, ref int _sequencia, ref cCartoesDaVenda vendaCartoes, ref cIntegracaoCartoes cartoes)
+        {
+            var e = new bo { id = _id, item = _item, _integracaoCartoes = cartoes };
+            fi(_item, _hotel, _id, ref _sequencia, ref e);
+            LembrarVenda(_id, _hotel);
+        }
+
+        /// <summary>
         /// Copies one hotel item onto _item, inserts it, writes its passengers and then clears
         /// _item. _sequencia is incremented before it is assigned, so a caller starting at 0
         /// numbers its items 1, 2, 3. Passing it by ref keeps the caller's counter in step across
@@ -216,11 +236,29 @@ namespace API.Model
         }
 
         /// <summary>
+        /// Takes a passenger group's commercial values from its first passenger: Over,
+        /// OverRepasse and AdditionalOver are the CommercialDetail entries of those type
+        /// descriptions, Tax the "Sale" detail's "Tax" entry. A missing Over, AdditionalOver or Tax
+        /// is null; a missing OverRepasse is a zero amount, so the repasse's own over applies.
+        /// </summary>
+        private static void FlightPassengersPricingData(Passenger itemPax)
+        {
+            List<MonetaryInfo> comercial = (itemPax?.CommercialDetail ?? new List<MonetaryDetail>())
+                .Where(d => d.MonetaryInfo != null).SelectMany(d => d.MonetaryInfo).ToList();
+            Over = comercial.FirstOrDefault(v => v.MonetaryInfoTypeDescription == "Over");
+            OverRepasse = comercial.FirstOrDefault(v => v.MonetaryInfoTypeDescription == "OverRepasse") ?? new MonetaryInfo();
+            AdditionalOver = comercial.FirstOrDefault(v => v.MonetaryInfoTypeDescription == "AdditionalOver");
+            Tax = (itemPax?.MonetaryDetail ?? new List<MonetaryDetail>())
+                .Where(d => d.MonetaryDetailTypeDescription == "Sale" && d.MonetaryInfo != null)
+                .SelectMany(d => d.MonetaryInfo).FirstOrDefault(v => v.MonetaryInfoTypeDescription == "Tax");
+        }
+
+        /// <summary>
         /// Returns the amount as reported in the matched entry and puts the converted value in
         /// _valorConvertido. It also writes the shared Cambio as a side effect, so callers that
         /// read Cambio must do so right after the call whose rate they want.
         /// </summary>
-        internal static decimal fm(Passenger itemPax, cMoeda Moeda, String tipoTarifa, String _tarifas, out decimal _valorConvertido)
+        internal static decimal FlightPassengerPrice(Passenger itemPax, cMoeda Moeda, String tipoTarifa, String _tarifas, out decimal _valorConvertido)
         {
             _valorConvertido = 0.00m;
             decimal valor = 0.00m;
@@ -264,11 +302,11 @@ namespace API.Model
         }
 
         /// <summary>
-        /// Same lookup and same Cambio side effect as fm, but read from a hotel's MonetaryDetail.
+        /// Same lookup and same Cambio side effect as FlightPassengerPrice, but read from a hotel's MonetaryDetail.
         /// It throws the same way when no detail has tipoTarifa. A change to one of the two should
         /// be mirrored in the other.
         /// </summary>
-        internal static decimal fn(HotelReservationDetail hotel, cMoeda Moeda, String tipoTarifa, String _tarifas, out decimal _valorConvertido)
+        internal static decimal HotelPrice(HotelReservationDetail hotel, cMoeda Moeda, String tipoTarifa, String _tarifas, out decimal _valorConvertido)
         {
             _valorConvertido = 0.00m;
             decimal valor = 0.00m;
@@ -551,7 +589,7 @@ namespace API.Model
 
 
         /// <summary>
-        /// Groups MonetaryInfo entries under one detail type. fm and fn pick a group by
+        /// Groups MonetaryInfo entries under one detail type. FlightPassengerPrice and HotelPrice pick a group by
         /// MonetaryDetailTypeDescription, not by MonetaryDetailType, and take only the first group
         /// with that description.
         /// </summary>
@@ -563,7 +601,7 @@ namespace API.Model
         }
 
         /// <summary>
-        /// fm and fn match an entry on MonetaryInfoTypeDescription and CurrencyCode, never on the
+        /// FlightPassengerPrice and HotelPrice match an entry on MonetaryInfoTypeDescription and CurrencyCode, never on the
         /// numeric MonetaryInfoType. Amount is expressed in CurrencyCode, and ExchangeRate is the
         /// rate handed to the conversion.
         /// </summary>
@@ -604,7 +642,7 @@ namespace API.Model
         }
 
         /// <summary>
-        /// fm reads MonetaryDetail. CommercialDetail has the same MonetaryDetail shape.
+        /// FlightPassengerPrice reads MonetaryDetail. CommercialDetail has the same MonetaryDetail shape.
         /// </summary>
         public class Passenger
         {
@@ -674,6 +712,8 @@ namespace API.Model
             public double InterestAmount { get; set; }
             public object SoftDescriptor { get; set; }
             public string AuthorizationCode { get; set; }
+            /// <summary>The card's first digits (BIN), by which its rates are found (cJuros).</summary>
+            public string CardBin { get; set; }
             public object ProofOfSale { get; set; }
             public object PaymentAccountReference { get; set; }
             public object POS { get; set; }

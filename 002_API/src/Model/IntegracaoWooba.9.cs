@@ -9,8 +9,6 @@ using RestSharp;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
-using Organizadores;
-using Util;
 
 namespace API.Model
 {

@@ -1,4 +1,3 @@
-using API.Model.WhatsApp;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Seguranca;
-using InfoTravel;
+using static API.Model.InfoTravel;
 
 namespace API.Model
 {

@@ -72,7 +72,7 @@ namespace API.Model
                 // For transport, the service type depends on currency. If the fare currency
                 // differs from the default currency, the item is international; otherwise it is
                 // domestic.
-                itemVenda.IDSERVICO = MoedaPadrao["Sigla"] != tarifas.net.moedaMO["Sigla"] ? Convert.ToInt32(integrador["InterNacional"]) : Convert.ToInt32(integrador["Nacional"]);
+                itemVenda.IDSERVICO = !Equals(MoedaPadrao["Sigla"], tarifas.net.moedaMO["Sigla"]) ? Convert.ToInt32(integrador["InterNacional"]) : Convert.ToInt32(integrador["Nacional"]);
 
                 itemVenda.NPERPROMOTOR = PercentualPromotor;
                 itemVenda.DVENCIMENTOPROMOTOR = DataVencimentoPromotor;

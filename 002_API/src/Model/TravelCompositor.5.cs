@@ -55,23 +55,23 @@ namespace API.Model
             // Conversion is needed when either the sale or the net MO currency differs from the
             // house currency. Only the case of a house-currency sale with a foreign net is
             // handled; other mixes leave Item untouched.
-            if (Tarifas.tarifa.moedaMO["Sigla"] != MoedaPadrao["Sigla"] || Tarifas.net.moedaMO["Sigla"] != MoedaPadrao["Sigla"])
+            if (!Equals(Tarifas.tarifa.moedaMO["Sigla"], MoedaPadrao["Sigla"]) || !Equals(Tarifas.net.moedaMO["Sigla"], MoedaPadrao["Sigla"]))
             {
-                if (Tarifas.tarifa.moedaMO["Sigla"] == MoedaPadrao["Sigla"] && Tarifas.net.moedaMO["Sigla"] != MoedaPadrao["Sigla"])
+                if (Equals(Tarifas.tarifa.moedaMO["Sigla"], MoedaPadrao["Sigla"]) && !Equals(Tarifas.net.moedaMO["Sigla"], MoedaPadrao["Sigla"]))
                 {
-                    Item.IDMOEDA = Tarifas.net.moedaMO["Id"];
+                    Item.IDMOEDA = Convert.ToInt32(Tarifas.net.moedaMO["Id"]);
                     // The rate comes from the total net in both currencies, with the direction set
                     // by the net currency's OperadorInverso flag; every MO field below reuses this
                     // one rate.
-                    Tarifas.cambio = funcoes.calculacambio(Tarifas.net.moedaMO["OperadorInverso"], Tarifas.totalNet.valor, Tarifas.totalNet.valorMO);
+                    Tarifas.cambio = funcoes.calculacambio(Convert.ToString(Tarifas.net.moedaMO["OperadorInverso"]), Tarifas.totalNet.valor, Tarifas.totalNet.valorMO);
                     Item.NTARIFA = Tarifas.tarifa.valor;
-                    Item.NTARIFAMO = funcoes.calculacambio(Tarifas.net.moeda["OperadorInverso"], Item.NTARIFA, Tarifas.cambio);
+                    Item.NTARIFAMO = funcoes.calculacambio(Convert.ToString(Tarifas.net.moeda["OperadorInverso"]), Item.NTARIFA, Tarifas.cambio);
                     Item.NTARIFANET = Tarifas.net.valor;
-                    Item.NTARIFANETMO = funcoes.calculacambio(Tarifas.net.moeda["OperadorInverso"], Item.NTARIFANET, Tarifas.cambio);
+                    Item.NTARIFANETMO = funcoes.calculacambio(Convert.ToString(Tarifas.net.moeda["OperadorInverso"]), Item.NTARIFANET, Tarifas.cambio);
                     Item.NTOTALNET = Tarifas.totalNet.valor;
-                    Item.NTOTALNETMO = funcoes.calculacambio(Tarifas.net.moeda["OperadorInverso"], Item.NTOTALNET, Tarifas.cambio);
+                    Item.NTOTALNETMO = funcoes.calculacambio(Convert.ToString(Tarifas.net.moeda["OperadorInverso"]), Item.NTOTALNET, Tarifas.cambio);
                     Item.NADICLUCRO = Tarifas.operatorFee.valor;
-                    Item.NADICLUCROMO = funcoes.calculacambio(Tarifas.net.moeda["OperadorInverso"], Item.NADICLUCRO, Tarifas.cambio);
+                    Item.NADICLUCROMO = funcoes.calculacambio(Convert.ToString(Tarifas.net.moeda["OperadorInverso"]), Item.NADICLUCRO, Tarifas.cambio);
                     // Commission is sale minus net per unit, rounded to 2 places, for example
                     // 150.00 - 120.00 = 30.00.
                     Item.NCOMISSAONORMAL = Math.Round(Item.NTARIFA - Item.NTARIFANET,2);
@@ -88,7 +88,7 @@ namespace API.Model
             {
                 // Everything is already in the house currency, so the rate is 1 and each MO field
                 // copies its plain counterpart.
-                Item.IDMOEDA = Tarifas.tarifa.moeda["Id"];
+                Item.IDMOEDA = Convert.ToInt32(Tarifas.tarifa.moeda["Id"]);
                 Tarifas.cambio = 1;
                 Item.NTARIFA = Tarifas.tarifa.valor;
                 Item.NTARIFAMO = Item.NTARIFA;

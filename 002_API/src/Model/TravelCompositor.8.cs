@@ -1,4 +1,3 @@
-using API.Controller;
 using API.Model;
 using Newtonsoft.Json;
 using RestSharp;
@@ -12,7 +11,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using static API.Controller.IntegradorController;
 using static API.Model.TravelCompositor;
-using static Seguranca.cAssinante;
 using static System.Net.WebRequestMethods;
 
 namespace API.Model

@@ -50,6 +50,34 @@ namespace API.Model
         }
 
         /// <summary>
+        /// As OnException(dados, mensagem, status) with status 400 (Bad Request).
+        /// </summary>
+        public static void OnException(object dados, string mensagem)
+        {
+            OnException(dados, mensagem, HttpStatusCode.BadRequest);
+        }
+
+        /// <summary>
+        /// Ends the request as OnException does; LogarErro tells whether the message and its data
+        /// are recorded in the error log first.
+        /// </summary>
+        public static void OnException(object dados, string mensagem, HttpStatusCode status, bool LogarErro)
+        {
+            if (LogarErro)
+                Seguranca.funcoes.GravarErro(mensagem + " " + Seguranca.funcoes.Serialize(dados));
+            OnException(mensagem, status);
+        }
+
+        /// <summary>
+        /// A value per passenger and night ("/": divided by pax and noites) or for all of them
+        /// ("*": multiplied); a noites of 0 counts as 1. Rounded to 2 places (funcoes.CalcularValorItem).
+        /// </summary>
+        public static decimal CalcularValorPorPax(string operador, decimal valor, int pax, int noites)
+        {
+            return Seguranca.funcoes.CalcularValorItem(operador, valor, pax, noites, 2);
+        }
+
+        /// <summary>
         /// A tariff with a discount factor: operador "/" divides by fator (a zero factor leaves the
         /// value as it is), any other ("*") multiplies; rounded to 2 places.
         /// </summary>

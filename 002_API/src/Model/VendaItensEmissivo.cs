@@ -162,5 +162,14 @@ namespace API.Model
         public decimal SEATFEE { get; set; }
         public decimal TAXAMARKUP { get; set; }
         public string WOOBAID { get; set; }
+
+        /// <summary>
+        /// The IDITEM of the sale's item with this sequence, read in the transaction of pax (so an
+        /// item just written in it is found); 0 when there is none.
+        /// </summary>
+        public static int BuscarIdItem(Seguranca.cVendaPax pax, int idVenda, int idSeqItens)
+        {
+            return new Seguranca.cVendaItensEmissivo(pax.trasacao).BuscarIdItem(idVenda, idSeqItens);
+        }
     }
 }

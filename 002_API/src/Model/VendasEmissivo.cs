@@ -68,5 +68,14 @@ namespace API.Model
         public List<CartoesDaVenda> Pagamentos { get; set; }
         public List<VendaPax> Pax { get; set; }
         public decimal vlValorPacote { get; set; }
+
+        /// <summary>
+        /// True when no active sale holds the booking (its locator in NIMPORTADORVENDA) yet, read
+        /// in the transaction of itens; false when it was already imported.
+        /// </summary>
+        public static bool VerificarSeReservaFoiImportada(Seguranca.cVendaItensEmissivo itens, string reserva)
+        {
+            return !itens.ValidarLocalizadorPortal(reserva);
+        }
     }
 }
