@@ -1164,37 +1164,10 @@ namespace API.Model
             public List<dynamic> Erros { get; set; }
         }
         /// <summary>
-        /// A Beto Carrero park ticket of the booking (BetoCarreroIngressos), priced as the other
-        /// items; De is the day of the visit.
+        /// A Beto Carrero park ticket of the booking (BetoCarreroIngressos): the same fields as a
+        /// circuit; De is the day of the visit.
         /// </summary>
-        public class BetoCarrero
-        {
-            public int ReservaId { get; set; }
-            public string Titulo { get; set; }
-            public string Descricao { get; set; }
-            public string Fornecedor { get; set; }
-            public DateTime De { get; set; }
-            public DateTime Ate { get; set; }
-            public int Adt { get; set; }
-            public int Chd { get; set; }
-            public int? Status { get; set; }
-            public string StatusDesc { get; set; }
-            public string Localizador { get; set; }
-            public string ReferenciaInterna { get; set; }
-            public Cidade Cidade { get; set; }
-            public MoedaNet MoedaNet { get; set; }
-            public double ValorNet { get; set; }
-            public double Taxa { get; set; }
-            public double ValorVenda { get; set; }
-            public MoedaListagem MoedaListagem { get; set; }
-            public double ValorListagem { get; set; }
-            public MoedaFechamento MoedaFechamento { get; set; }
-            public double ValorFechamento { get; set; }
-            public double ValorTaxa { get; set; }
-            public Alteracoes Alteracoes { get; set; }
-            public int Id { get; set; }
-            public List<dynamic> Erros { get; set; }
-        }
+        public class BetoCarrero : Circuitos { }
         public partial class Casa
         {
             /// <summary>

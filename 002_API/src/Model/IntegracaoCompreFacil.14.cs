@@ -608,62 +608,54 @@ namespace API.Model
         /// <summary>One item per booked circuit, with all the booking's travellers.</summary>
         private static void CarregarDadosCircuito(ReservaCompreFacil reserva, VendasEmissivo venda, ref List<VendaItensEmissivo> ListaDeServicos, ref int sequenciaItens, ref List<VendaPax> ListaDePaxs, int operadora, ref decimal comissao, Dictionary<string, object> consultor, ref decimal perextralucro)
         {
-            foreach (Circuitos circuito in reserva.Circuitos ?? new List<Circuitos>())
-            {
-                if (!Importavel(circuito.StatusDesc))
-                    continue;
-                var item = ItemServicoSimples(reserva, venda, "CIRCUITO", "Circuito", circuito.Titulo, circuito.Descricao, circuito.Fornecedor, circuito.De, circuito.Ate, circuito.Cidade,
-                    circuito.Localizador, circuito.ReferenciaInterna, circuito.MoedaNet, circuito.Taxa, circuito.ValorListagem, circuito.ValorFechamento, circuito.ValorNet, circuito.ValorTaxa, ref sequenciaItens, ref comissao, operadora);
-                ListaDeServicos.Add(item);
-                int totalPax = 0;
-                AdicionarPax(reserva, item, ref ListaDePaxs, 0, ref totalPax, true);
-            }
+            CarregarItensSimples(reserva, venda, reserva.Circuitos, "CIRCUITO", "Circuito", ref ListaDeServicos, ref sequenciaItens, ref ListaDePaxs, operadora, ref comissao);
         }
 
         /// <summary>One item per Beto Carrero ticket, with all the booking's travellers.</summary>
         private static void CarregarDadosBetoCarrero(ReservaCompreFacil reserva, VendasEmissivo venda, ref List<VendaItensEmissivo> ListaDeServicos, ref int sequenciaItens, ref List<VendaPax> ListaDePaxs, int operadora, ref decimal comissao, Dictionary<string, object> consultor, ref decimal perextralucro)
         {
-            foreach (BetoCarrero ingresso in reserva.BetoCarreroIngressos ?? new List<BetoCarrero>())
+            CarregarItensSimples(reserva, venda, reserva.BetoCarreroIngressos, "INGRESSO", "Ingresso", ref ListaDeServicos, ref sequenciaItens, ref ListaDePaxs, operadora, ref comissao);
+        }
+
+        /// <summary>
+        /// One item per importable circuit or ticket, priced as one unit in its currency, with all
+        /// the booking's travellers.
+        /// </summary>
+        private static void CarregarItensSimples(ReservaCompreFacil reserva, VendasEmissivo venda, IEnumerable<Circuitos> itens, string tipo, string servicoPadrao, ref List<VendaItensEmissivo> ListaDeServicos, ref int sequenciaItens, ref List<VendaPax> ListaDePaxs, int operadora, ref decimal comissao)
+        {
+            foreach (Circuitos c in itens ?? new List<Circuitos>())
             {
-                if (!Importavel(ingresso.StatusDesc))
+                if (!Importavel(c.StatusDesc))
                     continue;
-                var item = ItemServicoSimples(reserva, venda, "INGRESSO", "Ingresso", ingresso.Titulo, ingresso.Descricao, ingresso.Fornecedor, ingresso.De, ingresso.Ate, ingresso.Cidade,
-                    ingresso.Localizador, ingresso.ReferenciaInterna, ingresso.MoedaNet, ingresso.Taxa, ingresso.ValorListagem, ingresso.ValorFechamento, ingresso.ValorNet, ingresso.ValorTaxa, ref sequenciaItens, ref comissao, operadora);
+                if (c.MoedaNet == null)
+                    Utils.OnException(reserva, $"#{tipo} sem Moeda: {c.Titulo}", HttpStatusCode.BadRequest);
+
+                var dados = new DadosItem
+                {
+                    Tipo = tipo,
+                    Checkin = c.De,
+                    Checkout = c.Ate < c.De ? c.De : c.Ate,
+                    Noites = Noites(c.De, c.Ate),
+                    Descricao1 = c.Titulo,
+                    Descricao2 = c.Descricao,
+                    Destino = c.Cidade?.Nome,
+                    Localizador = c.Localizador,
+                    OrdemCompra = c.ReferenciaInterna,
+                    ChaveFornecedor = c.Fornecedor ?? "",
+                    ServicoPadrao = servicoPadrao,
+                    MoedaNome = c.MoedaNet.Nome,
+                    MoedaSigla = c.MoedaNet.Sigla,
+                    Cambio = Convert.ToDecimal(c.Taxa),
+                    TarifaListagem = Convert.ToDecimal(c.ValorListagem),
+                    TarifaFechamento = Convert.ToDecimal(c.ValorFechamento),
+                    TarifaNet = Convert.ToDecimal(c.ValorNet),
+                    Taxas = Convert.ToDecimal(c.ValorTaxa)
+                };
+                var item = MontarItemVenda(reserva, venda, dados, ref sequenciaItens, ref comissao, operadora);
                 ListaDeServicos.Add(item);
                 int totalPax = 0;
                 AdicionarPax(reserva, item, ref ListaDePaxs, 0, ref totalPax, true);
             }
-        }
-
-        /// <summary>The item of a circuit or a ticket: one unit priced in its currency.</summary>
-        private static VendaItensEmissivo ItemServicoSimples(ReservaCompreFacil reserva, VendasEmissivo venda, string tipo, string servicoPadrao, string titulo, string descricao, string fornecedor, DateTime de, DateTime ate, Cidade cidade,
-            string localizador, string referencia, MoedaNet moeda, double taxa, double valorListagem, double valorFechamento, double valorNet, double valorTaxa, ref int sequenciaItens, ref decimal comissao, int operadora)
-        {
-            if (moeda == null)
-                Utils.OnException(reserva, $"#{tipo} sem Moeda: {titulo}", HttpStatusCode.BadRequest);
-
-            var dados = new DadosItem
-            {
-                Tipo = tipo,
-                Checkin = de,
-                Checkout = ate < de ? de : ate,
-                Noites = Noites(de, ate),
-                Descricao1 = titulo,
-                Descricao2 = descricao,
-                Destino = cidade?.Nome,
-                Localizador = localizador,
-                OrdemCompra = referencia,
-                ChaveFornecedor = fornecedor ?? "",
-                ServicoPadrao = servicoPadrao,
-                MoedaNome = moeda.Nome,
-                MoedaSigla = moeda.Sigla,
-                Cambio = Convert.ToDecimal(taxa),
-                TarifaListagem = Convert.ToDecimal(valorListagem),
-                TarifaFechamento = Convert.ToDecimal(valorFechamento),
-                TarifaNet = Convert.ToDecimal(valorNet),
-                Taxas = Convert.ToDecimal(valorTaxa)
-            };
-            return MontarItemVenda(reserva, venda, dados, ref sequenciaItens, ref comissao, operadora);
         }
         #endregion
 
