@@ -17,10 +17,11 @@ dotnet build 002_API/API.csproj -nologo -v q
 rm -rf run/app && mkdir -p run/app && cp -r 002_API/bin 002_API/Global.asax 002_API/Web.config run/app/
 sed -i "s/127.0.0.1,[0-9]*;/127.0.0.1,$sql;/" run/app/Web.config
 sed -i -E "s/(key=\"(portagmail|portaFRT_AWS)\" value=\")[0-9]*/\1$smtp/" run/app/Web.config
-sed -i -E "s|(key=\"UrlPagSeguro\" value=\"http://127.0.0.1:)[0-9]*|\1$svc|" run/app/Web.config
+# every address on this machine: the services stand-in's (9100) and the program's own (8080)
+sed -i -e "s|http://127\.0\.0\.1:9100/|http://127.0.0.1:$svc/|g" -e "s|http://127\.0\.0\.1:8080/|http://127.0.0.1:$http/|g" run/app/Web.config
 # the schema, with the ws rows (seeded at the services stand-in's port 9100) at this run's port
 rm -rf run/sql && mkdir -p run/sql && cp 001_Seguranca/sql/*.sql run/sql/
-sed -i "s|127\.0\.0\.1:9100/|127.0.0.1:$svc/|g" run/sql/*.sql
+sed -i -e "s|127\.0\.0\.1:9100/|127.0.0.1:$svc/|g" -e "s|127\.0\.0\.1:8080/|127.0.0.1:$http/|g" run/sql/*.sql
 dotnet stubs/sqlserver/bin/SqlServerStub.dll "$sql" run/sql > run/sqlserver.log 2>&1 &
 echo $! > run/sqlserver.pid
 until grep -q '^ready' run/sqlserver.log; do kill -0 "$(cat run/sqlserver.pid)" || exit 1; sleep 0.2; done

@@ -165,11 +165,12 @@ namespace Seguranca
             temregistro = false;
         }
 
+        /// <summary>Clears the fields, the filters and the loaded row's values; temregistro still tells whether the last load found a row.</summary>
         public void AllClean()
         {
             camposClean();
             WhereClean();
-            valoresClean();
+            registro = null;
         }
 
         private string montaWhere(SqlCommand cmd)

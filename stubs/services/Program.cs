@@ -23,6 +23,9 @@ MercadoPago.Map(app);
 Cielo.Map(app);
 Turpag.Map(app);
 BriverixProxy.Map(app);
+Limber.Map(app);
+FunPay.Map(app);
+TokensIntegradores.Map(app);
 
 smtp.Start();
 await app.StartAsync();

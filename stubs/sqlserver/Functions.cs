@@ -26,6 +26,8 @@ public static class Functions
         F(c, "_errnum", a => engine.Current?.LastErrorNumber ?? (object)DBNull.Value);
         F(c, "_object_id", a => engine.ObjectId(Str(a[0])) ?? (object)DBNull.Value);
         F(c, "_dt", a => Dates.TryParse(a[0], out var d) ? Dates.Format(d) : a[0]);
+        // A DECIMAL(p,s) column keeps its value at scale s, rounded half away from zero (via decimal: 15 significant digits drop the float noise).
+        F(c, "_dec", a => a[0] is double d && Math.Abs(d) < 1e28 ? (double)Math.Round((decimal)d, Math.Min((int)(long)a[1], 28), MidpointRounding.AwayFromZero) : a[0]);
         F(c, "_convert", a => Convert(Str(a[0]), a[1], a[2], false));
         F(c, "_tryconvert", a => Convert(Str(a[0]), a[1], a[2], true));
         F(c, "_dateadd", a => Null(a[1], a[2]) ? DBNull.Value : Dates.Format(DateAdd(Str(a[0]), (int)ToNum(a[1]), Dates.Get(a[2]))));

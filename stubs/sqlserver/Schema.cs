@@ -32,7 +32,7 @@ public static class Schema
 
     static bool IsDateDecl(string decl) => decl == "ss_datetime";
 
-    /// <summary>CREATE TABLE name (...) -> SQLite DDL (and triggers that keep dates in one text form).</summary>
+    /// <summary>CREATE TABLE name (...) -> SQLite DDL (and triggers that keep dates in one text form and decimals at their scale).</summary>
     public static List<string> CreateTable(string name, List<Node> defs, bool temp, Catalog cat, Session s)
     {
         var cols = new List<string>();
@@ -40,6 +40,7 @@ public static class Schema
         string identity = null;
         List<string> pk = null;
         var dateCols = new List<string>();
+        var decCols = new List<(string col, string scale)>();
         var colTypes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         foreach (var item in Node.SplitComma(defs).Where(i => i.Count > 0))
         {
@@ -95,6 +96,7 @@ public static class Schema
             }
             if (isPk) pk = new List<string> { col };
             if (IsDateDecl(decl)) dateCols.Add(col);
+            if (decl.StartsWith("ss_decreal_")) decCols.Add((col, decl.Substring(decl.LastIndexOf('_') + 1)));
             var sb = new System.Text.StringBuilder($"{Q(col)} {decl}");
             if (notNull) sb.Append(" NOT NULL");
             if (unique) sb.Append(" UNIQUE");
@@ -105,11 +107,13 @@ public static class Schema
         if (pk != null && pk.Count > 0 && !(pk.Count == 1 && identity != null && pk[0].Equals(identity, StringComparison.OrdinalIgnoreCase)))
             extra.Insert(0, (identity == null ? "PRIMARY KEY (" : "UNIQUE (") + string.Join(", ", pk.Select(Q)) + ")");
         var sql = new List<string> { $"CREATE {(temp ? "TEMP " : "")}TABLE {Q(name)} ({string.Join(", ", cols.Concat(extra))})" };
-        if (dateCols.Count > 0 && !temp)
+        // Written values are fixed up after the write: dates (not in temp tables) to one text form, decimals rounded to the column's scale.
+        var fix = (temp ? new List<string>() : dateCols).Select(c => (c, $"_dt({Q(c)})")).Concat(decCols.Select(d => (d.col, $"_dec({Q(d.col)}, {d.scale})"))).ToList();
+        if (fix.Count > 0)
         {
-            string sets = string.Join(", ", dateCols.Select(c => $"{Q(c)} = _dt({Q(c)})"));
-            sql.Add($"CREATE TRIGGER {Q(name + "__dti")} AFTER INSERT ON {Q(name)} BEGIN UPDATE {Q(name)} SET {sets} WHERE rowid = NEW.rowid; END");
-            sql.Add($"CREATE TRIGGER {Q(name + "__dtu")} AFTER UPDATE OF {string.Join(", ", dateCols.Select(Q))} ON {Q(name)} BEGIN UPDATE {Q(name)} SET {sets} WHERE rowid = NEW.rowid; END");
+            string sets = string.Join(", ", fix.Select(f => $"{Q(f.Item1)} = {f.Item2}"));
+            sql.Add($"CREATE {(temp ? "TEMP " : "")}TRIGGER {Q(name + "__dti")} AFTER INSERT ON {Q(name)} BEGIN UPDATE {Q(name)} SET {sets} WHERE rowid = NEW.rowid; END");
+            sql.Add($"CREATE {(temp ? "TEMP " : "")}TRIGGER {Q(name + "__dtu")} AFTER UPDATE OF {string.Join(", ", fix.Select(f => Q(f.Item1)))} ON {Q(name)} BEGIN UPDATE {Q(name)} SET {sets} WHERE rowid = NEW.rowid; END");
         }
         cat.AddTable(name, colTypes, identity != null, temp ? s : null);
         return sql;

@@ -232,7 +232,7 @@ namespace API.Controller
                         retorno = API.Model.InfoTravel.BuscarJsonInfoTravel(parametros);
                         break;
                     case "Portal Genius":
-                        retorno = IntegracaoCompreFacil.BuscarJsonPortalGenius(parametros);
+                        retorno = IntegracaoFenvaVex.BuscarJsonPortalGenius(parametros);
                         break;
                 }
 
@@ -570,7 +570,7 @@ namespace API.Controller
         {
             try
             {
-                var client = new RestClient("https://portal.funpay.tur.br/api/Token");
+                var client = new RestClient((System.Configuration.ConfigurationManager.AppSettings["UrlFunPay"] ?? "https://portal.funpay.tur.br/api") + "/Token");
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Accept", "application/json");
                 request.AddHeader("Content-Type", "application/json");
@@ -582,14 +582,14 @@ namespace API.Controller
 
                 var deserialObject = JsonConvert.DeserializeObject<Tokens>(response.Content);
 
-                var client2 = new RestClient("https://portal.funpay.tur.br/api/Financiamentos/ListaAprovadosPorReferencia");
+                var client2 = new RestClient((System.Configuration.ConfigurationManager.AppSettings["UrlFunPay"] ?? "https://portal.funpay.tur.br/api") + "/Financiamentos/ListaAprovadosPorReferencia");
                 client2.Timeout = -1;
                 var request2 = new RestRequest(Method.GET);
                 request.AddHeader("Accept", "application/json");
                 request2.AddHeader("Content-Type", "application/json");
                 request2.AddHeader("Authorization", deserialObject.token);
-                var body = JsonConvert.SerializeObject("{\"DataProcessamento\": \"2022-03-23\"}");
-                request2.AddParameter("application/json", body, ParameterType.RequestBody);
+                // RestSharp sends no body with a GET (it refuses the request): the date goes in the query string.
+                request2.AddParameter("DataProcessamento", "2022-03-23");
                 IRestResponse response2 = client2.Execute(request2);
                 var statusCode = response2.StatusCode;
 

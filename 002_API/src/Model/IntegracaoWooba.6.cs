@@ -11,6 +11,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using API.Controller;
+using Parametros = API.Controller.IntegradorController.Parametros;
 
 namespace API.Model
 {

@@ -39,6 +39,12 @@ namespace API.Model
             Seguranca.funcoes.GravarErro(mensagem);
         }
 
+        /// <summary>A debugging note (title, message and the status it came with) in the error log.</summary>
+        public static void debug(string titulo, string mensagem, HttpStatusCode status)
+        {
+            Seguranca.funcoes.GravarErro($"{titulo}: {mensagem} ({(int)status} {status})");
+        }
+
         /// <summary>
         /// Records the message with the data it is about (as JSON) in the error log, then ends the
         /// request as OnException does.
