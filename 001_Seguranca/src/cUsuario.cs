@@ -56,16 +56,19 @@ namespace Seguranca
                 new SqlParameter("@id", idPessoa));
         }
 
-        /// <summary>The issuer (a user) whose person has this id: Id, IdUsuario, Nome, Email, Unidade; empty when none.</summary>
+        /// <summary>
+        /// The issuer (a user) whose person has this id, as the integrator's issuer row gives it
+        /// (emissornaolocalizado): id (the user), pessoa, unidade, Nome, Email; empty when none.
+        /// </summary>
         public Dictionary<string, object> BuscarDadosEmissor(int idPessoa)
         {
-            return registro(camposEmissor + "WHERE p.idPessoa = @id", new SqlParameter("@id", idPessoa));
+            return registro(camposEmissorIntegrador + "WHERE p.idPessoa = @id", new SqlParameter("@id", idPessoa));
         }
 
-        /// <summary>The issuer whose person has this e-mail; operadora 1: active users only.</summary>
+        /// <summary>The issuer whose person has this e-mail, as BuscarDadosEmissor(idPessoa) gives it; operadora 1: active users only.</summary>
         public Dictionary<string, object> BuscarDadosEmissor(string email, int operadora)
         {
-            return registro(camposEmissor + "WHERE p.dsEmail = @email AND (@operadora <> 1 OR u.flativo = 1)",
+            return registro(camposEmissorIntegrador + "WHERE p.dsEmail = @email AND (@operadora <> 1 OR u.flativo = 1)",
                 new SqlParameter("@email", email ?? ""), new SqlParameter("@operadora", operadora));
         }
 
@@ -75,6 +78,10 @@ namespace Seguranca
             return registro(camposEmissor + "WHERE (@email <> '' AND p.dsEmail = @email) OR (@documento <> '' AND p.dsCnpjCpf = @documento) ORDER BY CASE WHEN p.dsEmail = @email THEN 0 ELSE 1 END",
                 new SqlParameter("@email", email ?? ""), new SqlParameter("@documento", documento ?? ""));
         }
+
+        private const string camposEmissorIntegrador = @"SELECT TOP 1 u.idusuario AS id, p.idPessoa AS pessoa, ISNULL(u.idunidade, p.idunidade) AS unidade,
+                                                                p.dsRazao AS Nome, p.dsEmail AS Email, p.idCategoria AS Categoria
+                                                         FROM usuarios u JOIN pessoas p ON p.idPessoa = u.idpessoa ";
 
         private const string camposEmissor = @"SELECT TOP 1 p.idPessoa AS Id, u.idusuario AS IdUsuario, p.dsRazao AS Nome, p.dsEmail AS Email,
                                                       ISNULL(u.idunidade, p.idunidade) AS Unidade, p.idCategoria AS Categoria

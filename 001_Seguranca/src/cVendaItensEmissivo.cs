@@ -352,14 +352,15 @@ namespace Seguranca
 
         /// <summary>
         /// Wooba bookings not imported yet: localizadores is the INSERTs of the list into
-        /// #temp_localizadores (localizador, woobaid, emissao); the rows that no active sale holds.
+        /// #temp_localizadores (localizador as the sale's importer, "WB-" and the locator, woobaid,
+        /// emissao); the rows that no active sale holds, with the locator as Wooba gives it.
         /// </summary>
         public List<Dictionary<string, object>> SelecionarReservasNãoImportadas(string localizadores)
         {
             executaNaoQuery("CREATE TABLE #temp_localizadores (localizador VARCHAR(50), woobaid VARCHAR(50), emissao DATETIME)", false);
             if (!string.IsNullOrWhiteSpace(localizadores))
                 executaNaoQuery(localizadores, false);
-            var resultado = lista(@"SELECT t.localizador, t.woobaid, t.emissao FROM #temp_localizadores t
+            var resultado = lista(@"SELECT SUBSTRING(t.localizador, 4, 50) AS localizador, t.woobaid, t.emissao FROM #temp_localizadores t
                                     WHERE NOT EXISTS (SELECT 1 FROM vendaitens vi JOIN vendames vm ON vm.idVenda = vi.IDVENDA
                                                       WHERE vm.nSituacao <> 3 AND vi.NIMPORTADORVENDA = t.localizador)
                                     ORDER BY t.emissao, t.localizador", false);
@@ -367,11 +368,11 @@ namespace Seguranca
             return resultado;
         }
 
-        /// <summary>The locator as a booking to import (localizador) when no active sale holds it; empty when one does.</summary>
+        /// <summary>The Wooba locator as a booking to import (localizador) when no active sale holds it (as "WB-" and the locator); empty when one does.</summary>
         public List<Dictionary<string, object>> ValidarLocalizadorImportado(string localizador)
         {
             return lista(@"SELECT @loc AS localizador WHERE NOT EXISTS (SELECT 1 FROM vendaitens vi JOIN vendames vm ON vm.idVenda = vi.IDVENDA
-                                                                        WHERE vm.nSituacao <> 3 AND vi.NIMPORTADORVENDA = @loc)", false,
+                                                                        WHERE vm.nSituacao <> 3 AND vi.NIMPORTADORVENDA = 'WB-' + @loc)", false,
                 new SqlParameter("@loc", localizador ?? ""));
         }
 

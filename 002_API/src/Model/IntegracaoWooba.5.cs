@@ -116,6 +116,8 @@ namespace API.Model
             EMDS = DetalhesDaVenda.Where(_detalhe => _detalhe.Transaction.ProductDetail.AirTicketDetail.Emds != null)
                 .SelectMany(_detalhe => _detalhe.Transaction.ProductDetail.AirTicketDetail.Emds, (_detalhe, _emds) => _emds).ToList();
 
+            // Set before the block below, which uses it as the base for the supplier due date.
+            item.DDATAEMISSAOITEM = AtributosAereo.IssueDate;
             // The due-date calculation uses this integrator's transaction, so it has to stay
             // inside the using block.
             using (var cIntegrador = new cIntegrador())
@@ -128,7 +130,6 @@ namespace API.Model
             }
             item.DSLOCALIZADORHOTEL = DetalhesDaVenda[0].Transaction.Header.Locator;
             item.NIMPORTADORVENDA = $"WB-{item.DSLOCALIZADORHOTEL}";
-            item.DDATAEMISSAOITEM = AtributosAereo.IssueDate;
             item.IDFORNECEDOR = FornecedorCiaAerea ? Prestador["onasys"] : fornecedor;
             item.IDPRESTADOR = Prestador["onasys"];
             item.DSNOMEPRESTADOR = Prestador["emissor"];

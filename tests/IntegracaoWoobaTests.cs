@@ -1,0 +1,210 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// P21 (Wooba): the sales of a day imported as sales of the back office, the imported sales
+    /// by locator and by date, and the access code, through the joined API against the services
+    /// stand-in (/wooba).
+    /// </summary>
+    [Collection("banco")]
+    public class IntegracaoWoobaTests
+    {
+        private readonly Banco banco;
+        private readonly string token;
+        public IntegracaoWoobaTests(Banco banco)
+        {
+            this.banco = banco;
+            _ = banco.Servicos;   // the stand-ins, with the ws rows pointed at them
+            banco.NovoUsuario("wooba", "segredo");
+            token = (string)banco.PedeToken("wooba", "segredo").corpo["access_token"];
+        }
+
+        #region Ajudantes
+
+        private (HttpStatusCode status, string corpo) Envia(string url, object corpo)
+        {
+            var pedido = banco.Pedido(HttpMethod.Post, url, token);
+            pedido.Content = new StringContent(corpo == null ? "" : JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json");
+            var resposta = banco.Api.SendAsync(pedido).Result;
+            return (resposta.StatusCode, resposta.Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>
+        /// The back office's side of a sale: a unit with its accounting parameters, the agency (a
+        /// client of the unit, and a supplier as it is paid its pass-on), the consolidator that issues (a supplier, by its CNPJ), the
+        /// airline (the integrator's key for its code, with its national and international
+        /// services) and the issuing user.
+        /// </summary>
+        private class Cenario
+        {
+            public int Unidade, Agencia, Consolidadora, Cia, Emissor, Usuario, Nacional, Internacional;
+            public string CiaCodigo, Cnpj;
+        }
+
+        private Cenario NovoCenario(string sufixo)
+        {
+            var c = new Cenario { CiaCodigo = "Q" + sufixo.Substring(sufixo.Length - 1), Cnpj = "55" + sufixo.PadLeft(6, '0') + "000199" };
+            c.Unidade = banco.Id($"INSERT INTO unidades (nmunidade) VALUES ('Filial {sufixo}')");
+            banco.Sql($"INSERT INTO parametroscontabeis (idunidade, idempresa, nAntecVendasFaturadas) VALUES ({c.Unidade}, {c.Unidade}, 1.5)");
+            c.Agencia = banco.Id($"INSERT INTO pessoas (dsRazao, idCategoria, dsCnpjCpf, idunidade) VALUES ('Agência {sufixo}', 'CLI,FOR', '66{sufixo.PadLeft(6, '0')}000188', {c.Unidade})");
+            c.Consolidadora = banco.Id($"INSERT INTO pessoas (dsRazao, idCategoria, dsCnpjCpf) VALUES ('Consolidadora {sufixo}', 'FOR', '{c.Cnpj}')");
+            c.Cia = banco.Id($"INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Aérea {sufixo}', 'FOR')");
+            c.Nacional = banco.Id($"INSERT INTO Servicos (dsNome, nNacInt) VALUES ('Aéreo nacional {sufixo}', 1)");
+            c.Internacional = banco.Id($"INSERT INTO Servicos (dsNome, nNacInt) VALUES ('Aéreo internacional {sufixo}', 2)");
+            banco.Sql($"INSERT INTO Integrador (dsChave, onasys, flativo, emissor, nacional, internacional) VALUES ('{c.CiaCodigo}', {c.Cia}, 1, 'Aérea {sufixo}', {c.Nacional}, {c.Internacional})");
+            c.Emissor = banco.Id($"INSERT INTO pessoas (dsRazao, idCategoria, dsEmail, idunidade) VALUES ('Emissor {sufixo}', 'EMI', 'emissor{sufixo}@agencia.example', {c.Unidade})");
+            c.Usuario = banco.Id($"INSERT INTO usuarios (nmusuario, dssenha, idpessoa, idunidade, flativo) VALUES ('emissor{sufixo}', 'x', {c.Emissor}, {c.Unidade}, 1)");
+            return c;
+        }
+
+        private static object Valores(decimal tarifa, decimal taxa, decimal fee) => new[]
+        {
+            new { MonetaryDetailTypeDescription = "Sale", MonetaryInfo = new[]
+            {
+                new { CurrencyCode = "BRL", Amount = tarifa, MonetaryInfoTypeDescription = "FarePrice" },
+                new { CurrencyCode = "BRL", Amount = taxa, MonetaryInfoTypeDescription = "Tax" },
+                new { CurrencyCode = "BRL", Amount = fee, MonetaryInfoTypeDescription = "Fee" },
+            } },
+        };
+
+        /// <summary>
+        /// Puts in the stand-in a domestic air sale of this locator issued on this day: two adults
+        /// (fare 500.00, boarding tax 60.00 and fee 20.00 each) on two flights, paid by card
+        /// (1160.00) unless pagamentos says otherwise.
+        /// </summary>
+        private JObject NovaVenda(Cenario c, string localizador, DateTime dia, object pagamentos = null)
+        {
+            var venda = new
+            {
+                Header = new { TransactionType = 1, UniqueId = Guid.NewGuid().ToString(), Locator = localizador, LastUpdate = dia.AddHours(10), TransactionState = 4 },
+                Context = new
+                {
+                    Organization = new { Name = "Consolidadora", Document = new { Number = c.Cnpj.Insert(12, "-").Insert(8, "/").Insert(5, ".").Insert(2, ".") } },
+                    Agency = new { Name = "Agência", Document = new { Number = "00000000000000" }, BackofficeDetail = new { CostumerCode = c.Agencia.ToString() } },
+                },
+                User = new { Name = "Emissor", Email = "outro@agencia.example", BackofficeCode = c.Emissor.ToString() },
+                Payments = pagamentos ?? new[]
+                {
+                    new { PaymentFormDescription = "CreditCard", CurrencyCode = "BRL", Amount = 1160.00m, Date = dia.AddHours(9),
+                          CreditCard = new { BrandDescription = "Visa", CardNumber = "411111******1111", CardBin = "411111", Holder = "ANA SILVA", ExpirationDate = "12/2030",
+                                             Installments = 3, AuthorizationCode = "A1B2C3" } },
+                },
+                CommercialDetail = new { MonetaryDetail = new object[0] },
+                ProductDetail = new
+                {
+                    InsertDate = dia.AddHours(9),
+                    AirTicketDetail = new
+                    {
+                        IssueDate = dia.AddHours(9),
+                        RouteDescription = "Domestic",
+                        Airline = new { Code = c.CiaCodigo },
+                        Flights = new[]
+                        {
+                            new { DepartureAirportCode = "GRU", DepartureDate = dia.AddDays(10), DepartureTime = "08:00", ArrivalAirportCode = "SSA", ArrivalDate = dia.AddDays(10), ArrivalTime = "10:30",
+                                  MarketingAirline = new { Code = c.CiaCodigo }, FlightNumber = "1010" },
+                            new { DepartureAirportCode = "SSA", DepartureDate = dia.AddDays(17), DepartureTime = "18:00", ArrivalAirportCode = "GRU", ArrivalDate = dia.AddDays(17), ArrivalTime = "20:30",
+                                  MarketingAirline = new { Code = c.CiaCodigo }, FlightNumber = "1011" },
+                        },
+                        Passengers = new[]
+                        {
+                            new { Person = new { FirstName = "ANA", Surname = "SILVA" }, TypeCode = "ADT", Ticket = "9570000000001", MonetaryDetail = Valores(500.00m, 60.00m, 20.00m) },
+                            new { Person = new { FirstName = "RUI", Surname = "SILVA" }, TypeCode = "ADT", Ticket = "9570000000002", MonetaryDetail = Valores(500.00m, 60.00m, 20.00m) },
+                        },
+                    },
+                },
+            };
+            using (var http = new HttpClient())
+            {
+                var resposta = http.PostAsync(banco.Servicos + "wooba/vendas", new StringContent(JsonConvert.SerializeObject(venda), Encoding.UTF8, "application/json")).Result;
+                Assert.Equal(HttpStatusCode.Created, resposta.StatusCode);
+                return JObject.Parse(resposta.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        private DataRow Linha(string sql) => banco.Tabela(sql).Rows.Cast<DataRow>().Single();
+
+        #endregion
+
+        [Fact]
+        public void P21_vendas_do_dia_viram_vendas_do_back_office()
+        {
+            var c = NovoCenario("2101");
+            var dia = new DateTime(2026, 11, 3);
+            JObject transacao = NovaVenda(c, "WBA001", dia);
+
+            var importacao = Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", DataEmissao = "2026-11-03" });
+            Assert.Equal(HttpStatusCode.OK, importacao.status);
+            var retorno = JObject.Parse(importacao.corpo);
+            int venda = Convert.ToInt32(banco.Sql("SELECT IDVENDA FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-WBA001'"));
+            var tabela = JArray.Parse((string)retorno["Tabela"]);
+            Assert.Equal(venda, (int)tabela.Single()["venda"]);
+
+            DataRow cabecalho = Linha($"SELECT idCliente, idEmissor, idUsuario, idEmpresa, dDataEmissao, nSituacao, nPagoCreditoLoja FROM vendames WHERE idVenda = {venda}");
+            Assert.Equal(c.Agencia, Convert.ToInt32(cabecalho["idCliente"]));
+            Assert.Equal(c.Emissor, Convert.ToInt32(cabecalho["idEmissor"]));
+            Assert.Equal(c.Usuario, Convert.ToInt32(cabecalho["idUsuario"]));
+            Assert.Equal(c.Unidade, Convert.ToInt32(cabecalho["idEmpresa"]));
+            Assert.Equal(dia.AddHours(9), Convert.ToDateTime(cabecalho["dDataEmissao"]));
+            Assert.Equal(40.00m, Convert.ToDecimal(cabecalho["nPagoCreditoLoja"]));
+
+            DataRow item = Linha($"SELECT * FROM vendaitens WHERE IDVENDA = {venda}");
+            Assert.Equal(c.Nacional, Convert.ToInt32(item["IDSERVICO"]));
+            Assert.Equal(c.Consolidadora, Convert.ToInt32(item["IDFORNECEDOR"]));
+            Assert.Equal(c.Cia, Convert.ToInt32(item["IDPRESTADOR"]));
+            Assert.Equal(2, Convert.ToInt32(item["NPAX"]));
+            Assert.Equal(500.00m, Convert.ToDecimal(item["NTARIFA"]));
+            Assert.Equal(60.00m, Convert.ToDecimal(item["NTAXAEMBARQUE"]));
+            Assert.Equal(40.00m, Convert.ToDecimal(item["NADICLUCRO"]));
+            Assert.Equal(1160.00m, Convert.ToDecimal(item["NTOTALITEM"]));
+            Assert.Equal(1120.00m, Convert.ToDecimal(item["NPAGODIRETO"]));
+            Assert.Equal("GRU", (string)item["DSORIGEM"]);
+            Assert.Equal(dia.AddDays(10), Convert.ToDateTime(item["DDATAIN"]));
+            Assert.Equal(dia.AddHours(9), Convert.ToDateTime(item["DDATAEMISSAOITEM"]));
+            Assert.Equal(((string)transacao["UniqueId"]).Trim(), ((string)item["WOOBAID"]).Trim());
+
+            var paxs = banco.Tabela($"SELECT dsNome, dsBilheteLocInicial, dsLocalizador FROM vendapax WHERE idVenda = {venda} ORDER BY idSeqPax").Rows.Cast<DataRow>().ToList();
+            Assert.Equal(new[] { "ANA", "RUI" }, paxs.Select(p => (string)p["dsNome"]));
+            Assert.Equal(new[] { "9570000000001", "9570000000002" }, paxs.Select(p => (string)p["dsBilheteLocInicial"]));
+            Assert.Equal(new[] { c.CiaCodigo + " 1010", c.CiaCodigo + " 1011" },
+                banco.Tabela($"SELECT dsVoo FROM dadosvoo WHERE idVenda = {venda} ORDER BY dData").Rows.Cast<DataRow>().Select(r => (string)r[0]));
+            DataRow cartao = Linha($"SELECT Titular, Valor, Parcelas FROM integracaocartoes WHERE Venda = {venda}");
+            Assert.Equal("ANA SILVA", (string)cartao["Titular"]);
+            Assert.Equal(1160.00m, Convert.ToDecimal(cartao["Valor"]));
+            Assert.Equal("WBA001", banco.Sql($"SELECT t.loc FROM integracao i JOIN integracao_trechos t ON t.idintegracao = i.idintegracao WHERE i.idVenda = {venda}"));
+        }
+
+        [Fact]
+        public void P21_codigo_de_acesso_cifrado_com_a_chave_publica_do_integrador()
+        {
+            using (var rsa = new RSACryptoServiceProvider(1024))
+            {
+                string chave = banco.Sql("SELECT ChavePublica FROM ws WHERE dsws = 'Wooba'") as string;
+                banco.Sql($"UPDATE ws SET ChavePublica = '{rsa.ToXmlString(false)}', CodigoAcesso = 'acesso-P21' WHERE dsws = 'Wooba'");
+                try
+                {
+                    var resposta = Envia("Integrador/WoobaAccessCode?Integrador=Wooba", null);
+                    Assert.Equal(HttpStatusCode.OK, resposta.status);
+                    var codigo = JObject.Parse(resposta.corpo);
+                    Assert.Equal("agencia", (string)codigo["userWooba"]);
+                    Assert.EndsWith("/wooba", (string)codigo["url"]);
+                    string texto = Encoding.UTF8.GetString(rsa.Decrypt(Convert.FromBase64String((string)codigo["encryptBase64"]), false));
+                    Assert.Equal("acesso-P21|" + DateTime.Now.ToString("dd/MM/yyyy"), texto);
+                }
+                finally
+                {
+                    banco.Sql($"UPDATE ws SET ChavePublica = '{chave}', CodigoAcesso = 'standin' WHERE dsws = 'Wooba'");
+                }
+            }
+        }
+    }
+}
