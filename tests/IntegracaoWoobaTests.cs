@@ -184,6 +184,24 @@ namespace Tests
         }
 
         [Fact]
+        public void P21_vendas_integradas_por_localizador_e_por_data()
+        {
+            var c = NovoCenario("2102");
+            NovaVenda(c, "WBB001", new DateTime(2026, 11, 4));
+            Assert.Equal(HttpStatusCode.OK, Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", DataEmissao = "2026-11-04" }).status);
+            int venda = Convert.ToInt32(banco.Sql("SELECT IDVENDA FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-WBB001'"));
+            NovaVenda(c, "WBB002", new DateTime(2026, 11, 4));   // not imported
+
+            var porData = JArray.Parse((string)JToken.Parse(Envia("Integrador/ConsultarVendasIntegradasWooba", new { Integrador = "Wooba", DataEmissao = "2026-11-04" }).corpo));
+            Assert.Equal("WB-WBB001", (string)porData.Single()["localizador"]);
+            Assert.Equal(venda, (int)porData.Single()["venda"]);
+
+            var porLocalizador = JArray.Parse((string)JToken.Parse(Envia("Integrador/ConsultarVendasIntegradasWooba", new { Integrador = "Wooba", Localizador = "WBB001" }).corpo));
+            Assert.Equal(venda, (int)porLocalizador.Single()["venda"]);
+            Assert.Empty(JArray.Parse((string)JToken.Parse(Envia("Integrador/ConsultarVendasIntegradasWooba", new { Integrador = "Wooba", Localizador = "WBB002" }).corpo)));
+        }
+
+        [Fact]
         public void P21_codigo_de_acesso_cifrado_com_a_chave_publica_do_integrador()
         {
             using (var rsa = new RSACryptoServiceProvider(1024))

@@ -378,26 +378,26 @@ namespace Seguranca
 
         /// <summary>
         /// The sales that imported these locators (localizador, venda, situacao, emissao), issued on
-        /// or after dataEmissao; insertTemp may add more locators through INSERTs into
-        /// #temp_localizadores (localizador, woobaid, emissao).
+        /// or after dataEmissao (any day when it is not given); insertTemp may add more locators through INSERTs into
+        /// #temp_ReservasWooba (localizador).
         /// </summary>
         public List<Dictionary<string, object>> MontarVendaImportada(List<string> localizador, string dataEmissao, string insertTemp = "")
         {
-            executaNaoQuery("CREATE TABLE #temp_localizadores (localizador VARCHAR(50), woobaid VARCHAR(50), emissao DATETIME)", false);
+            executaNaoQuery("CREATE TABLE #temp_ReservasWooba (localizador VARCHAR(50))", false);
             if (!string.IsNullOrWhiteSpace(insertTemp))
                 executaNaoQuery(insertTemp, false);
-            var parametros = new List<SqlParameter> { new SqlParameter("@emissao", Convert.ToDateTime(dataEmissao)) };
+            var parametros = new List<SqlParameter> { new SqlParameter("@emissao", string.IsNullOrEmpty(dataEmissao) ? System.Data.SqlTypes.SqlDateTime.MinValue.Value : Convert.ToDateTime(dataEmissao)) };
             var nomes = new List<string>();
             foreach (string loc in localizador ?? new List<string>())
             {
                 nomes.Add("@l" + nomes.Count);
                 parametros.Add(new SqlParameter(nomes[nomes.Count - 1], loc ?? ""));
             }
-            string filtro = "vi.NIMPORTADORVENDA IN (SELECT localizador FROM #temp_localizadores)" + (nomes.Count > 0 ? " OR vi.NIMPORTADORVENDA IN (" + string.Join(", ", nomes) + ")" : "");
+            string filtro = "vi.NIMPORTADORVENDA IN (SELECT localizador FROM #temp_ReservasWooba)" + (nomes.Count > 0 ? " OR vi.NIMPORTADORVENDA IN (" + string.Join(", ", nomes) + ")" : "");
             var resultado = lista(@"SELECT DISTINCT vi.NIMPORTADORVENDA AS localizador, vi.IDVENDA AS venda, vm.nSituacao AS situacao, vm.dDataEmissao AS emissao
                                     FROM vendaitens vi JOIN vendames vm ON vm.idVenda = vi.IDVENDA
                                     WHERE vm.dDataEmissao >= @emissao AND (" + filtro + ") ORDER BY vi.IDVENDA", false, parametros.ToArray());
-            executaNaoQuery("DROP TABLE #temp_localizadores", false);
+            executaNaoQuery("DROP TABLE #temp_ReservasWooba", true);   // its callers keep no hold of the connection
             return resultado;
         }
 
