@@ -181,6 +181,38 @@ namespace Tests
             Assert.Equal("ANA SILVA", (string)cartao["Titular"]);
             Assert.Equal(1160.00m, Convert.ToDecimal(cartao["Valor"]));
             Assert.Equal("WBA001", banco.Sql($"SELECT t.loc FROM integracao i JOIN integracao_trechos t ON t.idintegracao = i.idintegracao WHERE i.idVenda = {venda}"));
+
+            // the day again: nothing left to import
+            Assert.Equal(HttpStatusCode.BadRequest, Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", DataEmissao = "2026-11-03" }).status);
+            Assert.Equal(1, Convert.ToInt32(banco.Sql("SELECT COUNT(*) FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-WBA001'")));
+        }
+
+        [Fact]
+        public void P21_importacao_por_localizador_nao_repete_a_venda()
+        {
+            var c = NovoCenario("2103");
+            NovaVenda(c, "WBC001", new DateTime(2026, 11, 5));
+            var primeira = JObject.Parse(Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", Localizador = "WBC001" }).corpo);
+            Assert.Equal("WB-WBC001", (string)primeira["Localizador"].Single());
+            var segunda = JObject.Parse(Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", Localizador = "WBC001" }).corpo);
+            Assert.Empty(segunda["Localizador"]);
+            Assert.Equal(1, Convert.ToInt32(banco.Sql("SELECT COUNT(DISTINCT IDVENDA) FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-WBC001'")));
+        }
+
+        [Fact]
+        public void P21_venda_faturada_sem_cartao_fica_toda_em_pago_outros()
+        {
+            var c = NovoCenario("2104");
+            var dia = new DateTime(2026, 11, 6);
+            NovaVenda(c, "WBD001", dia, new[] { new { PaymentFormDescription = "Invoice", CurrencyCode = "BRL", Amount = 1160.00m, Date = dia.AddHours(9) } });
+            Assert.Equal(HttpStatusCode.OK, Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", DataEmissao = "2026-11-06" }).status);
+
+            DataRow item = Linha("SELECT IDVENDA, NFORMAPAGAMENTO, NTOTALITEM, NPAGODIRETO, NPAGOOUTROS FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-WBD001'");
+            Assert.Equal(1, Convert.ToInt32(item["NFORMAPAGAMENTO"]));
+            Assert.Equal(0.00m, Convert.ToDecimal(item["NPAGODIRETO"]));
+            Assert.Equal(1160.00m, Convert.ToDecimal(item["NPAGOOUTROS"]));
+            Assert.Equal(1160.00m, Convert.ToDecimal(banco.Sql($"SELECT nPagoCreditoLoja FROM vendames WHERE idVenda = {item["IDVENDA"]}")));
+            Assert.Equal(0, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM integracaocartoes WHERE Venda = {item["IDVENDA"]}")));
         }
 
         [Fact]

@@ -156,8 +156,8 @@ namespace API.Model
             Dictionary<string, dynamic> _integrador = BuscarTipoPagamento(cartoesNumeros);
 
             cJuros juros = new cJuros();
-            // Rates are looked up by the card BIN of the first card payment only.
-            juros.BuscarByParametros(pagamentosCartao.CreditCard.CardBin);
+            // Rates are looked up by the card BIN of the first card payment only (none without one).
+            juros.BuscarByParametros(pagamentosCartao?.CreditCard.CardBin);
 
             if (_integrador.Any())
             {
