@@ -238,6 +238,56 @@ namespace Tests
         }
 
         [Fact]
+        public void P21_hospedagem_rateada_por_hospede_e_noite()
+        {
+            var c = NovoCenario("2105");
+            var dia = new DateTime(2026, 11, 7);
+            int hotel = banco.Id("INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Rede Hoteleira 2105', 'HOT')");
+            int hospedagem = banco.Id("INSERT INTO Servicos (dsNome, nNacInt) VALUES ('Hospedagem 2105', 1)");
+            banco.Sql($"INSERT INTO Integrador (dsChave, onasys, flativo, emissor, nacional, internacional) VALUES ('HTL', {hotel}, 1, 'Hotel', {hospedagem}, 0)");
+            var hospede = new Func<string, object>(nome => new { Person = new { FirstName = nome, Surname = "SILVA" }, TypeCode = "ADT" });
+            var venda = new
+            {
+                Header = new { TransactionType = 1, Locator = "WBH001", LastUpdate = dia.AddHours(10), TransactionState = 4 },
+                Context = new { Organization = new { Document = new { Number = c.Cnpj } }, Agency = new { Name = "Agência", Document = new { Number = "" }, BackofficeDetail = new { CostumerCode = c.Agencia.ToString() } } },
+                User = new { BackofficeCode = c.Emissor.ToString() },
+                Payments = new[] { new { PaymentFormDescription = "Invoice", CurrencyCode = "BRL", Amount = 990.00m, Date = dia.AddHours(9) } },
+                CommercialDetail = new { MonetaryDetail = new object[0] },
+                ProductDetail = new
+                {
+                    InsertDate = dia.AddHours(9),
+                    Provider = new { Name = "Rede Hoteleira 2105" },
+                    HotelReservationDetail = new
+                    {
+                        HotelDetail = new { Name = "Hotel Praia", Address = new { CityName = "Salvador", RegionName = "Bahia", CountryName = "Brasil", CountryCode = "BR" } },
+                        Checkin = dia.AddDays(10), Checkout = dia.AddDays(13), Nights = 3,
+                        MonetaryDetail = new[] { new { MonetaryDetailTypeDescription = "Sale", MonetaryInfo = new[] {
+                            new { CurrencyCode = "BRL", Amount = 900.00m, MonetaryInfoTypeDescription = "FarePrice" },
+                            new { CurrencyCode = "BRL", Amount = 90.00m, MonetaryInfoTypeDescription = "Tax" } } } },
+                        Rooms = new[] { new { RoomName = "Duplo", Board = new { Name = "Cafe da manha" }, Guests = new[] { hospede("ANA"), hospede("RUI") } } },
+                    },
+                },
+            };
+            using (var http = new HttpClient())
+                Assert.Equal(HttpStatusCode.Created, http.PostAsync(banco.Servicos + "wooba/vendas", new StringContent(JsonConvert.SerializeObject(venda), Encoding.UTF8, "application/json")).Result.StatusCode);
+            // the operator for which a hotel needs no over of an air sale (see the report)
+            banco.Sql("UPDATE ws SET floperadora = 0 WHERE dsws = 'Wooba'");
+            try { Assert.Equal(HttpStatusCode.OK, Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", DataEmissao = "2026-11-07" }).status); }
+            finally { banco.Sql("UPDATE ws SET floperadora = 1 WHERE dsws = 'Wooba'"); }
+
+            DataRow item = Linha("SELECT * FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-WBH001'");
+            Assert.Equal(hospedagem, Convert.ToInt32(item["IDSERVICO"]));
+            Assert.Equal(hotel, Convert.ToInt32(item["IDFORNECEDOR"]));
+            Assert.Equal("Hotel Praia", (string)item["DSNOMEPRESTADOR"]);
+            Assert.Equal(3, Convert.ToInt32(item["NNOITES"]));
+            Assert.Equal(6, Convert.ToInt32(item["NQUANTIDADE"]));
+            Assert.Equal(150.00m, Convert.ToDecimal(item["NTARIFA"]));          // 900 / 2 guests / 3 nights
+            Assert.Equal(15.00m, Convert.ToDecimal(item["NTAXAEMBARQUE"]));
+            Assert.Equal(990.00m, Convert.ToDecimal(item["NTOTALITEM"]));
+            Assert.Equal(new[] { "ANA", "RUI" }, banco.Tabela($"SELECT dsNome FROM vendapax WHERE idVenda = {item["IDVENDA"]} ORDER BY idSeqPax").Rows.Cast<DataRow>().Select(r => (string)r[0]));
+        }
+
+        [Fact]
         public void P21_codigo_de_acesso_cifrado_com_a_chave_publica_do_integrador()
         {
             using (var rsa = new RSACryptoServiceProvider(1024))
