@@ -71,10 +71,11 @@ namespace Tests
             return c;
         }
 
-        private static object Valores(decimal tarifa, decimal taxa, decimal fee) => new[]
+        private static object Valores(decimal tarifa, decimal taxa, decimal fee, decimal seat = 0) => new[]
         {
             new { MonetaryDetailTypeDescription = "Sale", MonetaryInfo = new[]
             {
+                new { CurrencyCode = "BRL", Amount = seat, MonetaryInfoTypeDescription = "SeatFee" },
                 new { CurrencyCode = "BRL", Amount = tarifa, MonetaryInfoTypeDescription = "FarePrice" },
                 new { CurrencyCode = "BRL", Amount = taxa, MonetaryInfoTypeDescription = "Tax" },
                 new { CurrencyCode = "BRL", Amount = fee, MonetaryInfoTypeDescription = "Fee" },
@@ -84,9 +85,10 @@ namespace Tests
         /// <summary>
         /// Puts in the stand-in a domestic air sale of this locator issued on this day: two adults
         /// (fare 500.00, boarding tax 60.00 and fee 20.00 each) on two flights, paid by card
-        /// (1160.00) unless pagamentos says otherwise.
+        /// (1160.00) unless pagamentos says otherwise; seat: a seat fee of 35.00 each, with its EMD
+        /// tickets.
         /// </summary>
-        private JObject NovaVenda(Cenario c, string localizador, DateTime dia, object pagamentos = null)
+        private JObject NovaVenda(Cenario c, string localizador, DateTime dia, object pagamentos = null, bool seat = false)
         {
             var venda = new
             {
@@ -121,9 +123,11 @@ namespace Tests
                         },
                         Passengers = new[]
                         {
-                            new { Person = new { FirstName = "ANA", Surname = "SILVA" }, TypeCode = "ADT", Ticket = "9570000000001", MonetaryDetail = Valores(500.00m, 60.00m, 20.00m) },
-                            new { Person = new { FirstName = "RUI", Surname = "SILVA" }, TypeCode = "ADT", Ticket = "9570000000002", MonetaryDetail = Valores(500.00m, 60.00m, 20.00m) },
+                            new { Person = new { FirstName = "ANA", Surname = "SILVA" }, TypeCode = "ADT", Ticket = "9570000000001", MonetaryDetail = Valores(500.00m, 60.00m, 20.00m, seat ? 35.00m : 0) },
+                            new { Person = new { FirstName = "RUI", Surname = "SILVA" }, TypeCode = "ADT", Ticket = "9570000000002", MonetaryDetail = Valores(500.00m, 60.00m, 20.00m, seat ? 35.00m : 0) },
                         },
+                        Emds = seat ? new[] { new { Ticket = "9579000000001", Amount = 35.00m, Passenger = new { Person = new { FirstName = "ANA", Surname = "SILVA" } } },
+                                              new { Ticket = "9579000000002", Amount = 35.00m, Passenger = new { Person = new { FirstName = "RUI", Surname = "SILVA" } } } } : null,
                     },
                 },
             };
@@ -285,6 +289,23 @@ namespace Tests
             Assert.Equal(15.00m, Convert.ToDecimal(item["NTAXAEMBARQUE"]));
             Assert.Equal(990.00m, Convert.ToDecimal(item["NTOTALITEM"]));
             Assert.Equal(new[] { "ANA", "RUI" }, banco.Tabela($"SELECT dsNome FROM vendapax WHERE idVenda = {item["IDVENDA"]} ORDER BY idSeqPax").Rows.Cast<DataRow>().Select(r => (string)r[0]));
+        }
+
+        [Fact]
+        public void P21_taxa_de_assento_vira_item_a_parte_com_os_bilhetes_emd()
+        {
+            var c = NovoCenario("2106");
+            NovaVenda(c, "WBS001", new DateTime(2026, 11, 8), seat: true);
+            Assert.Equal(HttpStatusCode.OK, Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", DataEmissao = "2026-11-08" }).status);
+
+            var itens = banco.Tabela("SELECT IDITEM, IDSEQITENS, NTARIFA, NTAXAEMBARQUE, NPAGOOUTROS FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-WBS001' ORDER BY IDSEQITENS").Rows.Cast<DataRow>().ToList();
+            Assert.Equal(2, itens.Count);
+            Assert.Equal(500.00m, Convert.ToDecimal(itens[0]["NTARIFA"]));
+            Assert.Equal(0.00m, Convert.ToDecimal(itens[1]["NTARIFA"]));
+            Assert.Equal(35.00m, Convert.ToDecimal(itens[1]["NTAXAEMBARQUE"]));   // the seat fee of each passenger
+            Assert.Equal(35.00m, Convert.ToDecimal(itens[1]["NPAGOOUTROS"]));
+            Assert.Equal(new[] { "9579000000001", "9579000000002" },
+                banco.Tabela($"SELECT dsBilheteLocInicial FROM vendapax WHERE IDITEM = {itens[1]["IDITEM"]} ORDER BY idSeqPax").Rows.Cast<DataRow>().Select(r => (string)r[0]));
         }
 
         [Fact]
