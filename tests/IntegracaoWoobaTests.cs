@@ -309,6 +309,32 @@ namespace Tests
         }
 
         [Fact]
+        public void P21_cartao_corporativo_vira_cartao_da_venda()
+        {
+            var c = NovoCenario("2107");
+            var dia = new DateTime(2026, 11, 9);
+            // the card and its BIN are the integrator's keys of the card's operator, which takes 2.5% for one instalment
+            int operadora = banco.Id("INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Cartão Corporativo 2107', 'FOR')");
+            int agrupamento = banco.Id("INSERT INTO agrupamentopagamento (dsAgrupamento) VALUES ('Corporativo 2107')");
+            banco.Sql($"INSERT INTO Integrador (dsChave, onasys, agrupamento, flativo) VALUES ('5500******2107', {operadora}, {agrupamento}, 1), ('550021', {operadora}, {agrupamento}, 1)");
+            banco.Sql($"INSERT INTO taxasjurosopercc (idoperadora, idparcela, ntaxaoperacao, ntaxaantecipacao) VALUES ({operadora}, 1, 2.5, 1.2)");
+            NovaVenda(c, "WBK001", dia, new[] { new { PaymentFormDescription = "CreditCard", CurrencyCode = "BRL", Amount = 1160.00m, Date = dia.AddHours(9),
+                CreditCard = new { CardNumber = "5500******2107", CardBin = "550021", Holder = "EMPRESA", Installments = 1, AuthorizationCode = "K9" } } });
+            Assert.Equal(HttpStatusCode.OK, Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", DataEmissao = "2026-11-09" }).status);
+
+            DataRow item = Linha("SELECT IDVENDA, NFORMAPAGAMENTO FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-WBK001'");
+            Assert.Equal(4, Convert.ToInt32(item["NFORMAPAGAMENTO"]));
+            DataRow cartao = Linha($"SELECT * FROM cartoesdavenda WHERE IdVenda = {item["IDVENDA"]}");
+            Assert.Equal(operadora, Convert.ToInt32(cartao["IdOperadora"]));
+            Assert.Equal(agrupamento, Convert.ToInt32(cartao["idAgrupamentoPagamento"]));
+            Assert.Equal(1160.00m, Convert.ToDecimal(cartao["nValorCartao"]));
+            Assert.Equal(29.00m, Convert.ToDecimal(cartao["nValorLiquido"]));
+            Assert.Equal("WBK001", (string)cartao["localizador"]);
+            Assert.Equal(DBNull.Value, cartao["dPrimeiroVcto"]);
+            Assert.Equal(0, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM integracaocartoes WHERE Venda = {item["IDVENDA"]}")));
+        }
+
+        [Fact]
         public void P21_codigo_de_acesso_cifrado_com_a_chave_publica_do_integrador()
         {
             using (var rsa = new RSACryptoServiceProvider(1024))

@@ -212,13 +212,14 @@ namespace Seguranca
         }
 
         /// <summary>
-        /// The value as a parameter takes it: null as DBNull, an enum as its number, a char as
+        /// The value as a parameter takes it: null and an unset date (DateTime.MinValue, as the
+        /// object's properties give it too) as DBNull, an enum as its number, a char as
         /// text, and a value of another convertible type (a JSON value read from an answer) as the
         /// plain value it holds.
         /// </summary>
         private static object valorParametro(object valor)
         {
-            if (valor == null)
+            if (valor == null || (valor is DateTime && (DateTime)valor == DateTime.MinValue))
                 return DBNull.Value;
             if (valor is Enum)
                 return Convert.ToInt32(valor);
