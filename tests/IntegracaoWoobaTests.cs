@@ -208,6 +208,20 @@ namespace Tests
         }
 
         [Fact]
+        public void P21_transacoes_do_mesmo_localizador_fazem_uma_venda()
+        {
+            var c = NovoCenario("2108");
+            var dia = new DateTime(2026, 11, 10);
+            string primeira = (string)NovaVenda(c, "WBM001", dia)["UniqueId"], segunda = (string)NovaVenda(c, "WBM001", dia)["UniqueId"];
+            Assert.Equal(HttpStatusCode.OK, Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", DataEmissao = "2026-11-10" }).status);
+
+            DataRow item = Linha("SELECT NPAX, NTOTALITEM, WOOBAID FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-WBM001'");
+            Assert.Equal(4, Convert.ToInt32(item["NPAX"]));
+            Assert.Equal(2320.00m, Convert.ToDecimal(item["NTOTALITEM"]));
+            Assert.Equal(new[] { primeira, segunda }.OrderBy(x => x), ((string)item["WOOBAID"]).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(x => x));
+        }
+
+        [Fact]
         public void P21_venda_faturada_sem_cartao_fica_toda_em_pago_outros()
         {
             var c = NovoCenario("2104");

@@ -353,17 +353,18 @@ namespace Seguranca
         /// <summary>
         /// Wooba bookings not imported yet: localizadores is the INSERTs of the list into
         /// #temp_localizadores (localizador as the sale's importer, "WB-" and the locator, woobaid,
-        /// emissao); the rows that no active sale holds, with the locator as Wooba gives it.
+        /// emissao); the locators that no active sale holds, once each (a locator's transactions
+        /// make one sale), as Wooba gives them.
         /// </summary>
         public List<Dictionary<string, object>> SelecionarReservasNãoImportadas(string localizadores)
         {
             executaNaoQuery("CREATE TABLE #temp_localizadores (localizador VARCHAR(50), woobaid VARCHAR(50), emissao DATETIME)", false);
             if (!string.IsNullOrWhiteSpace(localizadores))
                 executaNaoQuery(localizadores, false);
-            var resultado = lista(@"SELECT SUBSTRING(t.localizador, 4, 50) AS localizador, t.woobaid, t.emissao FROM #temp_localizadores t
+            var resultado = lista(@"SELECT SUBSTRING(t.localizador, 4, 50) AS localizador, MIN(t.woobaid) AS woobaid, MIN(t.emissao) AS emissao FROM #temp_localizadores t
                                     WHERE NOT EXISTS (SELECT 1 FROM vendaitens vi JOIN vendames vm ON vm.idVenda = vi.IDVENDA
                                                       WHERE vm.nSituacao <> 3 AND vi.NIMPORTADORVENDA = t.localizador)
-                                    ORDER BY t.emissao, t.localizador", false);
+                                    GROUP BY t.localizador ORDER BY MIN(t.emissao), t.localizador", false);
             executaNaoQuery("DROP TABLE #temp_localizadores", false);
             return resultado;
         }
