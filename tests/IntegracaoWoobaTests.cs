@@ -41,9 +41,9 @@ namespace Tests
 
         /// <summary>
         /// The back office's side of a sale: a unit with its accounting parameters, the agency (a
-        /// client of the unit, and a supplier as it is paid its pass-on), the consolidator that issues (a supplier, by its CNPJ), the
-        /// airline (the integrator's key for its code, with its national and international
-        /// services) and the issuing user.
+        /// client of the unit, and a supplier as it is paid its pass-on), the consolidator that
+        /// issues (a supplier, by its CNPJ), the airline (the integrator's key for its code, with
+        /// its national and international services) and the issuing user.
         /// </summary>
         private class Cenario
         {

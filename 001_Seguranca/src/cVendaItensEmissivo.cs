@@ -379,8 +379,8 @@ namespace Seguranca
 
         /// <summary>
         /// The sales that imported these locators (localizador, venda, situacao, emissao), issued on
-        /// or after dataEmissao (any day when it is not given); insertTemp may add more locators through INSERTs into
-        /// #temp_ReservasWooba (localizador).
+        /// or after dataEmissao (any day when it is not given); insertTemp may add more locators
+        /// through INSERTs into #temp_ReservasWooba (localizador).
         /// </summary>
         public List<Dictionary<string, object>> MontarVendaImportada(List<string> localizador, string dataEmissao, string insertTemp = "")
         {
