@@ -26,6 +26,9 @@ BriverixProxy.Map(app);
 Limber.Map(app);
 FunPay.Map(app);
 TokensIntegradores.Map(app);
+InfoTravel.Map(app);
+TravelCompositor.Map(app);
+Cep.Map(app);
 
 smtp.Start();
 await app.StartAsync();

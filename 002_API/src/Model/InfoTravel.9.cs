@@ -740,7 +740,7 @@ namespace API.Model
         /// </summary>
         public static cCEP.OpenCEP ConsultarOpenCEP(string CEP)
         {
-            var client = new RestSharp.RestClient("https://apps.correios.com.br");
+            var client = new RestSharp.RestClient(System.Configuration.ConfigurationManager.AppSettings["UrlCorreios"] ?? "https://apps.correios.com.br");
             var result = new cCEP.OpenCEP();
             // A timeout of -1 removes the client's time limit, so a slow postal service blocks
             // this call for as long as it takes.

@@ -1,0 +1,158 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// P16 (InfoTravel: import by call and by webhook), P17 (Travel Compositor) and P18's InfoTravel
+    /// (the booking's JSON): IntegradorController through the joined API, against the integrators'
+    /// stand-ins holding the bookings that each test posts.
+    /// </summary>
+    [Collection("banco")]
+    public class ImportacaoInfoTravelTests
+    {
+        private readonly Banco banco;
+        private readonly string token;
+        public ImportacaoInfoTravelTests(Banco banco)
+        {
+            this.banco = banco;
+            _ = banco.Servicos;
+            banco.NovoUsuario("importador", "segredo");
+            token = (string)banco.PedeToken("importador", "segredo").corpo["access_token"];
+        }
+
+        #region Ajudantes
+
+        private (HttpStatusCode status, string texto) Envia(string url, object corpo, HttpMethod metodo = null)
+        {
+            var pedido = banco.Pedido(metodo ?? HttpMethod.Post, url, token);
+            if (corpo != null)
+                pedido.Content = new StringContent(JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json");
+            var resposta = banco.Api.SendAsync(pedido).Result;
+            return (resposta.StatusCode, resposta.Content.ReadAsStringAsync().Result);
+        }
+
+        private void Servico(string caminho, object corpo)
+        {
+            using (var http = new HttpClient())
+                Assert.Equal(HttpStatusCode.Created, http.PostAsync(banco.Servicos + caminho, new StringContent(JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json")).Result.StatusCode);
+        }
+
+        /// <summary>
+        /// The agency's side of a booking: a unit with its accounting settings, the attendant (a
+        /// user of the unit), the client (by document) with its commercial agent, the supplier
+        /// (Integrador row of the provider's name) and the card brand; returns (unit, attendant, client, supplier).
+        /// </summary>
+        private (int unidade, int emissor, int cliente, int fornecedor) Agencia(string sufixo)
+        {
+            int unidade = banco.Id($"INSERT INTO unidades (nmunidade) VALUES ('Unidade {sufixo}')");
+            banco.Sql($"INSERT INTO parametroscontabeis (idunidade, idempresa, nAntecVendasFaturadas) VALUES ({unidade}, {unidade}, 2.5)");
+            int emissor = banco.Id($"INSERT INTO pessoas (dsRazao, dsEmail, idCategoria, idunidade) VALUES ('Atendente {sufixo}', 'atendente.{sufixo}@agencia.example', 'EMI', {unidade})");
+            banco.Sql($"INSERT INTO usuarios (nmusuario, dssenha, idpessoa, idunidade) VALUES ('atendente{sufixo}', 'x', {emissor}, {unidade})");
+            int comercial = banco.Id($"INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Comercial {sufixo}', 'COM')");
+            int cliente = banco.Id($"INSERT INTO pessoas (dsRazao, dsCnpjCpf, dsEmail, idCategoria, idComercial) VALUES ('Cliente {sufixo}', 'DOC{sufixo}', 'cliente.{sufixo}@cliente.example', 'CLI', {comercial})");
+            int fornecedor = banco.Id($"INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Passeios {sufixo}', 'FOR')");
+            banco.Sql($"INSERT INTO Integrador (dsChave, onasys, flativo, pessoa, nacional, internacional) VALUES ('Passeios {sufixo}', {fornecedor}, 1, {fornecedor}, 31, 32)");
+            banco.Sql($"INSERT INTO Integrador (dsChave, onasys, agrupamento, flativo, tipoagrupamento) VALUES ('VISA{sufixo}', 4{sufixo}, 7, 1, 'pessoas')");
+            return (unidade, emissor, cliente, fornecedor);
+        }
+
+        /// <summary>
+        /// An InfoTravel booking (id) of a tour for two adults on 2027-03-10 at 1000.00 (net 800.00),
+        /// paid by card (brand VISA+sufixo) in 3 instalments, put in the stand-in.
+        /// </summary>
+        private JObject ReservaInfoTravel(int id, string sufixo, string criada = "2026-11-20T10:15:00")
+        {
+            var cliente = new
+            {
+                name = "Cliente " + sufixo, email = $"cliente.{sufixo}@cliente.example",
+                documents = new[] { new { number = "DOC" + sufixo, type = "CPF" } },
+                telephones = new[] { new { number = "11 5555-0000", type = "MOBILE" } },
+                address = new { zipcode = "01001000", address = "Praça da Sé", number = "100", neighborhood = "Sé", complement = "lado ímpar", city = new { name = "São Paulo", state = "SP" } },
+            };
+            var reserva = JObject.FromObject(new
+            {
+                bookingDetail = new
+                {
+                    id, status = "CONFIRMED", createdAt = criada, confirmationDate = "2026-11-20T10:20:00",
+                    client = cliente,
+                    user = new { id = 1, name = "Solicitante " + sufixo },
+                    attendant = new { id = 2, name = "Atendente " + sufixo, email = $"atendente.{sufixo}@agencia.example", documents = new object[0] },
+                    payments = new[]
+                    {
+                        new { id = id * 10, type = "CREDIT CARD", cardFlag = "VISA" + sufixo, installments = 3, number = "4111", authorizationCode = "AUT" + id,
+                              value = new { currency = "BRL", amount = 1000.00 }, include = "2026-11-20T10:18:00", due = "2026-12-20T00:00:00", client = cliente },
+                    },
+                    bookings = new[]
+                    {
+                        new
+                        {
+                            status = "CONFIRMED", integrator = "PASSEIOS", nationality = "BR",
+                            provider = new { id = 9, name = "Passeios " + sufixo },
+                            tour = new { name = "Passeio de escuna", code = "ESC", date = "2027-03-10T09:00:00" },
+                            destination = new { code = 1, name = "Paraty", countryCode = "BR" },
+                            locators = new[] { new { code = "555" + sufixo, type = "INTERNAL" }, new { code = "FORN-" + id, type = "SUPPLIER_EXT" } },
+                            names = new[]
+                            {
+                                new { isMain = true, firstName = "Ana", lastName = "Souza", type = "ADT" },
+                                new { isMain = false, firstName = "Bruno", lastName = "Souza", type = "ADT" },
+                            },
+                            fares = new[] { new { type = "FARE", priceSale = new { currency = "BRL", amount = 1000.00 }, priceNet = new { currency = "BRL", amount = 800.00 } } },
+                        },
+                    },
+                },
+            });
+            Servico("infotravel/reservas", reserva);
+            return reserva;
+        }
+
+        #endregion
+
+        [Fact]
+        public void P16_importacao_manual_da_reserva_infotravel_gera_a_venda()
+        {
+            var agencia = Agencia("16");
+            Servico("opencep/enderecos", new { cep = "01001-000", logradouro = "Praça da Sé", bairro = "Sé", localidade = "São Paulo", uf = "SP", ibge = "3550308" });
+            ReservaInfoTravel(1601, "16");
+
+            var (status, texto) = Envia("Integrador/InfoTravel", new { Integrador = "InfoTravel", Localizador = "1601", TipoImportacao = "IMP.MANUAL" });
+            Assert.True(status == HttpStatusCode.OK, texto);
+            int venda = (int)JObject.Parse(texto)["Venda"];
+            Assert.True(venda > 0, texto);
+
+            DataRow cab = banco.Tabela($"SELECT * FROM vendames WHERE idvenda = {venda}").Rows[0];
+            Assert.Equal(agencia.cliente, Convert.ToInt32(cab["idCliente"]));
+            Assert.Equal(agencia.emissor, Convert.ToInt32(cab["idEmissor"]));
+            Assert.Equal(agencia.unidade, Convert.ToInt32(cab["idEmpresa"]));
+            Assert.Equal(new DateTime(2026, 11, 20, 10, 20, 0), cab["dDataContabil"]);
+
+            DataRow item = banco.Tabela($"SELECT * FROM vendaitens WHERE IDVENDA = {venda}").Rows.Cast<DataRow>().Single();
+            Assert.Equal(agencia.fornecedor, Convert.ToInt32(item["IDFORNECEDOR"]));
+            Assert.Equal(31, Convert.ToInt32(item["IDSERVICO"]));
+            Assert.Equal("IT1601", item["NIMPORTADORVENDA"]);
+            Assert.Equal(new DateTime(2027, 3, 10, 9, 0, 0), item["DDATAIN"]);
+            Assert.Equal(2, Convert.ToInt32(item["NPAX"]));
+            Assert.Equal(500.00m, Convert.ToDecimal(item["NTARIFA"]));
+            Assert.Equal(400.00m, Convert.ToDecimal(item["NTARIFANET"]));
+            Assert.Equal(1000.00m, Convert.ToDecimal(item["NTOTALITEM"]));
+            Assert.Equal(800.00m, Convert.ToDecimal(item["NTOTALNET"]));
+            Assert.Equal("FORN-1601", item["DSLOCALIZADORHOTEL"]);
+
+            Assert.Equal(new[] { "Ana Souza", "Bruno Souza" }, banco.Tabela($"SELECT dsNome, dsSobrenome FROM vendapax WHERE idVenda = {venda} ORDER BY idSeqPax")
+                .Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
+
+            DataRow cartao = banco.Tabela($"SELECT * FROM cartoesdavenda WHERE IdVenda = {venda}").Rows.Cast<DataRow>().Single();
+            Assert.Equal(1000.00m, Convert.ToDecimal(cartao["nValorCartao"]));
+            Assert.Equal(3, Convert.ToInt32(cartao["nNumParcelas"]));
+            Assert.Equal(416, Convert.ToInt32(cartao["IdOperadora"]));
+            Assert.Equal(3550308, Convert.ToInt32(cartao["idibge"]));
+        }
+    }
+}
