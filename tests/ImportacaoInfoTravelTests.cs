@@ -154,5 +154,59 @@ namespace Tests
             Assert.Equal(416, Convert.ToInt32(cartao["IdOperadora"]));
             Assert.Equal(3550308, Convert.ToInt32(cartao["idibge"]));
         }
+
+        [Fact]
+        public void P16_webhook_importa_a_reserva_e_nao_a_importa_de_novo()
+        {
+            var agencia = Agencia("17");
+            ReservaInfoTravel(1701, "17");
+
+            var pedido = new HttpRequestMessage(HttpMethod.Get, "Integrador/WebHookIT/1701");
+            Assert.Equal(HttpStatusCode.NoContent, banco.Api.SendAsync(pedido).Result.StatusCode);
+            DataTable itens = banco.Tabela("SELECT vi.IDVENDA, vi.IDFORNECEDOR, vi.NTOTALITEM, vm.idCliente FROM vendaitens vi JOIN vendames vm ON vm.idvenda = vi.IDVENDA WHERE vi.NIMPORTADORVENDA = 'IT1701'");
+            DataRow item = itens.Rows.Cast<DataRow>().Single();
+            Assert.Equal(agencia.fornecedor, Convert.ToInt32(item["IDFORNECEDOR"]));
+            Assert.Equal(agencia.cliente, Convert.ToInt32(item["idCliente"]));
+            Assert.Equal(1000.00m, Convert.ToDecimal(item["NTOTALITEM"]));
+
+            // imported already: the manual import names the sale that holds it
+            var (status, texto) = Envia("Integrador/InfoTravel", new { Integrador = "InfoTravel", Localizador = "1701", TipoImportacao = "IMP.MANUAL" });
+            Assert.Equal(HttpStatusCode.BadRequest, status);
+            Assert.Equal("#Reserva 1701 Importada para venda " + item["IDVENDA"], texto);
+        }
+
+        [Fact]
+        public void P16_importacao_automatica_do_dia_importa_as_reservas_criadas_nele()
+        {
+            var agencia = Agencia("18");
+            ReservaInfoTravel(1801, "18", "2026-11-21T08:00:00");
+            ReservaInfoTravel(1802, "18", "2026-11-21T23:30:00");
+            ReservaInfoTravel(1803, "18", "2026-11-22T00:10:00");
+
+            var (status, texto) = Envia("Integrador/InfoTravel", new { Integrador = "InfoTravel", DataEmissao = "2026-11-21", TipoImportacao = "Importação Automática" });
+            Assert.True(status == HttpStatusCode.OK, texto);
+            DataTable vendas = banco.Tabela("SELECT vi.NIMPORTADORVENDA, vi.IDVENDA, vm.idCliente FROM vendaitens vi JOIN vendames vm ON vm.idvenda = vi.IDVENDA WHERE vi.NIMPORTADORVENDA IN ('IT1801', 'IT1802', 'IT1803') ORDER BY vi.NIMPORTADORVENDA");
+            Assert.Equal(new[] { "IT1801", "IT1802" }, vendas.Rows.Cast<DataRow>().Select(r => (string)r["NIMPORTADORVENDA"]));
+            Assert.All(vendas.Rows.Cast<DataRow>(), r => Assert.Equal(agencia.cliente, Convert.ToInt32(r["idCliente"])));
+            Assert.Equal(Convert.ToInt32(vendas.Rows[0]["IDVENDA"]), (int)JObject.Parse(texto)["Venda"]);
+
+            // a day without bookings
+            (status, texto) = Envia("Integrador/InfoTravel", new { Integrador = "InfoTravel", DataEmissao = "2026-01-02", TipoImportacao = "Importação Automática" });
+            Assert.Equal(HttpStatusCode.BadRequest, status);
+            Assert.Equal("#Não foram encontras reservas para essa data.", texto);
+        }
+
+        [Fact]
+        public void P18_json_da_reserva_infotravel_como_o_integrador_a_tem()
+        {
+            JObject reserva = ReservaInfoTravel(1901, "19");
+            var (status, texto) = Envia("Integrador/IntegradorJson", new { Integrador = "InfoTravel", Localizador = "1901" });
+            Assert.Equal(HttpStatusCode.OK, status);
+            string json = (string)JObject.Parse(texto)["Menssagem"];
+            Assert.True(JToken.DeepEquals(reserva, JToken.ReadFrom(new JsonTextReader(new System.IO.StringReader(json)) { DateParseHandling = DateParseHandling.None })), json);
+
+            // a booking that the integrator does not have: no JSON
+            Assert.Equal("", (string)JObject.Parse(Envia("Integrador/IntegradorJson", new { Integrador = "InfoTravel", Localizador = "1999" }).texto)["Menssagem"]);
+        }
     }
 }

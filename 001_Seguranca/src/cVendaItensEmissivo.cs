@@ -319,7 +319,7 @@ namespace Seguranca
         /// <summary>
         /// Bookings not imported yet. reservas is either the INSERTs of the caller's list into a
         /// temporary table (#temp_reservas...) or one locator: a list gives the bookings (reserva)
-        /// that no active sale holds; one locator gives it with the sale (venda) and situation
+        /// that no active sale holds (no sale nor situation: venda and situacao empty); one locator gives it with the sale (venda) and situation
         /// (situacao) that hold it, if any. Locators match with or without their two-letter
         /// portal prefix.
         /// </summary>
@@ -344,7 +344,7 @@ namespace Seguranca
             string temporaria = tabela.Groups[1].Value;
             executaNaoQuery("CREATE TABLE " + temporaria + " (reserva VARCHAR(50) NOT NULL)", false);
             executaNaoQuery(reservas, false);
-            string sql = "SELECT DISTINCT t.reserva FROM " + temporaria + " t WHERE NOT EXISTS (" + string.Format(importada, "1", "t.reserva") + ") ORDER BY t.reserva";
+            string sql = "SELECT DISTINCT t.reserva, NULL AS venda, NULL AS situacao FROM " + temporaria + " t WHERE NOT EXISTS (" + string.Format(importada, "1", "t.reserva") + ") ORDER BY t.reserva";
             var resultado = lista(sql, false);
             executaNaoQuery("DROP TABLE " + temporaria, fechaConexao);
             return resultado;

@@ -100,14 +100,14 @@ namespace API.Model
                     {
                         throw new Exception("#Não foram encontras reservas para essa data.");
                     }
+                    reserva = string.Concat(quantidade.Select(b => "insert into #temp_reservas_IT (reserva) values ('IT" + b.id + "'); "));
                 }
                 #endregion
 
                 using (cVendaItensEmissivo venda_emissivo = new cVendaItensEmissivo())
                 {
-                    // An empty reserva means no confirmed booking was read, either because the
-                    // status was not CONFIRMED or because the search by date (which never sets
-                    // reserva) was used.
+                    // An empty reserva means no confirmed booking was read (the status was not
+                    // CONFIRMED).
                     if (string.IsNullOrEmpty(reserva))
                     {
                         throw new Exception(string.Format("#Verifique o status da reserva {0} se está confirmada.", venda));
