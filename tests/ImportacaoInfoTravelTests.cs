@@ -113,6 +113,54 @@ namespace Tests
             return reserva;
         }
 
+        /// <summary>
+        /// A Travel Compositor booking (id) of microsite 42: tickets for two on 2027-04-05 at 600.00
+        /// (net 480.00) from the supplier "Passeios "+sufixo, the agency (client) with document
+        /// DOC+sufixo, paid by card (VISA+sufixo), put in the stand-in.
+        /// </summary>
+        private JObject ReservaTravelCompositor(string id, string sufixo)
+        {
+            var brl = new Func<double, object>(valor => new { amount = valor, currency = "BRL" });
+            var precos = new
+            {
+                totalPrice = new { microsite = brl(600.00), @operator = brl(600.00) },
+                netProvider = new { microsite = brl(480.00), @operator = brl(480.00) },
+                netProviderPrice = brl(480.00), providerNetPrice = brl(480.00),
+            };
+            var reserva = JObject.FromObject(new
+            {
+                id, bookingReference = "REF-" + id, status = "BOOKED", creationDate = "2026-11-25T09:00:00", startDate = "2027-04-05T00:00:00",
+                user = new
+                {
+                    name = "Agente " + sufixo, email = $"atendente.{sufixo}@agencia.example", country = new { id = "BR", name = "Brasil" },
+                    agency = new { name = "Cliente " + sufixo, documentNumber = "DOC" + sufixo, email = $"cliente.{sufixo}@cliente.example" },
+                },
+                historical = new[] { new { message = "Booking confirmed", dateTime = "2026-11-25T09:05:00" } },
+                payment = new { id = 77, orderNumber = "ORD-" + id, paymentSystem = "VISA" + sufixo, amount = 600.00, currency = "BRL", deferredAmount = 600.00, secondPaymentDate = "2026-11-25T09:05:00" },
+                distribution = new[]
+                {
+                    new { id = "1", person = new[]
+                    {
+                        new { name = "Carla", lastName = "Lima", birthDate = "1985-02-10", email = "carla@cliente.example", phone = "11 4444-0000" },
+                        new { name = "Davi", lastName = "Lima", birthDate = "2015-07-01", email = "", phone = "" },
+                    } },
+                },
+                pricebreakdown = precos,
+                ticketservice = new[]
+                {
+                    new
+                    {
+                        id = "T1", status = "BOOKED", provider = "Passeios " + sufixo, country = "BR", ticketName = "Parque da Serra", ticketId = "TK-" + id,
+                        destination = "Gramado", startDate = "2027-04-05T00:00:00", endDate = "2027-04-05T00:00:00",
+                        prices = new[] { new { code = "ADT", name = "Adulto", quantity = 2 } }, pricebreakdown = precos,
+                    },
+                },
+                hotelservice = new object[0], transportservice = new object[0], transferservice = new object[0],
+            });
+            Servico("travelcompositor/reservas/42", reserva);
+            return reserva;
+        }
+
         #endregion
 
         [Fact]
@@ -194,6 +242,41 @@ namespace Tests
             (status, texto) = Envia("Integrador/InfoTravel", new { Integrador = "InfoTravel", DataEmissao = "2026-01-02", TipoImportacao = "Importação Automática" });
             Assert.Equal(HttpStatusCode.BadRequest, status);
             Assert.Equal("#Não foram encontras reservas para essa data.", texto);
+        }
+
+        [Fact]
+        public void P17_importacao_da_reserva_travel_compositor_gera_a_venda()
+        {
+            var agencia = Agencia("20");
+            ReservaTravelCompositor("TC2001", "20");
+
+            var (status, texto) = Envia("Integrador/TravelCompositor", new { Integrador = "Travel Compositor", Localizador = "TC2001", TipoImportacao = "IMP.MANUAL" });
+            Assert.True(status == HttpStatusCode.OK, texto);
+            int venda = (int)JObject.Parse(texto)["Venda"];
+            Assert.True(venda > 0, texto);
+
+            DataRow cab = banco.Tabela($"SELECT * FROM vendames WHERE idvenda = {venda}").Rows[0];
+            Assert.Equal(agencia.cliente, Convert.ToInt32(cab["idCliente"]));
+            Assert.Equal(agencia.emissor, Convert.ToInt32(cab["idEmissor"]));
+            Assert.Equal(new DateTime(2026, 11, 25, 9, 5, 0), cab["dDataContabil"]);
+
+            DataRow item = banco.Tabela($"SELECT * FROM vendaitens WHERE IDVENDA = {venda}").Rows.Cast<DataRow>().Single();
+            Assert.Equal(agencia.fornecedor, Convert.ToInt32(item["IDFORNECEDOR"]));
+            Assert.Equal(31, Convert.ToInt32(item["IDSERVICO"]));
+            Assert.Equal("TC2001", item["NIMPORTADORVENDA"]);
+            Assert.Equal("TK-TC2001", item["DSLOCALIZADORHOTEL"]);
+            Assert.Equal(2, Convert.ToInt32(item["NPAX"]));
+            Assert.Equal(300.00m, Convert.ToDecimal(item["NTARIFA"]));
+            Assert.Equal(240.00m, Convert.ToDecimal(item["NTARIFANET"]));
+            Assert.Equal(600.00m, Convert.ToDecimal(item["NTOTALITEM"]));
+            Assert.Equal(480.00m, Convert.ToDecimal(item["NTOTALNET"]));
+            Assert.Equal(new[] { "Carla Lima", "Davi Lima" }, banco.Tabela($"SELECT dsNome, dsSobrenome FROM vendapax WHERE idVenda = {venda} ORDER BY idSeqPax")
+                .Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
+
+            DataRow cartao = banco.Tabela($"SELECT * FROM cartoesdavenda WHERE IdVenda = {venda}").Rows.Cast<DataRow>().Single();
+            Assert.Equal(600.00m, Convert.ToDecimal(cartao["nValorCartao"]));
+            Assert.Equal(7, Convert.ToInt32(cartao["idAgrupamentoPagamento"]));
+            Assert.Equal("Carla Lima", cartao["dsnome"]);
         }
 
         [Fact]

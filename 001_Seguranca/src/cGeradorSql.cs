@@ -133,10 +133,11 @@ namespace Seguranca
             addCampo(campo, valor, true);
         }
 
+        /// <summary>A column's value to write; an unset date (DateTime.MinValue) is written as null, as the object's properties are.</summary>
         public void addCampo(string campo, object valor, bool substitui)
         {
             campos.RemoveAll(c => string.Equals(c.Key, campo, StringComparison.OrdinalIgnoreCase));
-            campos.Add(new KeyValuePair<string, object>(campo, valor));
+            campos.Add(new KeyValuePair<string, object>(campo, valor is DateTime && (DateTime)valor == DateTime.MinValue ? null : valor));
         }
 
         /// <summary>
