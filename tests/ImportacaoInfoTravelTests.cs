@@ -207,6 +207,40 @@ namespace Tests
         }
 
         [Fact]
+        public void P16_hotel_um_item_por_quarto_com_as_noites_e_o_servico_do_pais_da_unidade()
+        {
+            var agencia = Agencia("21");
+            banco.Sql($"UPDATE unidades SET dssiglapais = 'BR' WHERE idunidade = {agencia.unidade}");
+            int hotel = banco.Id("INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Rede Hoteis 21', 'HOT')");
+            banco.Sql($"INSERT INTO Integrador (dsChave, onasys, flativo, pessoa, nacional, internacional) VALUES ('REDE21', {hotel}, 1, {hotel}, 51, 52)");
+            JObject reserva = ReservaInfoTravel(2101, "21");
+            var servico = (JObject)reserva["bookingDetail"]["bookings"][0];
+            servico.Remove("tour");
+            servico["integrator"] = "REDE21";
+            servico["bookingHotel"] = JObject.FromObject(new { hotel = new { id = 5, name = "Pousada do Mar" }, rooms = new[] { new
+            {
+                room = new { code = "STD", name = "Standard", description = "Café da manhã", type = "DBL" }, checkIn = "2027-03-10T14:00:00", checkOut = "2027-03-13T12:00:00",
+                names = servico["names"],
+                fares = new[] { new { type = "FARE", priceSale = new { currency = "BRL", amount = 1200.00 }, priceNet = new { currency = "BRL", amount = 900.00 } } },
+            } } });
+            Servico("infotravel/reservas", reserva);
+
+            var (status, texto) = Envia("Integrador/InfoTravel", new { Integrador = "InfoTravel", Localizador = "2101", TipoImportacao = "IMP.MANUAL" });
+            Assert.True(status == HttpStatusCode.OK, texto);
+            DataRow item = banco.Tabela($"SELECT * FROM vendaitens WHERE IDVENDA = {(int)JObject.Parse(texto)["Venda"]}").Rows.Cast<DataRow>().Single();
+            Assert.Equal(hotel, Convert.ToInt32(item["IDFORNECEDOR"]));
+            Assert.Equal(51, Convert.ToInt32(item["IDSERVICO"]));
+            Assert.Equal("Pousada do Mar", item["DSNOMEPRESTADOR"]);
+            Assert.Equal(new DateTime(2027, 3, 13, 12, 0, 0), item["DDATAOUT"]);
+            Assert.Equal(3, Convert.ToInt32(item["NNOITES"]));
+            Assert.Equal(6, Convert.ToInt32(item["NQUANTIDADE"]));
+            Assert.Equal(200.00m, Convert.ToDecimal(item["NTARIFA"]));
+            Assert.Equal(150.00m, Convert.ToDecimal(item["NTARIFANET"]));
+            Assert.Equal(1200.00m, Convert.ToDecimal(item["NTOTALITEM"]));
+            Assert.Equal(900.00m, Convert.ToDecimal(item["NTOTALNET"]));
+        }
+
+        [Fact]
         public void P16_webhook_importa_a_reserva_e_nao_a_importa_de_novo()
         {
             var agencia = Agencia("17");

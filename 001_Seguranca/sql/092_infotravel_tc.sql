@@ -24,3 +24,7 @@ ALTER TABLE cartoesdavenda ADD
     estado NVARCHAR(2) NULL,
     idibge INT NULL
 GO
+-- The country (ISO code, e.g. BR) of a unit: its issuers' (cUsuario.PegarDadosEmissor, Sigla); an
+-- InfoTravel hotel or flight to that country takes the supplier's national service.
+ALTER TABLE unidades ADD dssiglapais NVARCHAR(2) NULL
+GO

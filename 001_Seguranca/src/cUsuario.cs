@@ -56,7 +56,7 @@ namespace Seguranca
                 new SqlParameter("@id", idPessoa));
         }
 
-        /// <summary>The issuer (a user) whose person has this id: Id, IdUsuario, Nome, Email, Unidade; empty when none.</summary>
+        /// <summary>The issuer (a user) whose person has this id: Id, IdUsuario, Nome, Email, Unidade, Sigla (its unit's country code); empty when none.</summary>
         public Dictionary<string, object> BuscarDadosEmissor(int idPessoa)
         {
             return registro(camposEmissor + "WHERE p.idPessoa = @id", new SqlParameter("@id", idPessoa));
@@ -77,8 +77,9 @@ namespace Seguranca
         }
 
         private const string camposEmissor = @"SELECT TOP 1 p.idPessoa AS Id, u.idusuario AS IdUsuario, p.dsRazao AS Nome, p.dsEmail AS Email,
-                                                      ISNULL(u.idunidade, p.idunidade) AS Unidade, p.idCategoria AS Categoria
-                                               FROM usuarios u JOIN pessoas p ON p.idPessoa = u.idpessoa ";
+                                                      ISNULL(u.idunidade, p.idunidade) AS Unidade, p.idCategoria AS Categoria, un.dssiglapais AS Sigla
+                                               FROM usuarios u JOIN pessoas p ON p.idPessoa = u.idpessoa
+                                               LEFT JOIN unidades un ON un.idunidade = ISNULL(u.idunidade, p.idunidade) ";
 
         private Dictionary<string, object> registro(string sql, params SqlParameter[] parametros)
         {
