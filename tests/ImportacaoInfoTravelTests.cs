@@ -33,9 +33,9 @@ namespace Tests
 
         #region Ajudantes
 
-        private (HttpStatusCode status, string texto) Envia(string url, object corpo, HttpMethod metodo = null)
+        private (HttpStatusCode status, string texto) Envia(string url, object corpo)
         {
-            var pedido = banco.Pedido(metodo ?? HttpMethod.Post, url, token);
+            var pedido = banco.Pedido(HttpMethod.Post, url, token);
             if (corpo != null)
                 pedido.Content = new StringContent(JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json");
             var resposta = banco.Api.SendAsync(pedido).Result;
@@ -207,7 +207,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P16_hotel_um_item_por_quarto_com_as_noites_e_o_servico_do_pais_da_unidade()
+        public void P16_hotel_com_as_noites_e_o_servico_do_pais_da_unidade()
         {
             var agencia = Agencia("21");
             banco.Sql($"UPDATE unidades SET dssiglapais = 'BR' WHERE idunidade = {agencia.unidade}");
@@ -314,6 +314,26 @@ namespace Tests
             Assert.Equal(600.00m, Convert.ToDecimal(cartao["nValorCartao"]));
             Assert.Equal(7, Convert.ToInt32(cartao["idAgrupamentoPagamento"]));
             Assert.Equal("Carla Lima", cartao["dsnome"]);
+        }
+
+        [Fact]
+        public void P16_P17_reserva_inexistente_ou_nao_confirmada_nao_vira_venda()
+        {
+            var (status, texto) = Envia("Integrador/InfoTravel", new { Integrador = "InfoTravel", Localizador = "2299", TipoImportacao = "IMP.MANUAL" });
+            Assert.Equal(HttpStatusCode.BadRequest, status);
+            Assert.Equal("#Reserva 2299 não foi localizada.", texto);
+
+            JObject pendente = ReservaInfoTravel(2201, "22");
+            pendente["bookingDetail"]["status"] = "PENDING";
+            Servico("infotravel/reservas", pendente);
+            (status, texto) = Envia("Integrador/InfoTravel", new { Integrador = "InfoTravel", Localizador = "2201", TipoImportacao = "IMP.MANUAL" });
+            Assert.Equal(HttpStatusCode.BadRequest, status);
+            Assert.Equal("#Verifique o status da reserva 2201 se está confirmada.", texto);
+
+            (status, texto) = Envia("Integrador/TravelCompositor", new { Integrador = "Travel Compositor", Localizador = "TC2299", TipoImportacao = "IMP.MANUAL" });
+            Assert.Equal(HttpStatusCode.BadRequest, status);
+            Assert.StartsWith("#Reserva TC2299 não foi localizada.", texto);
+            Assert.Equal(0, Convert.ToInt32(banco.Sql("SELECT COUNT(*) FROM vendaitens WHERE NIMPORTADORVENDA IN ('IT2299', 'IT2201', 'TC2299')")));
         }
 
         [Fact]

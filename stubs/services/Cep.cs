@@ -1,7 +1,8 @@
 // Stand-in for the postal code (CEP) lookups that InfoTravel's import calls: OpenCEP (GET
 // /opencep/v1/{cep}, the address as {cep, logradouro, complemento, bairro, localidade, uf, ibge},
-// 404 for a code it does not know; Web.config's UrlOpenCEP points at it) and the Correios base
-// address of the same client (UrlCorreios). Addresses are put in by POST /opencep/enderecos.
+// 404 for a code it does not know; Web.config's UrlOpenCEP points at it). The same client's base
+// address, Correios' (UrlCorreios), points here too; its one request goes to OpenCEP's full address.
+// Addresses are put in by POST /opencep/enderecos.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 
