@@ -319,9 +319,9 @@ namespace Seguranca
         /// <summary>
         /// Bookings not imported yet. reservas is either the INSERTs of the caller's list into a
         /// temporary table (#temp_reservas...) or one locator: a list gives the bookings (reserva)
-        /// that no active sale holds (no sale nor situation: venda and situacao empty); one locator gives it with the sale (venda) and situation
-        /// (situacao) that hold it, if any. Locators match with or without their two-letter
-        /// portal prefix.
+        /// that no active sale holds (venda and situacao empty); one locator gives it with the
+        /// sale (venda) and situation (situacao) that hold it, if any. Locators match with or
+        /// without their two-letter portal prefix.
         /// </summary>
         public List<Dictionary<string, string>> SelecionarReservasNaoImportadas(string reservas, string tipoImportacao)
         {
