@@ -84,8 +84,9 @@ namespace Seguranca
                                                          FROM usuarios u JOIN pessoas p ON p.idPessoa = u.idpessoa ";
 
         private const string camposEmissor = @"SELECT TOP 1 p.idPessoa AS Id, u.idusuario AS IdUsuario, p.dsRazao AS Nome, p.dsEmail AS Email,
-                                                      ISNULL(u.idunidade, p.idunidade) AS Unidade, p.idCategoria AS Categoria
-                                               FROM usuarios u JOIN pessoas p ON p.idPessoa = u.idpessoa ";
+                                                      ISNULL(u.idunidade, p.idunidade) AS Unidade, p.idCategoria AS Categoria, un.dssiglapais AS Sigla
+                                               FROM usuarios u JOIN pessoas p ON p.idPessoa = u.idpessoa
+                                               LEFT JOIN unidades un ON un.idunidade = ISNULL(u.idunidade, p.idunidade) ";
 
         private Dictionary<string, object> registro(string sql, params SqlParameter[] parametros)
         {

@@ -27,6 +27,9 @@ Limber.Map(app);
 FunPay.Map(app);
 TokensIntegradores.Map(app);
 Wooba.Map(app);
+InfoTravel.Map(app);
+TravelCompositor.Map(app);
+Cep.Map(app);
 
 smtp.Start();
 await app.StartAsync();
