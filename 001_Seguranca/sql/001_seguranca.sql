@@ -14,7 +14,9 @@ CREATE TABLE unidades (
     dsbairro NVARCHAR(100) NULL,
     dsdadosbancarios NVARCHAR(500) NULL,
     dslogo NVARCHAR(200) NULL,
-    TokenFocus NVARCHAR(100) NULL
+    TokenFocus NVARCHAR(100) NULL,
+    -- 1: the unit sells as a receptive agency (its imported bookings become receptive sales).
+    flreceptivo INT NULL
 )
 GO
 CREATE TABLE usuarios (

@@ -56,11 +56,12 @@ namespace Seguranca
         }
 
         /// <summary>
-        /// The active rows of a key as text; log writes a key that has no row to the error log.
+        /// The active rows of a key as text, onasys also as "briverix" (the operator or account, where
+        /// the key is a payment method or card brand); log writes a key that has no row to the error log.
         /// </summary>
         public List<Dictionary<string, string>> BuscarDadosIntegrador(string chave, bool fechaConexao = false, bool log = false)
         {
-            var linhas = executaQuerySqlList("SELECT * FROM Integrador WHERE dsChave = @chave AND flativo = 1 ORDER BY idIntegrador",
+            var linhas = executaQuerySqlList("SELECT *, onasys AS briverix FROM Integrador WHERE dsChave = @chave AND flativo = 1 ORDER BY idIntegrador",
                 fechaConexao, new SqlParameter("@chave", chave ?? ""));
             if (log && linhas.Count == 0)
                 funcoes.GravarErro("Integrador não localizado: " + chave);

@@ -115,17 +115,20 @@ namespace Seguranca
                 new SqlParameter("@documento", documento ?? ""), new SqlParameter("@id", idCliente));
         }
 
-        /// <summary>The commercial agent of the client (agency) with this id.</summary>
+        /// <summary>The commercial agent of the client (agency) with this id, its id also as "comercial".</summary>
         public List<Dictionary<string, string>> BuscarDadosComercial(int idAgencia)
         {
-            return executaQuerySqlList("SELECT " + camposRegistro + "FROM pessoas cli JOIN pessoas p ON p.idPessoa = cli.idComercial WHERE cli.idPessoa = @id", false,
+            return executaQuerySqlList("SELECT " + camposRegistro + ", p.idPessoa AS comercial FROM pessoas cli JOIN pessoas p ON p.idPessoa = cli.idComercial WHERE cli.idPessoa = @id", false,
                 new SqlParameter("@id", idAgencia));
         }
 
-        /// <summary>The client (agency) with this id.</summary>
+        /// <summary>
+        /// The agency (unit of the company) with this id: Id, Nome, Documento and flreceptivo (1 when
+        /// it sells as a receptive agency, else 0).
+        /// </summary>
         public List<Dictionary<string, string>> BuscarDadosAgencia(int idAgencia)
         {
-            return executaQuerySqlList("SELECT " + camposRegistro + ", p.idComercial, p.idPromotor FROM pessoas p WHERE p.idPessoa = @id", false,
+            return executaQuerySqlList("SELECT u.idunidade AS Id, u.nmunidade AS Nome, u.dscnpj AS Documento, ISNULL(u.flreceptivo, 0) AS flreceptivo FROM unidades u WHERE u.idunidade = @id", false,
                 new SqlParameter("@id", idAgencia));
         }
 

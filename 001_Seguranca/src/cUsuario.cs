@@ -56,16 +56,20 @@ namespace Seguranca
                 new SqlParameter("@id", idPessoa));
         }
 
-        /// <summary>The issuer (a user) whose person has this id: Id, IdUsuario, Nome, Email, Unidade; empty when none.</summary>
+        /// <summary>
+        /// The issuer (a user) whose person has this id, as the imports read it (like the
+        /// "emissornaolocalizado" row of table Integrador): pessoa (the person), id (the user),
+        /// unidade, nome, email, categoria; empty when none.
+        /// </summary>
         public Dictionary<string, object> BuscarDadosEmissor(int idPessoa)
         {
-            return registro(camposEmissor + "WHERE p.idPessoa = @id", new SqlParameter("@id", idPessoa));
+            return registro(camposEmissorImportacao + "WHERE p.idPessoa = @id", new SqlParameter("@id", idPessoa));
         }
 
-        /// <summary>The issuer whose person has this e-mail; operadora 1: active users only.</summary>
+        /// <summary>The issuer whose person has this e-mail, as BuscarDadosEmissor(int) gives it; operadora 1: active users only.</summary>
         public Dictionary<string, object> BuscarDadosEmissor(string email, int operadora)
         {
-            return registro(camposEmissor + "WHERE p.dsEmail = @email AND (@operadora <> 1 OR u.flativo = 1)",
+            return registro(camposEmissorImportacao + "WHERE p.dsEmail = @email AND (@operadora <> 1 OR u.flativo = 1)",
                 new SqlParameter("@email", email ?? ""), new SqlParameter("@operadora", operadora));
         }
 
@@ -79,6 +83,10 @@ namespace Seguranca
         private const string camposEmissor = @"SELECT TOP 1 p.idPessoa AS Id, u.idusuario AS IdUsuario, p.dsRazao AS Nome, p.dsEmail AS Email,
                                                       ISNULL(u.idunidade, p.idunidade) AS Unidade, p.idCategoria AS Categoria
                                                FROM usuarios u JOIN pessoas p ON p.idPessoa = u.idpessoa ";
+
+        private const string camposEmissorImportacao = @"SELECT TOP 1 p.idPessoa AS pessoa, u.idusuario AS id, ISNULL(u.idunidade, p.idunidade) AS unidade,
+                                                                 p.dsRazao AS nome, p.dsEmail AS email, p.idCategoria AS categoria
+                                                          FROM usuarios u JOIN pessoas p ON p.idPessoa = u.idpessoa ";
 
         private Dictionary<string, object> registro(string sql, params SqlParameter[] parametros)
         {

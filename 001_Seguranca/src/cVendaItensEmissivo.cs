@@ -319,9 +319,9 @@ namespace Seguranca
         /// <summary>
         /// Bookings not imported yet. reservas is either the INSERTs of the caller's list into a
         /// temporary table (#temp_reservas...) or one locator: a list gives the bookings (reserva)
-        /// that no active sale holds; one locator gives it with the sale (venda) and situation
-        /// (situacao) that hold it, if any. Locators match with or without their two-letter
-        /// portal prefix.
+        /// that no active sale holds, with no sale (venda) nor situation (situacao); one locator
+        /// gives it with the sale and situation that hold it, if any. Locators match with or
+        /// without their two-letter portal prefix.
         /// </summary>
         public List<Dictionary<string, string>> SelecionarReservasNaoImportadas(string reservas, string tipoImportacao)
         {
@@ -344,7 +344,7 @@ namespace Seguranca
             string temporaria = tabela.Groups[1].Value;
             executaNaoQuery("CREATE TABLE " + temporaria + " (reserva VARCHAR(50) NOT NULL)", false);
             executaNaoQuery(reservas, false);
-            string sql = "SELECT DISTINCT t.reserva FROM " + temporaria + " t WHERE NOT EXISTS (" + string.Format(importada, "1", "t.reserva") + ") ORDER BY t.reserva";
+            string sql = "SELECT DISTINCT t.reserva, NULL AS venda, NULL AS situacao FROM " + temporaria + " t WHERE NOT EXISTS (" + string.Format(importada, "1", "t.reserva") + ") ORDER BY t.reserva";
             var resultado = lista(sql, false);
             executaNaoQuery("DROP TABLE " + temporaria, fechaConexao);
             return resultado;

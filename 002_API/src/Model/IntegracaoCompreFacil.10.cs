@@ -362,6 +362,12 @@ namespace API.Model
                 IntegracaoCompreFacil.Menssagem = string.Format("#{0} - {1}", (object)ex.Message, (object)HttpStatusCode.BadRequest);
                 throw new Exception(IntegracaoCompreFacil.Menssagem);
             }
+            finally
+            {
+                // The list of an automatic import is written to a temporary table, in a
+                // transaction that ends here with the connection.
+                vendaItensEmissivo.fechaConexao();
+            }
             // The company title comes from the "titulosistema" parameter and is empty when that
             // parameter is absent.
             using (cParametros cparametros = new cParametros())

@@ -123,6 +123,9 @@ namespace API.Model
                 item.IDSERVICO = ValorInt(fornecedor, dados.Internacional ? "InterNacional" : "Nacional");
                 item.DSNOMEPRESTADOR = fornecedor.ContainsKey("Nome") ? Convert.ToString(fornecedor["Nome"]) : dados.ChaveFornecedor;
             }
+            // The supplier's due date, by the terms of the supplier and the sale's unit, as the
+            // other imports date their items.
+            item.DVENCIMENTOFORNECEDOR = cVendasEmissivo.calculaDataVencimento(null, venda.idEmpresa, item.DDATAEMISSAOITEM, item.IDFORNECEDOR, 0);
             #endregion
 
             #region [ Moeda ]

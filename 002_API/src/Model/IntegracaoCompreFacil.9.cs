@@ -60,6 +60,9 @@ namespace API.Model
                     dtVencimento = pc.calculaDataVencimento(typeof(cVendasEmissivo), pc.trasacao, idunidade, Convert.ToDateTime(reserva.DataPagamento), 0, reserva.Agencia.CodigoERP);
                     parametrosUnidade = pc.CarregarParametrosUnidade(idunidade);
                     idClienteC = Convert.ToBoolean(reserva.Agencia.CodigoERP) ? reserva.Agencia.CodigoERP : 0;
+                    // The transaction that the due date was read in is ended here, so it does not
+                    // stay open under the sale's writes.
+                    pc.fechaConexao();
                 }
                 catch (Exception e)
                 {
@@ -132,7 +135,7 @@ namespace API.Model
                 emissivo.nSistema = 0;
                 // New imports are always created as drafts.
                 emissivo.nSituacao = cVendasEmissivo.RASCUNHO;
-                emissivo.nImportadorVenda = reserva.Id.ToString();
+                emissivo.NIMPORTADORVENDA = reserva.Id;
                 // Companies in the Empresas list are stamped with the import time; all others use
                 // the reservation's payment date.
                 emissivo.dDataEmissao = Empresas.Contains(param.Empresa) ? DateTime.Now : Convert.ToDateTime(reserva.DataPagamento);
