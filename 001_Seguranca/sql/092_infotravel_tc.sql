@@ -1,10 +1,8 @@
--- The booking integrations InfoTravel and Travel Compositor (jobs P16-P18): the default currency
--- (id 1, which the imports load as MoedaPadrao) and the default records of each kind of service
+-- The booking integrations InfoTravel and Travel Compositor (jobs P16-P18), whose default currency
+-- (id 1, MoedaPadrao) 091_comprefacil.sql puts in: the default records of each kind of service
 -- (cIntegrador.BuscarServicoPadrao): a booking's supplier, card brand, hotel or airline without a
 -- row of its own in Integrador takes these; onasys 19723 is the supplier to be registered (the
 -- imports note "Cadastrar ... no integrador" on an item that takes it).
-INSERT INTO Moedas (dsNome, dsSimbolo, dsFatorConversao, cultureinfo, dssigla, dsFatorConversaoInverso) VALUES ('Real', 'R$', '*', 'pt-BR', 'BRL', '/')
-GO
 INSERT INTO Integrador (dsChave, onasys, agrupamento, flativo, servicopadrao, tipoagrupamento) VALUES
     ('fornecedornaolocalizado', 19723, NULL, 1, 'Servico', NULL),
     ('fornecedornaolocalizadoHotel', 19723, NULL, 1, 'Hotel', NULL),

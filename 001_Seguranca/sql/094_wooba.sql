@@ -8,9 +8,6 @@ INSERT INTO ws (dssigla, dsws, flativo, dsurl, dsuser, dssenha, Token, ChavePubl
      '<RSAKeyValue><Modulus>tM+j4vcRS3KWPhyFLR6eHuH4xQejfnrmevtz3CfiV6b+qT0XwBqtHVJs0C2f7EENFfel4dfBwSNaiT0SjoBhkkyl/WGAiGxnYEruURLXEvWJS3z27gM438UfFx0rABleKbT5BJML6AFeZI2jZeqXHj99E7HLR87w5npineQCZQU=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>',
      'standin', '1', 1)
 GO
--- The default currency (IdMoeda 1), in which the integrators' amounts are read.
-INSERT INTO Moedas (dsNome, dsSimbolo, dsFatorConversao, dssigla) VALUES ('Real', 'R$', '*', 'BRL')
-GO
 -- The integrations' default supplier settings (servicopadrao 'Fornecedor'): its markup.
 INSERT INTO Integrador (dsChave, onasys, flativo, markup, servicopadrao) VALUES ('Fornecedor', 0, 1, 0, 'Fornecedor')
 GO

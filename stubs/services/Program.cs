@@ -30,6 +30,7 @@ Wooba.Map(app);
 InfoTravel.Map(app);
 TravelCompositor.Map(app);
 Cep.Map(app);
+PortalGenius.Map(app);
 
 smtp.Start();
 await app.StartAsync();
