@@ -1,0 +1,92 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// P20 (receptive bookings from the affiliates' system), P22 (CRM cards) and P23 (the
+    /// affiliates' webhooks): IntegradorController through the joined API against the services stand-in.
+    /// </summary>
+    [Collection("banco")]
+    public class ImportacaoAfiliadosTests
+    {
+        private readonly Banco banco;
+        private readonly string token;
+        public ImportacaoAfiliadosTests(Banco banco)
+        {
+            this.banco = banco;
+            _ = banco.Servicos;
+            banco.NovoUsuario("afiliados", "segredo");
+            token = (string)banco.PedeToken("afiliados", "segredo").corpo["access_token"];
+        }
+
+        #region Ajudantes
+
+        private (HttpStatusCode status, JToken corpo) Envia(string url, object corpo = null)
+        {
+            var pedido = banco.Pedido(HttpMethod.Post, url, token);
+            pedido.Content = new StringContent(corpo == null ? "" : JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json");
+            var resposta = banco.Api.SendAsync(pedido).Result;
+            string texto = resposta.Content.ReadAsStringAsync().Result;
+            return (resposta.StatusCode, texto == "" ? null : JToken.Parse(texto));
+        }
+
+        private JToken Servico(string caminho, object corpo = null)
+        {
+            using (var http = new HttpClient())
+            {
+                var resposta = corpo == null ? http.GetAsync(banco.Servicos + caminho).Result
+                    : http.PostAsync(banco.Servicos + caminho, new StringContent(JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json")).Result;
+                return JToken.Parse(resposta.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        private int Logs(string operacao) => Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM AfiliadosLog WHERE Operacao = '{operacao}'"));
+
+        #endregion
+
+        [Fact]
+        public void P23_sandbox_e_importacao_automatica_so_gravam_o_log()
+        {
+            int sandbox = Logs("Importação Sandbox"), cron = Logs("teste cron marcos");
+            var resposta = Envia("Integrador/ImportarAfiliados/sandbox", new { RESERVA = new { id_reserva = 1 }, ITENS = new[] { new { ITEM_ID = "1" } }, PAGAMENTOS = new[] { new { ID = "1" } } });
+            Assert.Equal((int)HttpStatusCode.OK, (int)resposta.corpo["StatusCode"]);
+            Assert.Equal(sandbox, Logs("Importação Sandbox"));
+            var automatica = Envia("Integrador/AfiliadosImportacaoAutomatica", new { origem = "cron" });
+            Assert.Equal(HttpStatusCode.OK, automatica.status);
+            Assert.Equal(cron + 1, Logs("teste cron marcos"));
+        }
+
+        [Fact]
+        public void P23_reserva_sem_itens_responde_400_e_fica_no_log()
+        {
+            int antes = Logs("Importação Automática WebHook");
+            var resposta = Envia("Integrador/ImportarAfiliados", new { RESERVA = new { id_reserva = 77 }, ITENS = new object[0], PAGAMENTOS = new[] { new { ID = "1", VALOR = 10.0 } } });
+            Assert.Equal((int)HttpStatusCode.BadRequest, (int)resposta.corpo["StatusCode"]);
+            Assert.Equal("Não foi possível importar, não há itens ou pagamentos válidos na reserva.", (string)resposta.corpo["Mensagem"]);
+            Assert.Equal(antes + 1, Logs("Importação Automática WebHook"));
+            Assert.Contains("\"id_reserva\":77", (string)banco.Sql("SELECT TOP 1 Json FROM AfiliadosLog WHERE Operacao = 'Importação Automática WebHook' ORDER BY id DESC"));
+        }
+
+        [Fact]
+        public void P23_leitura_do_voucher_valida_o_item()
+        {
+            int venda = banco.NovaVenda("idCliente, nSituacao", "1, 1");
+            int item = banco.Id($"INSERT INTO VendaItens (idvenda, IDSTATUSSERVICO) VALUES ({venda}, 1)");
+            var lido = Envia("Integrador/NotificacaoAfiliados", new { id = "n1", os_id = venda.ToString(), voucher = item.ToString(), confirmacao = "ok", lido_em = "2027-01-10T09:00:00" });
+            Assert.Equal(HttpStatusCode.OK, lido.status);
+            Assert.Equal(item, (int)lido.corpo["voucher"]);
+            Assert.Equal(2, Convert.ToInt32(banco.Sql($"SELECT IDSTATUSSERVICO FROM VendaItens WHERE iditem = {item}")));
+
+            var desconhecido = Envia("Integrador/NotificacaoAfiliados", new { id = "n2", os_id = venda.ToString(), voucher = (item + 1000).ToString(), confirmacao = "ok" });
+            Assert.Equal(HttpStatusCode.BadRequest, desconhecido.status);
+            Assert.Contains("Voucher não encontrado", (string)desconhecido.corpo["Content"]);
+        }
+    }
+}
