@@ -88,5 +88,60 @@ namespace Tests
             Assert.Equal(HttpStatusCode.BadRequest, desconhecido.status);
             Assert.Contains("Voucher não encontrado", (string)desconhecido.corpo["Content"]);
         }
+
+        [Fact]
+        public void P23_ingressos_dos_itens_da_venda()
+        {
+            int emitido = Convert.ToInt32(banco.Sql("SELECT idstatusservico FROM statusservicos WHERE dsstatusservico = 'EMITIDO'") ?? banco.Id("INSERT INTO statusservicos (dsstatusservico) VALUES ('EMITIDO')"));
+            int venda = banco.NovaVenda("idCliente, nSituacao", "1, 1");
+            int item = banco.Id($"INSERT INTO VendaItens (idvenda, IDSTATUSSERVICO, DSRESERVA) VALUES ({venda}, 1, 'LB10')");
+            var ingressos = new { uuid = "u1", osBriverix = venda, titular = new { nome = "Ana", email = "ana@cliente.example" },
+                ingressos = new[] { new { idItem = 1, osBriverixVoucher = item, localizador = "LB11", ingressoUrl = $"http://ingressos.example/{venda}.pdf" } } };
+            var resposta = Envia("Integrador/ImportaIngressosAfiliados", ingressos);
+            Assert.Equal(200, (int)resposta.corpo["Status"]);
+            Assert.Equal($"http://ingressos.example/{venda}.pdf", banco.Sql($"SELECT UrlPDF FROM IngressosAfiliados WHERE idVenda = {venda} AND IDITEM = {item} AND Localizador = 'LB11'"));
+            var linha = banco.Tabela($"SELECT IDSTATUSSERVICO, DSRESERVA, DSLOCALIZADORHOTEL FROM VendaItens WHERE iditem = {item}").Rows[0];
+            Assert.Equal(emitido, Convert.ToInt32(linha[0]));
+            Assert.Equal("LB10;LB11", linha[1]);
+            Assert.Equal("LB11", linha[2]);
+
+            // the same ticket again is not saved twice
+            Assert.StartsWith("O Ingresso LB11 foi cadastrado", (string)Envia("Integrador/ImportaIngressosAfiliados", ingressos).corpo["Mensagem"]);
+            Assert.Equal(1, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM IngressosAfiliados WHERE idVenda = {venda}")));
+        }
+
+        [Fact]
+        public void P22_card_no_crm_para_cada_venda_sem_card()
+        {
+            int cliente = banco.Id("INSERT INTO pessoas (dsRazao, nmfantasia, idCategoria) VALUES ('Agência Sol', 'Sol Turismo', 'CLI')");
+            int unidade = banco.Id("INSERT INTO unidades (nmunidade, idUnidadeOperacional) VALUES ('Loja Centro', 1)");
+            int idioma = banco.Id("INSERT INTO Idiomas (dsNome) VALUES ('Espanhol')");
+            Func<string, string, string, int> venda = (nome, telefone, email) =>
+            {
+                int v = banco.NovaVenda("idCliente, idEmpresa, ididioma, dsNomePax, dDataEmissao, nSituacao, idDealBitrix, idContatoBitrix, dsemail",
+                    $"{cliente}, {unidade}, {idioma}, '{nome}', GETDATE(), 1, 0, 0, '{email}'");
+                banco.Sql($"INSERT INTO VendaItens (idvenda, DATAAPRESENTACAO) VALUES ({v}, '2027-03-02'); INSERT INTO VendaItens (idvenda, DATAAPRESENTACAO) VALUES ({v}, '2027-03-05')");
+                banco.Sql($"INSERT INTO paxreceptivo (idVenda, nmPax, tpPax, flPrincipal, dsTelefone, email) VALUES ({v}, '{nome}', 'ADT', 'SIM', '{telefone}', '{email}')");
+                return v;
+            };
+            int aceita = venda("Lia Souza", "+55 (45) 9999-0000", "lia@cliente.example"), recusada = venda("Rui Lima", "", "");
+
+            Assert.Equal("ok", (string)banco.Api.PostAsync("Integrador/CriaCardBitrix", null).Result.Content.ReadAsAsync<string>().Result);
+
+            var card = Servico("bitrix/cards").Single(c => (int)c["OrdemServico"]["idVenda"] == aceita);
+            Assert.Equal("Sol Turismo", (string)card["OrdemServico"]["Cliente"]);
+            Assert.Equal("Loja Centro", (string)card["OrdemServico"]["Filial"]);
+            Assert.Equal("Espanhol", (string)card["OrdemServico"]["Idioma"]);
+            Assert.Equal(new DateTime(2027, 3, 5), (DateTime)card["OrdemServico"]["DataOUT"]);
+            Assert.Equal("554599990000", (string)card["OrdemServico"]["Contato"]["Telefone"]);
+            var salva = banco.Tabela($"SELECT idDealBitrix, idContatoBitrix, dsemail FROM vendames WHERE idvenda = {aceita}").Rows[0];
+            Assert.Equal((int)card["deal_id"], Convert.ToInt32(salva[0]));
+            Assert.Equal((int)card["contact_id"], Convert.ToInt32(salva[1]));
+            Assert.Equal("lia@cliente.example", salva[2]);
+
+            // refused by the CRM: the sale stays without a card and the reply is logged
+            Assert.Equal(0, Convert.ToInt32(banco.Sql($"SELECT idDealBitrix FROM vendames WHERE idvenda = {recusada}")));
+            Assert.Contains("sem e-mail", (string)banco.Sql($"SELECT Json FROM BitrixLog WHERE idVenda = {recusada} AND Operacao = 'ResponseCard'"));
+        }
     }
 }

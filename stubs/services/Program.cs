@@ -26,6 +26,7 @@ BriverixProxy.Map(app);
 Limber.Map(app);
 FunPay.Map(app);
 TokensIntegradores.Map(app);
+Bitrix.Map(app);
 
 smtp.Start();
 await app.StartAsync();

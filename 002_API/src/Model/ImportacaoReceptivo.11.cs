@@ -68,8 +68,8 @@ namespace API.Model
 
         /// <summary>
         /// Reads the sale fields from DadosVenda by key, so a missing key throws
-        /// KeyNotFoundException before anything is logged or sent. The email ref parameter is not
-        /// read or assigned here; the contact e-mail is taken from DadosVenda["email"].
+        /// KeyNotFoundException before anything is logged or sent. The email ref parameter hands back
+        /// the contact e-mail, taken from DadosVenda["email"].
         /// </summary>
         public static void criaCardPassageiroBitrix(Dictionary<string, dynamic> DadosVenda, ref string email, ref int idDealBitrix, ref int idContatoBitrix)
         {
@@ -149,6 +149,7 @@ namespace API.Model
             var telefone = string.IsNullOrEmpty(DadosVenda["dsTelefone"]) ? "" : rgx.Replace(DadosVenda["dsTelefone"], "");
             contato.Telefone = telefone;
             contato.Email = DadosVenda["email"];
+            email = contato.Email;
             dados.Contato = contato;
 
             cardContato.OrdemServico = dados;
