@@ -49,6 +49,63 @@ namespace Tests
 
         private int Logs(string operacao) => Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM AfiliadosLog WHERE Operacao = '{operacao}'"));
 
+
+        /// <summary>The catalogue an affiliates' booking names: client, issuer (an internal seller), supplier, a service with its tariff, a tourism type and the card operator of "cielo".</summary>
+        private (int cliente, int emissor, int fornecedor, int servico, int turismo, int operadora) Catalogo()
+        {
+            int cliente = banco.Id("INSERT INTO pessoas (dsRazao, nmfantasia, idCategoria) VALUES ('Hotel Parceiro', 'Parceiro', 'CLI')");
+            int emissor = banco.Id("INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Vendedora Afiliados', 'USUVI')");
+            int fornecedor = banco.Id("INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Parque Nacional', 'FOR')");
+            int servico = banco.Id("INSERT INTO Servicos (dsNome) VALUES ('Cataratas lado brasileiro')");
+            banco.Sql($"INSERT INTO tarifaservicos (idservico, idfornecedor, nValorADT, nValorCHD, nNetADT, nNetCHD) VALUES ({servico}, {fornecedor}, 100.00, 50.00, 70.00, 35.00)");
+            int turismo = banco.Id("INSERT INTO TipoTurismo (dsNome) VALUES ('Lazer')");
+            int operadora = banco.Id("INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Cielo', 'OPE')");
+            banco.Sql($"INSERT INTO Integrador (dsChave, onasys, agrupamento) VALUES ('cielo', {operadora}, 2)");
+            return (cliente, emissor, fornecedor, servico, turismo, operadora);
+        }
+
+        /// <summary>A booking of the affiliates' system: adults and children on the service, paid by card.</summary>
+        private object Reserva(int id, (int cliente, int emissor, int fornecedor, int servico, int turismo, int operadora) c, string titular, int adultos, int criancas)
+        {
+            decimal total = adultos * 100.00m + criancas * 50.00m;
+            return new
+            {
+                sr_id = id, dt_reserva = "2027-04-01", it_afiliado = 5, vc_nome_titular = titular, vc_documento_titular = "12345678900",
+                vc_telefone_titular = "4599990000", vc_email_titular = "titular@cliente.example", vc_local_da_hospedagem = "Hotel Parceiro",
+                tx_consideracoes = "chegada às 9h", vc_os = "0", de_total_reserva = total, de_total_pago = total, it_status = 1,
+                tipo_de_turismo = $"Lazer - {c.turismo}", idioma = "Português", created_at = "2027-04-01 10:00:00", updated_at = "2027-04-01 10:00:00",
+                usuario = new { vc_nome = "vendedora", vc_codigo_backoffice = c.emissor },
+                afiliado = new { vc_cod_back_office = c.cliente },
+                produtos = new[]
+                {
+                    new
+                    {
+                        sr_id = id * 10, it_reserva = id, it_produto = 1, dt_atividade = "2027-04-10", it_status = 1, vc_codigo_voucher = "V" + id,
+                        created_at = "2027-04-01 10:00:00", updated_at = "2027-04-01 10:00:00", tx_observacoes = "", it_id_hotel = 0,
+                        itens = new[]
+                        {
+                            new { vc_tarifario = "Adulto", vc_descritivo = "Adulto", it_quantidade = adultos, it_quantidade_pax = adultos, vc_valor = 100.00m, vc_tipo = "ADT" },
+                            new { vc_tarifario = "Criança", vc_descritivo = "Criança", it_quantidade = criancas, it_quantidade_pax = criancas, vc_valor = 50.00m, vc_tipo = "CHD" },
+                        },
+                        produto = new { vc_codigo_back_office = c.servico.ToString(), vc_codigo_back_office_combo = "", it_fornecedor = c.fornecedor, vc_nome = "Cataratas", fornecedor = new { vc_codigo_backoffice = c.fornecedor.ToString() } },
+                        reserva_integracoes = new object[0],
+                    },
+                },
+                pagamentos_aprovados = new[]
+                {
+                    new { sr_id = id * 10 + 1, it_reserva = id, vc_metodo = "cielo", vc_bandeira = "visa", vc_identificador = "Cielo", vc_autorizacao = "A" + id,
+                          vc_nsu = "N" + id, de_valor = total, it_parcelas = 1, it_status = 1, created_at = "2027-04-01 10:00:00", updated_at = "2027-04-01 10:00:00" },
+                },
+            };
+        }
+
+
+        /// <summary>The imports number their sales from the control sequence: it goes past the numbers the other tests gave their sales.</summary>
+        private void SequenciaAposVendas() =>
+            banco.Sql("SET IDENTITY_INSERT sequenciacontrole ON; INSERT INTO sequenciacontrole (idsequencia, dsprocedimento) " +
+                      "SELECT (SELECT ISNULL(MAX(idvenda), 0) FROM vendames) + (SELECT ISNULL(MAX(idsequencia), 0) FROM sequenciacontrole) + 1, 'TESTE AF'; " +
+                      "SET IDENTITY_INSERT sequenciacontrole OFF");
+
         #endregion
 
         [Fact]
@@ -142,6 +199,41 @@ namespace Tests
             // refused by the CRM: the sale stays without a card and the reply is logged
             Assert.Equal(0, Convert.ToInt32(banco.Sql($"SELECT idDealBitrix FROM vendames WHERE idvenda = {recusada}")));
             Assert.Contains("sem e-mail", (string)banco.Sql($"SELECT Json FROM BitrixLog WHERE idVenda = {recusada} AND Operacao = 'ResponseCard'"));
+        }
+
+        [Fact]
+        public void P20_reservas_dos_afiliados_em_duas_paginas_viram_vendas()
+        {
+            var c = Catalogo();
+            int[] ids = { 8101, 8102, 8103 };
+            Servico("afiliados/reservas", Reserva(ids[0], c, "Ana Lima", 2, 1));
+            Servico("afiliados/reservas", Reserva(ids[1], c, "Bia Reis", 1, 0));
+            Servico("afiliados/reservas", Reserva(ids[2], c, "Caio Dias", 3, 2));
+            SequenciaAposVendas();
+
+            var resposta = banco.Api.PostAsync("Integrador/ImportarReceptivo", null).Result;
+            var corpo = JObject.Parse(resposta.Content.ReadAsStringAsync().Result);
+            var vendas = corpo["nVendasImportadas"].Select(v => (int)v).ToList();
+            Assert.Equal(3, vendas.Count);
+            foreach (int id in ids)
+                Assert.Contains(Convert.ToInt32(banco.Sql($"SELECT idvenda FROM VendaItens WHERE NIMPORTADORVENDA = 'AF{id}'")), vendas);
+
+            int venda = Convert.ToInt32(banco.Sql($"SELECT idvenda FROM VendaItens WHERE NIMPORTADORVENDA = 'AF{ids[0]}'"));
+            var capa = banco.Tabela($"SELECT idCliente, dsNomePax, nAdt, nChd, FLRECEPTIVO, idTipoTurismo FROM vendames WHERE idvenda = {venda}").Rows[0];
+            Assert.Equal(new object[] { c.cliente, "Ana Lima", 2, 1, 1, c.turismo }, capa.ItemArray.Select(v => (object)(v is string ? v : Convert.ToInt32(v))).ToArray());
+            var item = banco.Tabela($"SELECT IDSERVICO, IDFORNECEDOR, NADT, NCHD, NTOTALITEM, NTOTALNET, IDSEQITENS FROM VendaItens WHERE idvenda = {venda}").Rows[0];
+            Assert.Equal(new[] { c.servico, c.fornecedor, 2, 1, 250, 175, 1 }, item.ItemArray.Select(Convert.ToInt32).ToArray());
+            Assert.Equal(new[] { "Ana Lima", "PAX ADT 1", "PAX CHD 1" }, banco.Tabela($"SELECT dsNome FROM vendapax WHERE idVenda = {venda} ORDER BY dsTipoPax, idSeqPax").Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
+            var cartao = banco.Tabela($"SELECT IdOperadora, nValorCartao, dsAutorizacao, idPagamentoAfiliados FROM cartoesdavenda WHERE IdVenda = {venda}").Rows.Cast<System.Data.DataRow>().Single();
+            Assert.Equal(c.operadora, Convert.ToInt32(cartao[0]));
+            Assert.Equal(250.00m, Convert.ToDecimal(cartao[1]));
+            Assert.Equal($"A{ids[0]}", cartao[2]);
+            Assert.Equal(ids[0] * 10 + 1, Convert.ToInt32(cartao[3]));
+
+            // already imported: not imported again
+            var denovo = JObject.Parse(banco.Api.PostAsync("Integrador/ImportarReceptivo", null).Result.Content.ReadAsStringAsync().Result);
+            Assert.Empty(denovo["nVendasImportadas"]);
+            Assert.Equal(1, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM VendaItens WHERE NIMPORTADORVENDA = 'AF{ids[0]}'")));
         }
     }
 }

@@ -319,13 +319,14 @@ namespace Seguranca
         /// <summary>
         /// Bookings not imported yet. reservas is either the INSERTs of the caller's list into a
         /// temporary table (#temp_reservas...) or one locator: a list gives the bookings (reserva)
-        /// that no active sale holds; one locator gives it with the sale (venda) and situation
-        /// (situacao) that hold it, if any. Locators match with or without their two-letter
-        /// portal prefix.
+        /// that no active sale holds (venda and situacao empty); one locator gives it with the sale
+        /// (venda) and situation (situacao) that hold it, if any. Locators match with or without
+        /// their two-letter portal prefix. The connection is closed afterwards (its callers keep
+        /// no transaction open on it).
         /// </summary>
         public List<Dictionary<string, string>> SelecionarReservasNaoImportadas(string reservas, string tipoImportacao)
         {
-            return SelecionarReservasNaoImportadas(reservas, tipoImportacao, false)
+            return SelecionarReservasNaoImportadas(reservas, tipoImportacao, true)
                 .Select(d => d.ToDictionary(k => k.Key, k => Convert.ToString(k.Value), StringComparer.OrdinalIgnoreCase)).ToList();
         }
 
@@ -344,7 +345,7 @@ namespace Seguranca
             string temporaria = tabela.Groups[1].Value;
             executaNaoQuery("CREATE TABLE " + temporaria + " (reserva VARCHAR(50) NOT NULL)", false);
             executaNaoQuery(reservas, false);
-            string sql = "SELECT DISTINCT t.reserva FROM " + temporaria + " t WHERE NOT EXISTS (" + string.Format(importada, "1", "t.reserva") + ") ORDER BY t.reserva";
+            string sql = "SELECT DISTINCT t.reserva, NULL AS venda, NULL AS situacao FROM " + temporaria + " t WHERE NOT EXISTS (" + string.Format(importada, "1", "t.reserva") + ") ORDER BY t.reserva";
             var resultado = lista(sql, false);
             executaNaoQuery("DROP TABLE " + temporaria, fechaConexao);
             return resultado;

@@ -27,6 +27,7 @@ Limber.Map(app);
 FunPay.Map(app);
 TokensIntegradores.Map(app);
 Bitrix.Map(app);
+Afiliados.Map(app);
 
 smtp.Start();
 await app.StartAsync();

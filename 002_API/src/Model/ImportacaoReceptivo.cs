@@ -157,6 +157,8 @@ namespace API.Model
                     // so one bad booking does not stop the rest. A locator with no matching
                     // booking passes null and ends in that logged error.
                     SalvarReservaAfiliados(reservas.FirstOrDefault(venda => $"AF{venda.sr_id}" == localizador), ref vendaFinalizada);
+                    if (vendaFinalizada.OS > 0)
+                        ListaVendas.Add(vendaFinalizada.OS);
                 }
                 catch (Exception ex)
                 {
@@ -245,6 +247,8 @@ namespace API.Model
             }
 
             salvarVendaII(venda, pagamentos, produtos, ref sereq, ref idItem);
+            // idItem comes back as the sale number used: the saved sale is handed on in venda.OS.
+            venda.OS = idItem;
         }
         #endregion
 
