@@ -50,7 +50,7 @@ namespace Tests
         private int Logs(string operacao) => Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM AfiliadosLog WHERE Operacao = '{operacao}'"));
 
 
-        /// <summary>The catalogue an affiliates' booking names: client, issuer (an internal seller), supplier, a service with its tariff, a tourism type and the card operator of "cielo".</summary>
+        /// <summary>The catalogue an affiliates' booking names: client, issuer (an internal seller), supplier, a service with its tariff, a tourism type and the card operator.</summary>
         private (int cliente, int emissor, int fornecedor, int servico, int turismo, int operadora) Catalogo()
         {
             int cliente = banco.Id("INSERT INTO pessoas (dsRazao, nmfantasia, idCategoria) VALUES ('Hotel Parceiro', 'Parceiro', 'CLI')");
@@ -59,8 +59,13 @@ namespace Tests
             int servico = banco.Id("INSERT INTO Servicos (dsNome) VALUES ('Cataratas lado brasileiro')");
             banco.Sql($"INSERT INTO tarifaservicos (idservico, idfornecedor, nValorADT, nValorCHD, nNetADT, nNetCHD) VALUES ({servico}, {fornecedor}, 100.00, 50.00, 70.00, 35.00)");
             int turismo = banco.Id("INSERT INTO TipoTurismo (dsNome) VALUES ('Lazer')");
-            int operadora = banco.Id("INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Cielo', 'OPE')");
-            banco.Sql($"INSERT INTO Integrador (dsChave, onasys, agrupamento) VALUES ('cielo', {operadora}, 2)");
+            // the card operator of the payment methods "cielo" and "visa" (once for the fixture)
+            int operadora = Convert.ToInt32(banco.Sql("SELECT TOP 1 onasys FROM Integrador WHERE dsChave = 'cielo' ORDER BY idIntegrador") ?? 0);
+            if (operadora == 0)
+            {
+                operadora = banco.Id("INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Cielo', 'OPE')");
+                banco.Sql($"INSERT INTO Integrador (dsChave, onasys, agrupamento) VALUES ('cielo', {operadora}, 2), ('visa', {operadora}, 2)");
+            }
             return (cliente, emissor, fornecedor, servico, turismo, operadora);
         }
 
@@ -234,6 +239,51 @@ namespace Tests
             var denovo = JObject.Parse(banco.Api.PostAsync("Integrador/ImportarReceptivo", null).Result.Content.ReadAsStringAsync().Result);
             Assert.Empty(denovo["nVendasImportadas"]);
             Assert.Equal(1, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM VendaItens WHERE NIMPORTADORVENDA = 'AF{ids[0]}'")));
+        }
+
+        [Fact]
+        public void P23_reserva_do_webhook_vira_venda_com_seus_itens()
+        {
+            var c = Catalogo();
+            SequenciaAposVendas();
+            var reserva = new
+            {
+                RESERVA = new { id_reserva = 9301, titular_nome = "Davi", titular_sobrenome = "Melo", titular_doc_numero = "98765432100", titular_telefone = "4598887777",
+                    titular_email = "davi@cliente.example", usuario_cod_briverix = c.emissor, cliente_cod_briverix = c.cliente.ToString(), hospedagem_nome = "Hotel Parceiro",
+                    idioma_id = "1", tipo_turismo_id = c.turismo.ToString(), criado_em = "2027-05-01 08:00:00", atualizado_em = "2027-05-01T08:00:00" },
+                ITENS = new[]
+                {
+                    new { RESERVA_ITEM_ID = "930101", ITEM_ID = "77", ITEM_NOME = "Cataratas", ITEM_TIPO = "servico", COD_BRIVERIX_ITEM = c.servico.ToString(), ITEM_DATA_SERVICO = "2027-05-10",
+                          ITEM_CRIADO_EM = "2027-05-01T08:00:00", ITEM_ATUALIZADO_EM = "2027-05-01T08:00:00",
+                          TARIFAS = new[]
+                          {
+                              new { NOME = "Adulto", QUANTIDADE = 2, PRECO_UNITARIO = 100.00m, PRECO_TOTAL = 200.0, TIPO_PRODUTO = "REGULAR", TIPO_PAX = "ADT" },
+                              new { NOME = "Criança", QUANTIDADE = 1, PRECO_UNITARIO = 50.00m, PRECO_TOTAL = 50.0, TIPO_PRODUTO = "REGULAR", TIPO_PAX = "CHD" },
+                          } },
+                },
+                PAGAMENTOS = new[]
+                {
+                    new { ID = "4401", ID_RESERVAS = "9301", TIPO = "credit_card", VALOR = 250.0, STATUS = "pago", CRIADO_EM = "2027-05-01T08:05:00", ATUALIZADO_EM = "2027-05-01T08:05:00",
+                          CARTAO_CREDITO = new { CARTAO_NUMERO = "411111******1111", CARTAO_BANDEIRA = "visa", CARTAO_NOME = "DAVI MELO", CARTAO_VALOR = 250.0, CARTAO_PARCELAS = 1, AUTH = "778899" } },
+                },
+            };
+
+            var resposta = Envia("Integrador/ImportarAfiliados", reserva).corpo;
+            Assert.Equal(200, (int)resposta["StatusCode"]);
+            int venda = (int)resposta["idVenda"];
+            var item = resposta["Itens"].Single();
+            Assert.Equal(new[] { venda, 1, c.servico, 9301, 930101 }, new[] { (int)item["idVenda"], (int)item["idSeqItens"], (int)item["idServico"], (int)item["ReservaAfiliados"], (int)item["idItemAfiliados"] });
+            var linha = banco.Tabela($"SELECT NIMPORTADORVENDA, NADT, NCHD, NTOTALITEM, NTOTALNET, IDFORNECEDOR, NPAGOCCCREDITO FROM VendaItens WHERE iditem = {(int)item["Voucher"]}").Rows[0];
+            Assert.Equal("AFW9301", linha[0]);
+            Assert.Equal(new[] { 2, 1, 250, 175, c.fornecedor, 250 }, linha.ItemArray.Skip(1).Select(Convert.ToInt32).ToArray());
+            Assert.Equal("Davi Melo", banco.Sql($"SELECT dsNomePax FROM vendames WHERE idvenda = {venda}"));
+            Assert.Equal(3, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM vendapax WHERE idVenda = {venda}")));
+            Assert.Equal("778899", banco.Sql($"SELECT dsAutorizacao FROM cartoesdavenda WHERE IdVenda = {venda} AND IdOperadora = {c.operadora}"));
+
+            // the same booking again: not imported twice
+            var denovo = Envia("Integrador/ImportarAfiliados", reserva).corpo;
+            Assert.Equal(500, (int)denovo["StatusCode"]);
+            Assert.Contains($"Reserva já importada Venda {venda}", (string)denovo["Mensagem"]);
         }
     }
 }
