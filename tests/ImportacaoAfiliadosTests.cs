@@ -116,10 +116,13 @@ namespace Tests
         [Fact]
         public void P23_sandbox_e_importacao_automatica_so_gravam_o_log()
         {
-            int sandbox = Logs("Importação Sandbox"), cron = Logs("teste cron marcos");
-            var resposta = Envia("Integrador/ImportarAfiliados/sandbox", new { RESERVA = new { id_reserva = 1 }, ITENS = new[] { new { ITEM_ID = "1" } }, PAGAMENTOS = new[] { new { ID = "1" } } });
-            Assert.Equal((int)HttpStatusCode.OK, (int)resposta.corpo["StatusCode"]);
-            Assert.Equal(sandbox, Logs("Importação Sandbox"));
+            int cron = Logs("teste cron marcos");
+            var resposta = Envia("Integrador/ImportarAfiliados/sandbox", new { RESERVA = new { id_reserva = 9901 }, ITENS = new[] { new { ITEM_ID = "1" } }, PAGAMENTOS = new[] { new { ID = "1" } } }).corpo;
+            Assert.Equal(200, (int)resposta["StatusCode"]);
+            Assert.Equal("Importação Sandbox", banco.Sql($"SELECT Operacao FROM AfiliadosLog WHERE id = {(int)resposta["idVenda"]}"));
+            Assert.Contains("\"id_reserva\":9901", (string)banco.Sql($"SELECT Json FROM AfiliadosLog WHERE id = {(int)resposta["idVenda"]}"));
+            Assert.Equal(0, Convert.ToInt32(banco.Sql("SELECT COUNT(*) FROM VendaItens WHERE NIMPORTADORVENDA = 'AFW9901'")));
+
             var automatica = Envia("Integrador/AfiliadosImportacaoAutomatica", new { origem = "cron" });
             Assert.Equal(HttpStatusCode.OK, automatica.status);
             Assert.Equal(cron + 1, Logs("teste cron marcos"));

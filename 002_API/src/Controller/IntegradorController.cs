@@ -843,8 +843,7 @@ namespace API.Controller
             retornoAfiliados Retorno = new retornoAfiliados();
             int idValue = 0;
 
-            // 1. Logar o json bruto assim que chega (exceto sandbox)
-            if (operacaoNome != "Importação Sandbox")
+            // 1. Logar o json bruto assim que chega (também na sandbox, que devolve o id do log)
             {
                 using (cAfiliadosLog log = new cAfiliadosLog())
                 {
