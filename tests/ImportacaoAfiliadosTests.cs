@@ -50,6 +50,17 @@ namespace Tests
         private int Logs(string operacao) => Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM AfiliadosLog WHERE Operacao = '{operacao}'"));
 
 
+        /// <summary>The card operator (a person) of a payment method or card brand, as the Integrador table maps it (made once for the fixture).</summary>
+        private int Operadora(string chave)
+        {
+            object id = banco.Sql($"SELECT TOP 1 onasys FROM Integrador WHERE dsChave = '{chave}' ORDER BY idIntegrador");
+            if (id != null)
+                return Convert.ToInt32(id);
+            int operadora = banco.Id($"INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Operadora {chave}', 'OPE')");
+            banco.Sql($"INSERT INTO Integrador (dsChave, onasys, agrupamento) VALUES ('{chave}', {operadora}, 2)");
+            return operadora;
+        }
+
         /// <summary>The catalogue an affiliates' booking names: client, issuer (an internal seller), supplier, a service with its tariff, a tourism type and the card operator.</summary>
         private (int cliente, int emissor, int fornecedor, int servico, int turismo, int operadora) Catalogo()
         {
@@ -59,13 +70,7 @@ namespace Tests
             int servico = banco.Id("INSERT INTO Servicos (dsNome) VALUES ('Cataratas lado brasileiro')");
             banco.Sql($"INSERT INTO tarifaservicos (idservico, idfornecedor, nValorADT, nValorCHD, nNetADT, nNetCHD) VALUES ({servico}, {fornecedor}, 100.00, 50.00, 70.00, 35.00)");
             int turismo = banco.Id("INSERT INTO TipoTurismo (dsNome) VALUES ('Lazer')");
-            // the card operator of the payment methods "cielo" and "visa" (once for the fixture)
-            int operadora = Convert.ToInt32(banco.Sql("SELECT TOP 1 onasys FROM Integrador WHERE dsChave = 'cielo' ORDER BY idIntegrador") ?? 0);
-            if (operadora == 0)
-            {
-                operadora = banco.Id("INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Cielo', 'OPE')");
-                banco.Sql($"INSERT INTO Integrador (dsChave, onasys, agrupamento) VALUES ('cielo', {operadora}, 2), ('visa', {operadora}, 2)");
-            }
+            int operadora = Operadora("cielo");
             return (cliente, emissor, fornecedor, servico, turismo, operadora);
         }
 
@@ -248,6 +253,7 @@ namespace Tests
         public void P23_reserva_do_webhook_vira_venda_com_seus_itens()
         {
             var c = Catalogo();
+            int visa = Operadora("visa");
             SequenciaAposVendas();
             var reserva = new
             {
@@ -281,7 +287,7 @@ namespace Tests
             Assert.Equal(new[] { 2, 1, 250, 175, c.fornecedor, 250 }, linha.ItemArray.Skip(1).Select(Convert.ToInt32).ToArray());
             Assert.Equal("Davi Melo", banco.Sql($"SELECT dsNomePax FROM vendames WHERE idvenda = {venda}"));
             Assert.Equal(3, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM vendapax WHERE idVenda = {venda}")));
-            Assert.Equal("778899", banco.Sql($"SELECT dsAutorizacao FROM cartoesdavenda WHERE IdVenda = {venda} AND IdOperadora = {c.operadora}"));
+            Assert.Equal("778899", banco.Sql($"SELECT dsAutorizacao FROM cartoesdavenda WHERE IdVenda = {venda} AND IdOperadora = {visa}"));
 
             // the same booking again: not imported twice
             var denovo = Envia("Integrador/ImportarAfiliados", reserva).corpo;
