@@ -49,7 +49,6 @@ namespace Tests
 
         private int Logs(string operacao) => Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM AfiliadosLog WHERE Operacao = '{operacao}'"));
 
-
         /// <summary>The card operator (a person) of a payment method or card brand, as the Integrador table maps it (made once for the fixture).</summary>
         private int Operadora(string chave)
         {
@@ -74,8 +73,8 @@ namespace Tests
             return (cliente, emissor, fornecedor, servico, turismo, operadora);
         }
 
-        /// <summary>A booking of the affiliates' system: adults and children on the service, paid by card.</summary>
-        private object Reserva(int id, (int cliente, int emissor, int fornecedor, int servico, int turismo, int operadora) c, string titular, int adultos, int criancas)
+        /// <summary>A booking of the affiliates' system: adults and children on the service, paid by card (unless not pago).</summary>
+        private object Reserva(int id, (int cliente, int emissor, int fornecedor, int servico, int turismo, int operadora) c, string titular, int adultos, int criancas, bool pago = true)
         {
             decimal total = adultos * 100.00m + criancas * 50.00m;
             return new
@@ -105,10 +104,9 @@ namespace Tests
                 {
                     new { sr_id = id * 10 + 1, it_reserva = id, vc_metodo = "cielo", vc_bandeira = "visa", vc_identificador = "Cielo", vc_autorizacao = "A" + id,
                           vc_nsu = "N" + id, de_valor = total, it_parcelas = 1, it_status = 1, created_at = "2027-04-01 10:00:00", updated_at = "2027-04-01 10:00:00" },
-                },
+                }.Where(p => pago).ToArray(),
             };
         }
-
 
         /// <summary>The imports number their sales from the control sequence: it goes past the numbers the other tests gave their sales.</summary>
         private void SequenciaAposVendas() =>
@@ -222,6 +220,7 @@ namespace Tests
             Servico("afiliados/reservas", Reserva(ids[0], c, "Ana Lima", 2, 1));
             Servico("afiliados/reservas", Reserva(ids[1], c, "Bia Reis", 1, 0));
             Servico("afiliados/reservas", Reserva(ids[2], c, "Caio Dias", 3, 2));
+            Servico("afiliados/reservas", Reserva(8104, c, "Duda Sem Pagamento", 1, 0, pago: false));   // refused, the others go on
             SequenciaAposVendas();
 
             var resposta = banco.Api.PostAsync("Integrador/ImportarReceptivo", null).Result;
@@ -230,6 +229,7 @@ namespace Tests
             Assert.Equal(3, vendas.Count);
             foreach (int id in ids)
                 Assert.Contains(Convert.ToInt32(banco.Sql($"SELECT idvenda FROM VendaItens WHERE NIMPORTADORVENDA = 'AF{id}'")), vendas);
+            Assert.Equal(0, Convert.ToInt32(banco.Sql("SELECT COUNT(*) FROM vendames WHERE dsNomePax = 'Duda Sem Pagamento'")));
 
             int venda = Convert.ToInt32(banco.Sql($"SELECT idvenda FROM VendaItens WHERE NIMPORTADORVENDA = 'AF{ids[0]}'"));
             var capa = banco.Tabela($"SELECT idCliente, dsNomePax, nAdt, nChd, FLRECEPTIVO, idTipoTurismo FROM vendames WHERE idvenda = {venda}").Rows[0];
