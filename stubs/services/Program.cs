@@ -31,6 +31,8 @@ InfoTravel.Map(app);
 TravelCompositor.Map(app);
 Cep.Map(app);
 PortalGenius.Map(app);
+Bitrix.Map(app);
+Afiliados.Map(app);
 
 smtp.Start();
 await app.StartAsync();
