@@ -73,6 +73,15 @@ namespace Tests
             Convert.ToInt32(Sql("DECLARE @venda INT = (SELECT ISNULL(MAX(idVenda), 0) + 1 FROM vendames); " +
                                 $"INSERT INTO vendames (idVenda, {colunas}) VALUES (@venda, {valores}); SELECT @venda"));
 
+        /// <summary>
+        /// Moves the control sequence (sequenciacontrole) that the program numbers its sales from
+        /// past the sale numbers that the tests gave their sales by hand (NovaVenda).
+        /// </summary>
+        public void SequenciaAposVendas(string marca) =>
+            Sql("SET IDENTITY_INSERT sequenciacontrole ON; INSERT INTO sequenciacontrole (idsequencia, dsprocedimento) " +
+                "SELECT (SELECT ISNULL(MAX(idvenda), 0) FROM vendames) + (SELECT ISNULL(MAX(idsequencia), 0) FROM sequenciacontrole) + 1, 'TESTE " + marca + "'; " +
+                "SET IDENTITY_INSERT sequenciacontrole OFF");
+
         public DataTable Tabela(string sql)
         {
             var dt = new DataTable();

@@ -108,12 +108,6 @@ namespace Tests
             };
         }
 
-        /// <summary>The imports number their sales from the control sequence: it goes past the numbers the other tests gave their sales.</summary>
-        private void SequenciaAposVendas() =>
-            banco.Sql("SET IDENTITY_INSERT sequenciacontrole ON; INSERT INTO sequenciacontrole (idsequencia, dsprocedimento) " +
-                      "SELECT (SELECT ISNULL(MAX(idvenda), 0) FROM vendames) + (SELECT ISNULL(MAX(idsequencia), 0) FROM sequenciacontrole) + 1, 'TESTE AF'; " +
-                      "SET IDENTITY_INSERT sequenciacontrole OFF");
-
         #endregion
 
         [Fact]
@@ -223,7 +217,7 @@ namespace Tests
             Servico("afiliados/reservas", Reserva(ids[1], c, "Bia Reis", 1, 0));
             Servico("afiliados/reservas", Reserva(ids[2], c, "Caio Dias", 3, 2));
             Servico("afiliados/reservas", Reserva(8104, c, "Duda Sem Pagamento", 1, 0, pago: false));   // refused, the others go on
-            SequenciaAposVendas();
+            banco.SequenciaAposVendas("AF");
 
             var resposta = banco.Api.PostAsync("Integrador/ImportarReceptivo", null).Result;
             var corpo = JObject.Parse(resposta.Content.ReadAsStringAsync().Result);
@@ -256,7 +250,7 @@ namespace Tests
         {
             var c = Catalogo();
             int visa = Operadora("visa");
-            SequenciaAposVendas();
+            banco.SequenciaAposVendas("AF");
             var reserva = new
             {
                 RESERVA = new { id_reserva = 9301, titular_nome = "Davi", titular_sobrenome = "Melo", titular_doc_numero = "98765432100", titular_telefone = "4598887777",

@@ -92,10 +92,7 @@ namespace Tests
             banco.Sql($"INSERT INTO Integrador (dsChave, onasys, agrupamento) VALUES ('{c.Bandeira}', {c.Operadora}, 2)");
             banco.Sql($"INSERT INTO taxasjurosopercc (idoperadora, idparcela, ntaxaoperacao, ntaxaantecipacao) VALUES ({c.Operadora}, 3, 2.5, 1.2)");
 
-            // The import numbers its sales from the control sequence: it goes past the numbers the other tests gave theirs.
-            banco.Sql("SET IDENTITY_INSERT sequenciacontrole ON; INSERT INTO sequenciacontrole (idsequencia, dsprocedimento) " +
-                      "SELECT (SELECT ISNULL(MAX(idvenda), 0) FROM vendames) + (SELECT ISNULL(MAX(idsequencia), 0) FROM sequenciacontrole) + 1, 'TESTE " + sufixo + "'; " +
-                      "SET IDENTITY_INSERT sequenciacontrole OFF");
+            banco.SequenciaAposVendas(sufixo);
             return c;
         }
 

@@ -26,9 +26,7 @@ namespace Tests
             _ = banco.Servicos;
             banco.NovoUsuario("importador", "segredo");
             token = (string)banco.PedeToken("importador", "segredo").corpo["access_token"];
-            // the imports number their sales from the sequence: past the numbers other tests took by hand
-            int maior = Convert.ToInt32(banco.Sql("SELECT ISNULL(MAX(idVenda), 0) FROM vendames"));
-            while (banco.Id("INSERT INTO sequenciacontrole (dsprocedimento) VALUES ('VENDA')") < maior) { }
+            banco.SequenciaAposVendas("IT");
         }
 
         #region Ajudantes

@@ -64,10 +64,7 @@ namespace Tests
             banco.Sql($"INSERT INTO Integrador (dsChave, onasys, flativo, emissor, nacional, internacional) VALUES ('{c.CiaCodigo}', {c.Cia}, 1, 'Aérea {sufixo}', {c.Nacional}, {c.Internacional})");
             c.Emissor = banco.Id($"INSERT INTO pessoas (dsRazao, idCategoria, dsEmail, idunidade) VALUES ('Emissor {sufixo}', 'EMI', 'emissor{sufixo}@agencia.example', {c.Unidade})");
             c.Usuario = banco.Id($"INSERT INTO usuarios (nmusuario, dssenha, idpessoa, idunidade, flativo) VALUES ('emissor{sufixo}', 'x', {c.Emissor}, {c.Unidade}, 1)");
-            // the sale numbers (sequenciacontrole) past those of the sales that other tests put in directly
-            banco.Sql("SET IDENTITY_INSERT sequenciacontrole ON; INSERT INTO sequenciacontrole (idsequencia, dsprocedimento) " +
-                      "SELECT (SELECT ISNULL(MAX(idvenda), 0) FROM vendames) + (SELECT ISNULL(MAX(idsequencia), 0) FROM sequenciacontrole) + 1, 'TESTE P21'; " +
-                      "SET IDENTITY_INSERT sequenciacontrole OFF");
+            banco.SequenciaAposVendas("P21");
             return c;
         }
 

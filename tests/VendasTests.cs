@@ -68,9 +68,7 @@ namespace Tests
             Assert.Equal(new DateTime(2024, 5, 20), cVendasEmissivo.calculaDataVencimento(null, unidade, new DateTime(2024, 5, 10), 0, cliente));
 
             // The copy takes its number from the control sequence: it goes past the numbers the other tests gave their sales.
-            banco.Sql("SET IDENTITY_INSERT sequenciacontrole ON; INSERT INTO sequenciacontrole (idsequencia, dsprocedimento) " +
-                      "SELECT (SELECT ISNULL(MAX(idvenda), 0) FROM vendames) + (SELECT ISNULL(MAX(idsequencia), 0) FROM sequenciacontrole) + 1, 'TESTE L5'; " +
-                      "SET IDENTITY_INSERT sequenciacontrole OFF");
+            banco.SequenciaAposVendas("L5");
             var copiadora = new cVendasEmissivo();
             int copia = copiadora.copiarVenda(venda, usuario, copiadora.trasacao, 0, 0, 0, 0, 0);
             copiadora.fechaTransacao();
