@@ -108,6 +108,23 @@ namespace Tests
             return (resposta.StatusCode, JObject.Parse(resposta.Content.ReadAsStringAsync().Result));
         }
 
+        /// <summary>A new user with this login, signed in; its bearer token.</summary>
+        public string Entra(string login, string senha = "segredo")
+        {
+            NovoUsuario(login, senha);
+            return (string)PedeToken(login, senha).corpo["access_token"];
+        }
+
+        /// <summary>Sends the body as JSON (none when null) with the user's bearer token; the answer's status and body.</summary>
+        public (HttpStatusCode status, string corpo) Envia(HttpMethod metodo, string url, object corpo, string token)
+        {
+            var pedido = Pedido(metodo, url, token);
+            if (corpo != null)
+                pedido.Content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(corpo), System.Text.Encoding.UTF8, "application/json");
+            var resposta = Api.SendAsync(pedido).Result;
+            return (resposta.StatusCode, resposta.Content?.ReadAsStringAsync().Result ?? "");
+        }
+
         /// <summary>A request carrying the user's bearer token.</summary>
         public HttpRequestMessage Pedido(HttpMethod metodo, string url, string token)
         {

@@ -28,20 +28,10 @@ namespace Tests
 
         private static string Dia(int dias) => DateTime.Today.AddDays(dias).ToString("yyyy-MM-dd");
 
-        private string Token(string login)
-        {
-            banco.NovoUsuario(login, "segredo");
-            return (string)banco.PedeToken(login, "segredo").corpo["access_token"];
-        }
+        private string Token(string login) => banco.Entra(login);
 
-        private (HttpStatusCode status, string corpo) Envia(HttpMethod metodo, string url, object corpo = null, string token = null)
-        {
-            var pedido = banco.Pedido(metodo, url, token);
-            if (corpo != null)
-                pedido.Content = new StringContent(JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json");
-            var resposta = banco.Api.SendAsync(pedido).Result;
-            return (resposta.StatusCode, resposta.Content?.ReadAsStringAsync().Result ?? "");
-        }
+        private (HttpStatusCode status, string corpo) Envia(HttpMethod metodo, string url, object corpo = null, string token = null) =>
+            banco.Envia(metodo, url, corpo, token);
 
         private JToken[] MensagensPara(string email) => banco.Mensagens().Where(m => m["para"].Any(p => (string)p == email)).ToArray();
 

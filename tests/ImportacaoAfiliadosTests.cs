@@ -22,19 +22,15 @@ namespace Tests
         {
             this.banco = banco;
             _ = banco.Servicos;
-            banco.NovoUsuario("afiliados", "segredo");
-            token = (string)banco.PedeToken("afiliados", "segredo").corpo["access_token"];
+            token = banco.Entra("afiliados");
         }
 
         #region Ajudantes
 
         private (HttpStatusCode status, JToken corpo) Envia(string url, object corpo = null)
         {
-            var pedido = banco.Pedido(HttpMethod.Post, url, token);
-            pedido.Content = new StringContent(corpo == null ? "" : JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json");
-            var resposta = banco.Api.SendAsync(pedido).Result;
-            string texto = resposta.Content.ReadAsStringAsync().Result;
-            return (resposta.StatusCode, texto == "" ? null : JToken.Parse(texto));
+            var (status, texto) = banco.Envia(HttpMethod.Post, url, corpo, token);
+            return (status, texto == "" ? null : JToken.Parse(texto));
         }
 
         private JToken Servico(string caminho, object corpo = null)

@@ -25,19 +25,13 @@ namespace Tests
         {
             this.banco = banco;
             _ = banco.Servicos;   // the stand-ins, with the ws rows pointed at them
-            banco.NovoUsuario("importador.cf", "segredo");
-            token = (string)banco.PedeToken("importador.cf", "segredo").corpo["access_token"];
+            token = banco.Entra("importador.cf");
         }
 
         #region Ajudantes
 
-        private (HttpStatusCode status, string corpo) Envia(string url, object corpo)
-        {
-            var pedido = banco.Pedido(HttpMethod.Post, url, token);
-            pedido.Content = new StringContent(JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json");
-            var resposta = banco.Api.SendAsync(pedido).Result;
-            return (resposta.StatusCode, resposta.Content.ReadAsStringAsync().Result);
-        }
+        private (HttpStatusCode status, string corpo) Envia(string url, object corpo) =>
+            banco.Envia(HttpMethod.Post, url, corpo, token);
 
         /// <summary>Puts the booking into the Portal Genius stand-in, as the portal would hold it.</summary>
         private void Publica(JObject reserva)

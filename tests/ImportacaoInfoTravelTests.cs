@@ -24,21 +24,14 @@ namespace Tests
         {
             this.banco = banco;
             _ = banco.Servicos;
-            banco.NovoUsuario("importador", "segredo");
-            token = (string)banco.PedeToken("importador", "segredo").corpo["access_token"];
+            token = banco.Entra("importador");
             banco.SequenciaAposVendas("IT");
         }
 
         #region Ajudantes
 
-        private (HttpStatusCode status, string texto) Envia(string url, object corpo)
-        {
-            var pedido = banco.Pedido(HttpMethod.Post, url, token);
-            if (corpo != null)
-                pedido.Content = new StringContent(JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json");
-            var resposta = banco.Api.SendAsync(pedido).Result;
-            return (resposta.StatusCode, resposta.Content.ReadAsStringAsync().Result);
-        }
+        private (HttpStatusCode status, string texto) Envia(string url, object corpo) =>
+            banco.Envia(HttpMethod.Post, url, corpo, token);
 
         private void Servico(string caminho, object corpo)
         {

@@ -25,19 +25,13 @@ namespace Tests
         {
             this.banco = banco;
             _ = banco.Servicos;   // the stand-ins, with the ws rows pointed at them
-            banco.NovoUsuario("wooba", "segredo");
-            token = (string)banco.PedeToken("wooba", "segredo").corpo["access_token"];
+            token = banco.Entra("wooba");
         }
 
         #region Ajudantes
 
-        private (HttpStatusCode status, string corpo) Envia(string url, object corpo)
-        {
-            var pedido = banco.Pedido(HttpMethod.Post, url, token);
-            pedido.Content = new StringContent(corpo == null ? "" : JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json");
-            var resposta = banco.Api.SendAsync(pedido).Result;
-            return (resposta.StatusCode, resposta.Content.ReadAsStringAsync().Result);
-        }
+        private (HttpStatusCode status, string corpo) Envia(string url, object corpo) =>
+            banco.Envia(HttpMethod.Post, url, corpo, token);
 
         /// <summary>
         /// The back office's side of a sale: a unit with its accounting parameters, the agency (a

@@ -22,19 +22,15 @@ namespace Tests
         {
             this.banco = banco;
             _ = banco.Servicos;   // the stand-ins, with the ws rows and UrlFunPay pointed at them
-            banco.NovoUsuario("integrador", "segredo");
-            token = (string)banco.PedeToken("integrador", "segredo").corpo["access_token"];
+            token = banco.Entra("integrador");
         }
 
         #region Ajudantes
 
         private (HttpStatusCode status, JToken corpo) Envia(string url, object corpo = null, HttpMethod metodo = null)
         {
-            var pedido = banco.Pedido(metodo ?? HttpMethod.Post, url, token);
-            pedido.Content = new StringContent(corpo == null ? "" : JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json");
-            var resposta = banco.Api.SendAsync(pedido).Result;
-            string texto = resposta.Content.ReadAsStringAsync().Result;
-            return (resposta.StatusCode, texto == "" ? null : JToken.Parse(texto));
+            var (status, texto) = banco.Envia(metodo ?? HttpMethod.Post, url, corpo, token);
+            return (status, texto == "" ? null : JToken.Parse(texto));
         }
 
         private JToken Servico(string caminho, object corpo = null)

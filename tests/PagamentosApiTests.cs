@@ -26,20 +26,10 @@ namespace Tests
 
         #region Ajudantes
 
-        private string Token(string login)
-        {
-            banco.NovoUsuario(login, "segredo");
-            return (string)banco.PedeToken(login, "segredo").corpo["access_token"];
-        }
+        private string Token(string login) => banco.Entra(login);
 
-        private (HttpStatusCode status, string corpo) Envia(HttpMethod metodo, string url, object corpo, string token = null)
-        {
-            var pedido = banco.Pedido(metodo, url, token);
-            if (corpo != null)
-                pedido.Content = new StringContent(JsonConvert.SerializeObject(corpo), Encoding.UTF8, "application/json");
-            var resposta = banco.Api.SendAsync(pedido).Result;
-            return (resposta.StatusCode, resposta.Content.ReadAsStringAsync().Result);
-        }
+        private (HttpStatusCode status, string corpo) Envia(HttpMethod metodo, string url, object corpo, string token = null) =>
+            banco.Envia(metodo, url, corpo, token);
 
         /// <summary>Calls the stand-in as the gateway's other side (the payer, or a look at what it holds).</summary>
         private JToken Servico(HttpMethod metodo, string caminho, object corpo = null, string token = "teste")
