@@ -92,6 +92,7 @@ namespace Tests
             Assert.Equal(1000m, Convert.ToDecimal(imp["saldoInicial"]));
             Assert.Equal(500m, Convert.ToDecimal(imp["creditoTotal"]));
             Assert.Equal(200m, Convert.ToDecimal(imp["debitoTotal"]));
+            Assert.Equal(1300m, Convert.ToDecimal(imp["saldoTotal"]));
             Assert.Equal(new DateTime(2031, 3, 31), Convert.ToDateTime(imp["dtFinal"]));
             Assert.Equal("extrato-l4.ofx", imp["arquivo"]);
 

@@ -16,8 +16,6 @@ namespace Tests
         public FinanceiroPagamentosTests(Banco banco) { this.banco = banco; }
 
 
-        /// <summary>A sale header (vendames) with these columns, numbered after the highest sale; its idVenda (the key, codVenda, is the identity's).</summary>
-
         [Fact]
         public void L7_pagamentos_de_uma_conta_saldo_fatura_e_creditos()
         {
@@ -28,7 +26,7 @@ namespace Tests
             var ids = new List<int>();
             using (var pag = new cPagamentos())
             {
-                foreach (decimal valor in new[] { 200m, 100m })
+                foreach (decimal valor in new[] { 200m, 99.50m })
                 {
                     pag.AllClean();
                     pag.addCampo("idconta", conta);
@@ -47,7 +45,7 @@ namespace Tests
             Assert.Equal(2, ids.Distinct().Count());
 
             var pagamentos = new cPagamentos();
-            Assert.Equal(200, pagamentos.getValorTotalPagamentos(conta.ToString()));
+            Assert.Equal(200.50m, pagamentos.getValorTotalPagamentos(conta.ToString()));
             Assert.Equal(47701, pagamentos.verificaPagamentoEfetuadoPorFatura(47701));
             Assert.Equal(0, pagamentos.verificaPagamentoEfetuadoPorFatura(47702));
 
@@ -97,8 +95,6 @@ namespace Tests
         [Fact]
         public void L7_distribui_os_cartoes_da_venda_pelos_itens()
         {
-            banco.Sql("DELETE FROM parametros WHERE nmparametro = 'statusservicoscancelados'");
-            banco.Sql("INSERT INTO parametros (nmparametro, vlparametro) VALUES ('statusservicoscancelados', '9')");
             int emissor = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Operadora L7')");
             int servico = banco.Id("INSERT INTO Servicos (dsNome) VALUES ('Passeio de barco L7')");
             int venda = banco.NovaVenda("nSituacao", "1");
@@ -151,7 +147,10 @@ namespace Tests
             Assert.Equal(30m, Convert.ToDecimal(porItem["DistribuidoPorPagamento"]));
             Assert.Empty(new cPagamentosDistribuidos().BuscaPagamentoDistribuidoPorItem(i1, card2, true));
 
-            // The items of the sale for card 1: the cancelled one (status 9) is left out.
+            // The items of the sale for card 1: with the seed's "0" every one; with status 9 as
+            // cancelled, that one is left out.
+            Assert.Equal(new[] { i1, i2, cancelado }, new cPagamentosDistribuidos().ListarItensPagamentosDistribuidos(venda, card1, true).Select(d => Convert.ToInt32(d["Voucher"])));
+            banco.Sql("UPDATE parametros SET vlparametro = '9' WHERE nmparametro = 'statusservicoscancelados'");
             var itens = new cPagamentosDistribuidos().ListarItensPagamentosDistribuidos(venda, card1, true);
             Assert.Equal(new[] { i1, i2 }, itens.Select(d => Convert.ToInt32(d["Voucher"])));
             Assert.DoesNotContain(itens, d => Convert.ToInt32(d["Voucher"]) == cancelado);

@@ -67,13 +67,15 @@ namespace Tests
                 e1.CancelaLancamentos(e1, new cLancamentos(e1.trasacao), new cLancamentos(e1.trasacao), parcelas, 1, unidade);
                 e1.fechaTransacao();
             }
-            DataTable estorno = banco.Tabela($"SELECT idlancamento, dsoperacao, idreduzido, vlvalor, idlancamentocpartida FROM lancamentos WHERE dscomplemento LIKE 'CANCELAMENTO DE LANCAMENTO%' AND idunidade = {unidade}");
+            DataTable estorno = banco.Tabela($"SELECT idlancamento, dsoperacao, idreduzido, vlvalor, idlancamentocpartida, idlancorigem FROM lancamentos WHERE dscomplemento LIKE 'CANCELAMENTO DE LANCAMENTO%' AND idunidade = {unidade}");
             Assert.Equal(2, estorno.Rows.Count);
             DataRow ed = estorno.Select("dsoperacao = 'D'").Single(), ec = estorno.Select("dsoperacao = 'C'").Single();
             Assert.Equal(cancelamento, Convert.ToInt32(ed["idreduzido"]));
             Assert.Equal(banco1, Convert.ToInt32(ec["idreduzido"]));
             Assert.Equal(150.75m, Convert.ToDecimal(ec["vlvalor"]));
             Assert.Equal(Convert.ToInt32(ec["idlancamento"]), Convert.ToInt32(ed["idlancamentocpartida"]));
+            // both legs of the reversal point at the entry they reverse
+            Assert.Equal(new[] { idDebito, idDebito }, new[] { ed, ec }.Select(r => Convert.ToInt32(r["idlancorigem"])));
 
             // trial balance of the unit: each account's debits, credits and balance
             string hoje = DateTime.Today.ToString("yyyy-MM-dd"), amanha = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd");

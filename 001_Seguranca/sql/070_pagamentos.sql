@@ -23,3 +23,6 @@ INSERT INTO ws (dssigla, dsws, flativo, dsurl, dsurl2, dsUrlNotificacao, Token, 
 GO
 INSERT INTO parametros (nmparametro, vlparametro) VALUES ('tokenPagSeguro', 'pagseguro-standin')
 GO
+-- service status ids that ListarItensPagamentosDistribuidos leaves out; "0" lists every item
+INSERT INTO parametros (nmparametro, vlparametro) VALUES ('statusservicoscancelados', '0')
+GO

@@ -92,12 +92,11 @@ namespace Seguranca {
         }
 
         /// <summary>
-        /// Lists imports that have not been soft deleted. saldoInicial is selected twice and
-        /// saldoTotal not at all, so readers of the table must not expect a saldoTotal column.
+        /// Lists imports that have not been soft deleted, with their opening and total balances.
         /// </summary>
         public DataTable getFluxoCaixaConciliacao() {
             var query = @"
-                      select idFluxoCaixaConciliacao, banco, saldoInicial , creditoTotal , debitoTotal , saldoInicial , dtInicial, dtFinal, arquivo
+                      select idFluxoCaixaConciliacao, banco, saldoInicial , creditoTotal , debitoTotal , saldoTotal , dtInicial, dtFinal, arquivo
                       from FluxoCaixaConciliacao fcc where excluido = 0 ;";
             return executaQuerySql(query, false);
         }

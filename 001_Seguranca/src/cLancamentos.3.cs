@@ -183,6 +183,7 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
                 
             objL2.addCampo("idunidadecpartida", idunidade,true);
             objL2.addCampo("dssistemagerou", "S", true);
+            objL2.addCampo("idlancorigem", idlancorigem, true);
             objL2.addCampo("idconta", idconta, true);
             objL2.addCampo("nrparcela", nrparcela, true);
             objL2.addCampo("idvenda", idvenda, true);

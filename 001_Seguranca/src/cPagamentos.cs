@@ -26,15 +26,14 @@ namespace Seguranca
         /// Open balance of a bill: its title value minus the sum of its payments, for example 500
         /// minus 200 gives 300. A bill with no payment yields no row.
         /// </summary>
-        public int getValorTotalPagamentos(string idconta)
+        public decimal getValorTotalPagamentos(string idconta)
         {
-            // Convert.ToInt32 rounds the decimal balance to a whole number, so cents are lost.
             string sql = @"select (c.vltitulo - sum(p.nvalor))  as valor
                             from Pagamentos p
                             join contas c on c.idconta = p.idconta
                             where p.idconta = " + Convert.ToInt64(idconta) + @" 
                             group by c.vltitulo;";
-            return Convert.ToInt32(this.executaEscalar(sql, false));
+            return Convert.ToDecimal(this.executaEscalar(sql, false));
         }
 
         /// <summary>

@@ -503,6 +503,8 @@ public static class Translator
                 var call = Function(n.Tok.Text, seq[i + 1].Kids);
                 if (call != null) { r.AddRange(call); i++; continue; }
             }
+            // SQL Server refuses an empty IN () list, which SQLite would take.
+            if (n.Is("IN") && i + 1 < seq.Count && seq[i + 1].IsGroup && seq[i + 1].Kids.Count == 0) throw new SqlError(102, "Incorrect syntax near ')'.");
             r.Add(n);
         }
         r = Top(r);
