@@ -37,7 +37,7 @@ namespace Tests
 
             banco.Sql("INSERT INTO reservaspessoas (idreservahotel, dsnomepessoa, dssobrenome, dstipo, nridade) VALUES (811, 'Ana', 'Silva', 'ADT', 34), (811, 'Leo', NULL, 'CHD', 7)");
             var pessoas = new cReservasPessoas().dtPessoasReservaHotel(811);
-            Assert.Equal(new object[] { DBNull.Value, "AnaSilva" }, Coluna(pessoas, "nome"));  // newest first; a null surname gives no name
+            Assert.Equal(new object[] { DBNull.Value, "Ana Silva" }, Coluna(pessoas, "nome"));  // newest first; a null surname gives no name
             Assert.Equal("(CHD)", pessoas.Rows[0]["tipo"]);
 
             var roomlist = new cRoomlist_Eventos();

@@ -69,7 +69,7 @@ namespace Tests
             return (cliente, emissor, fornecedor, servico, turismo, operadora);
         }
 
-        /// <summary>A booking of the affiliates' system: adults and children on the service, paid by card (unless not pago).</summary>
+        /// <summary>A booking of the affiliates' system: adults and children (a line only when there are any) on the service, paid by card (unless not pago).</summary>
         private object Reserva(int id, (int cliente, int emissor, int fornecedor, int servico, int turismo, int operadora) c, string titular, int adultos, int criancas, bool pago = true)
         {
             decimal total = adultos * 100.00m + criancas * 50.00m;
@@ -91,7 +91,7 @@ namespace Tests
                         {
                             new { vc_tarifario = "Adulto", vc_descritivo = "Adulto", it_quantidade = adultos, it_quantidade_pax = adultos, vc_valor = 100.00m, vc_tipo = "ADT" },
                             new { vc_tarifario = "Criança", vc_descritivo = "Criança", it_quantidade = criancas, it_quantidade_pax = criancas, vc_valor = 50.00m, vc_tipo = "CHD" },
-                        },
+                        }.Where(i => i.it_quantidade > 0).ToArray(),
                         produto = new { vc_codigo_back_office = c.servico.ToString(), vc_codigo_back_office_combo = "", it_fornecedor = c.fornecedor, vc_nome = "Cataratas", fornecedor = new { vc_codigo_backoffice = c.fornecedor.ToString() } },
                         reserva_integracoes = new object[0],
                     },
@@ -228,6 +228,8 @@ namespace Tests
             Assert.Equal(new object[] { c.cliente, "Ana Lima", 2, 1, 1, c.turismo }, capa.ItemArray.Select(v => (object)(v is string ? v : Convert.ToInt32(v))).ToArray());
             var item = banco.Tabela($"SELECT IDSERVICO, IDFORNECEDOR, NADT, NCHD, NTOTALITEM, NTOTALNET, IDSEQITENS FROM VendaItens WHERE idvenda = {venda}").Rows[0];
             Assert.Equal(new[] { c.servico, c.fornecedor, 2, 1, 250, 175, 1 }, item.ItemArray.Select(Convert.ToInt32).ToArray());
+            // a booking without children keeps the tariff's child price
+            Assert.Equal(50.00m, Convert.ToDecimal(banco.Sql($"SELECT NTARIFACHD FROM VendaItens WHERE NIMPORTADORVENDA = 'AF{ids[1]}'")));
             Assert.Equal(new[] { "Ana Lima", "PAX ADT 1", "PAX CHD 1" }, banco.Tabela($"SELECT dsNome FROM vendapax WHERE idVenda = {venda} ORDER BY dsTipoPax, idSeqPax").Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
             var cartao = banco.Tabela($"SELECT IdOperadora, nValorCartao, dsAutorizacao, idPagamentoAfiliados FROM cartoesdavenda WHERE IdVenda = {venda}").Rows.Cast<System.Data.DataRow>().Single();
             Assert.Equal(c.operadora, Convert.ToInt32(cartao[0]));
@@ -247,6 +249,7 @@ namespace Tests
             var c = Catalogo();
             int visa = Operadora("visa");
             banco.SequenciaAposVendas("AF");
+            banco.Sql($"INSERT INTO PerRepasse (idcliente, idfornecedor, idservico, perrepasse) VALUES ({c.cliente}, {c.fornecedor}, {c.servico}, 10)");
             var reserva = new
             {
                 RESERVA = new { id_reserva = 9301, titular_nome = "Davi", titular_sobrenome = "Melo", titular_doc_numero = "98765432100", titular_telefone = "4598887777",
@@ -274,9 +277,10 @@ namespace Tests
             int venda = (int)resposta["idVenda"];
             var item = resposta["Itens"].Single();
             Assert.Equal(new[] { venda, 1, c.servico, 9301, 930101 }, new[] { (int)item["idVenda"], (int)item["idSeqItens"], (int)item["idServico"], (int)item["ReservaAfiliados"], (int)item["idItemAfiliados"] });
-            var linha = banco.Tabela($"SELECT NIMPORTADORVENDA, NADT, NCHD, NTOTALITEM, NTOTALNET, IDFORNECEDOR, NPAGOCCCREDITO FROM VendaItens WHERE iditem = {(int)item["Voucher"]}").Rows[0];
+            var linha = banco.Tabela($"SELECT NIMPORTADORVENDA, NADT, NCHD, NTOTALITEM, NTOTALNET, IDFORNECEDOR, NPAGOCCCREDITO, NPERCOMISSAOREPASSE, NTOTALREPASSE FROM VendaItens WHERE iditem = {(int)item["Voucher"]}").Rows[0];
             Assert.Equal("AFW9301", linha[0]);
-            Assert.Equal(new[] { 2, 1, 250, 175, c.fornecedor, 250 }, linha.ItemArray.Skip(1).Select(Convert.ToInt32).ToArray());
+            // the pass-on of the client, supplier and service: 10 % of 250
+            Assert.Equal(new[] { 2, 1, 250, 175, c.fornecedor, 250, 10, 25 }, linha.ItemArray.Skip(1).Select(Convert.ToInt32).ToArray());
             Assert.Equal("Davi Melo", banco.Sql($"SELECT dsNomePax FROM vendames WHERE idvenda = {venda}"));
             Assert.Equal(3, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM vendapax WHERE idVenda = {venda}")));
             Assert.Equal("778899", banco.Sql($"SELECT dsAutorizacao FROM cartoesdavenda WHERE IdVenda = {venda} AND IdOperadora = {visa}"));

@@ -232,6 +232,24 @@ namespace Tests
         }
 
         [Fact]
+        public void P16_iof_ja_na_moeda_padrao_fica_como_veio()
+        {
+            Agencia("24");
+            JObject reserva = ReservaInfoTravel(2401, "24");
+            reserva["bookingDetail"]["bookings"][0]["fares"] = JArray.FromObject(new object[]
+            {
+                new { type = "FARE", priceSale = new { currency = "USD", amount = 200.00, exchange = 5.0 }, priceNet = new { currency = "USD", amount = 160.00 } },
+                new { type = "IOF", priceSale = new { currency = "BRL", amount = 38.00 } },
+            });
+            Servico("infotravel/reservas", reserva);
+
+            var (status, texto) = Envia("Integrador/InfoTravel", new { Integrador = "InfoTravel", Localizador = "2401", TipoImportacao = "IMP.MANUAL" });
+            Assert.True(status == HttpStatusCode.OK, texto);
+            DataRow item = banco.Tabela($"SELECT NVALORIOF FROM vendaitens WHERE IDVENDA = {(int)JObject.Parse(texto)["Venda"]}").Rows.Cast<DataRow>().Single();
+            Assert.Equal(38.00m, Convert.ToDecimal(item["NVALORIOF"]));
+        }
+
+        [Fact]
         public void P16_webhook_importa_a_reserva_e_nao_a_importa_de_novo()
         {
             var agencia = Agencia("17");

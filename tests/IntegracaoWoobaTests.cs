@@ -279,10 +279,7 @@ namespace Tests
             };
             using (var http = new HttpClient())
                 Assert.Equal(HttpStatusCode.Created, http.PostAsync(banco.Servicos + "wooba/vendas", new StringContent(JsonConvert.SerializeObject(venda), Encoding.UTF8, "application/json")).Result.StatusCode);
-            // the operator for which a hotel needs no over of an air sale (see the report)
-            banco.Sql("UPDATE ws SET floperadora = 0 WHERE dsws = 'Wooba'");
-            try { Assert.Equal(HttpStatusCode.OK, Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", DataEmissao = "2026-11-07" }).status); }
-            finally { banco.Sql("UPDATE ws SET floperadora = 1 WHERE dsws = 'Wooba'"); }
+            Assert.Equal(HttpStatusCode.OK, Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", DataEmissao = "2026-11-07" }).status);
 
             DataRow item = Linha("SELECT * FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-WBH001'");
             Assert.Equal(hospedagem, Convert.ToInt32(item["IDSERVICO"]));
@@ -293,7 +290,8 @@ namespace Tests
             Assert.Equal(150.00m, Convert.ToDecimal(item["NTARIFA"]));          // 900 / 2 guests / 3 nights
             Assert.Equal(15.00m, Convert.ToDecimal(item["NTAXAEMBARQUE"]));
             Assert.Equal(990.00m, Convert.ToDecimal(item["NTOTALITEM"]));
-            Assert.Equal(new[] { "ANA", "RUI" }, banco.Tabela($"SELECT dsNome FROM vendapax WHERE idVenda = {item["IDVENDA"]} ORDER BY idSeqPax").Rows.Cast<DataRow>().Select(r => (string)r[0]));
+            // the room's guests numbered from 1, whatever the imports before it left
+            Assert.Equal(new[] { "1 ANA", "2 RUI" }, banco.Tabela($"SELECT idSeqPax, dsNome FROM vendapax WHERE idVenda = {item["IDVENDA"]} ORDER BY idSeqPax").Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
         }
 
         [Fact]

@@ -211,8 +211,8 @@ namespace Tests
             int emissiva = banco.NovaVenda("nSistema, nSituacao, dDataEmissao, idCliente, nTotaldaVenda", $"0, 1, '2024-05-11', {cliente}, 300");
             int item = Item(emissiva, 1, "NIMPORTADORVENDA, NTARIFA, NVALORDESCONTO, NCOMISSAOREPASSE, NTOTALITEM", "'ONA-P4', 300, 15, 40, 300");
             banco.Sql($"INSERT INTO vendapax (idVenda, IDITEM, idSeqItens, idSeqPax, dsNome, dsSobrenome) VALUES ({emissiva}, {item}, 1, 1, 'BIA', 'P4')");
-            banco.Sql("INSERT INTO cartoesdavenda (IdVenda, idAgrupamentoPagamento, idMoeda, nCambio, tpConta, dsTipo, nNumParcelas, nTaxaCC, nTaxaAntecip, nValorCartao, nValorLiquido, nDiaVencimentoCC, nNumeroCartao) " +
-                      $"VALUES ({emissiva}, 1, 1, 1, 1, 'CREDITO', 3, 2.5, 0, 300, 292.5, 10, '4111')");
+            banco.Sql("INSERT INTO cartoesdavenda (IdVenda, idAgrupamentoPagamento, idMoeda, nCambio, tpConta, dsTipo, nNumParcelas, nTaxaCC, nTaxaAntecip, nValorCartao, nValorLiquido, nDiaVencimentoCC, nNumeroCartao, juros) " +
+                      $"VALUES ({emissiva}, 1, 1, 1, 1, 'CREDITO', 3, 2.5, 0, 300, 292.5, 10, '4111', 12.5)");
             var frt = JArray.Parse(Chama(HttpMethod.Post, "Vendas/VendasFRTporPeriodo/", token, "{\"Localizador\": \"ONA-P4\", \"Integrador\": \"Onasys\"}").corpo);
             var v = Assert.Single(frt);
             Assert.Equal(emissiva, (int)v["idVenda"]);
@@ -225,6 +225,7 @@ namespace Tests
             Assert.Equal("BIA", (string)v["Pax"][0]["dsNome"]);
             Assert.Equal(292.5m, (decimal)v["Pagamentos"][0]["nValorLiquido"]);
             Assert.Equal(3, (int)v["Pagamentos"][0]["nNumParcelas"]);
+            Assert.Equal(12.5m, (decimal)v["Pagamentos"][0]["juros"]);
 
             var briverix = JArray.Parse(Chama(HttpMethod.Post, "Vendas/ConsultarVendasBriverix/", token, $"{{\"DataEmissao\": \"2024-05-11\", \"Cliente\": {cliente}}}").corpo);
             var b = Assert.Single(briverix);

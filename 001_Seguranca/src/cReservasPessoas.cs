@@ -29,9 +29,9 @@ namespace Seguranca
 
         public DataTable dtPessoasReservaHotel(int idreservahotel)
         {
-            // First and last name are joined with no space, and a null in either gives a null
+            // First and last name are joined with a space, and a null in either gives a null
             // name.
-            var SQL = @" select dsnomepessoa + '' + dssobrenome  as nome,
+            var SQL = @" select dsnomepessoa + ' ' + dssobrenome  as nome,
                             '(' + dstipo +')' as tipo, 
                             nridade from reservaspessoas  
                             where idreservahotel  = {0}

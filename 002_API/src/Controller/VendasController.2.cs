@@ -152,7 +152,7 @@ namespace API.Controller
                             UmCartao.dsnome = itensCartoes["dsnome"].ToString();
                             UmCartao.nDiaVencimentoCC = Convert.ToInt32(itensCartoes["nDiaVencimentoCC"]);
                             UmCartao.localizador = itensCartoes["localizador"].ToString();
-                            UmCartao.juros = !string.IsNullOrEmpty(itensCartoes["juros"].ToString()) ? Convert.ToInt32(itensCartoes["juros"]) : 0;
+                            UmCartao.juros = !string.IsNullOrEmpty(itensCartoes["juros"].ToString()) ? Convert.ToDecimal(itensCartoes["juros"]) : 0;
 
                             ListaCartoesDeUmaVenda.Add(UmCartao);
                         }                        

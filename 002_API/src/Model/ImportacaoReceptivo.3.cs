@@ -323,7 +323,7 @@ namespace API.Model
                             // A price sent by the channel for a pax type wins. Otherwise the
                             // tariff base is the fallback.
                             _cVendaItensEmissivo.NTARIFAADT = dicPax.ContainsKey("ADT") ? dicPax["ADT"].valor : _cVendaItensEmissivo.VLADULTOVENDABASEMO;
-                            _cVendaItensEmissivo.NTARIFACHD = dicPax.ContainsKey("CHD") ? dicPax["CHD"].valor : _cVendaItensEmissivo.VLADULTOVENDABASEMO;
+                            _cVendaItensEmissivo.NTARIFACHD = dicPax.ContainsKey("CHD") ? dicPax["CHD"].valor : _cVendaItensEmissivo.VLCHDVENDABASEMO;
                             _cVendaItensEmissivo.NTARIFACOLO = dicPax.ContainsKey("COLO") ? dicPax["COLO"].valor : _cVendaItensEmissivo.VLINFVENDABASEMO;
                             _cVendaItensEmissivo.NTARIFAMIDADE = dicPax.ContainsKey("MI") ? dicPax["MI"].valor : _cVendaItensEmissivo.VLSENIORVENDABASEMO;
                             _cVendaItensEmissivo.NTARIFARED = dicPax.ContainsKey("RED") ? dicPax["RED"].valor : _cVendaItensEmissivo.VLREDVENDABASEMO;

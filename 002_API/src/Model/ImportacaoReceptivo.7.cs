@@ -284,7 +284,7 @@ namespace API.Model
                 DataTable t = new DataTable();
                 using (Seguranca.cPerRepasse v = new Seguranca.cPerRepasse())
                 {
-                    t = v.getSugestaoPercentualComissaoRepasse(v.trasacao, item.IDFORNECEDOR.ToString(), item.IDSERVICO.ToString(), Vendas.idEmpresa.ToString(), Vendas.idCliente.ToString());
+                    t = v.getSugestaoPercentualComissaoRepasse(v.trasacao, item.idFornecedor.ToString(), item.IDSERVICO.ToString(), Vendas.idEmpresa.ToString(), Vendas.idCliente.ToString());
                 }
 
                 // Pass-on is applied only when a suggested percentage exists for this supplier,

@@ -284,7 +284,7 @@ namespace API.Model
                 {
                     // The pass-through suggestion is keyed by supplier, service, unit and client,
                     // so the client fallback above changes which percentage applies.
-                    _tb = p.getSugestaoPercentualComissaoRepasse(p.trasacao, _item.IDFORNECEDOR.ToString(), _item.IDSERVICO.ToString(), idUnidade.ToString(), idCliente.ToString());
+                    _tb = p.getSugestaoPercentualComissaoRepasse(p.trasacao, _item.idFornecedor.ToString(), _item.IDSERVICO.ToString(), idUnidade.ToString(), idCliente.ToString());
                 }
                 // With no matching row, the pass-through fields stay at their defaults and
                 // NETCLIENTE is not set.

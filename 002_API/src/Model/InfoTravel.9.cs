@@ -614,7 +614,7 @@ namespace API.Model
             }
             // An IOF already priced in the default currency is taken as is. Any other currency is
             // converted with the item's operator and the rate in tarifas.Cambio.
-            itens.NVALORIOF = Convert.ToDecimal(tarifas.TaxaIOF.priceSale.currency == MoedaPadrao["Sigla"] ? Convert.ToDecimal(tarifas.TaxaIOF.priceSale.amount) : funcoes.calculacambio(tarifas.MoedaItem["Operador"], Convert.ToDecimal(tarifas.TaxaIOF.priceSale.amount), tarifas.Cambio));
+            itens.NVALORIOF = Convert.ToDecimal(tarifas.TaxaIOF.priceSale.currency == Convert.ToString(MoedaPadrao["Sigla"]) ? Convert.ToDecimal(tarifas.TaxaIOF.priceSale.amount) : funcoes.calculacambio(tarifas.MoedaItem["Operador"], Convert.ToDecimal(tarifas.TaxaIOF.priceSale.amount), tarifas.Cambio));
             // The MO value always keeps the raw fare amount, with no conversion, so it stays in
             // the fare's own currency.
             itens.NVALORIOFMO = Convert.ToDecimal(tarifas.TaxaIOF.priceSale.amount);

@@ -164,6 +164,11 @@ namespace API.Model
 					{
 						List<VendaPax> PAX = new List<VendaPax>();
 						item = new VendaItensEmissivo();
+						// The shared static fields are reset for each room as the air path resets them for
+						// each passenger group, so guests are numbered from 1 and no air values carry over.
+						Markups = MkpFarePrice = FuelFee = 0.00M;
+						sequenciaPax = 0;
+						Over = new MonetaryInfo();
 
 						// Carregar dados que são do item
 						CarregarDadosItemHotel(DetalhesDaVenda, ref item);
@@ -177,8 +182,6 @@ namespace API.Model
 						// Adiciona os passageiros
 						foreach (Passenger Pax in PaxType)
 						{
-							// sequenciaPax is not reset in the hotel path, so numbering continues
-							// from whatever value the shared field already holds.
 							sequenciaPax++;
 							item.NPAX += 1;
 							AdicionarPax(PAX, DetalhesDaVenda[0], Pax, item);

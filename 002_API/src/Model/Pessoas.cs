@@ -150,9 +150,8 @@ namespace API.Model
                     // query commit together.
                     Seguranca.cPessoas userTa = new Seguranca.cPessoas(vendaItens.trasacao);
 
-                    // The whole locator is matched here, while the insert below stores only the
-                    // part after the '-'.
-                    userTa.addWhere("CodigoOmnibees", localizador);
+                    // Matched by the part after the '-', as the insert below stores it.
+                    userTa.addWhere("CodigoOmnibees", identificador);
                     userTa.Carregar();
                     if (userTa.temregistro)
                     {
