@@ -74,7 +74,7 @@ namespace Seguranca
         public List<Dictionary<string, object>> ListarItensPagamentosDistribuidos(int venda, int pagamento, Boolean fechaConexao = false)
         {
 
-            // The default "0" is kept when the parameter yields no value, so every item is listed.
+            // The parameter holds "0" as seeded, so every item is listed until a status list is set.
             string status = "0";
             using (cParametros parametros = new cParametros())
             {
