@@ -117,8 +117,8 @@ namespace Tests
             Assert.Equal((string)enviado["charges"][0]["payment_response"]["raw_data"]["authorization_code"], (string)pago["dsAutorizacao"]);
             Assert.Equal("PAGO", StatusLink(link));
             Assert.Equal((int)pago["IdLancamento"], Convert.ToInt32(banco.Sql($"SELECT idLancamento FROM pagamentosPixPagSeguro WHERE id = {link}")));
-            // The back office's web app was asked to mail the receipt.
-            Assert.Contains(Servico(HttpMethod.Get, "briverix/envios"), e => (int)e["idVenda"] == venda && (string)e["email"] == "maria@exemplo.com.br");
+            // The payment receipts' mail proxy was asked to mail the receipt.
+            Assert.Contains(Servico(HttpMethod.Get, "recibos/envios"), e => (int)e["idVenda"] == venda && (string)e["email"] == "maria@exemplo.com.br");
         }
 
         [Fact]

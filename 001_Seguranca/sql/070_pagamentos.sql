@@ -19,7 +19,7 @@ INSERT INTO ws (dssigla, dsws, flativo, dsurl, dsurl2, dsUrlNotificacao, Token, 
     ('CIELO', 'Cielo', 1, NULL, 'http://127.0.0.1:9100/cielo', NULL, 'cielo-merchantkey-standin', 'cielo-merchantid-standin'),
     ('CIELO_query', 'Cielo (consultas)', 1, NULL, 'http://127.0.0.1:9100/cielo/1/', NULL, 'cielo-merchantkey-standin', 'cielo-merchantid-standin'),
     ('TURPAG', 'Turpag', 1, 'http://127.0.0.1:9100/turpag', NULL, NULL, 'turpag-standin', NULL),
-    ('Briverix Email', 'Briverix (recibo por e-mail)', 1, 'http://127.0.0.1:9100/briverix/', NULL, NULL, NULL, NULL)
+    ('Briverix Email', 'Briverix (recibo por e-mail)', 1, 'http://127.0.0.1:9100/recibos/', NULL, NULL, NULL, NULL)
 GO
 INSERT INTO parametros (nmparametro, vlparametro) VALUES ('tokenPagSeguro', 'pagseguro-standin')
 GO

@@ -22,7 +22,7 @@ PagarMe.Map(app);
 MercadoPago.Map(app);
 Cielo.Map(app);
 Turpag.Map(app);
-BriverixProxy.Map(app);
+ProxyRecibos.Map(app);
 Limber.Map(app);
 FunPay.Map(app);
 TokensIntegradores.Map(app);

@@ -232,7 +232,7 @@ namespace API.Controller
                         retorno = API.Model.InfoTravel.BuscarJsonInfoTravel(parametros);
                         break;
                     case "Portal Genius":
-                        retorno = IntegracaoFenvaVex.BuscarJsonPortalGenius(parametros);
+                        retorno = IntegracaoCompreFacil.BuscarJsonPortalGenius(parametros);
                         break;
                 }
 

@@ -4,7 +4,7 @@ using System.Dynamic;
 
 namespace API.Model
 {
-    public static partial class IntegracaoFenvaVex
+    public static partial class IntegracaoCompreFacil
     {
         #region DIRETAS
         public partial class Casa
@@ -109,28 +109,6 @@ namespace API.Model
             public List<dynamic> Erros { get; set; }
         }
         /// <summary>
-        /// MoedaListagem, MoedaFechamento and MoedaNet have identical members but are distinct
-        /// types. One cannot be assigned to another, so moving data between them means copying
-        /// member by member.
-        /// </summary>
-        public class MoedaListagem
-        {
-            public string Nome { get; set; }
-            public string Simbolo { get; set; }
-            public string Sigla { get; set; }
-            public int? Id { get; set; }
-            public List<dynamic> Erros { get; set; }
-        }
-
-        public class MoedaFechamento
-        {
-            public string Nome { get; set; }
-            public string Simbolo { get; set; }
-            public string Sigla { get; set; }
-            public int? Id { get; set; }
-            public List<dynamic> Erros { get; set; }
-        }
-        /// <summary>
         /// Each priced item keeps three amounts: ValorNet in MoedaNet, ValorListagem in
         /// MoedaListagem and ValorFechamento in MoedaFechamento. Each currency also has a nullable
         /// id beside the object, and nothing here keeps the id and the object in agreement.
@@ -179,7 +157,7 @@ namespace API.Model
             public double ValorNet { get; set; }
             /// <summary>
             /// Inside Quarto, Taxa in an expression means this double property. The fee class has
-            /// to be written as IntegracaoFenvaVex.Taxa there. List&lt;Taxa&gt; below still names
+            /// to be written as IntegracaoCompreFacil.Taxa there. List&lt;Taxa&gt; below still names
             /// the class, because a type position looks up only types.
             /// </summary>
             public double Taxa { get; set; }
@@ -324,15 +302,6 @@ namespace API.Model
             public dynamic PaxPagante { get; set; }
             public dynamic PaxPaganteId { get; set; }
             public int Id { get; set; }
-            public List<dynamic> Erros { get; set; }
-        }
-
-        public class MoedaNet
-        {
-            public string Nome { get; set; }
-            public string Simbolo { get; set; }
-            public string Sigla { get; set; }
-            public int? Id { get; set; }
             public List<dynamic> Erros { get; set; }
         }
         /// <summary>
@@ -563,44 +532,6 @@ namespace API.Model
             public Alteracoes Alteracoes { get; set; }
             public DateTime DataChegada { get; set; }
             public int? Id { get; set; }
-            public List<dynamic> Erros { get; set; }
-        }
-
-        /// <summary>A currency as the portal sends it (Taxa.Moeda, BloqueioAereo.Moeda).</summary>
-        public class Moeda
-        {
-            public string Nome { get; set; }
-            public string Simbolo { get; set; }
-            public string Sigla { get; set; }
-            public int Id { get; set; }
-            public List<dynamic> Erros { get; set; }
-        }
-
-        /// <summary>A block of air seats that an air item was sold from (Aereo.BloqueioAereo).</summary>
-        public class BloqueioAereo
-        {
-            public string Descricao { get; set; }
-            public string CiaValidadora { get; set; }
-            public double Tarifa { get; set; }
-            public Moeda Moeda { get; set; }
-            public int MoedaId { get; set; }
-            public double Markup { get; set; }
-            public double Taxa { get; set; }
-            public string LocalizadorAereo { get; set; }
-            public string AeroportoPartida { get; set; }
-            public string AeroportoChegada { get; set; }
-            public DateTime DataIn { get; set; }
-            public DateTime DataOut { get; set; }
-            public DateTime PrazoEmissaoAte { get; set; }
-            public int TotalAssentos { get; set; }
-            public int Disponivel { get; set; }
-            public int Reservado { get; set; }
-            public int Emitido { get; set; }
-            public bool Ativo { get; set; }
-            public bool Deletado { get; set; }
-            public int Bagagem { get; set; }
-            public Alteracoes Alteracoes { get; set; }
-            public int Id { get; set; }
             public List<dynamic> Erros { get; set; }
         }
 

@@ -9,7 +9,7 @@ using System.Web;
 
 namespace API.Model
 {
-    public static partial class IntegracaoFenvaVex
+    public static partial class IntegracaoCompreFacil
     {
         /// <summary>
         /// Returns 0 when no supplier matches the date, and uses only the first row when several

@@ -1,19 +1,19 @@
-// Stand-in for the back office web application's proxy that mails a paid payment link's receipt
-// (proxy/proxyImpressaoFatura.ashx?acao=EnviaEmail). Keeps each request; GET /briverix/envios
-// lists them. Under /briverix.
+// Stand-in for the payment receipts' mail proxy, which mails a paid payment link's receipt
+// (proxy/proxyImpressaoFatura.ashx?acao=EnviaEmail). Keeps each request; GET /recibos/envios
+// lists them. Under /recibos.
 using System.Collections.Concurrent;
 
 namespace ServicesStub;
 
 public record EnvioRecibo(int idVenda, string email, int idLink, DateTime recebido);
 
-public static class BriverixProxy
+public static class ProxyRecibos
 {
     private static readonly ConcurrentQueue<EnvioRecibo> envios = new();
 
     public static void Map(WebApplication app)
     {
-        app.MapGet("/briverix/proxy/proxyImpressaoFatura.ashx", (HttpRequest req) =>
+        app.MapGet("/recibos/proxy/proxyImpressaoFatura.ashx", (HttpRequest req) =>
         {
             var q = req.Query;
             if (q["acao"] != "EnviaEmail")
@@ -23,6 +23,6 @@ public static class BriverixProxy
             envios.Enqueue(new EnvioRecibo(venda, q["Email"], int.TryParse(q["idLink"], out int link) ? link : 0, DateTime.Now));
             return Results.Text("Email enviado para " + q["Email"]);
         });
-        app.MapGet("/briverix/envios", () => envios.ToList());
+        app.MapGet("/recibos/envios", () => envios.ToList());
     }
 }
