@@ -15,6 +15,7 @@ public sealed class Session
     public byte[] TranDescriptor = new byte[8];
     public bool NoCount;
     public bool Joined;   // its transaction is a savepoint inside another session's transaction
+    public readonly List<Action> Pending = new();   // its writes inside another session's transaction, not yet committed
     public long RowCount;
 }
 
@@ -47,6 +48,8 @@ public sealed class Engine
     bool busy;
     Session owner;
     long tranCounter;
+    readonly List<Session> joined = new();   // sessions whose transaction is a savepoint in the owner's
+    readonly List<Action> kept = new();      // writes that other sessions committed inside the owner's transaction
     public Session Current;
     public static int LockTimeoutMs = 15000, JoinAfterMs = 2000;
 
@@ -64,7 +67,8 @@ public sealed class Engine
     /// uncommitted rows), 1 writes, 2 begins a transaction. A writer waits for the transaction of another
     /// session; if that session stays idle past JoinAfterMs, the write runs inside that open transaction
     /// (as on SQL Server, unrelated writes of other connections are not blocked), and a transaction begun
-    /// then is a savepoint in it. A busy owner past LockTimeoutMs fails like SQL Server's lock timeout.
+    /// then is a savepoint in it. Such writes are kept aside, so that if the owner rolls back they are done
+    /// again: what a session committed stays. A busy owner past LockTimeoutMs fails like SQL Server's lock timeout.
     /// </summary>
     void Run(Session s, int mode, Action body)
     {
@@ -209,7 +213,7 @@ public sealed class Engine
         if (s.TranCount == 0)
         {
             s.Joined = owner != null && owner != s;
-            if (s.Joined) Sql($"SAVEPOINT sp{s.Id}"); // inside another session's idle transaction
+            if (s.Joined) { Sql($"SAVEPOINT sp{s.Id}"); joined.Add(s); } // inside another session's idle transaction
             else { Sql("BEGIN"); owner = s; }
             s.TranDescriptor = BitConverter.GetBytes(Interlocked.Increment(ref tranCounter));
             sink.EnvChange(8, s.TranDescriptor, Array.Empty<byte>());
@@ -221,8 +225,9 @@ public sealed class Engine
     {
         if (s.TranCount == 0) throw new SqlError(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
         if (--s.TranCount > 0) return;
-        if (s.Joined) TrySql($"RELEASE sp{s.Id}");
-        else { Sql("COMMIT"); owner = null; }
+        if (s.Joined) { TrySql($"RELEASE sp{s.Id}"); kept.AddRange(s.Pending); joined.Remove(s); }
+        else { Sql("COMMIT"); owner = null; kept.Clear(); foreach (var j in joined) j.Pending.Clear(); }
+        s.Pending.Clear();
         sink.EnvChange(9, Array.Empty<byte>(), s.TranDescriptor);
     }
 
@@ -230,17 +235,73 @@ public sealed class Engine
     {
         if (s.TranCount == 0) throw new SqlError(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.");
         s.TranCount = 0;
-        if (s.Joined) { TrySql($"ROLLBACK TO sp{s.Id}"); TrySql($"RELEASE sp{s.Id}"); }
+        var seqs = Sequences();
+        if (s.Joined) { TrySql($"ROLLBACK TO sp{s.Id}"); TrySql($"RELEASE sp{s.Id}"); joined.Remove(s); }
         else { Sql("ROLLBACK"); owner = null; }
+        s.Pending.Clear();
+        // SQL Server never hands out an identity value twice: the counters stay where the rolled-back inserts left them
+        foreach (var (name, seq) in seqs)
+            Sql("INSERT INTO main.sqlite_sequence (name, seq) SELECT $n, $s WHERE NOT EXISTS (SELECT 1 FROM main.sqlite_sequence WHERE name = $n); " +
+                "UPDATE main.sqlite_sequence SET seq = $s WHERE name = $n AND seq < $s", ("$n", name), ("$s", seq));
+        if (!s.Joined)
+        {
+            // what other sessions committed inside this transaction is done again; one still inside its own gets it back
+            foreach (var redo in kept) Redo(redo);
+            kept.Clear();
+            foreach (var j in joined.ToList())
+            {
+                if (owner == null) { Sql("BEGIN"); owner = j; j.Joined = false; joined.Remove(j); }
+                else Sql($"SAVEPOINT sp{j.Id}");
+                foreach (var redo in j.Pending) Redo(redo);
+                if (!j.Joined) j.Pending.Clear();
+            }
+        }
         sink.EnvChange(10, Array.Empty<byte>(), s.TranDescriptor);
+    }
+
+    List<(string, long)> Sequences()
+    {
+        var seqs = new List<(string, long)>();
+        using var cmd = db.CreateCommand();
+        cmd.CommandText = "SELECT name, seq FROM main.sqlite_sequence";
+        using var r = cmd.ExecuteReader();
+        while (r.Read()) seqs.Add((r.GetString(0), r.GetInt64(1)));
+        return seqs;
+    }
+
+    static void Redo(Action redo)
+    {
+        try { redo(); }
+        catch (SqliteException e) { Console.Error.WriteLine("warning: a write kept from another session's rolled-back transaction failed again: " + e.Message); }
+    }
+
+    /// <summary>How to do again a write made inside another session's transaction: the rows an identity insert made, else the statement.</summary>
+    Action Redoer(Translated tr, SqliteCommand cmd, long count)
+    {
+        if (tr.Kind == "INSERT" && cat.Get(tr.InsertTable ?? "")?.Identity == true)
+        {
+            long last = SQLitePCL.raw.sqlite3_last_insert_rowid(db.Handle);
+            using var q = db.CreateCommand();
+            q.CommandText = $"SELECT * FROM {Schema.Q(tr.InsertTable)} WHERE rowid BETWEEN {last - count + 1} AND {last}";
+            using var r = q.ExecuteReader();
+            var names = Enumerable.Range(0, r.FieldCount).Select(i => Schema.Q(r.GetName(i))).ToList();
+            var rows = new List<(string, object)[]>();
+            while (r.Read()) rows.Add(Enumerable.Range(0, r.FieldCount).Select(i => ("$c" + i, r.GetValue(i))).ToArray());
+            string insert = $"INSERT INTO {Schema.Q(tr.InsertTable)} ({string.Join(", ", names)}) VALUES ({string.Join(", ", names.Select((_, i) => "$c" + i))})";
+            if (rows.Count == count) return () => { foreach (var row in rows) Sql(insert, row); };
+        }
+        string sql = cmd.CommandText;
+        var ps = cmd.Parameters.Cast<SqliteParameter>().Select(p => (p.ParameterName, p.Value)).ToArray();
+        return () => Sql(sql, ps);
     }
 
     void TrySql(string sql) { try { Sql(sql); } catch (SqliteException) { } } // the owner's COMMIT/ROLLBACK already ended it
 
-    void Sql(string sql)
+    void Sql(string sql, params (string name, object value)[] ps)
     {
         using var cmd = db.CreateCommand();
         cmd.CommandText = sql;
+        foreach (var (name, value) in ps) cmd.Parameters.AddWithValue(name, value);
         cmd.ExecuteNonQuery();
     }
 
@@ -689,6 +750,11 @@ public sealed class Engine
         }
         if (tr.Kind == "INSERT" && count > 0 && cat.Get(tr.InsertTable ?? "")?.Identity == true)
             s.LastIdentity = SQLitePCL.raw.sqlite3_last_insert_rowid(db.Handle);
+        if (owner != null && owner != s && count > 0 && tr.Kind is "INSERT" or "UPDATE" or "DELETE")
+        {
+            var redo = Redoer(tr, cmd, count);
+            if (s.TranCount > 0) s.Pending.Add(redo); else kept.Add(redo);
+        }
         s.RowCount = count;
         sink.Done(curCmd != 0 && !s.NoCount, count, curCmd, depth > 0);
     }
