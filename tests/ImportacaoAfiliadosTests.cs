@@ -283,7 +283,24 @@ namespace Tests
             Assert.Equal(new[] { 2, 1, 250, 175, c.fornecedor, 250, 10, 25 }, linha.ItemArray.Skip(1).Select(Convert.ToInt32).ToArray());
             Assert.Equal("Davi Melo", banco.Sql($"SELECT dsNomePax FROM vendames WHERE idvenda = {venda}"));
             Assert.Equal(3, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM vendapax WHERE idVenda = {venda}")));
-            Assert.Equal("778899", banco.Sql($"SELECT dsAutorizacao FROM cartoesdavenda WHERE IdVenda = {venda} AND IdOperadora = {visa}"));
+            Assert.Equal(new object[] { "778899", "DAVI MELO", "9301" }, banco.Tabela($"SELECT dsAutorizacao, dsnome, localizador FROM cartoesdavenda WHERE IdVenda = {venda} AND IdOperadora = {visa}").Rows[0].ItemArray);
+            // the seller has no user of his own: the sale's user is the seller; the placeholder passengers have no document and no phone
+            Assert.Equal(c.emissor, Convert.ToInt32(banco.Sql($"SELECT idUsuario FROM vendames WHERE idvenda = {venda}")));
+            Assert.Equal("1 1", banco.Sql($"SELECT CONVERT(VARCHAR(5), COUNT(dsDocumento)) + ' ' + CONVERT(VARCHAR(5), COUNT(dsTelefone)) FROM paxreceptivo WHERE idVenda = {venda}"));
+
+            // a second booking, paid by Pix, is a sale of its own
+            int pix = Operadora("PIX");
+            var segunda = JObject.FromObject(reserva);
+            segunda["RESERVA"]["id_reserva"] = 9302;
+            segunda["ITENS"][0]["RESERVA_ITEM_ID"] = "930201";
+            segunda["ITENS"][0]["TARIFAS"][1].Replace(JObject.FromObject(new { NOME = "Sênior", QUANTIDADE = 1, PRECO_UNITARIO = 40.00m, PRECO_TOTAL = 40.0, TIPO_PRODUTO = "REGULAR", TIPO_PAX = "SEN" }));
+            segunda["PAGAMENTOS"] = JArray.FromObject(new[] { new { ID = "4402", ID_RESERVAS = "9302", TIPO = "pix", VALOR = 240.0, STATUS = "pago", CRIADO_EM = "2027-05-01T09:00:00", ATUALIZADO_EM = "2027-05-01T09:00:00" } });
+            var outra = Envia("Integrador/ImportarAfiliados", segunda).corpo;
+            int venda2 = (int)outra["idVenda"];
+            Assert.NotEqual(venda, venda2);
+            Assert.Equal(1, (int)outra["Itens"].Single()["idSeqItens"]);
+            Assert.Equal("2 0 1 240", string.Join(" ", banco.Tabela($"SELECT nAdt, nChd, nMidade, (SELECT SUM(nValorCartao) FROM cartoesdavenda WHERE IdVenda = {venda2} AND IdOperadora = {pix}) FROM vendames WHERE idvenda = {venda2}").Rows[0].ItemArray.Select(Convert.ToInt32)));
+            Assert.Equal(1, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM VendaItens WHERE IDVENDA = {venda}")));
 
             // the same booking again: not imported twice
             var denovo = Envia("Integrador/ImportarAfiliados", reserva).corpo;

@@ -26,6 +26,8 @@ namespace Seguranca
         private readonly List<KeyValuePair<string, object>> campos = new List<KeyValuePair<string, object>>();
         private readonly List<Tuple<string, object, string, string, string, string>> wheres = new List<Tuple<string, object, string, string, string, string>>();
         private DataRow registro;
+        /// <summary>True from AllClean until CarregarObj loads a row.</summary>
+        private bool limpo;
         private static readonly Dictionary<string, HashSet<string>> colunasDaTabela = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>Key of the last row inserted (its identity).</summary>
@@ -166,12 +168,20 @@ namespace Seguranca
             temregistro = false;
         }
 
-        /// <summary>Clears the fields, the filters and the loaded row's values; temregistro still tells whether the last load found a row.</summary>
+        /// <summary>
+        /// Clears the object: its properties go back to their defaults, so that no value carries over
+        /// into the next row, and the fields, the filters and the loaded row are cleared. Until a
+        /// CarregarObj loads a row, UpdateObj writes only the properties set since. temregistro still
+        /// tells whether the last load found a row.
+        /// </summary>
         public void AllClean()
         {
             camposClean();
             WhereClean();
             registro = null;
+            foreach (PropertyInfo p in propriedades())
+                p.SetValue(this, padrao(p));
+            limpo = true;
         }
 
         private string montaWhere(SqlCommand cmd)
@@ -250,6 +260,7 @@ namespace Seguranca
             Carregar();
             if (!temregistro)
                 return;
+            limpo = false;
             foreach (PropertyInfo p in propriedades())
             {
                 if (!registro.Table.Columns.Contains(p.Name) || registro[p.Name] == DBNull.Value)
@@ -424,7 +435,7 @@ namespace Seguranca
         /// <summary>
         /// Updates the table's columns from the object's properties: the row is the one of the
         /// [Atributo(IsPk)] key, or those that the filters select where the class has no key or
-        /// its key is not set (0) and there are filters.
+        /// its key is not set (0) and there are filters. After AllClean, only the properties set since.
         /// </summary>
         public void UpdateObj(int idUsuario = 0, bool somenteObj = false)
         {
@@ -463,7 +474,7 @@ namespace Seguranca
             {
                 AtributoAttribute a = atributo(p);
                 object valor = p.GetValue(this);
-                if (!colunasTabela.Contains(p.Name) || a.IsPk)
+                if (!colunasTabela.Contains(p.Name) || a.IsPk || (update && limpo && Equals(valor, padrao(p))))
                     continue;
                 if (a.IsFk && (valor == null || Convert.ToInt64(valor) == 0))
                 {
@@ -502,6 +513,11 @@ namespace Seguranca
                     Type t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
                     return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime);
                 });
+        }
+
+        private static object padrao(PropertyInfo p)
+        {
+            return p.PropertyType.IsValueType ? Activator.CreateInstance(p.PropertyType) : null;
         }
 
         private static AtributoAttribute atributo(PropertyInfo p)

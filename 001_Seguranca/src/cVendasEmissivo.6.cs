@@ -651,7 +651,8 @@ namespace Seguranca
                 this.dDataContabil = null;
             }
 
-            this.AllClean();
+            this.camposClean();
+            this.WhereClean();
 
             this.dtHora = Convert.ToDateTime(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fffff"));
             this.idUsuario = idUsuarioSession;

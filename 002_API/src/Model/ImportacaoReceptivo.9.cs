@@ -164,6 +164,7 @@ namespace API.Model
                 vendas.idEmpresa = Vendas.idEmpresa;
                 vendas.idHotel = Vendas.idHotel;
                 vendas.idEmissor = Vendas.idEmissor;
+                vendas.idUsuario = Vendas.idUsuario;
                 vendas.dDataEmissao = Vendas.dDataEmissao;
                 vendas.dsIncluiu = Vendas.dsIncluiu;
                 vendas.dDataContabil = Vendas.dDataContabil;
@@ -410,10 +411,12 @@ namespace API.Model
                     // Card payments are always stored in currency 1 at rate 1.
                     vendaCartao.idMoeda = 1;
                     vendaCartao.IdOperadora = pagamento.IdOperadora;
-                    vendaCartao.IdVenda = vendas.idVenda;
+                    vendaCartao.IdVenda = Vendas.idVenda;
                     vendaCartao.dDataEmissao = pagamento.dDataEmissao;
                     vendaCartao.dPrimeiroVcto = pagamento.dPrimeiroVcto;
                     vendaCartao.dsAutorizacao = pagamento.dsAutorizacao;
+                    vendaCartao.dsnome = pagamento.dsnome;
+                    vendaCartao.localizador = pagamento.localizador;
                     vendaCartao.nNumeroCartao = pagamento.nNumeroCartao;
                     vendaCartao.dsTipo = pagamento.dsTipo;
                     vendaCartao.nCambio = 1;
