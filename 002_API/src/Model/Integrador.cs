@@ -42,6 +42,16 @@ namespace API.Model
             return Montar(linhas[0], registroPadrao);
         }
 
+        /// <summary>
+        /// The record of the person idPessoa (e.g. a hotel supplier found by its own code) under the
+        /// code chave: Nacional / InterNacional as PegarDadoIntegrador(chave, padrao) gives them, and
+        /// the person's own Nome, Unidade, IdUsuario and MoedaCobranca.
+        /// </summary>
+        public static Dictionary<string, dynamic> PegarDadoIntegrador(string chave, int idPessoa, Dictionary<string, object> padrao)
+        {
+            return Montar(new Dictionary<string, object> { { "Id", idPessoa } }, PegarDadoIntegrador(chave, padrao));
+        }
+
         /// <summary>A column of a row by name, any case; null when absent or empty.</summary>
         private static object Valor(Dictionary<string, object> linha, string campo)
         {

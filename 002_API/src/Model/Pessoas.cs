@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Seguranca;
@@ -117,6 +118,8 @@ namespace API.Model
             if (integrador == "OMNIBEES")
             {
                 result = BuscarFornecedorHotelPorLoc(integrador, Hotel, localizador);
+                // The supplier's record with the services and billing currency that the others' record has.
+                result = Integrador.PegarDadoIntegrador(integrador, Convert.ToInt32(result["Id"]), ServicosPadroes["Hotel"]);
             }
             else
             {
