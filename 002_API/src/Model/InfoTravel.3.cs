@@ -127,6 +127,7 @@ namespace API.Model
                     _itens.NQUANTIDADE = Item.NQUANTIDADE;
                     _itens.DSTAXABRL = Item.DSTAXABRL;
                     _itens.IDMOEDA = Item.IDMOEDA;
+                    _itens.IDMOEDACOB = Item.IDMOEDACOB;
                     _itens.NADICLUCRO = Item.NADICLUCRO;
                     _itens.NADICLUCROMO = Item.NADICLUCROMO;
                     _itens.NCOMISSAOOVER = Item.NCOMISSAOOVER;
