@@ -229,6 +229,31 @@ namespace Tests
             Assert.Equal(150.00m, Convert.ToDecimal(item["NTARIFANET"]));
             Assert.Equal(1200.00m, Convert.ToDecimal(item["NTOTALITEM"]));
             Assert.Equal(900.00m, Convert.ToDecimal(item["NTOTALNET"]));
+
+            // OMNIBEES: the supplier is the hotel of the locator's code (put in by the first booking, found
+            // by it at the second), on OMNIBEES's services and in the supplier's own billing currency
+            banco.Sql("INSERT INTO Integrador (dsChave, onasys, flativo, nacional, internacional) VALUES ('OMNIBEES', 19723, 1, 61, 62)");
+            servico["integrator"] = "OMNIBEES";
+            servico["provider"]["address"] = JObject.FromObject(new { address = "Rua da Praia, 21" });
+            servico["locators"][1]["code"] = "HP-21021";
+            DataRow Importa(int id)
+            {
+                reserva["bookingDetail"]["id"] = id;
+                Servico("infotravel/reservas", reserva);
+                (status, texto) = Envia("Integrador/InfoTravel", new { Integrador = "InfoTravel", Localizador = id.ToString(), TipoImportacao = "IMP.MANUAL" });
+                Assert.True(status == HttpStatusCode.OK, texto);
+                return banco.Tabela($"SELECT * FROM vendaitens WHERE IDVENDA = {(int)JObject.Parse(texto)["Venda"]}").Rows.Cast<DataRow>().Single();
+            }
+            item = Importa(2102);
+            int omnibees = Convert.ToInt32(banco.Sql("SELECT idPessoa FROM pessoas WHERE CodigoOmnibees = '21021' AND idCategoria = 'HOT'"));
+            Assert.Equal(omnibees, Convert.ToInt32(item["IDFORNECEDOR"]));
+            Assert.Equal(61, Convert.ToInt32(item["IDSERVICO"]));
+            Assert.Equal(1, Convert.ToInt32(item["IDMOEDACOB"]));
+            banco.Sql($"UPDATE pessoas SET idmoedacobranca = 2 WHERE idPessoa = {omnibees}");
+            item = Importa(2103);
+            Assert.Equal(omnibees, Convert.ToInt32(item["IDFORNECEDOR"]));
+            Assert.Equal(2, Convert.ToInt32(item["IDMOEDACOB"]));
+            Assert.Equal(1, Convert.ToInt32(banco.Sql("SELECT COUNT(*) FROM pessoas WHERE CodigoOmnibees = '21021'")));
         }
 
         [Fact]
