@@ -281,7 +281,7 @@ namespace Seguranca
                                     WHEN 1 THEN 'RAS' 
                                     WHEN 2 THEN 'APR' 
                                     WHEN 3 THEN 'CAN' 
-                                    ELE 'X' 
+                                    ELSE 'X' 
                             END AS SituacaodaVenda, 
 				            p.dsfaturaconferencia as dsFaturaConferencia, 
 				            p.dsFaturaFornecedor, 
@@ -318,7 +318,7 @@ namespace Seguranca
 					            where 	co.IdVenda = i.IdVenda)+(m.nTotaldaVenda-m.nPagoCreditoLoja)
 				            ) /i.npax as PgtoCliente,
 				
-				            CAST(CASE i.idmoedacob WHERE 1                                             
+				            CAST(CASE i.idmoedacob WHEN 1                                             
 				        				THEN    isnull((NVALORPREPAGTOCOB+isnull((SELECT	sum(nvalor) 
 				        										      FROM		PagamentosPax pp 
 				        										      WHERE		pp.idvenda      = i.idvenda 	AND
@@ -346,13 +346,14 @@ namespace Seguranca
 				            isnull(ncomissaoempresaCOB,0) as TotalComissao,
 				            isnull(ncomissaoempresa,0) as TotalComissaoOrigem,
 				            cast(isnull(ntotalnetCOB/npax,0) as numeric(18,2)) as  ValorNet,
-				            CAST(CASE i.idmoedacob WHERE 1 
+				            CAST(CASE i.idmoedacob WHEN 1 
 				    					THEN	(isnull((ntotalnetCOB-NVALORPREPAGTOCOB-isnull((SELECT	SUM(nvalor) 
 				    																			FROM	PagamentosPax pp 
 				    																			WHERE	pp.idvenda		= i.idvenda 	AND
 				    																					pp.idseqitens	= i.Idseqitens  AND	pp.idseqpax is null),0)) ,0) / npax) -
 				    										(isnull((SELECT SUM(nvalor) 
 				    												 FROM	PagamentosPax pp 
+				    												 WHERE	pp.idvenda		= i.idvenda 	AND
 				    														pp.idseqitens   = i.Idseqitens	AND
 				    														pp.idseqpax 	= p.idseqpax),0)) 
 				    				    ELSE	((isnull((ntotalnetCOB-NVALORPREPAGTOCOB-isnull((SELECT sum(nvalorMO) 
@@ -366,7 +367,7 @@ namespace Seguranca
 				    												pp.idseqitens   = i.Idseqitens	AND	
 				    												pp.idseqpax 	= p.idseqpax),0)) * i.NCAMBIOFORNECEDOR
 				    		    end as numeric(18,2))	as ValorNetOrigem,
-				            CASE	p.nstatusfornecedor WHERE 1 THEN	(SELECT	MAX(ddatapagamento) 
+				            CASE	p.nstatusfornecedor WHEN 1 THEN	(SELECT	MAX(ddatapagamento) 
 				    														 FROM	PagamentosPax pp 
 				    														 WHERE	pp.idvenda		= p.idvenda 	AND 
 				    																pp.idseqitens   = p.Idseqitens 	AND	
