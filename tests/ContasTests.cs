@@ -91,6 +91,13 @@ namespace Tests
             Assert.Equal(400m, Convert.ToDecimal(fatura["Saldo"]));
             Assert.Equal("Pendente", fatura["Situacao"]);
 
+            // the second instalment paid in two parts of 200 counts once in the invoice
+            foreach (string dia in new[] { "2024-06-12", "2024-06-15" })
+                banco.Sql($"INSERT INTO pagamentos (idconta, nvalor, nvalormo, ddata) VALUES ({contas.Rows[1]["idconta"]}, 200, 200, '{dia}')");
+            fatura = new cContas().buscarFaturasClientes(cliente, true).Single();
+            Assert.Equal(1000m, Convert.ToDecimal(fatura["ValorFatura"]));
+            Assert.Equal(0m, Convert.ToDecimal(fatura["Saldo"]));
+
             // close them
             new cContas().executaNaoQuery(cContas.fecharContaPorIdContas(ids, "IN"), true);
             Assert.Equal("Liquidado", new cContas().buscarFaturasClientes(cliente, true).Single()["Situacao"]);

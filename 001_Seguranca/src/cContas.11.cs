@@ -63,7 +63,7 @@ left outer join unidades u on u.idunidade = vm.idempresa
 left outer join Pessoas cve on cve.idpessoa = vm.idcliente
 left outer join pessoas usu on usu.idpessoa = vi.idemissoritem
 left outer join tipotitulo tp on tp.idtipotitulo = c.idtptitulo
-left outer join moedas m on m.idmoeda = vi.idmoeda
+left outer join moedas m on m.idmoeda = c.idmoeda
 left outer join moedas mvi on mvi.idmoeda = vi.idmoeda
 left outer join Pessoas p on p.IdPessoa = c.idcreddev
 left outer join usuarios users on users.idPessoa = c.idcreddev
@@ -196,7 +196,7 @@ where vm.nsistema = 1 and c.idseqitens is not null and ((vm.nSituacao <> 3)) ";
             where = (vlGuia > 0) ? " NOT vi.idguia IS NULL " : "";
             where += ((vlMotorista > 0) || (vlEstacionamento > 0)) && (vlGuia > 0) ? " OR " : "";
             where += ((vlMotorista > 0) || (vlEstacionamento > 0)) ? " NOT	vi.idMotorista IS NULL " : "";
-            where = " AND (" + where + ")";
+            where = (where != "") ? " AND (" + where + ")" : "";
 
             // FOR XML PATH joins the distinct item ids, each with a leading comma, and STUFF drops
             // the first character. For example, items 12 and 15 give ",12,15", which becomes
@@ -307,7 +307,7 @@ select nrfatura,  dtvencimento, sum(case tpconta when 1 then vltitulo else vltit
 isnull(sum(case ct.tpconta when 1 then pg.nvalor else pg.nvalor *-1 end),0) as vlpago,
 naberfech, ct.idmoeda, m.dsNome nomeMoeda
 from contas ct
-left outer join pagamentos pg on pg.idconta = ct.idconta
+left outer join (select idconta, sum(nvalor) as nvalor from pagamentos group by idconta) pg on pg.idconta = ct.idconta
 left outer join moedas m on m.IdMoeda = ct.idmoeda
 where idcreddev={0} and  nrfatura is not null and nsituacaovenda <> 3
 group by nrfatura,dtvencimento, naberfech, ct.idmoeda, m.dsNome
