@@ -63,8 +63,8 @@ namespace Seguranca
             string sql = $@"
                 SELECT  top(1) con.dtvencimento 
                 FROM    contas con 
-                WHERE   con.idvenda     = {financiamento["Venda"]}    AND	
-                        con.idcreddev   = {financiamento["idcreddev"]}  AND 
+                WHERE   con.idvenda     = {TextoSql(financiamento["Venda"])}    AND	
+                        con.idcreddev   = {TextoSql(financiamento["idcreddev"])}  AND 
                         con.naberfech   = 0 
                 ORDER BY con.dtvencimento asc
             ";
@@ -82,6 +82,16 @@ namespace Seguranca
             string sql = @"exec dbo.CTAS_EXTRATO_GRUPOS_PACOTES {0},{1},{2},{3}";
             sql = string.Format(sql, idPacote, idCliente, abertoFechado, statusPacote);
             return executaQuerySqlListObj(sql, false);
+        }
+
+        private static string TextoSql(object valor)
+        {
+            return "'" + Convert.ToString(valor).Replace("'", "''") + "'";
+        }
+
+        private static string ListaSql(string valores)
+        {
+            return string.Join(",", (valores ?? "").Split(',').Select(v => TextoSql(v.Trim())));
         }
 
         public decimal getCambioCartoesdaVenda(int idCartoesDaVenda)
@@ -132,6 +142,8 @@ namespace Seguranca
         {
             periodoInicial = periodoInicial?.Replace("'", "''");
             periodoFinal = periodoFinal?.Replace("'", "''");
+            tpTitulo = ListaSql(tpTitulo);
+            idUnidade = ListaSql(idUnidade);
 
             string filtroDataPeriodo = qualPeriodo == "0" ? " and dtemissao >= '" + periodoInicial + "' and dtemissao <= '" + periodoFinal + "' " : " and dtvencimento >= '" + periodoInicial + "' and dtvencimento <= '" + periodoFinal + "' ";
 
@@ -195,7 +207,7 @@ namespace Seguranca
 			ls.idtptitulo,
 			ls.idmoeda,
 			ls.TC,
-		    sum(ls.vlpago) as vlsaldo                
+		    sum(ls.vltitulo - ls.vlpago) as vlsaldo                
             from (
 
 -- fazer separado o que tem a receber e pagar em duas linhas.. --- a receber
