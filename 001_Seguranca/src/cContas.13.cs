@@ -461,7 +461,7 @@ namespace Seguranca
             }
 
             idPartida = cConta.getValorAsInt("idpartida");
-            idCategoria = cConta.getValorAsInt("idpartida");
+            idCategoria = cConta.getValorAsInt("idcategoria");
             idtipotitulo = cConta.getValorAsInt("idtptitulo");
 
             // An existing title with this invoice number decides between insert, update and delete
@@ -626,12 +626,12 @@ namespace Seguranca
 
             cConta.addCampo("idtptitulo", idtipotitulo, true);
             cConta.addCampo("flprovisao", 2, true);
-            // Here commas are turned into dots before the minus sign is stripped. For example,
-            // "-1.234,50" becomes "1.234.50".
-            cConta.addCampo("vltitulo", vlSelecionadoApagarBRL.Replace(",", ".").Replace("-", ""), true);
-            cConta.addCampo("vltitulomo", vlSelecionadoAPagar.Replace(",", ".").Replace("-", ""), true);
-            cConta.addCampo("vlfatura", vlSelecionadoApagarBRL.Replace(",", ".").Replace("-", ""), true);
-            cConta.addCampo("vlfaturamo", vlSelecionadoAPagar.Replace(",", ".").Replace("-", ""), true);
+            // Here, when a comma is present, thousands dots are dropped and the comma turned into a
+            // dot before the minus sign is stripped. For example, "-1.234,50" becomes "1234.50".
+            cConta.addCampo("vltitulo", valorComPontoDecimal(vlSelecionadoApagarBRL).Replace("-", ""), true);
+            cConta.addCampo("vltitulomo", valorComPontoDecimal(vlSelecionadoAPagar).Replace("-", ""), true);
+            cConta.addCampo("vlfatura", valorComPontoDecimal(vlSelecionadoApagarBRL).Replace("-", ""), true);
+            cConta.addCampo("vlfaturamo", valorComPontoDecimal(vlSelecionadoAPagar).Replace("-", ""), true);
             cConta.addCampo("idCategoria", idCategoria, true);
             cConta.addCampo("dsoperacao", "FATPAGARFATURA" + tipo.ToUpper() + "CONF", true);
             cConta.addCampo("idPartida", idPartida, true);
@@ -875,6 +875,15 @@ namespace Seguranca
         private static string escaparTexto(string valor)
         {
             return (valor ?? "").Replace("'", "''");
+        }
+
+        /// <summary>
+        /// When the value has a decimal comma, drops thousands dots and turns the comma into a dot.
+        /// Otherwise the value is returned as it is.
+        /// </summary>
+        private static string valorComPontoDecimal(string valor)
+        {
+            return valor.Contains(",") ? valor.Replace(".", "").Replace(",", ".") : valor;
         }
 
         /// <summary>
