@@ -87,7 +87,7 @@ namespace Seguranca
                                     VendaMes.nsituacao,
                                     VendaMes.nSituacaoProcessada,
                                     VendaMes.nSistema,
-                                    contas.vlfaturamo, contas.vlfatura
+                                    contas.vlfaturamo, contas.vlfatura,
  					    		vlimpostoIR,vlimpostoPIS,vlimpostoCOFINS,vlimpostoCS,vlimpostoINSS,flprovisao,isnull(contas.flprovisao,2) fltituloprovisionado, dsoperacao,
                                 case when 
                         contas.dtcompetencia is null then convert(varchar(10), contas.dtvencimento, 105)
@@ -261,7 +261,7 @@ ORDER BY CP.dtemissao, CP.dtvencimento, US.nmusuario";
 
             sql += ") Derived where RowNumber between {0} and {1}";
 
-            sql = String.Format(sql, iDisplayStart, iDisplayLength, nrcontrato, nmtitular, dsendereco, nrcpf, idunidade, fltpcontrato, idvendedor);
+            sql = String.Format(sql, iDisplayStart + 1, iDisplayStart + iDisplayLength, nrcontrato, nmtitular, dsendereco, nrcpf, idunidade, fltpcontrato, idvendedor);
 
             return executaQuerySql(sql, true);
         }
@@ -455,7 +455,8 @@ WHERE (c.idtitulo = {0}) ";
 
                 sql = String.Format(sql, idVenda);
 
-                if ((int)executaEscalar(sql, fecharConexao) > 0)
+                object nrfatura = executaEscalar(sql, fecharConexao);
+                if (nrfatura != null && nrfatura != DBNull.Value && Convert.ToInt32(nrfatura) > 0)
                 {
                     pagamento = (decimal)1.00;
                 }
@@ -647,7 +648,7 @@ WHERE
 
             sql += ") Derived where RowNumber between {0} and {1}";
 
-            sql = String.Format(sql, iDisplayStart, iDisplayLength, dtvenclista, flbaixaparcela, idunidadeM);
+            sql = String.Format(sql, iDisplayStart + 1, iDisplayStart + iDisplayLength, dtvenclista, flbaixaparcela, idunidadeM);
 
             return executaQuerySql(sql, true);
         }
