@@ -245,6 +245,7 @@ namespace Seguranca
                 else
                 {
                     idSeqItens = (int)EmissorItem["IDSEQITENS"];
+                    contas.WhereClean();
                     contas.addWhere("idvenda", venda.idVenda);
                     contas.addWhere("idseqitens", idSeqItens);
                     contas.addWhere("dsoperacao", "FATPAGARITEM");
@@ -390,9 +391,9 @@ namespace Seguranca
                                 oParcelaVenda.addCampo("idmoeda", 1);
                                 oParcelaVenda.addCampo("dsobs", "ITEM/PRODUTO DE COMPRA DO PACOTE:" + oServico.IdServico.ToString() + "-" + oServico.dsNome);
                                 oParcelaVenda.addCampo("operacao", "FATPAGARITEM");
-                                oParcelaVenda.addCampo("dthora", DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss"));
+                                oParcelaVenda.addCampo("dthora", DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"));
                                 oParcelaVenda.addCampo("idusuario", idUsuarioSession);
-                                oParcelaVenda.addCampo("ddatahorabaixa", DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss"));
+                                oParcelaVenda.addCampo("ddatahorabaixa", DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"));
                                 oParcelaVenda.addCampo("dsbaixapartot", "P");
                                 oParcelaVenda.Insert(idUsuarioSession);
                             }
