@@ -569,7 +569,7 @@ namespace Seguranca
                         FROM VENDAITENS I
                         JOIN VENDAMES VM ON VM.IDVENDA = I.IDVENDA
                         join parametroscontabeis pc on pc.idunidade = i.idunidade
-                        join contascontabeis ct on ct.idcontacontabil = pc.idunidade 
+                        join contascontabeis ct on ct.idcontacontabil = pc.nComRepasse 
                         WHERE VM.nSituacao <> 3 
                         AND I.iditem in(select iditem from reembolsosreceptivos_itens WHERE idreembolsosreceptivos = {0} group by iditem)
                         and i.ncomissaorepasse <> 0 ", idReembolsoReceptivo);
