@@ -23,6 +23,16 @@ namespace Seguranca
             }
         }
 
+        private static string EscaparAspas(string valor)
+        {
+            return valor == null ? valor : valor.Replace("'", "''");
+        }
+
+        private static string SomenteListaIds(string valor)
+        {
+            return valor == null ? valor : new string(valor.Where(ch => char.IsDigit(ch) || ch == ',' || char.IsWhiteSpace(ch)).ToArray());
+        }
+
         public static string fecharContaPorIdContas(string idContasSelecionadas, string operador = "")
         {
             if (operador == "IN")
@@ -106,6 +116,11 @@ namespace Seguranca
             string query = "";
             string strSelect = "";
             string clausulaContas = "";
+            DataInicial = EscaparAspas(DataInicial);
+            DataFinal = EscaparAspas(DataFinal);
+            Escala = SomenteListaIds(Escala);
+            Filial = SomenteListaIds(Filial);
+            Fatura = SomenteListaIds(Fatura);
 
             strSelect +=
             " select dbo.fnc_vendasdaescala(vit.idescala, c.idcreddev, '', '') as vendasdaescala,"
@@ -246,6 +261,12 @@ namespace Seguranca
         public DataTable provisionarContas(string DataInicial, string DataFinal, int Pessoa, string TipoTitulo, int Situacao, string Filial, int Servico, int QualPeriodo, string Fatura, string idEscala, int idPacote, int idVenda)
         {
             idEscala = idEscala == "undefined" ? "" : idEscala;
+            DataInicial = EscaparAspas(DataInicial);
+            DataFinal = EscaparAspas(DataFinal);
+            TipoTitulo = EscaparAspas(TipoTitulo);
+            Filial = EscaparAspas(Filial);
+            Fatura = EscaparAspas(Fatura);
+            idEscala = EscaparAspas(idEscala);
             string SQL = string.Format("SP_Contas_Receptivo_Fatura '{0}', '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}', '{11}' ", DataInicial, DataFinal, Pessoa, TipoTitulo, Situacao, Filial, Servico, QualPeriodo, Fatura, idEscala, idPacote, idVenda);
             SQL = string.Format(SQL, DataInicial, DataFinal, Pessoa, TipoTitulo, Situacao, Filial, Servico, QualPeriodo, Fatura, idEscala, idPacote, idVenda);
             return executaQuerySql(SQL, true);
@@ -265,7 +286,7 @@ namespace Seguranca
             }
             if (!string.IsNullOrEmpty(dsAutorizacao))
             {
-                query +=@" and c.dsnfautorizacao = '"+dsAutorizacao+"'";
+                query +=@" and c.dsnfautorizacao = '"+EscaparAspas(dsAutorizacao)+"'";
             }
             object resposta=executaEscalar(query, false);
             if (resposta!=null && resposta.ToString().Length>0)
@@ -300,6 +321,8 @@ where idconta in ({1})) ", opCaixa, idContasSelecionadas);
         public List<Dictionary<string, string>> ContasEmissivoFatura(string Fatura, int idMoeda, int qualPeriodo, string numTitulo, string Autorizacao, string dataInicial, string dataFinal, int Pessoa, string Filial, string Cliente, string TipoTitulo, int Agrupamento, int TipoConta, string bsp, out string sqlretorno)
         {
             string query = "";
+            Fatura = EscaparAspas(Fatura); numTitulo = EscaparAspas(numTitulo); Autorizacao = EscaparAspas(Autorizacao); dataInicial = EscaparAspas(dataInicial);
+            dataFinal = EscaparAspas(dataFinal); Filial = EscaparAspas(Filial); Cliente = EscaparAspas(Cliente); TipoTitulo = EscaparAspas(TipoTitulo);
 
             query = String.Format(string.Format("SP_Contas_Emissivo '{0}', '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}','{11}','{12}' ", Fatura, idMoeda, qualPeriodo, numTitulo, Autorizacao, dataInicial, dataFinal, Pessoa, Filial, Cliente, TipoTitulo, Agrupamento, TipoConta), Fatura, idMoeda, qualPeriodo, numTitulo, Autorizacao, dataInicial, dataFinal, Pessoa, Filial, Cliente, TipoTitulo, Agrupamento, TipoConta);
 
@@ -464,7 +487,7 @@ left outer join Pessoas p on p.IdPessoa = c.idcreddev";
                 {
                     SQLWHERE = SQLWHERE + " and (vm.idcliente IN(" + Cliente + ")) ";
                 }
-                if (Fatura == "")
+                if (Fatura == "" && !string.IsNullOrEmpty(TipoTitulo))
                 {
                     SQLWHERE = SQLWHERE + " and (c.idtptitulo IN(" + TipoTitulo + "))";
                 }
@@ -475,8 +498,8 @@ left outer join Pessoas p on p.IdPessoa = c.idcreddev";
                 }
                 if (Autorizacao != String.Empty)
                 {
-                    SQLWHERE = SQLWHERE + " and ((upper(c.dsnfautorizacao) like '%" + Autorizacao + "%') or ";
-                    SQLWHERE = SQLWHERE + "  (upper(cv.dscpfcnpj) like '%" + Autorizacao + "%')) ";
+                    SQLWHERE = SQLWHERE + " and ((upper(c.dsnfautorizacao) like '%" + EscaparAspas(Autorizacao) + "%') or ";
+                    SQLWHERE = SQLWHERE + "  (upper(cv.dscpfcnpj) like '%" + EscaparAspas(Autorizacao) + "%')) ";
                 }
                 if (bsp == "0")
                 {
