@@ -216,6 +216,26 @@ namespace Tests
             Assert.Empty(fcc.getFluxoCaixaContas("2031-05-01", "2031-05-19", "", "1", moeda.ToString(), 0, 0, 0).Rows);
             DataTable faturados = fcc.getFluxoCaixaContas("2031-05-01", "2031-05-31", "", "0", moeda.ToString(), 0, 1, 0);
             Assert.Equal(new[] { c1, c2 }, faturados.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["idconta"])).OrderBy(i => i));
+
+            // June: two partial payments of one title count once; a title with no payment is all balance, with or without invoice.
+            int c4 = banco.Id(conta + $"(84104, 1, 1, 'RECEBERFATURADO', {pessoa}, {tipo}, {moeda}, {venda}, 94102, '2031-06-02', '2031-06-20', 600, 600, 0)");
+            int c5 = banco.Id(conta + $"(84105, 1, 1, 'RECEBERFATURADO', {pessoa}, {tipo}, {moeda}, {venda}, 94103, '2031-06-02', '2031-06-20', 250, 250, 0)");
+            int c6 = banco.Id(conta + $"(84106, 1, 1, 'RECEBER', {pessoa}, {tipo}, {moeda}, NULL, NULL, '2031-06-03', '2031-06-25', 400, 400, 0)");
+            int c7 = banco.Id(conta + $"(84107, 1, 1, 'RECEBER', {pessoa}, {tipo}, {moeda}, NULL, NULL, '2031-06-03', '2031-06-25', 180, 180, 0)");
+            foreach (int c in new[] { c4, c4, c6, c6 })
+                banco.Sql($"INSERT INTO Pagamentos (idconta, ddata, nvalor, nvalorMo, ntaxacambio) VALUES ({c}, '2031-06-10', 100, 100, 1)");
+            DataTable junho = fcc.getFluxoCaixaContas("2031-06-01", "2031-06-30", "", "0", moeda.ToString(), 0, 0, 0);
+            DataRow f2 = Linha(junho, "nrfatura", 94102);
+            Assert.Equal(600m, Convert.ToDecimal(f2["vltitulo"]));
+            Assert.Equal(400m, Convert.ToDecimal(f2["vlSaldo"]));
+            Assert.Equal(250m, Convert.ToDecimal(Linha(junho, "nrfatura", 94103)["vlSaldo"]));
+            DataRow s6 = Linha(junho, "idconta", c6);
+            Assert.Equal(400m, Convert.ToDecimal(s6["vltitulo"]));
+            Assert.Equal(200m, Convert.ToDecimal(s6["vlSaldo"]));
+            Assert.Equal(180m, Convert.ToDecimal(Linha(junho, "idconta", c7)["vlSaldo"]));
+            DataTable faturadosJunho = fcc.getFluxoCaixaContas("2031-06-01", "2031-06-30", "", "0", moeda.ToString(), 0, 1, 0);
+            Assert.Equal(400m, Convert.ToDecimal(Linha(faturadosJunho, "idconta", c4)["vlSaldo"]));
+            Assert.Equal(250m, Convert.ToDecimal(Linha(faturadosJunho, "idconta", c5)["vlSaldo"]));
         }
 
         [Fact]

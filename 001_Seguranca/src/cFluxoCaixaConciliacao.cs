@@ -291,17 +291,16 @@ namespace Seguranca {
             dtFinal = escaparTexto(dtFinal);
             tipoTitulos = somenteIds(tipoTitulos);
             idMoeda = somenteIds(idMoeda);
-            // The summed balances use the LEFT JOIN to Pagamentos. A title with several payments
-            // repeats vltitulo once per payment, and with no payments sum(pgto.nvalor) is NULL, so
-            // vlSaldo is NULL.
+            // The summed balances use the LEFT JOIN to Pagamentos. In every branch payments are
+            // summed per account before the join and a title with no payments counts as paid 0.
             var query = @"
                     SELECT 
                         0 as idconta, 0 as idtitulo, c.nrfatura, 0 as idparcela, c.idcreddev, p.dsRazao, pac.DsNome as Pacote,
                         c.idtptitulo, t.dstipotitulo, c.idmoeda, m.dssigla,
                         case c.tpconta when 1 then sum(c.vltitulo) ELSE sum(c.vltitulo)*-1 end as vltitulo,
                         case c.tpconta when 1 then sum(c.vltitulomo) ELSE sum(c.vltitulomo)*-1 end as vltitulomo,    0 valorPago, 0 as valorPagomo,
-                        case c.tpconta when 1 then sum(c.vltitulo)-sum(pgto.nvalor) ELSE (sum(c.vltitulo)-sum(pgto.nvalor))*-1 end as vlSaldo,
-                        case c.tpconta when 1 then sum(c.vltitulomo)-sum(pgto.nvalormo) ELSE (sum(c.vltitulomo)-sum(pgto.nvalormo))*-1 end as vlSaldomo,                    
+                        case c.tpconta when 1 then sum(c.vltitulo)-isnull(sum(pgto.nvalor),0) ELSE (sum(c.vltitulo)-isnull(sum(pgto.nvalor),0))*-1 end as vlSaldo,
+                        case c.tpconta when 1 then sum(c.vltitulomo)-isnull(sum(pgto.nvalormo),0) ELSE (sum(c.vltitulomo)-isnull(sum(pgto.nvalormo),0))*-1 end as vlSaldomo,                    
                         case when c.tpconta = 1 then 'A RECEBER'    	                    
                             when c.tpconta = 2 then 'A PAGAR' end as status,
                           case when c.tpconta = 1 then '#7FBF7F'    	                    
@@ -324,7 +323,7 @@ namespace Seguranca {
                     JOIN tipotitulo t on t.idtipotitulo = c.idtptitulo
                     LEFT JOIN VendaMes vm on vm.idVenda = c.idvenda 
                     LEFT JOIN Pacotes pac on pac.IdPacote = vm.IdPacote 
-                    LEFT JOIN Pagamentos pgto on pgto.idconta = c.idconta
+                    LEFT JOIN (select idconta, sum(nvalor) as nvalor, sum(nvalormo) as nvalormo from Pagamentos group by idconta) pgto on pgto.idconta = c.idconta
                     LEFT JOIN AdmCC ac on ac.idadmcc  = t.idadmcc 
                     WHERE c.nrfatura is not null and c.naberfech = 0 ";
 
@@ -374,8 +373,8 @@ namespace Seguranca {
                        case c.tpconta when 1 then sum(c.vltitulomo) ELSE sum(c.vltitulomo)*-1 end as vltitulomo,
                        case c.tpconta when 1 then sum(pgto.nvalor) ELSE sum(pgto.nvalor)*-1 end as valorPago,
                        case c.tpconta when 1 then sum(pgto.nvalormo) ELSE sum(pgto.nvalormo)*-1 end as valorPagomo,   
-                       case c.tpconta when 1 then sum(c.vltitulo)-sum(pgto.nvalor) ELSE (sum(c.vltitulo)-sum(pgto.nvalor))*-1 end as vlSaldo,
-                       case c.tpconta when 1 then sum(c.vltitulomo)-sum(pgto.nvalormo) ELSE (sum(c.vltitulomo)-sum(pgto.nvalormo))*-1 end as vlSaldomo,
+                       case c.tpconta when 1 then sum(c.vltitulo)-isnull(sum(pgto.nvalor),0) ELSE (sum(c.vltitulo)-isnull(sum(pgto.nvalor),0))*-1 end as vlSaldo,
+                       case c.tpconta when 1 then sum(c.vltitulomo)-isnull(sum(pgto.nvalormo),0) ELSE (sum(c.vltitulomo)-isnull(sum(pgto.nvalormo),0))*-1 end as vlSaldomo,
                        case when c.tpconta = 1 then 'A RECEBER'    	                    
                             when c.tpconta = 2 then 'A PAGAR' end as status,
                       case when c.tpconta = 1 then '#7FBF7F'    	                    
@@ -397,7 +396,7 @@ namespace Seguranca {
                     JOIN tipotitulo t on t.idtipotitulo = c.idtptitulo
                     LEFT JOIN VendaMes vm on vm.idVenda = c.idvenda 
                     LEFT JOIN Pacotes pac on pac.IdPacote = vm.IdPacote 
-                    LEFT JOIN Pagamentos pgto on pgto.idconta = c.idconta
+                    LEFT JOIN (select idconta, sum(nvalor) as nvalor, sum(nvalormo) as nvalormo from Pagamentos group by idconta) pgto on pgto.idconta = c.idconta
                     LEFT JOIN AdmCC ac on ac.idadmcc  = t.idadmcc 
                     WHERE c.nrfatura is null and c.naberfech = 0  ";
 
@@ -443,8 +442,8 @@ namespace Seguranca {
                                case c.tpconta when 1 then sum(c.vltitulomo) ELSE sum(c.vltitulomo)*-1 end as vltitulomo,
                                case c.tpconta when 1 then sum(pgto.nvalor) ELSE sum(pgto.nvalor)*-1 end as valorPago,
                                case c.tpconta when 1 then sum(pgto.nvalormo) ELSE sum(pgto.nvalormo)*-1 end as valorPagomo,   
-                               case c.tpconta when 1 then sum(c.vltitulo)-sum(pgto.nvalor) ELSE (sum(c.vltitulo)-sum(pgto.nvalor))*-1 end as vlSaldo,
-                               case c.tpconta when 1 then sum(c.vltitulomo)-sum(pgto.nvalormo) ELSE (sum(c.vltitulomo)-sum(pgto.nvalormo))*-1 end as vlSaldomo,
+                               case c.tpconta when 1 then sum(c.vltitulo)-isnull(sum(pgto.nvalor),0) ELSE (sum(c.vltitulo)-isnull(sum(pgto.nvalor),0))*-1 end as vlSaldo,
+                               case c.tpconta when 1 then sum(c.vltitulomo)-isnull(sum(pgto.nvalormo),0) ELSE (sum(c.vltitulomo)-isnull(sum(pgto.nvalormo),0))*-1 end as vlSaldomo,
                                case when c.tpconta = 1 then 'A RECEBER'    	                    
                                 when c.tpconta = 2 then 'A PAGAR' end as status,
                                case when c.tpconta = 1 then '#7FBF7F'    	                    
@@ -466,7 +465,7 @@ namespace Seguranca {
                             JOIN tipotitulo t on t.idtipotitulo = c.idtptitulo
                             LEFT JOIN VendaMes vm on vm.idVenda = c.idvenda 
                             LEFT JOIN Pacotes pac on pac.IdPacote = vm.IdPacote 
-                            LEFT JOIN Pagamentos pgto on pgto.idconta = c.idconta
+                            LEFT JOIN (select idconta, sum(nvalor) as nvalor, sum(nvalormo) as nvalormo from Pagamentos group by idconta) pgto on pgto.idconta = c.idconta
                             LEFT JOIN AdmCC ac on ac.idadmcc  = t.idadmcc 
                             WHERE ((c.nrfatura is not null and c.naberfech = 0) or (c.dsoperacao = 'FATPAGARFATURARECEPTIVOCONF' or c.dsoperacao = 'FATPAGAR') and c.naberfech = 0)";
 
