@@ -203,8 +203,6 @@ CREATE TABLE importacaoCartoes (
     Bandeira NVARCHAR(30) NULL,
     nrDocumento NVARCHAR(30) NULL,
     SeuNumero NVARCHAR(30) NULL,
-    -- carregaImportacaoFaturas selects imp.SeuNmero (so written in its SQL).
-    SeuNmero NVARCHAR(30) NULL,
     NossoNumero NVARCHAR(30) NULL,
     dssacado NVARCHAR(150) NULL,
     nImportadorVenda NVARCHAR(30) NULL,

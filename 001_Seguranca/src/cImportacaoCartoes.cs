@@ -182,7 +182,7 @@ where nmarquivo = '" + nmarquivo + "' and imp.nrFatura is null ";
 
                 }
 
-                query += @" select ISNULL(cast((vlbruto-vltaxas)as numeric(15, 2)), 0)  as vlLiquido , 
+                query += @" select ISNULL(cast((vlbruto-coalesce(vltaxas,0))as numeric(15, 2)), 0)  as vlLiquido , 
 				ISNULL(cast(replace(substring(descricao, CHARINDEX('-', descricao) + 1, (CHARINDEX('/', descricao) - CHARINDEX('-', descricao))), '/', '') as int), 0) as nrparcelaarquivo,
 				ISNULL(idImportacao, 0) idImportacao, ";
 
@@ -261,12 +261,12 @@ where nmarquivo = '" + nmarquivo + "' and imp.nrFatura is null ";
 				nrDocumento documento,
 				0 vlDiferenca,
 				0 idParcelaConta,				
-imp.SeuNmero, imp.NossoNumero, imp.dssacado, dsSacado dsnome, '' dscpfcnpj, 0 idvenda, 0 idCartoesdaVenda, vlMora 
+imp.SeuNumero, imp.NossoNumero, imp.dssacado, dsSacado dsnome, '' dscpfcnpj, 0 idvenda, 0 idCartoesdaVenda, vlMora 
 from importacaoCartoes imp join contas ct on ct.nrfatura = substring(imp.nossoNumero,0,6)
 where nmarquivo = '" + nmarquivo + @"' and layoutArquivo = '" + leyoutEmpresa + @"' 
 group by valor,idImportacao,dssacado,descricao,imp.dtPagamento,imp.dtVencimento,
  imp.dtVenda, imp.seuNumero ,imp.vlBruto, imp.NumParcela, imp.bandeira,
- imp.nrDocumento, imp.vlmora";
+ imp.nrDocumento, imp.vlmora, imp.NossoNumero";
 
             query += @" union select ISNULL(cast((valor)as numeric(15, 2)), 0)  as vlLiquido , 
 				1 as nrparcelaarquivo,
@@ -290,7 +290,7 @@ group by valor,idImportacao,dssacado,descricao,imp.dtPagamento,imp.dtVencimento,
 				nrDocumento documento,
 				0 vlDiferenca,
 				0 idParcelaConta,		
-imp.SeuNmero, imp.NossoNumero,
+imp.SeuNumero, imp.NossoNumero,
  imp.dssacado, dsSacado dsnome, '' dscpfcnpj, 0 idvenda, 0 idCartoesdaVenda,
 vlMora from importacaoCartoes imp
 where nmarquivo = '" + nmarquivo + "' and layoutArquivo = '" + leyoutEmpresa + "' ";
