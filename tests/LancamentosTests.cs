@@ -45,7 +45,7 @@ namespace Tests
             }
 
             // list
-            DataTable lista = new cLancamentos().pesquisaLancamento("", 1, 100, " and lancamentos.dscomplemento = 'VENDA L2'", "", "", "", "");
+            DataTable lista = new cLancamentos().pesquisaLancamento("", 0, 100, " and lancamentos.dscomplemento = 'VENDA L2'", "", "", "", "");
             Assert.Equal(2, lista.Rows.Count);
             DataRow d = lista.Select("dsoperacao = 'D'").Single(), c = lista.Select("dsoperacao = 'C'").Single();
             Assert.Equal(caixa, Convert.ToInt32(d["idreduzido"]));
@@ -53,6 +53,9 @@ namespace Tests
             Assert.Equal(150.75m, Convert.ToDecimal(d["vlvalor"]));
             Assert.Equal(idCredito, Convert.ToInt32(d["idlancamentocpartida"]));
             Assert.Equal(idDebito, Convert.ToInt32(c["idlancamentocpartida"]));
+            // braces in the search text are searched as plain text (first page starts at 0)
+            Assert.Equal(0, new cLancamentos().pesquisaLancamento("{VENDA L2}", 0, 100, " and lancamentos.dscomplemento = 'VENDA L2'", "", "", "", "").Rows.Count);
+            Assert.Equal(0, new cLancamentos().countPesquisaLancamento("{VENDA L2}", " and lancamentos.dscomplemento = 'VENDA L2'", "", "", "", ""));
 
             // reverse: the entry's value goes from the bank to the cancellation account
             var parcelas = new DataTable();

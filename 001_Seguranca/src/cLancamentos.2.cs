@@ -139,7 +139,7 @@ namespace Seguranca
                 strsql = strsql + " OR lancamentos.idcontacontabil LIKE '%" + dsfiltro + "%')";
             }
 
-            strsql += ") Derived where RowNumber between " + iDisplayStart + " and " + iDisplayLength;
+            strsql += ") Derived where RowNumber between " + (iDisplayStart + 1) + " and " + (iDisplayStart + iDisplayLength);
 
             return executaQuerySql(strsql, true);
         }
@@ -149,7 +149,7 @@ namespace Seguranca
                   SELECT   idlancamento, ROW_NUMBER() OVER (order by  lancamentos.idlancamento) as RowNumber,
                 idservico
                   FROM     lancamentos
-                  WHERE    1=1 and dssistemagerou = 'N'  {0} {1}
+                  WHERE    1=1 and (dssistemagerou = 'N'  or  not idreembolsorecebido is null or not idreembolsopago is null  or not idreembolsolucro is null)  {0} {1}
 ", dtmovimento2, idconta);
             if (dsfiltro != "")
             {
@@ -310,7 +310,7 @@ SELECT  C.idcontacontabil AS idcontadebito, C.dscodcontabil AS codcontabildebito
                 ";
             if (dsfiltro != "")
             {
-                dsfiltro = (dsfiltro ?? "").Replace("'", "''");
+                dsfiltro = (dsfiltro ?? "").Replace("'", "''").Replace("{", "{{").Replace("}", "}}");
                 strsql = strsql + " AND (lancamentos.dtmovimento LIKE '%" + dsfiltro + "%'";
                 strsql = strsql + " OR lancamentos.idunidade LIKE '%" + dsfiltro + "%'";
                 strsql = strsql + " OR lancamentos.idempresa LIKE '%" + dsfiltro + "%'";
@@ -328,7 +328,7 @@ SELECT  C.idcontacontabil AS idcontadebito, C.dscodcontabil AS codcontabildebito
                 strsql = strsql + " OR lancamentos.idcontacontabil LIKE '%" + dsfiltro + "%')";
             }
             strsql += ") Derived where RowNumber between {0} and {1}  order by dtmovimento ";
-            strsql = string.Format(strsql,iDisplayStart, iDisplayLength, conta, dscomp, dtmovimento2, valor, idvenda);
+            strsql = string.Format(strsql,iDisplayStart + 1, iDisplayStart + iDisplayLength, conta, dscomp, dtmovimento2, valor, idvenda);
             return executaQuerySql(strsql, true);
         }
 
@@ -345,7 +345,7 @@ SELECT  C.idcontacontabil AS idcontadebito, C.dscodcontabil AS codcontabildebito
 ";
             if (dsfiltro.ToString() != "")
             {
-                dsfiltro = dsfiltro.ToString().Replace("'", "''");
+                dsfiltro = dsfiltro.ToString().Replace("'", "''").Replace("{", "{{").Replace("}", "}}");
                 strsql = strsql + " AND (lancamentos.dtmovimento LIKE '%" + dsfiltro + "%'";
                 strsql = strsql + " OR lancamentos.idunidade LIKE '%" + dsfiltro + "%'";
                 strsql = strsql + " OR lancamentos.idempresa LIKE '%" + dsfiltro + "%'";
