@@ -44,7 +44,7 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
             if (dsfiltro != "" )
             {
                 if (dsfiltro != null)
-                    dsfiltro = dsfiltro.Replace("'", "''");
+                    dsfiltro = dsfiltro.Replace("'", "''").Replace("{", "{{").Replace("}", "}}");
 
                 sql += " AND (l.dtmovimento LIKE '%" + dsfiltro + "%'";
                 sql += " OR l.idunidade LIKE '%" + dsfiltro + "%'";
@@ -83,7 +83,7 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
             }
             sql += ") Derived where RowNumber between {0} and {1}";
             sql += " order by  idlancamento,operacao,dtmovimento asc";
-            sql = String.Format(sql, iDisplayStart, iDisplayLength, conta, dscomp, dtmovimento2, operacao);
+            sql = String.Format(sql, iDisplayStart + 1, iDisplayStart + iDisplayLength, conta, dscomp, dtmovimento2, operacao);
 
             return this.executaQuerySql(sql, true);
         }
@@ -98,7 +98,7 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
       
             if (dsfiltro.ToString() != "")
             {
-                dsfiltro = dsfiltro.ToString().Replace("'", "''");
+                dsfiltro = dsfiltro.ToString().Replace("'", "''").Replace("{", "{{").Replace("}", "}}");
 
                 sql += " AND (l.dtmovimento LIKE '%" + dsfiltro + "%'";
                 sql += " OR l.idunidade LIKE '%" + dsfiltro + "%'";
@@ -248,7 +248,7 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
                         }
                         else if (!idlancorigem.Equals(dtr["idlancorigem"].ToString()))
                         {
-                            drbanco = dtbanco.Select("idbanco = " + dtr["idbanco"]);
+                            drbanco = dtbanco.Select("idbanco = " + lancamentosEmbarque.Select("idlancorigem = " + idlancorigem)[0]["idbanco"]);
                             c.addWhere("idcontacontabil", drbanco[0]["idcontacontabil"]);
                             c.Carregar();
                             iddebito = c.getValor("dscodcontabil").ToString();
@@ -489,7 +489,7 @@ case operacao when 'EXCLUSAO' then dtinclusao_ant else dtinclusao end dtinclusao
             lanc.addCampo("idempresa", idempresa, true);
             lanc.addCampo("dtmovimento", dtData.ToString("yyyy-MM-dd"), true);
             lanc.addCampo("dtCompetencia", dtCompetencia.ToString("yyyy-MM-dd"), true);
-            lanc.addCampo("dtVencimento", dtCompetencia.ToString("yyyy-MM-dd"), true);
+            lanc.addCampo("dtVencimento", dtVencimento.ToString("yyyy-MM-dd"), true);
             lanc.addCampo("dtpagamento", dtCompetencia.ToString("yyyy-MM-dd"), true);
             lanc.addCampo("dscomplemento", complemento, true);
             lanc.addCampo("dscomplementoII", complementoII, true);
