@@ -233,7 +233,7 @@ namespace Seguranca
 
             lancamento.addCampo("dssistemagerou", "S", true);
             lancamento.addCampo("idservico", dtr["idpacote"], true);
-            lancamento.addCampo("vlvalormo", ValorNetReais, true);
+            lancamento.addCampo("vlvalormo", Math.Abs(ValorNetReais), true);
             lancamento.addCampo("idvenda", dtr["idVenda"], true);
             lancamento.addCampo("idfatagrupada", idFatAgrupada, true);
             if (idPagamento > 0)
