@@ -825,8 +825,8 @@ AS
     WHERE pp.dDataPagamento BETWEEN @DataInicial AND @DataFinal
     ORDER BY pp.dDataPagamento
 GO
--- Revenue and expense per result account and package in the period, by movement (0) or competence (1).
-CREATE PROCEDURE sp_receitasDespesas @dtInicial DATETIME, @dtFinal DATETIME, @idFilial INT, @idPacote INT, @qualPeriodo INT
+-- Revenue and expense per result account (all, or @idReduzido) and package in the period, by movement (0) or competence (1).
+CREATE PROCEDURE sp_receitasDespesas @dtInicial DATETIME, @dtFinal DATETIME, @idFilial INT, @idPacote INT, @idReduzido INT, @qualPeriodo INT
 AS
     SELECT cc.idcontacontabil, cc.dscodcontabil, cc.nmcontacontabil, ISNULL(l.idpacote, 0) AS idpacote,
            CAST(SUM(CASE WHEN l.dsoperacao = 'C' THEN l.vlvalor ELSE 0 END) AS DECIMAL(18,2)) AS vlreceita,
@@ -838,6 +838,7 @@ AS
         OR (@qualPeriodo <> 0 AND l.dtcompetencia BETWEEN @dtInicial AND @dtFinal))
       AND (ISNULL(@idFilial, 0) = 0 OR l.idempresa = @idFilial)
       AND (ISNULL(@idPacote, 0) = 0 OR l.idpacote = @idPacote)
+      AND (ISNULL(@idReduzido, 0) = 0 OR cc.idcontacontabil = @idReduzido)
     GROUP BY cc.idcontacontabil, cc.dscodcontabil, cc.nmcontacontabil, ISNULL(l.idpacote, 0)
     ORDER BY cc.dscodcontabil
 GO

@@ -196,6 +196,7 @@ namespace Seguranca
 		                            @dtFinal = N'{EscaparSql(dtFinal)}',
 		                            @idFilial = {idFilial},		                            
 		                            @idPacote = {idPacote},
+		                            @idReduzido = {idReduzido},
                                     @qualPeriodo = {qualPeriodo}";
             return executaQuerySqlListDynamic(sql);
             
