@@ -243,7 +243,7 @@ namespace Seguranca
                     {
                         ApagarMoeda = Convert.ToDecimal(linha2["Apagar"]) * cambioUsado;
                     }
-                    else
+                    else if (cambioUsado != 0)
                     {
                         ApagarMoeda = Convert.ToDecimal(linha2["Apagar"]) / cambioUsado;
                     }
