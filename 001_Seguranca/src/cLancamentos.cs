@@ -809,7 +809,7 @@ namespace Seguranca
                     from cartoesdavenda c
                     join agrupamentopagamento ap on ap.idAgrupamentoPagamento = c.idAgrupamentoPagamento
                     and ap.tpCategoria is null 
-                    where idvenda = " + nidvenda + " group by idmoeda";
+                    where idvenda = " + nidvenda + " having count(*) > 0";
                         }
 
                         DataTable dtmoedasantecip = new DataTable();
@@ -1042,10 +1042,11 @@ namespace Seguranca
                         nvalIof = !string.IsNullOrEmpty(dr3["NVALORIOF"].ToString()) ? Convert.ToDecimal(dr3["NVALORIOF"].ToString()) : 0M;
 
                         #region EMISSIVOS
-                        // Per-item accumulators are reset here. nvalorauxestacr, vlTaxaParada and
-                        // vlResgate are not reset, so they carry over from the previous item when
-                        // their column is null.
+                        // Per-item accumulators are reset here.
                         nvalordescontado = 0;
+                        nvalorauxestacr = 0;
+                        vlTaxaParada = 0;
+                        vlResgate = 0;
                         nvappagarguia = 0;
                         nvappagarestacionamento = 0;
                         nvalorauxextrasdoitens = 0;
@@ -1189,9 +1190,9 @@ namespace Seguranca
 
                                 if (ntaxaprovisaotodas != 0)
                                 {
-                                    // If the "all" debit account is blank, nconta keeps its
-                                    // previous value. The credit side, by contrast, falls back to
-                                    // 0.
+                                    // If the "all" debit or credit account is blank, nconta falls
+                                    // back to 0.
+                                    nconta = 0;
                                     if (!string.IsNullOrEmpty(pcs.getValor("nContaProvisaoDebitoRecepTodas").ToString()))
                                     {
                                         nconta = Convert.ToInt32(pcs.getValor("nContaProvisaoDebitoRecepTodas"));
@@ -1491,10 +1492,11 @@ namespace Seguranca
                                 if (ntotalnetitem < 0)
                                 {
                                     soriginal = "D";
+                                    nvalido = nvalido * -1;
                                 }
                                 // When provisioning is on, a positive net payable is posted
-                                // unprovisioned ("0"). For a negative net, the side flips but the
-                                // value is not negated.
+                                // unprovisioned ("0"). For a negative net, the side flips and the
+                                // value is negated.
                                 if (ntotalnetitem > 0 && provisionarcontasdespesasdavenda == "1")
                                 {
                                     flprovisionar = "0";
@@ -1889,7 +1891,7 @@ namespace Seguranca
                         }
 
                         // Per-item bonus entries are posted only when faturadotabelacv is "1". The
-                        // sale-level totaladicionalbonus below posts again when nsistema is 0.
+                        // sale-level totaladicionalbonus below posts only otherwise.
                         if (adicionalbonus != 0 && debitoseparadopagoloja == "1")
                         {
                             hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"];
@@ -1946,7 +1948,7 @@ namespace Seguranca
                             // With an IRRF supplier configured, the tax goes to the supplier
                             // account against that person. Otherwise it goes to IVA for "IVA"
                             // clients and to ISS for everyone else.
-                            if (nfornecedorirrf != "0")
+                            if (!string.IsNullOrEmpty(nfornecedorirrf) && nfornecedorirrf != "0")
                             {
                                 nconta = nfornecedor;
                                 cancelado = nfornecedorirrf;
@@ -2070,8 +2072,8 @@ namespace Seguranca
                 }
 
                 // Worked example of the client receivable: item totals 1500 minus received 1200
-                // gives a debit of 300. A negative result is posted as a credit with the sign kept
-                // on the value.
+                // gives a debit of 300. A negative result is posted as a credit of its absolute
+                // value.
                 decimal ntotalparafaturar = ntotalnetsumsum - ntotalrecebido;
                 if (ntotalparafaturar != 0)
                 {
@@ -2095,7 +2097,7 @@ namespace Seguranca
                     dscodcontabil = Convert.ToString(cc.getValor("dscodcontabil"));
                     nvalidomoeda = 0;
 
-                    nvalido = ntotalparafaturar;
+                    nvalido = Math.Abs(ntotalparafaturar);
                     scambio = "0";
 
                     incluilancamento(venda, "1", soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado.ToString(), nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, venda.getValorAsInt("idEmpresa"), 0, "RECEBERFATURADO", null, null, null, provisionarcontasdespesasdavenda);
@@ -2181,7 +2183,7 @@ namespace Seguranca
                         incluilancamento(venda, "1", soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado.ToString(), nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, venda.getValorAsInt("idEmpresa"), 0, "FATPAGARREPASSE", null, null, null, provisionarcontasdespesasdavenda);
                     }
                 }
-                if (totaladicionalbonus != 0)
+                if (totaladicionalbonus != 0 && debitoseparadopagoloja != "1")
                 {
                     hist = "VENDA Nº " + idvenda + " " + venda.getValorAsString("dsSolicitante");
                     nconta = nfornecedor;
