@@ -108,7 +108,7 @@ namespace Seguranca
                                 }
 
                             }
-                            catch { osanexo.cancelaTransacao(); }
+                            catch { throw; }
                             break;
 
                         // Semanal
@@ -245,7 +245,7 @@ namespace Seguranca
                 }
                 ostemplates.fechaTransacao();
             }
-            catch { ostemplateanexos.cancelaTransacao(); }
+            catch { ostemplateanexos.cancelaTransacao(); throw; }
         }
 
     }
