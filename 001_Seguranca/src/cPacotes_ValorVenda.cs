@@ -59,10 +59,9 @@ namespace Seguranca
             //Opções
             sql += @" SELECT dsOpcao dsOpcao
                         FROM Pacotes_ValorVenda ";
-            // These are reference comparisons with string literals, so they match only when the
-            // caller passes an interned "" or "0"; a numeric 0 or a built string still gets the
-            // filter.
-            if (idpacote != (object)"" && idpacote != (object)"0")
+            // These compare string values, so any "" or "0" string skips the filter; a numeric 0
+            // still gets the filter.
+            if (!"".Equals(idpacote) && !"0".Equals(idpacote))
             {
                 sql += string.Format(@"  WHERE idpacote = {0}  ", Convert.ToInt64(idpacote));
             }
