@@ -172,20 +172,21 @@ namespace Seguranca
             return executaQuerySqlListDynamic(sql, FechaConexao, false);
         }
         /// <summary>
-        /// The item argument is not used; the filter uses this.Pagamento from the instance.
+        /// The filter uses this.Pagamento from the instance and the item argument.
         /// </summary>
         public List<Dictionary<string, object>> CarregarPagamentoDistribuidoPorItems(int item, Boolean FechaConexao = false)
         {
             string sql = string.Format(@"
-                SELECT  Id,
-				        Pagamento,
-				        Venda,
-				        Item,
-				        Valor
+                SELECT  pd.Id,
+				        pd.Pagamento,
+				        pd.Venda,
+				        pd.Item,
+				        pd.Valor
                 FROM	PagamentosDistribuidos pd
-                        JOIN    cartoes
-                WHERE	pagamento = {0}
-            ", this.Pagamento);
+                        JOIN    CartoesDaVenda cd ON cd.IdLancamento = pd.Pagamento
+                WHERE	pd.Pagamento = {0} AND
+                        pd.Item = {1}
+            ", this.Pagamento, item);
 
             return executaQuerySqlListDynamic(sql, FechaConexao, false);
         }
