@@ -223,6 +223,7 @@ namespace Tests
             banco.Sql($"INSERT INTO conferenciapax (idvenda, idseqitens, nvalor, dsfaturaconferencia) VALUES ({venda}, 1, 70, '')");
             banco.Sql($"INSERT INTO conferenciapax (idvenda, idseqitens, nvalor, dsfaturaconferencia, idfatagrupada) VALUES ({venda}, 1, 20, 'NF-89', 5)");
             Assert.Equal(650m, pax.getSaldoComConferido(venda, 1));
+            Assert.Equal(300m, pax.getSaldoComConferido(venda, 2));   // item 2: nothing checked yet
             pax.fechaConexao();
         }
 

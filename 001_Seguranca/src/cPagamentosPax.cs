@@ -66,9 +66,9 @@ namespace Seguranca
         public decimal getSaldoComConferido(int idvenda, int idseqitens)
         {
             // The net owed minus prepayment minus checked amounts; when nothing has been checked
-            // the subquery is null and the whole result is null.
-            string sql = string.Format(@" select ntotalnetCOB-isnull(NVALORPREPAGTOCOB,0)-(select sum(nvalor) from conferenciapax where (dsfaturaconferencia is not null and dsfaturaconferencia <> '')
-	and idfatagrupada is null and idvenda = i.idvenda and idseqitens = i.idseqitens ) as ApagarComConferidos  
+            // the subquery counts as 0.
+            string sql = string.Format(@" select ntotalnetCOB-isnull(NVALORPREPAGTOCOB,0)-isnull((select sum(nvalor) from conferenciapax where (dsfaturaconferencia is not null and dsfaturaconferencia <> '')
+	and idfatagrupada is null and idvenda = i.idvenda and idseqitens = i.idseqitens ),0) as ApagarComConferidos  
   from vendaitens i where i.idvenda = {0} and i.idseqitens = {1} ", idvenda, idseqitens);
 
             return Convert.ToDecimal(this.executaEscalar(sql, false));
