@@ -263,7 +263,8 @@ namespace Seguranca
                             idservico       = {1}     AND
                             idfornecedor    = {2}  AND
                             idprestador     = {3}      
-                        ", Cliente, Servico, Fornecedor, Prestador);
+                            AND idempresa IN (0, {4}) ORDER BY idempresa DESC
+                        ", Cliente, Servico, Fornecedor, Prestador, Empresa);
 
             dictRetorno = LocalizaDado(where);
 
@@ -279,7 +280,8 @@ namespace Seguranca
                             idservico       = {1}     AND
                             idfornecedor    = {2}  AND
                             idprestador     = {3}   
-                        ", estado, Servico, Fornecedor, Prestador);
+                            AND idempresa IN (0, {4}) ORDER BY idempresa DESC
+                        ", estado, Servico, Fornecedor, Prestador, Empresa);
 
             dictRetorno = LocalizaDado(where);
 
@@ -296,7 +298,8 @@ namespace Seguranca
                             idservico       = {1}     AND
                             idfornecedor    = {2}  AND   
                             idprestador     = 0             
-                        ", Cliente, Servico, Fornecedor);
+                            AND idempresa IN (0, {3}) ORDER BY idempresa DESC
+                        ", Cliente, Servico, Fornecedor, Empresa);
 
             dictRetorno = LocalizaDado(where);
 
@@ -312,7 +315,8 @@ namespace Seguranca
                             idservico       = {0}     AND
                             idfornecedor    = {1}  AND
                             idprestador     = {2}        
-                        ", Servico, Fornecedor, Prestador);
+                            AND idempresa IN (0, {3}) ORDER BY idempresa DESC
+                        ", Servico, Fornecedor, Prestador, Empresa);
 
             // The last step's result, empty when nothing matched, is returned as is.
             dictRetorno = LocalizaDado(where);
