@@ -262,6 +262,9 @@ namespace Seguranca
                             LEFT OUTER JOIN moedas mo on mo.idmoeda = r.idmoedacob
                         WHERE (1 = 1)");
 
+            if (idUnidade != 0)
+                SQL.Append(" AND (r.idempresa = " + idUnidade.ToString() + ")");
+
             if (idFornecedor != 0)
                 SQL.Append(" AND (p.idPessoa = " + idFornecedor.ToString() + ")");
 
