@@ -170,6 +170,7 @@ namespace Tests
             var guia = new cTarifarioGuia().BuscarTarifarioGuia(item.ToString(), "");  // no guided item: the default language
             Assert.Equal(180m, (decimal)guia["valor"]);
             Assert.Null(guia["Itens"]);
+            Assert.Empty(new cTarifarioGuia().BuscarTarifarioGuia("", ""));   // no items: nothing to price
 
             int regime = banco.Id("INSERT INTO RegimeHotel (dsNome) VALUES ('Meia L10')");
             int quarto = banco.Id("INSERT INTO TipoQuartos (dsNome) VALUES ('Master L10')");

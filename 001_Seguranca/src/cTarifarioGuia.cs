@@ -70,6 +70,11 @@ namespace Seguranca
             // the IN list.
             _itens = somenteIds(_itens);
 
+            if (string.IsNullOrEmpty(_itens))
+            {
+                return dtRetono;
+            }
+
             // FOR XML PATH('') concatenates ",id" pieces and STUFF drops the leading comma, e.g. 3
             // and 5 become "3,5".
             SQL = @"
@@ -97,8 +102,7 @@ namespace Seguranca
                 idIdioma = Convert.ToString(executaEscalar(SQL, fechaConexao));
             }
 
-            // Checked after the language lookup, so the first query still runs with an empty IN
-            // list.
+            // An empty item list has already returned before the first query.
             if (string.IsNullOrEmpty(_itens))
             {
                 return dtRetono;
