@@ -209,35 +209,48 @@ namespace Seguranca
                     string vlrNet = "0,00";
 
 
+                    DataRow rowAlt = null;
                     if (update)
+                    {
+                        foreach (DataRow r in dtAlt.Rows)
+                        {
+                            if (r["idTipoQuarto"].ToString() == dtQuartos.Rows[i]["IdTipoQuarto"].ToString())
+                            {
+                                rowAlt = r;
+                                break;
+                            }
+                        }
+                    }
+
+                    if (rowAlt != null)
                     {
                         // Unmatched occupancy names keep the 0,00 defaults.
                         switch (descricaoOcupacao)
                         {
                             case "SINGLE":
-                                vlrCompra = dtAlt.Rows[i]["nValorVendaSgl"].ToString();
-                                vlrNet = dtAlt.Rows[i]["nValorNetSgl"].ToString();
+                                vlrCompra = rowAlt["nValorVendaSgl"].ToString();
+                                vlrNet = rowAlt["nValorNetSgl"].ToString();
                                 break;
                             case "DUPLO":
-                                vlrCompra = dtAlt.Rows[i]["nValorVendaDpl"].ToString();
-                                vlrNet = dtAlt.Rows[i]["nValorNetDpl"].ToString();
+                                vlrCompra = rowAlt["nValorVendaDpl"].ToString();
+                                vlrNet = rowAlt["nValorNetDpl"].ToString();
                                 break;
                             case "TRIPLO":
-                                vlrCompra = dtAlt.Rows[i]["nValorVendaTpl"].ToString();
-                                vlrNet = dtAlt.Rows[i]["nValorNetTpl"].ToString();
+                                vlrCompra = rowAlt["nValorVendaTpl"].ToString();
+                                vlrNet = rowAlt["nValorNetTpl"].ToString();
                                 break;
                             case "QUADRUPLO":
-                                vlrCompra = dtAlt.Rows[i]["nValorVendaQdp"].ToString();
-                                vlrNet = dtAlt.Rows[i]["nValorNetQdp"].ToString();
+                                vlrCompra = rowAlt["nValorVendaQdp"].ToString();
+                                vlrNet = rowAlt["nValorNetQdp"].ToString();
                                 break;
                             case "QUINTUPLO":
-                                vlrCompra = dtAlt.Rows[i]["nValorVendaQui"].ToString();
-                                vlrNet = dtAlt.Rows[i]["nValorNetQui"].ToString();
+                                vlrCompra = rowAlt["nValorVendaQui"].ToString();
+                                vlrNet = rowAlt["nValorNetQui"].ToString();
                                 break;
 
                             case "SEXTUPLO":
-                                vlrCompra = dtAlt.Rows[i]["nValorVendaSex"].ToString();
-                                vlrNet = dtAlt.Rows[i]["nValorNetSex"].ToString();
+                                vlrCompra = rowAlt["nValorVendaSex"].ToString();
+                                vlrNet = rowAlt["nValorNetSex"].ToString();
                                 break;
                         }
                     }
