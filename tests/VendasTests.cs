@@ -52,7 +52,7 @@ namespace Tests
 
             string achadas = vendas.FiltarListagemDeVendas("silval5", "2024-05-01", "2024-05-31", 0, unidade, "nomepax", "", 0, "");
             Assert.Equal(venda.ToString(), achadas);
-            DataTable lista = vendas.listavendasbyvendedor("silval5", 1, 10, 0, achadas);
+            DataTable lista = vendas.listavendasbyvendedor("silval5", 0, 10, 0, achadas);
             Assert.Equal(2, lista.Rows.Count);
             Assert.Equal(new[] { "", "SILVAL5/ ANA" }, lista.Rows.Cast<DataRow>().Select(r => (string)r["dsnomepax"]).OrderBy(n => n));
             Assert.Equal("Cliente L5", lista.Rows[0]["cliente"]);

@@ -252,7 +252,14 @@ WHERE VendaMes.nSistema = 0 and ";
 
                 FiltrosVendas(idEmissor, idEmpresa, pacote, ref emissor, ref empresa, ref pacote1);
 
-                filtro = @" WHERE   vm.dDataEmissao BETWEEN '" + TextoSql(dataInicial) + "' AND '" + TextoSql(dataFinal) + @"'  
+                filtro = " WHERE 0=0 ";
+
+                if (situacao == "0")
+                {
+                    filtro += " and vm.dDataEmissao BETWEEN '" + TextoSql(dataInicial) + "' AND '" + TextoSql(dataFinal) + "' ";
+                }
+
+                filtro += @"
                                     " + emissor + @"
                                     " + empresa + @"
                                     " + pacote1 + @"
@@ -267,13 +274,13 @@ WHERE VendaMes.nSistema = 0 and ";
                                 VendaMes    vm 
                                 LEFT OUTER JOIN   usuarios    usu     ON usu.idPessoa     = vm.idEmissor
                                 LEFT OUTER JOIN   VendaItens  vi      ON vm.idVenda       = vi.IDVENDA
-                                LEFT OUTER JOIN   VendaPax    vp      ON vi.IDVENDA       = vp.idVenda        AND vp.idSeqItens   = vi.IDSEQITENS 
+                                LEFT OUTER JOIN   VendaPax    vp      ON vp.IDITEM        = vi.iditem
                                 LEFT OUTER JOIN   pessoas     clien   ON vm.idCliente     = clien.idPessoa 
                                 LEFT OUTER JOIN   unidades    uni     ON vm.idEmpresa     = uni.idunidade  
                                 LEFT OUTER JOIN   pessoas     forne   ON vi.IDFORNECEDOR  = forne.idPessoa
                                 LEFT OUTER JOIN   Servicos    serv    ON vi.IDSERVICO     = serv.IdServico 
                                 LEFT OUTER JOIN   pacotes     pac     ON pac.idpacote     = vm.idpacote 
-                        " + filtro + @"
+                        " + filtro + @" AND vm.nsistema = 0 
             ";
 
             return (int)executaEscalar(sql, true);
@@ -359,7 +366,7 @@ WHERE VendaMes.nSistema = 0 and ";
 									    LEFT OUTER JOIN        Servicos    serv    ON vi.IDSERVICO     = serv.IdServico 
 									    LEFT OUTER JOIN   pacotes     pac     ON pac.idpacote     = vm.idpacote 
 				         { filtro } AND vm.nsistema = 0 
-				            ) Derived where RowNumber between {iDisplayStart} and {iDisplayLength}  
+				            ) Derived where RowNumber between {iDisplayStart + 1} and {iDisplayStart + iDisplayLength}  
                     
                     ";
 
