@@ -107,8 +107,8 @@ namespace Seguranca
             {
                 camposTotalItemEmissivo.NPAGOOUTROSMO = camposTotalItemEmissivo.NTOTALITEMMO - Convert.ToDecimal(drItem["NPAGODIRETOMO"]);
                 camposTotalItemEmissivo.NPAGOOUTROS = camposTotalItemEmissivo.NTOTALITEM - Convert.ToDecimal(drItem["NPAGODIRETO"]);
-                camposTotalItemEmissivo.NPAGODIRETOMO = Convert.ToDecimal(drItem["NPAGODIRETO"]);
-                camposTotalItemEmissivo.NPAGODIRETO = camposTotalItemEmissivo.NPAGODIRETOMO;
+                camposTotalItemEmissivo.NPAGODIRETOMO = Convert.ToDecimal(drItem["NPAGODIRETOMO"]);
+                camposTotalItemEmissivo.NPAGODIRETO = Convert.ToDecimal(drItem["NPAGODIRETO"]);
             }
             else
             {
