@@ -54,7 +54,7 @@ namespace Seguranca
                     // The group passenger count is loaded only when the flcomissaoporgrupo
                     // parameter is "1". Otherwise it stays 0 and is passed to the issuer
                     // commission calculation as is.
-                    qtdPassageirosGrupo = Convert.ToInt32(Parametros.executaEscalar($"isnull(select count(idpassageirogrupo) from PassageiroGrupo where PassageiroGrupo.idvenda = {idVenda},0)", false));
+                    qtdPassageirosGrupo = Convert.ToInt32(Parametros.executaEscalar($"select isnull((select count(idpassageirogrupo) from PassageiroGrupo where PassageiroGrupo.idvenda = {idVenda}),0)", false));
                 }
             }
 
@@ -166,7 +166,7 @@ namespace Seguranca
                 totalVenda += Convert.ToDecimal((dr["NTARIFA"].ToString() == "" ? 0 : dr["NTARIFA"])) * Convert.ToDecimal(dr["NQUANTIDADE"]);
                 // Items with a zero tariff add their whole item total instead. For example, a
                 // tariff of 0 with a total of 350 adds 350.
-                if (Convert.ToDecimal(dr["NTARIFA"].ToString()) == (decimal)0)
+                if (Convert.ToDecimal((dr["NTARIFA"].ToString() == "" ? 0 : dr["NTARIFA"])) == (decimal)0)
                 {
                     totalVenda += Convert.ToDecimal(dr["NTOTALITEM"].ToString());
                 }
@@ -224,7 +224,7 @@ namespace Seguranca
 
                 // Zero-tariff items spread the fee over the unit value, total divided by quantity.
                 // The quantity check keeps that division from running on zero.
-                if (Convert.ToDecimal(dr["NTARIFA"].ToString()) == (decimal)0 && cVendaItensEmissivo.NQUANTIDADE > 0)
+                if (Convert.ToDecimal((dr["NTARIFA"].ToString() == "" ? 0 : dr["NTARIFA"])) == (decimal)0 && cVendaItensEmissivo.NQUANTIDADE > 0)
                 {
                     cVendaItensEmissivo.NTAXACCEMPRESA = Math.Round(cVendaItensEmissivo.NTOTALITEM / (decimal)cVendaItensEmissivo.NQUANTIDADE * percTxCCEmpresa, 2);
                     cVendaItensEmissivo.NTAXAANTECCCEMPRESA = Math.Round(cVendaItensEmissivo.NTOTALITEM / (decimal)cVendaItensEmissivo.NQUANTIDADE * percTxAntCC, 2);
@@ -376,11 +376,14 @@ namespace Seguranca
                         cVendaItensEmissivo.NLUCROVENDAMO -= cVendaItensEmissivo.NTAXAPROVISAOMO;
                     }
                     // The local profit is taken from the MO total first, and both are then made
-                    // per unit. Quantity must be nonzero at this point. For a foreign currency it
+                    // per unit when quantity is nonzero. For a foreign currency it
                     // is reconverted with the supplier rate.
                     cVendaItensEmissivo.NLUCROVENDA = cVendaItensEmissivo.NLUCROVENDAMO;
-                    cVendaItensEmissivo.NLUCROVENDA /= (decimal)cVendaItensEmissivo.NQUANTIDADE;
-                    cVendaItensEmissivo.NLUCROVENDAMO /= (decimal)cVendaItensEmissivo.NQUANTIDADE;
+                    if (cVendaItensEmissivo.NQUANTIDADE != 0)
+                    {
+                        cVendaItensEmissivo.NLUCROVENDA /= (decimal)cVendaItensEmissivo.NQUANTIDADE;
+                        cVendaItensEmissivo.NLUCROVENDAMO /= (decimal)cVendaItensEmissivo.NQUANTIDADE;
+                    }
                     if (cVendaItensEmissivo.IDMOEDA > 1 && cVendaItensEmissivo.NFORMALANCAMENTO == 0)
                     {
                         cVendaItensEmissivo.NLUCROVENDA = cMoeda.calcularCambio(cVendaItensEmissivo.NLUCROVENDAMO, cVendaItensEmissivo.NCAMBIOFORNECEDOR);
