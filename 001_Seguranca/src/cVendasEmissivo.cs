@@ -650,8 +650,8 @@ public System.Data.DataTable calcularRentabilidadeVenda(object IDVENDA, bool fec
                     union all
                     select dsfatorconversaoinverso,m.idmoeda, m.dsNome moeda, 
                     0 totalvenda, 0 totaldistruido ,
-                    isnull(sum(vi.ntotalitemmo),0) as totalvendamo,
-                    isnull(sum(nvalorcartaomo),0) as totaldistribuidomo 
+                    isnull((select sum(vii.ntotalitemmo) from vendaitens vii where vii.idvenda = {2} and vii.idmoeda = m.IdMoeda and (vii.TIPOVENDA IS null or vii.TIPOVENDA != 'PRODUTO_COMPRA')),0) as totalvendamo,
+                    isnull((select sum(cvv.nvalorcartaomo) from CartoesDaVenda cvv where cvv.idvenda = {2} and cvv.idmoeda = m.IdMoeda),0) as totaldistribuidomo 
                     from CartoesDaVenda cv 
                     join vendaitens vi on vi.idvenda = cv.idvenda and vi.idmoeda=cv.idmoeda
                     join moedas m on m.idmoeda = vi.idMoeda
