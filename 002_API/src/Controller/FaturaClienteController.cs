@@ -191,6 +191,8 @@ namespace API.Controller
             }
             catch (Exception ex)
             {
+                funcoes.GravarErro("ListaFaturasAPI: Erro: " + ex.Message);
+                throw;
             }
 
             retorno.StatusCode = (int)HttpStatusCode.OK;
@@ -247,6 +249,8 @@ namespace API.Controller
             }
             catch (Exception ex)
             {
+                funcoes.GravarErro("ListaItensFaturaAPI: Erro: " + ex.Message);
+                throw;
             }
             retorno.Fatura = Fatura;
             retorno.Itens = listaItem;
@@ -269,6 +273,8 @@ namespace API.Controller
             {
                 foreach (Dictionary<string, string> item in faturasVencidas)
                 {
+                  try
+                  {
                     if (Convert.ToInt32(item["cliente"]) != idClienteAnterior)
                     {
                         EnviarAvisoFaturasVencidas(body, emailClienteAnterior, assunto, corpo, fats, idClienteAnterior, vencimento);
@@ -290,7 +296,11 @@ namespace API.Controller
                     fats.Add(dados);
                     vencimento.Add(Convert.ToDateTime(item["vencimentoReal"]).ToString("yyy-MM-dd"));
                     body.Append(MontaLinha(item));
-
+                  }
+                  catch (Exception ex)
+                  {
+                    funcoes.GravarErro("Aviso Faturas Vencidas: Erro: " + ex.Message);
+                  }
                 }
                 if (faturasVencidas.Count > 0)
                 {
@@ -301,7 +311,9 @@ namespace API.Controller
 
             }
             catch (Exception e)
-            {}           
+            {
+                funcoes.GravarErro("Aviso Faturas Vencidas: Erro: " + e.Message);
+            }
         }
 
         private void EnviarAvisoFaturasVencidas(StringBuilder body, string emailClienteAnterior, string assunto, string corpo, List<DadosFatura> faturas, int idClienteAnterior, List<string> vencimento)

@@ -83,7 +83,8 @@ namespace API.Controller
             }
             catch (Exception e)
             {
-
+                Seguranca.funcoes.GravarErro("apiFinanciamentosVencidos: Erro: " + e.Message);
+                throw;
             }
             return retorno;
         }
