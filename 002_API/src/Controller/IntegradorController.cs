@@ -309,9 +309,9 @@ namespace API.Controller
                 autenticacao = IntegracaoLimber.Autenticacao(); // valida o token
                 retorno = API.Model.IntegracaoLimber.reservaIngresso(JsonConvert.DeserializeObject<ReservaIngresso>(data.ToString()), autenticacao.token); // Manda a reserva para api da limber pra gerar o localizador
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                throw new Exception(ex.Message);
             }
 
             return retorno;
