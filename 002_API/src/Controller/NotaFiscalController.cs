@@ -97,6 +97,12 @@ namespace API.Controller
                         }
                     }
                 }
+
+                if (Sql.Length > 0)
+                {
+                    SalvaDadosNFSe(Sql, ListRetorno);
+                    Sql.Clear();
+                }
             }
 
             if (Sql.Length > 0)
