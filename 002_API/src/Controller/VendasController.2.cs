@@ -232,11 +232,11 @@ namespace API.Controller
                                 // NCOMISSAOOVER already holds the discount from the line above and
                                 // NTARIFA is rounded to 2 places, so this is the discount as a
                                 // percentage of the fare, kept to 4 places. Example: discount 15,
-                                // fare 300 gives 15 * 100 / 300 = 5.0000. Nothing here checks
-                                // NTARIFA for zero. An exception from this line is outside the
+                                // fare 300 gives 15 * 100 / 300 = 5.0000. A zero NTARIFA gives
+                                // 0. An exception from this line is outside the
                                 // per-sale try, so it reaches the outer catch and ends the whole
                                 // request.
-                                UmItemDaVenda.NPEROVER = (Math.Round(((UmItemDaVenda.NCOMISSAOOVER * 100) / UmItemDaVenda.NTARIFA), 4));
+                                UmItemDaVenda.NPEROVER = UmItemDaVenda.NTARIFA != 0 ? (Math.Round(((UmItemDaVenda.NCOMISSAOOVER * 100) / UmItemDaVenda.NTARIFA), 4)) : 0;
                             }
                             else
                             {
@@ -302,7 +302,8 @@ namespace API.Controller
                             UmItemDaVenda.NCOMISSAOOVERCOB = itemDaVenda["NCOMISSAOOVERCOB"];
                             UmItemDaVenda.NCOMISSAONORMALCOB = itemDaVenda["NCOMISSAONORMALCOB"];
                             UmItemDaVenda.NTAXACCCFCOB = itemDaVenda["NTAXACCCFCOB"];
-                            UmItemDaVenda.NCOMISSAOEMPRESA = itemDaVenda["NCOMISSAOEMPRESA"];
+                            if (!parametro.Integrador.Contains("Onasys"))
+                                UmItemDaVenda.NCOMISSAOEMPRESA = itemDaVenda["NCOMISSAOEMPRESA"];
                             UmItemDaVenda.NTOTALNETCOB = itemDaVenda["NTOTALNETCOB"];
                             // An empty or null importer code falls back to "ONA" plus the sale id.
                             // For example, IDVENDA 1234 gives "ONA1234". The order number below
