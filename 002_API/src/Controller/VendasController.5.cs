@@ -121,8 +121,6 @@ namespace API.Controller
 
                     // Writes every field added since AllClean as one row.
                     gLancamentos.Insert(1);
-
-                    gLancamentos = new Seguranca.cVendasEmissivo();
                 }
             }
             catch (Exception ex)
@@ -130,6 +128,8 @@ namespace API.Controller
                 gLancamentos.cancelaTransacao();
 
                 msgRetorno = msgRetorno + "ERRO AO IMPORTAR VENDAS. " + ex.Message;
+
+                throw new Exception(msgRetorno, ex);
             }
             finally
             {
