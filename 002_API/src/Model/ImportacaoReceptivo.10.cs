@@ -268,7 +268,8 @@ namespace API.Model
             if (descontoPromocional > 0)
             {
                 descontoTotalPromocionalItem = Math.Round(valorItem * descontoPromocional, 8);
-                percentualDescontoItem = Math.Round(((descontoTotalPromocionalItem / (valorItem - taxa)) * 100), 4);
+                if (valorItem - taxa != 0)
+                    percentualDescontoItem = Math.Round(((descontoTotalPromocionalItem / (valorItem - taxa)) * 100), 4);
             }
 
             return descontoTotalPromocionalItem;
