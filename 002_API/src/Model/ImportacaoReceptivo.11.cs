@@ -178,7 +178,14 @@ namespace API.Model
             var content = new ResponseCardBitrix();
             // A failed call can return an empty or non-JSON body; a null result falls back to an
             // empty response object so the log below can still read deal_id and contact_id.
-            content = JsonConvert.DeserializeObject<ResponseCardBitrix>(response.Content) ?? new ResponseCardBitrix();
+            try
+            {
+                content = JsonConvert.DeserializeObject<ResponseCardBitrix>(response.Content ?? "") ?? new ResponseCardBitrix();
+            }
+            catch (JsonException)
+            {
+                content = new ResponseCardBitrix();
+            }
 
             // On failure the ref ids are forced to 0, so callers can treat 0 as "no card created"
             // even when the error body happened to carry ids.
