@@ -98,13 +98,16 @@ namespace API.Model
                 // pool and is never reset, so RED ids are used in order across all groups.
                 var contadorPaxPrincipal = 0;
                 var contarRed = 0;
+                var contarPorPool = new Dictionary<string, int>();
 
                 for (int i = 1; i <= TotalPax; i++)
                 {
                     objVendaPax.AllClean();
-                    // y restarts at zero for every group, so each group other than RED takes ids
-                    // from the start of its pool.
-                    var y = 0;
+                    // y resumes where the previous group of the same pool stopped, so ids are used
+                    // in order across groups.
+                    var tpGrupo = Pax[contadorPaxPrincipal].tpPax;
+                    var chavePool = (tpGrupo == "ADT" || tpGrupo == "CHD" || tpGrupo == "INF" || tpGrupo == "SEN") ? tpGrupo : "FREE";
+                    var y = contarPorPool.ContainsKey(chavePool) ? contarPorPool[chavePool] : 0;
                     // One sequence number is fetched per group. In the multi-row branch it is
                     // post-incremented per row, so geraSeqPax returning 5 with QtdePax 3 gives 5,
                     // 6 and 7.
@@ -194,13 +197,13 @@ namespace API.Model
                             objVendaPax.InsertObj(1, true);
 
                             objPaxReceptivo.AllClean();
-                            // Each row written inside the group also advances i, on top of the
-                            // outer loop's own step, which affects how many groups the outer loop
-                            // reaches.
-                            i += 1;
+                            // Each row but the last also advances i, so together with the outer
+                            // loop's own step i moves once per traveller.
+                            if (x < Pax[contadorPaxPrincipal].QtdePax) i += 1;
                             objVendaPax.AllClean();
                         }
 
+                        contarPorPool[chavePool] = y;
                         contadorPaxPrincipal += 1;
                     }
 
@@ -279,6 +282,7 @@ namespace API.Model
                         objVendaPax.InsertObj(1, true);
 
                         objPaxReceptivo.AllClean();
+                        contarPorPool[chavePool] = y;
                         contadorPaxPrincipal += 1;
                         objVendaPax.AllClean();
                     }
