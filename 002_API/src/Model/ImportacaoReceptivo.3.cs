@@ -174,7 +174,7 @@ namespace API.Model
                             _cVendaItensEmissivo.AllClean();
                             // Existing items are matched by reservation, affiliate product and
                             // sale, so a re-import updates the item instead of adding a duplicate.
-                            _cVendaItensEmissivo.addWhere("nimportadorvenda", venda.idReserva);
+                            _cVendaItensEmissivo.addWhere("nimportadorvenda", $"AF{venda.idReserva}");
                             _cVendaItensEmissivo.addWhere("idProdutoAfiliados", produto.idProduto);
                             _cVendaItensEmissivo.addWhere("idVenda", idVenda);
                             _cVendaItensEmissivo.CarregarObj();
@@ -195,6 +195,10 @@ namespace API.Model
                                 _cVendasEmissivo.addCampo("idhotel", produto.idHotel, true);
                                 _cVendasEmissivo.addWhere("idvenda", idVenda);
                                 _cVendasEmissivo.Update(1);
+
+                                _cVendasEmissivo.AllClean();
+                                _cVendasEmissivo.addWhere("idVenda", idVenda);
+                                _cVendasEmissivo.CarregarObj();
                             }
 
                             Dictionary<string, Paxs> dicPax = new Dictionary<string, Paxs>();
