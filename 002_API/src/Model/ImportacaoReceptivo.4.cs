@@ -44,7 +44,7 @@ namespace API.Model
                     // type sets value and fare type, and later groups add only to the count and
                     // justifications.
                     paxsAux.tipoTarifa =
-                        somaPax.Tarifa == 0 ? "FREE" : somaPax.tpPax == "ADT" ? "INTEIRA" :
+                        somaPax.Tarifa == 0 ? "FREE" : tpPax == "ADT" ? "INTEIRA" :
                         somaPax.tpPax == "FREE" ? "FREE" : "MEIA";
                     paxsAux.justificativa = new List<string>();
                     for (int i = 0; i < somaPax.QtdePax; i++)
@@ -108,7 +108,7 @@ namespace API.Model
             List<Pax> Pax = Produtos.SelectMany(produto => produto.Pax, (produto, pax) => pax).ToList();
             List<string> tipoPaxPrincipal = Pax.Select(pax => pax.tpPax).Distinct().ToList();
 
-            var tipoPaxStopGetaway = new Dictionary<string, string> { { "ADT", "ADT" }, { "CHD", "CHD" }, { "INF", "COLO" }, { "SEN", "MI" }, { "RED", "RED" }, { "FREE", "FREE" } };
+            var tipoPaxStopGetaway = new Dictionary<string, string> { { "ADT", "ADT" }, { "PRV", "ADT" }, { "CHD", "CHD" }, { "INF", "COLO" }, { "SEN", "MI" }, { "RED", "RED" }, { "FREE", "FREE" } };
             var maxPax = 0;
             Dictionary<string, int> CadastroMaximoDePax = new Dictionary<string, int>();
             foreach (string tipoPax in tipoPaxPrincipal)
@@ -118,9 +118,11 @@ namespace API.Model
                 // across products; e.g. products with 2 and 3 ADT need 3, minus those already
                 // stored.
                 maxPax = Pax.Where(_pax => _pax.tpPax == tipoPax).Max(pax => pax.QtdePax);
-                // Throws KeyNotFoundException for an incoming type outside the mapping, such as
-                // PRV or null.
-                CadastroMaximoDePax.Add(tipoPaxStopGetaway[tipoPax], QtdadeAPI[tipoPaxStopGetaway[tipoPax]] < maxPax ? maxPax - QtdadeAPI[tipoPaxStopGetaway[tipoPax]] : 0);
+                // Throws KeyNotFoundException for an incoming type outside the mapping; PRV and
+                // null count as ADT.
+                var chaveTipo = tipoPax == null ? "ADT" : tipoPaxStopGetaway[tipoPax];
+                var faltantes = QtdadeAPI[chaveTipo] < maxPax ? maxPax - QtdadeAPI[chaveTipo] : 0;
+                CadastroMaximoDePax[chaveTipo] = CadastroMaximoDePax.ContainsKey(chaveTipo) ? Math.Max(CadastroMaximoDePax[chaveTipo], faltantes) : faltantes;
             }
 
             // para os receptivos tem que retirar um pax do ADT da maxima de pax para nao duplicar o pax lançado acima.
