@@ -232,7 +232,7 @@ public partial class ImportacaoReceptivo : Seguranca.cSessionControl
                             venda.dsAlterou = DateTime.Now.ToString("dd/MM/yy HH:mm:ss") + " " + nomeUsuario + " AFILIADOS_LINK";
                             venda.dsObservacoes3 = vmesmo.dsObservacoes3;
                             venda.dsObservacoes2 = vmesmo.dsObservacoes2;
-                            venda.dsObservacoes1 = vmesmo.dsObservacoes3;
+                            venda.dsObservacoes1 = vmesmo.dsObservacoes1;
                             venda.idUsuario = vmesmo.idUsuario;
                             venda.idEmissor = vmesmo.idEmissor;
                             venda.idEmpresa = vmesmo.idEmpresa;
