@@ -216,7 +216,7 @@ namespace API.Model
                 {
                     cVendasMes.cancelaTransacao();
                     EnviarErro(venda, ex);
-
+                    throw new Exception(ex.Message);
                 }
 
                 cVendaItensEmissivo test = new cVendaItensEmissivo();
@@ -612,7 +612,7 @@ namespace API.Model
                         // The method is rewritten on the incoming object after Metodo was already
                         // copied, so the stored Metodo keeps "pix-cielo", but the authorization
                         // below takes the NSU as it does for pix.
-                        if (itens.vc_metodo.Contains("pix-cielo"))
+                        if (!string.IsNullOrEmpty(itens.vc_metodo) && itens.vc_metodo.Contains("pix-cielo"))
                         {
                             itens.vc_metodo = "pix";
                         }
@@ -640,10 +640,11 @@ namespace API.Model
             }
             catch (Exception ex)
             {
-                // On any failure the payments built so far are still returned after the error is
-                // sent, so the sale can be saved with only part of its payments.
+                // On any failure the error is sent and rethrown, so the sale is not saved with
+                // only part of its payments.
                 cVendasEmissivo.cancelaTransacao();
                 EnviarErro(Reserva, ex);
+                throw new Exception(ex.Message);
             }
 
             return pagamentos;
