@@ -157,7 +157,7 @@ namespace API.Model
                     _itens.NCOMISSAOREMARCREPASSE = Item.NCOMISSAOREMARCREPASSE;
                     _itens.NCOMISSAOREMARCREPASSEMO = Item.NCOMISSAOREMARCREPASSEMO;
                     _itens.NADICBONUSMO = Item.NADICBONUSMO;
-                    _itens.NADICBONUS = Item.NADICBONUSMO;
+                    _itens.NADICBONUS = Item.NADICBONUS;
                     _itens.NRAV = Item.NRAV;
                     _itens.NRAVMO = Item.NRAVMO;
                     _itens.NTOTALDESCONTO = Item.NTOTALDESCONTO;
