@@ -240,8 +240,8 @@ namespace API.Model
 				_servico.NVALORDESCONTOMO = Seguranca.funcoes.CalcularValorItem("/", _servico.NTOTALDESCONTOMO, _servico.NPAX, 0, 3);
 				_servico.NVALORDESCONTO = Seguranca.funcoes.CalcularValorItem("/", _servico.NTOTALDESCONTO, _servico.NPAX, 0, 3);
 				// This is the discount share of the full foreign tariff. For example, 30.00
-				// discount over 2 pax at 150.00 gives 10.00%. A zero tariff throws.
-				_servico.NPERDESCONTO = Math.Round((_servico.NTOTALDESCONTOMO * 100) / (_servico.NTARIFAMO * _servico.NPAX), 2);
+				// discount over 2 pax at 150.00 gives 10.00%. A zero tariff gives 0.
+				_servico.NPERDESCONTO = (_servico.NTARIFAMO * _servico.NPAX) != 0 ? Math.Round((_servico.NTOTALDESCONTOMO * 100) / (_servico.NTARIFAMO * _servico.NPAX), 2) : 0;
 				decimal comissaoRepasse = Math.Round((_servico.NTARIFA * _servico.NPERCOMISSAOREPASSE) / 100, 2);
 				decimal comissaoRepasseMO = Math.Round((_servico.NTARIFAMO * _servico.NPERCOMISSAOREPASSE) / 100, 2);
 				// The pass-on total adds the RAV to the percentage commission. The "normal"

@@ -146,9 +146,8 @@ namespace API.Model
 
                 ItemEmissivo.NVALORDESCONTO = Seguranca.funcoes.CalcularValorItem("/", ItemEmissivo.NTOTALDESCONTO, ItemEmissivo.NPAX);
                 ItemEmissivo.NVALORDESCONTOMO = Seguranca.funcoes.CalcularValorItem("/", ItemEmissivo.NTOTALDESCONTOMO, ItemEmissivo.NPAX);
-                // NTARIFAMO * NPAX is the divisor, so a zero original-currency fare or zero adult
-                // passengers makes this division throw.
-                ItemEmissivo.NPERDESCONTO = Math.Round((ItemEmissivo.NTOTALDESCONTOMO * 100) / (ItemEmissivo.NTARIFAMO * ItemEmissivo.NPAX), 2);
+                // NTARIFAMO * NPAX is the divisor; when it is zero the discount percentage is 0.
+                ItemEmissivo.NPERDESCONTO = (ItemEmissivo.NTARIFAMO * ItemEmissivo.NPAX) != 0 ? Math.Round((ItemEmissivo.NTOTALDESCONTOMO * 100) / (ItemEmissivo.NTARIFAMO * ItemEmissivo.NPAX), 2) : 0;
 
                 decimal ValorComissaoRepasseNew = Math.Round(ItemEmissivo.NBASEREPASSE * ItemEmissivo.NPERCOMISSAOREPASSE / 100, 2);
                 decimal ValorComissaoRepasseMoedaOriginalNew = Math.Round(ItemEmissivo.NBASEREPASSEMO * ItemEmissivo.NPERCOMISSAOREPASSE / 100, 2);
@@ -166,7 +165,7 @@ namespace API.Model
                 // Charged-currency values are converted only when IDMOEDACOB is not 1; otherwise
                 // they are copied unchanged.
                 ItemEmissivo.NTARIFACOB = (ItemEmissivo.IDMOEDACOB != 1) ? Seguranca.funcoes.calculacambio(Tarifas.MoedaItem["Operador"], ItemEmissivo.NTARIFA, Tarifas.Cambio) : ItemEmissivo.NTARIFA;
-                ItemEmissivo.NTARIFANETCOB = (ItemEmissivo.IDMOEDACOB != 1) ? Seguranca.funcoes.calculacambio(Tarifas.MoedaItem["Operador"], ItemEmissivo.NTARIFA, Tarifas.Cambio) : ItemEmissivo.NTARIFA;
+                ItemEmissivo.NTARIFANETCOB = (ItemEmissivo.IDMOEDACOB != 1) ? Seguranca.funcoes.calculacambio(Tarifas.MoedaItem["Operador"], ItemEmissivo.NTARIFANET, Tarifas.Cambio) : ItemEmissivo.NTARIFANET;
                 ItemEmissivo.NTAXAEMBARQUECOB = (ItemEmissivo.IDMOEDACOB != 1) ? Seguranca.funcoes.calculacambio(Tarifas.MoedaItem["Operador"], ItemEmissivo.NTAXAEMBARQUE, Tarifas.Cambio) : ItemEmissivo.NTAXAEMBARQUE;
                 ItemEmissivo.NCOMISSAONORMALCOB = (ItemEmissivo.IDMOEDACOB != 1) ? Seguranca.funcoes.calculacambio(Tarifas.MoedaItem["Operador"], ItemEmissivo.NCOMISSAOEMPRESA, Tarifas.Cambio) : ItemEmissivo.NCOMISSAOEMPRESA;
                 ItemEmissivo.NCOMISSAOEMPRESACOB = (ItemEmissivo.IDMOEDACOB != 1) ? Seguranca.funcoes.calculacambio(Tarifas.MoedaItem["Operador"], ItemEmissivo.NCOMISSAOEMPRESA, Tarifas.Cambio) : ItemEmissivo.NCOMISSAOEMPRESA;

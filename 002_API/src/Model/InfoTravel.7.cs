@@ -160,8 +160,8 @@ namespace API.Model
                     item.NVALORDESCONTOMO = Convert.ToDecimal(Math.Round(item.NTOTALDESCONTOMO / item.NPAX / item.NNOITES, 2));
                     item.NVALORDESCONTO = Convert.ToDecimal(Math.Round(item.NTOTALDESCONTO / item.NPAX / item.NNOITES, 2));
                     // The discount percentage is the total discount over the fare times pax times
-                    // nights. A zero NTARIFAMO makes this divide by zero.
-                    item.NPERDESCONTO = Math.Round((item.NTOTALDESCONTOMO * 100) / (item.NTARIFAMO * item.NPAX * item.NNOITES), 2);
+                    // nights; a zero NTARIFAMO gives 0.
+                    item.NPERDESCONTO = (item.NTARIFAMO * item.NPAX * item.NNOITES) != 0 ? Math.Round((item.NTOTALDESCONTOMO * 100) / (item.NTARIFAMO * item.NPAX * item.NNOITES), 2) : 0;
                     var comissaoTarifaRepasse = Math.Round(((item.NTARIFA * item.NPERCOMISSAOREPASSE) / 100), 2);
                     var comissaoTarifaRepasseMO = Math.Round(((item.NTARIFAMO * item.NPERCOMISSAOREPASSE) / 100), 2);
                     item.NCOMISSAOREPASSE = (comissaoTarifaRepasse + item.NRAV);
@@ -190,7 +190,7 @@ namespace API.Model
                     }
                     item.IDMOEDACOB = Convert.ToInt32(moedaOperadora);
                     item.NTARIFACOB = Math.Round(funcoes.calculacambio(infoMoeda[0]["operador"], item.NTARIFA, valor.Cambio, 3), 2);
-                    item.NTARIFANETCOB = Math.Round(funcoes.calculacambio(infoMoeda[0]["operador"], item.NTARIFA, valor.Cambio, 3), 2);
+                    item.NTARIFANETCOB = Math.Round(funcoes.calculacambio(infoMoeda[0]["operador"], item.NTARIFANET, valor.Cambio, 3), 2);
                     item.NTAXADUCOB = decimal.Zero;
                     item.NTAXAEMBARQUECOB = decimal.Zero;
                     item.NSEGUROSCOB = decimal.Zero;
