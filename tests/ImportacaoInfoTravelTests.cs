@@ -229,6 +229,7 @@ namespace Tests
             Assert.Equal(150.00m, Convert.ToDecimal(item["NTARIFANET"]));
             Assert.Equal(1200.00m, Convert.ToDecimal(item["NTOTALITEM"]));
             Assert.Equal(900.00m, Convert.ToDecimal(item["NTOTALNET"]));
+            Assert.Equal(50.00m, Convert.ToDecimal(item["NLUCROVENDA"]));   // fare less net, per guest and night
 
             // OMNIBEES: the supplier is the hotel of the locator's code (put in by the first booking, found
             // by it at the second), on OMNIBEES's services and in the supplier's own billing currency

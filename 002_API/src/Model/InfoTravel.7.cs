@@ -127,6 +127,8 @@ namespace API.Model
                     item.NCOMISSAOOVERMO = decimal.Zero;
                     item.NCOMISSAOEMPRESA = item.NCOMISSAONORMAL;
                     item.NCOMISSAOEMPRESAMO = item.NCOMISSAONORMALMO;
+                    nTarifa = item.NCOMISSAONORMAL;
+                    nTarifaMo = item.NCOMISSAONORMALMO;
                     // Profit plus expense extras spread per pax per night to 3 decimals, then
                     // added to the fare to give the pass-through base. For example, extras of 60
                     // for 2 pax over 3 nights add 10 to the fare.
