@@ -186,8 +186,8 @@ namespace API.Model
                     }
                     else
                     {
-                        // On 401 a new token is requested and the whole lookup runs again with it.
-                        // This repeats for as long as the portal keeps answering 401.
+                        // On 401 a new token is requested and the request is sent once more with it.
+                        // A second failure raises a portal error.
                         if (response.StatusCode == HttpStatusCode.Unauthorized)
                         {
                             Token token1 = new Token(cws.trasacao);
@@ -201,7 +201,15 @@ namespace API.Model
                                 cws.fechaConexao();
                                 throw new Exception("#Erro ao buscar Token do POrtal: " + response.Content);
                             }
-                            return reservaCompreFacil = IntegracaoCompreFacil.BuscarReservaCompraFacil(localizador, token1, ref idConsultorAgencia, param);
+                            RestRequest request1 = new RestRequest(Method.GET);
+                            request1.AddHeader("Authorization", token1.token_type + " " + token1.token);
+                            request1.AddParameter("text/plain", (object)"", ParameterType.RequestBody);
+                            response = restClient.Execute(request1);
+                            if (response.StatusCode != HttpStatusCode.OK || response.Content.IndexOf("message:") != -1)
+                                throw new Exception("#Portal Retornou erro ao buscar Reserva: " + response.Content);
+                            reservaCompreFacil = Newtonsoft.Json.JsonConvert.DeserializeObject<IntegracaoCompreFacil.ReservaCompreFacil>(response.Content);
+                            reservaCompreFacil.DataPagamento = string.IsNullOrEmpty(reservaCompreFacil.DataPagamento.ToString()) ? new DateTime?(DateTime.Now) : reservaCompreFacil.DataPagamento;
+                            return reservaCompreFacil;
                         }
                         else
                             throw new Exception("#Portal Retornou erro ao buscar Reserva: " + response.Content);
