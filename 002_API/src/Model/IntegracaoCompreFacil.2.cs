@@ -32,6 +32,10 @@ namespace API.Model
                 // Checks whether this portal locator is already recorded. Its result decides
                 // whether anything is written.
                 reservaJaExiste = _litens.ValidarLocalizadorPortal(reserva.Id, false);
+                if (reservaJaExiste)
+                {
+                    _lVendas.cancelaTransacao();
+                }
             }
             catch (Exception ex)
             {
@@ -397,7 +401,7 @@ namespace API.Model
                         _litens.NCOMISSAOREMARCREPASSE = item.NCOMISSAOREMARCREPASSE;
                         _litens.NCOMISSAOREMARCREPASSEMO = item.NCOMISSAOREMARCREPASSEMO;
                         _litens.NADICBONUSMO = item.NADICBONUSMO;
-                        _litens.NADICBONUS = item.NADICBONUSMO;
+                        _litens.NADICBONUS = item.NADICBONUS;
                         _litens.NRAV = item.NRAV;
                         _litens.NRAVMO = item.NRAVMO;
                         _litens.NLUCROVENDA = item.NLUCROVENDA;

@@ -519,7 +519,7 @@ namespace API.Model
                     objVendaItens.NCOMISSAOREMARCREPASSE = aereo.NCOMISSAOREMARCREPASSE;
                     objVendaItens.NCOMISSAOREMARCREPASSEMO = aereo.NCOMISSAOREMARCREPASSEMO;
                     objVendaItens.NADICBONUSMO = aereo.NADICBONUSMO;
-                    objVendaItens.NADICBONUS = aereo.NADICBONUSMO;
+                    objVendaItens.NADICBONUS = aereo.NADICBONUS;
                     objVendaItens.NRAV = aereo.NRAV;
                     objVendaItens.NRAVMO = aereo.NRAVMO;
                     objVendaItens.NLUCROVENDA = aereo.NLUCROVENDA;
