@@ -631,10 +631,11 @@ namespace API.Model
                     objPax.dsSobrenome = pax.dsSobrenome;
                     objPax.nimportadorvenda = pax.nimportadorvenda.ToString();
                     objPax.dsBilheteLocInicial = pax.dsBilheteLocInicial;
-                    // The index counts across all flight travellers in list order, not per type,
-                    // so the lookup result and the list position must line up.
-                    objPax.dsTipoPax = retornoBusca[contadorDeIdTipoPax]["tpPax"];
-                    objPax.idPaxReceptivo = retornoBusca[contadorDeIdTipoPax]["idPaxReceptivo"];
+                    // The index counts the earlier flight travellers of the same type in list
+                    // order, so it points into this type's lookup result.
+                    var indiceTipoPax = ListaDePaxsAereo.Take(contadorDeIdTipoPax).Count(p => p.dsTipoPax == pax.dsTipoPax);
+                    objPax.dsTipoPax = retornoBusca[indiceTipoPax]["tpPax"];
+                    objPax.idPaxReceptivo = retornoBusca[indiceTipoPax]["idPaxReceptivo"];
                     // Flight travellers are always linked with the entry type "INTEIRA".
                     objPax.EntradaEvento = "INTEIRA";
                     objPax.tipoPaxAnterior = "INTEIRA";
