@@ -143,7 +143,7 @@ namespace API.Model
                     objVendaAereo.DDATAIN = aereo.BloqueioAereo.DataIn;
                     objVendaAereo.DDATAOUT = aereo.BloqueioAereo.DataOut;
                     objVendaAereo.DSTIPOPAX = "ADT";
-                    objVendaAereo.DSORDEMCOMPRA = reserva.PacoteReservas[contador].ReferenciaInterna;
+                    objVendaAereo.DSORDEMCOMPRA = reserva.PacoteReservas.First(p => p.Aereos.Contains(aereo)).ReferenciaInterna;
                     var fornecedorComMoeda = PegarFornecedorAereo(venda, aereo, objVendaAereo, dadosMoedaFormulario[0]);
                     objVendaAereo.NIMPORTADORVENDA = reserva.Id.ToString();
                     objVendaAereo.DDATAEMISSAOITEM = Convert.ToDateTime(reserva.DataPagamento);
@@ -384,8 +384,6 @@ namespace API.Model
                         objVendaAereo.NTOTALNETMO = valorTaxaTotal;
                         objVendaAereo.NTOTALNET = valorConvertido;
                         objVendaAereo.NFORMAPAGAMENTO = 1;
-                        objVendaAereo.NPAGODIRETO = operadora == 1 ? objVendaAereo.NTOTALITEM : PagoFornecedoraux;
-                        objVendaAereo.NPAGODIRETOMO = objVendaAereo.NTOTALITEMMO;
                         objVendaAereo.NPERPROMOTOR = PercentualPromotor;
                         objVendaAereo.DVENCIMENTOPROMOTOR = DataVencimentoPromotor;
                         objVendaAereo.NCOMISSAOPROMOTORMO = Math.Round(objVendaAereo.NTARIFAMO * objVendaAereo.NPERPROMOTOR / 100, 2);
@@ -422,6 +420,8 @@ namespace API.Model
                         // operator.
                         objVendaAereo.NTOTALITEM = totalItem - descontoItem + adicionalLucro + objVendaAereo.NADICEXTRAS;
                         objVendaAereo.NTOTALITEMMO = Math.Round(funcoes.calculacambio(dados1[0]["operadorInverso"], objVendaAereo.NTOTALITEM, cambio, 3), 2);
+                        objVendaAereo.NPAGODIRETO = operadora == 1 ? objVendaAereo.NTOTALITEM : PagoFornecedoraux;
+                        objVendaAereo.NPAGODIRETOMO = objVendaAereo.NTOTALITEMMO;
                         objVendaAereo.NPAGOOUTROS = operadora == 1 ? objVendaAereo.NTOTALITEM : pagoOutrosaux;
                         objVendaAereo.NPAGOOUTROSMO = operadora == 1 ? objVendaAereo.NTOTALITEMMO : pagoOutrosaux;
                         // The repasse commission applies only to operadora 1. For example, a base
@@ -449,7 +449,7 @@ namespace API.Model
                         // operator returned by PegarFornecedorAereo, not the one from the currency
                         // lookup.
                         objVendaAereo.NTARIFACOB = operadora == 1 ? funcoes.calculacambio(fornecedorComMoeda, objVendaAereo.NTARIFA, cambio, 3) : 0;
-                        objVendaAereo.NTARIFANETCOB = operadora == 1 ? funcoes.calculacambio(fornecedorComMoeda, objVendaAereo.NTARIFA, cambio, 3) : 0;
+                        objVendaAereo.NTARIFANETCOB = operadora == 1 ? funcoes.calculacambio(fornecedorComMoeda, objVendaAereo.NTARIFANET, cambio, 3) : 0;
                         objVendaAereo.NTAXAEMBARQUECOB = operadora == 1 ? funcoes.calculacambio(fornecedorComMoeda, objVendaAereo.NTAXAEMBARQUE, cambio, 3) : 0;
                         objVendaAereo.NCOMISSAONORMALCOB = operadora == 1 ? funcoes.calculacambio(fornecedorComMoeda, objVendaAereo.NCOMISSAOEMPRESA, cambio, 3) : 0;
                         objVendaAereo.NCOMISSAOEMPRESACOB = operadora == 1 ? funcoes.calculacambio(fornecedorComMoeda, objVendaAereo.NCOMISSAOEMPRESA, cambio, 3) : 0;
