@@ -252,9 +252,6 @@ namespace API.Model
                     itemvenda.NFORMAPAGAMENTO = 1;
 
 
-                    itemvenda.NPAGODIRETO = (operadora == 1) ? itemvenda.NTOTALITEM : pagamentoDireto;
-                    itemvenda.NPAGODIRETOMO = itemvenda.NTOTALITEMMO;
-
                     itemvenda.NPERPROMOTOR = PercentualPromotor;
                     itemvenda.DVENCIMENTOPROMOTOR = DataVencimentoPromotor;
                     itemvenda.NCOMISSAOPROMOTORMO = Math.Round((itemvenda.NTARIFAMO * itemvenda.NPERPROMOTOR) / 100, 2);
@@ -283,6 +280,8 @@ namespace API.Model
                     // The item total is the manual total less all discounts plus the extras.
                     itemvenda.NTOTALITEM = totalManual - descontoTarifa + conexao + itemvenda.NADICEXTRAS;
                     itemvenda.NTOTALITEMMO = Math.Round(funcoes.calculacambio(moedaCalculo["operadorInverso"], itemvenda.NTOTALITEM, valorCambio), 2);
+                    itemvenda.NPAGODIRETO = (operadora == 1) ? itemvenda.NTOTALITEM : pagamentoDireto;
+                    itemvenda.NPAGODIRETOMO = itemvenda.NTOTALITEMMO;
                     itemvenda.NPAGOOUTROS = (operadora == 1) ? itemvenda.NTOTALITEM : pagamentoOutros;
                     itemvenda.NPAGOOUTROSMO = (operadora == 1) ? itemvenda.NTOTALITEMMO : pagamentoOutros;
 
@@ -311,7 +310,7 @@ namespace API.Model
                     // When operadora is 1, billing values are converted with the supplier's own
                     // billing operator. When it is 0, they are zeroed.
                     itemvenda.NTARIFACOB = (operadora == 1) ? Convert.ToDecimal(funcoes.calculacambio(fornecedordados["OperadorCobranca"], itemvenda.NTARIFA, valorCambio)) : 0;
-                    itemvenda.NTARIFANETCOB = (operadora == 1) ? Convert.ToDecimal(funcoes.calculacambio(fornecedordados["OperadorCobranca"], itemvenda.NTARIFA, valorCambio)) : 0;
+                    itemvenda.NTARIFANETCOB = (operadora == 1) ? Convert.ToDecimal(funcoes.calculacambio(fornecedordados["OperadorCobranca"], itemvenda.NTARIFANET, valorCambio)) : 0;
                     itemvenda.NTAXAEMBARQUECOB = (operadora == 1) ? Convert.ToDecimal(funcoes.calculacambio(fornecedordados["OperadorCobranca"], itemvenda.NTAXAEMBARQUE, valorCambio)) : 0;
                     itemvenda.NCOMISSAONORMALCOB = (operadora == 1) ? Convert.ToDecimal(funcoes.calculacambio(fornecedordados["OperadorCobranca"], itemvenda.NCOMISSAOEMPRESA, valorCambio)) : 0;
                     itemvenda.NCOMISSAOEMPRESACOB = (operadora == 1) ? Convert.ToDecimal(funcoes.calculacambio(fornecedordados["OperadorCobranca"], itemvenda.NCOMISSAOEMPRESA, valorCambio)) : 0;
