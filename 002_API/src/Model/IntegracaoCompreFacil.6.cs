@@ -141,7 +141,7 @@ namespace API.Model
 
             if (casas)
                 _pessoas.Add(reserva.Pessoas.FirstOrDefault(x => x.TipoDesc == "ADT"));
-            else
+            else if (quartoSequencia <= 0 && !aereos)
                 _pessoas = reserva.Pessoas;
 
             string _bilhete = "";
@@ -190,10 +190,9 @@ namespace API.Model
                     }
                 }
 
-                // In air mode, totalPaxAdicionado carries over between calls by ref. indexPax >
-                // totalPaxAdicionado skips passengers already placed by an earlier call, and
-                // indexVou < paxAereo caps how many this call adds.
-                if (quartoSequencia == _pessoa.Quarto | servicosOffline | outrosServicos || (aereos && indexPax > totalPaxAdicionado && indexVou < paxAereo) | casas)
+                // In air mode the list holds only this fare type's passengers, and indexVou <
+                // paxAereo caps how many this call adds.
+                if (quartoSequencia == _pessoa.Quarto | servicosOffline | outrosServicos || (aereos && indexVou < paxAereo) | casas)
                 {
                     pax.idVenda = item.IDVENDA;
                     pax.idSeqItens = item.IDSEQITENS;
