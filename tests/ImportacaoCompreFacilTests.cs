@@ -285,6 +285,26 @@ namespace Tests
             Assert.Equal("ANA SOUZA", (string)cartao["dsnome"]);
             Assert.Equal(new DateTime(2026, 3, 10, 14, 30, 0), Convert.ToDateTime(cartao["dDataEmissao"]));
             Assert.Equal("880101", (string)cartao["localizador"]);
+
+            // a second booking paid by two bank slips: one record per slip, with its own amount, line and due day
+            banco.Sql("INSERT INTO Integrador (dsChave, onasys, agrupamento) VALUES ('Boletos', 136, 3)");
+            JObject comBoletos = Reserva(880102, c, "2026-03-12T10:00:00");
+            var pagamento = comBoletos["Pagamentos"][0];
+            pagamento["TipoDesc"] = "Boleto Bancário";
+            pagamento["Cartoes"] = new JArray();
+            string linha1 = "23790.00001 00000.000001 00000.000001 1 10000000100000", linha2 = "23790.00002 00000.000002 00000.000002 2 10000000130000";
+            pagamento["Boletos"] = JArray.FromObject(new[]
+            {
+                new { Parcela = 1, LinhaDigitavel = linha1, Vencimento = "2026-04-10T00:00:00", Valor = 1000.00 },
+                new { Parcela = 2, LinhaDigitavel = linha2, Vencimento = "2026-05-15T00:00:00", Valor = 1300.00 },
+            });
+            Publica(comBoletos);
+            var (status2, corpo2) = Envia("Integrador/ImportarReservasCompreFacil", new { Reserva = 880102, TipoImportacao = "IMP.MANUAL ", Integrador = "Portal Genius" });
+            Assert.True(status2 == HttpStatusCode.OK, corpo2);
+            var boletos = banco.Tabela($"SELECT * FROM cartoesdavenda WHERE IdVenda = {VendaDaReserva(880102)} ORDER BY IdLancamento").Rows.Cast<DataRow>().ToList();
+            Assert.Equal(new[] { 1000.00m, 1300.00m }, boletos.Select(b => Convert.ToDecimal(b["nValorCartao"])));   // together the 2 300.00 paid
+            Assert.Equal(new[] { linha1, linha2 }, boletos.Select(b => (string)b["nNumeroCartao"]));
+            Assert.Equal(new[] { 10, 15 }, boletos.Select(b => Convert.ToInt32(b["nDiaVencimentoCC"])));
         }
 
         [Fact]

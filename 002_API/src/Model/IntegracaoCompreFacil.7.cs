@@ -533,9 +533,8 @@ namespace API.Model
                         }
                         else if (reserva.Pagamentos[f].Boletos.Any())
                         {
-                            // Each bank slip is a separate record, but the amount, the digitable
-                            // line and the due day are always taken from the entry and the first
-                            // slip. Only dPrimeiroVcto follows the current slip.
+                            // Each bank slip is a separate record with its own digitable line, due
+                            // dates and amount.
                             foreach (var boleto in reserva.Pagamentos[f].Boletos)
                             {
                                 dadosSettings = BuscarTipoPagamento("Boletos");
@@ -543,7 +542,7 @@ namespace API.Model
                                 idPagamento = reserva.Pagamentos[f].Id;
                                 ContratoPagamentos(reserva, idPagamento, p, false);
 
-                                decimal valorOriginal = Convert.ToDecimal(reserva.Pagamentos[f].Valor);
+                                decimal valorOriginal = Convert.ToDecimal(boleto.Valor);
                                 decimal vlLiquido = valorOriginal;
 
                                 string CPF = reserva.Pagamentos[f].PaxPagante.CPF;
@@ -553,7 +552,7 @@ namespace API.Model
 
                                 p.idAgrupamentoPagamento = Convert.ToInt32(dadosSettings["agrupamento"]);
                                 p.idContaContabil = Convert.ToInt32(dadosSettings["briverix"]);
-                                p.nNumeroCartao = reserva.Pagamentos[f].Boletos[0].LinhaDigitavel;
+                                p.nNumeroCartao = boleto.LinhaDigitavel;
                                 p.nNumParcelas = reserva.Pagamentos[f].CondicaoPagamento.Parcelas;
                                 p.nTaxaCC = 0;
                                 p.nTaxaAntecip = 0;
@@ -573,7 +572,7 @@ namespace API.Model
                                 p.dsnome = reserva.Pagamentos[f].PaxPagante.Nome + " " + reserva.Pagamentos[f].PaxPagante.Sobrenome;
                                 p.dsemail = reserva.Pagamentos[f].PaxPagante.Email;
                                 p.dstelefone = reserva.Pagamentos[f].PaxPagante.Telefone;
-                                p.nDiaVencimentoCC = Convert.ToDateTime(reserva.Pagamentos[f].Boletos[0].Vencimento).Day;
+                                p.nDiaVencimentoCC = Convert.ToDateTime(boleto.Vencimento).Day;
                                 pagamentos.Add(p);
                                 p = new Pagamentos();
                             }
