@@ -16,6 +16,7 @@ namespace API.Model
         private static int idEmissorItem;
         private static int idCategoriaComissao;
         private static Dictionary<string, Dictionary<string, object>> ServicosPadroes { get; set; }
+        private static readonly object lockImportacao = new object();
 
         public static void ValidarLocalizador(string localizador)
         {
@@ -34,6 +35,9 @@ namespace API.Model
         }
         public static void ImportarCompreFacil(int localizador, Token token, ParametrosManuais param, ref string vendas)
         {
+            // Imports share the static fields of this class, so only one runs at a time.
+            lock (lockImportacao)
+            {
             #region [ Baixar Reserva ]
             #region [ Comum ]
             // Shared static state from any earlier import is reset here, since these fields live
@@ -215,6 +219,7 @@ namespace API.Model
                 salvarVendaReceptivo(reserva, venda, pagamentos, veHotel, notUsed, veAereos, veAereo, veServicos, servicos, param, ref vendas, importaPorOperadora);
             #endregion
             #endregion
+            }
         }
 
         /// <summary>
