@@ -241,9 +241,9 @@ namespace API.Model
                     // category (TI or TO); otherwise each package item is dated one day after the
                     // previous one, starting at the service start date (item 0 on De, item 1 on De
                     // + 1).
-                    item.DDATAIN = produtos[i]["dsCateg"] == "TI" && dateArrival.Contains("/") || dateArrival.Contains("-") ? Convert.ToDateTime(dateArrival) : produtos[i]["dsCateg"] == "TO" && dateDeparture.Contains("/") || dateDeparture.Contains("-") ? Convert.ToDateTime(dateDeparture) : _servico.De.AddDays(i);
+                    item.DDATAIN = produtos[i]["dsCateg"] == "TI" && (dateArrival.Contains("/") || dateArrival.Contains("-")) ? Convert.ToDateTime(dateArrival) : produtos[i]["dsCateg"] == "TO" && (dateDeparture.Contains("/") || dateDeparture.Contains("-")) ? Convert.ToDateTime(dateDeparture) : _servico.De.AddDays(i);
                     item.DSHORAIN = produtos[i]["dsCateg"] == "TO" ? departureTime : produtos[i]["dsCateg"] == "TI" ? timeDeparture : "";
-                    item.DDATAOUT = produtos[i]["dsCateg"] == "TO" && dateDeparture.Contains("/") || dateDeparture.Contains("-") ? Convert.ToDateTime(dateDeparture) : _servico.De.AddDays(i);
+                    item.DDATAOUT = produtos[i]["dsCateg"] == "TO" && (dateDeparture.Contains("/") || dateDeparture.Contains("-")) ? Convert.ToDateTime(dateDeparture) : _servico.De.AddDays(i);
                     item.DSHORAOUT =departureTime;
                     item.DSCIAIN = airportArrival;
                     item.DSCIAOUT = airportDepature;
@@ -414,7 +414,7 @@ namespace API.Model
                         nValorDisponivel = Math.Round((item.NTOTALITEM * 100) / Convert.ToDecimal(reserva.ValorTotal), 2);
                         nValorCaixa = Math.Round((pagamentoDiretoFornecedor * nValorDisponivel) / 100, 2);
                         nValorReceber = Math.Round(Convert.ToDecimal(reserva.ValorTotal) - nValorCaixa, 2);
-                        item.NTOTALNET = (item.NTOTALNET - item.NTOTALNET) - nValorCaixa;
+                        item.NTOTALNET = item.NTOTALNET - nValorCaixa;
                         item.NTOTALNETMO = item.NTOTALNET;
                     }
 
