@@ -108,8 +108,9 @@ namespace API.Model
 						item.NVALORDESCONTOMO = decimal.Zero;
 						// EMD amounts are matched to the passenger by first name and surname only.
 						// Every passenger with the same name pair receives the same sum.
-						item.NOUTRASTAXASMO += EMDS.Where(x => x.Passenger.Person.FirstName == itemPax.Person.FirstName && x.Passenger.Person.Surname == itemPax.Person.Surname).Select(x => x.Amount).Sum();
-						item.NOUTRASTAXAS = item.NOUTRASTAXASMO;
+						decimal valorEmd = EMDS.Where(x => x.Passenger.Person.FirstName == itemPax.Person.FirstName && x.Passenger.Person.Surname == itemPax.Person.Surname).Select(x => x.Amount).Sum();
+						item.NOUTRASTAXASMO += valorEmd;
+						item.NOUTRASTAXAS += valorEmd;
 						// Adiciona os passageiros
 						AdicionarPax(PAX, DetalhesDaVenda[0], itemPax, item);
 					}
@@ -198,16 +199,16 @@ namespace API.Model
 						item.NVALORDESCONTOMO = decimal.Zero;
 
 						// Captura valores
-						TarifaSemMarkup = HotelPrice(RD, moedaPadrao, "Sale", "FarePrice", out valorConvertido);
-						Tarifa += valorConvertido;
+						TarifaSemMarkup = HotelPrice(RD, moedaPadrao, "Sale", "FarePrice", out valorConvertido) / RD.Rooms.Count();
+						Tarifa += valorConvertido / RD.Rooms.Count();
 
 						// Captura valores e diviri por dias e pessoas
 						decimal tarifaRateada = Seguranca.funcoes.CalcularValorItem("/", Convert.ToDecimal(Tarifa), item.NPAX, item.NNOITES, 3);
 						decimal tarifaSemMarkupRateada = Seguranca.funcoes.CalcularValorItem("/", Convert.ToDecimal(TarifaSemMarkup), item.NPAX, item.NNOITES, 3);
 
 						// Captura valores
-						decimal Taxa = HotelPrice(RD, moedaPadrao, "Sale", "Tax", out valorConvertido);
-						decimal TaxaRav = valorConvertido;
+						decimal Taxa = HotelPrice(RD, moedaPadrao, "Sale", "Tax", out valorConvertido) / RD.Rooms.Count();
+						decimal TaxaRav = valorConvertido / RD.Rooms.Count();
 
 						// Captura valores e diviri por dias e pessoas
 						decimal taxaRateada = Seguranca.funcoes.CalcularValorItem("/", Convert.ToDecimal(TaxaRav), item.NPAX, item.NNOITES, 3);
