@@ -186,7 +186,7 @@ namespace API.Model
                     item.NCOMISSAONORMALREPASSEMO = item.NBASEREPASSEMO * perEmpresa.PerRepasse / 100;
                 }
 
-                if (OverPrice > 0.00M)
+                if (OverPrice == 0.00M)
                 {
                     item.NCOMISSAOOVERREPASSE = (item.NBASEREPASSE - item.NCOMISSAONORMALREPASSE) * item.NPEROVERREPASSE / 100;
                     item.NCOMISSAOOVERREPASSEMO = (item.NBASEREPASSE - item.NCOMISSAONORMALREPASSE) * item.NPEROVERREPASSE / 100;
