@@ -317,8 +317,6 @@ namespace API.Model
 
             item.NADICLUCRO = item.NADICLUCRO * item.NPAX;
             item.NADICLUCROMO = item.NADICLUCROMO * item.NPAX;
-            item.NVALORIRRF = item.NVALORIRRF * item.NPAX;
-            item.NVALORIRRFMO = item.NVALORIRRFMO * item.NPAX;
             item.NTAXAPROVISAOMO = 0;
             item.NTAXAPROVISAO = 0;
 

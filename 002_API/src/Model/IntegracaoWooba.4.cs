@@ -326,8 +326,6 @@ namespace API.Model
             // further scaling.
             item.NADICLUCRO = item.NADICLUCRO * item.NPAX;
             item.NADICLUCROMO = item.NADICLUCROMO * item.NPAX;
-            item.NVALORIRRF = item.NVALORIRRF * item.NPAX;
-            item.NVALORIRRFMO = item.NVALORIRRFMO * item.NPAX;
 
             // Cleared so the provision is zero whenever the profit is not positive.
             item.NTAXAPROVISAOMO = 0;
@@ -385,8 +383,8 @@ namespace API.Model
                 item.NPAGOOUTROSMO = item.NTOTALITEMMO;
             }
 
-            item.NETCLIENTE = item.NTOTALITEM - (item.NCOMISSAOREPASSE * item.NPAX);
-            item.NETCLIENTEMO = item.NTOTALITEMMO - (item.NCOMISSAOREPASSEMO * item.NPAX);
+            item.NETCLIENTE = item.NTOTALITEM - (item.NCOMISSAOREPASSE * item.NQUANTIDADE);
+            item.NETCLIENTEMO = item.NTOTALITEMMO - (item.NCOMISSAOREPASSEMO * item.NQUANTIDADE);
 
             item.NTOTALNET = item.NTARIFA + item.NTAXADU + item.NTAXAEMBARQUE + item.NOUTRASTAXAS;
             item.NTOTALNET -= item.NCOMISSAOEMPRESA;
@@ -503,9 +501,9 @@ namespace API.Model
 
                     nBaseImposto = Math.Round((nBaseImposto * 25) / 100, 2);
 
-                    // The tax is the base divided by nPer, so nPer 0 throws DivideByZeroException.
+                    // The tax is nPer percent of the base.
                     // A 25% base of 125 with nPer 10 gives 12.50.
-                    item.NVALORIRRFMO = Math.Round((nBaseImposto / nPer), 2);
+                    item.NVALORIRRFMO = Math.Round((nBaseImposto * nPer / 100), 2);
                     item.NVALORIRRF = item.NVALORIRRFMO;
                     item.NPERIRRF = nPer;
                     break;
@@ -516,8 +514,8 @@ namespace API.Model
 
                     nBaseImposto = Math.Round((nBaseImposto * 25) / 100, 2);
 
-                    item.NVALORIRRFMO = Math.Round((nBaseImposto / nPer), 2);
-                    item.NVALORIRRF = Math.Round((nBaseImposto / nPer), 2);
+                    item.NVALORIRRFMO = Math.Round((nBaseImposto * nPer / 100), 2);
+                    item.NVALORIRRF = Math.Round((nBaseImposto * nPer / 100), 2);
                     item.NPERIRRF = nPer;
                     break;
                 default:
