@@ -208,6 +208,10 @@ namespace API.Model
             {
                 Vendas.cancelaTransacao();
             }
+            finally
+            {
+                Vendas.Dispose();
+            }
 
             return retorno;
         }
