@@ -347,7 +347,7 @@ namespace API.Model
             _item.NCOMISSAOOVERREPASSEMO = _aereo.NCOMISSAOOVERREPASSEMO;
             _item.NPEROVERREPASSE = _aereo.NPEROVERREPASSE;
             _item.NADICBONUSMO = _aereo.NADICBONUSMO;
-            _item.NADICBONUS = _aereo.NADICBONUSMO;
+            _item.NADICBONUS = _aereo.NADICBONUS;
             _item.NRAV = _aereo.NRAV;
             _item.NRAVMO = _aereo.NRAVMO;
             _item.NLUCROVENDA = _aereo.NLUCROVENDA;
