@@ -98,7 +98,7 @@ namespace API.Model
             _item.NCOMISSAOREMARCREPASSE = _hotel.NCOMISSAOREMARCREPASSE;
             _item.NCOMISSAOREMARCREPASSEMO = _hotel.NCOMISSAOREMARCREPASSEMO;
             _item.NADICBONUSMO = _hotel.NADICBONUSMO;
-            _item.NADICBONUS = _hotel.NADICBONUSMO;
+            _item.NADICBONUS = _hotel.NADICBONUS;
             _item.NRAV = _hotel.NRAV;
             _item.NRAVMO = _hotel.NRAVMO;
             _item.NLUCROVENDA = _hotel.NLUCROVENDA;
@@ -265,12 +265,13 @@ namespace API.Model
 
             // Two lookups are chained. The first takes the first MonetaryDetail whose description
             // equals tipoTarifa. The second takes that detail's first MonetaryInfo that matches
-            // both _tarifas and Moeda.dssigla. String == is ordinal and case-sensitive. If no
+            // _tarifas, preferring one in Moeda.dssigla. String == is ordinal and case-sensitive. If no
             // MonetaryDetail has that description, FirstOrDefault yields null and reading
             // MonetaryInfo throws NullReferenceException, so callers may only ask for detail types
             // the passenger carries.
             IntegracaoWooba.MonetaryInfo valores = itemPax.MonetaryDetail.FirstOrDefault(_tipoTarifa => _tipoTarifa.MonetaryDetailTypeDescription == tipoTarifa)
-                .MonetaryInfo.FirstOrDefault(_valor => _valor.MonetaryInfoTypeDescription == _tarifas && _valor.CurrencyCode == Moeda.dssigla);
+                .MonetaryInfo.Where(_valor => _valor.MonetaryInfoTypeDescription == _tarifas)
+                .OrderByDescending(_valor => _valor.CurrencyCode == Moeda.dssigla).FirstOrDefault();
 
             // When no MonetaryInfo matches, the return value and _valorConvertido both stay 0.00,
             // and Cambio keeps whatever an earlier call left in it.
@@ -312,7 +313,8 @@ namespace API.Model
             decimal valor = 0.00m;
 
             IntegracaoWooba.MonetaryInfo valores = hotel.MonetaryDetail.FirstOrDefault(_tipoTarifa => _tipoTarifa.MonetaryDetailTypeDescription == tipoTarifa)
-                .MonetaryInfo.FirstOrDefault(_valor => _valor.MonetaryInfoTypeDescription == _tarifas && _valor.CurrencyCode == Moeda.dssigla);
+                .MonetaryInfo.Where(_valor => _valor.MonetaryInfoTypeDescription == _tarifas)
+                .OrderByDescending(_valor => _valor.CurrencyCode == Moeda.dssigla).FirstOrDefault();
 
             if (valores != null)
             {
