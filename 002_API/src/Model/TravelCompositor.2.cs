@@ -155,7 +155,7 @@ namespace API.Model
                     _item.NCOMISSAOREMARCREPASSE = Item.NCOMISSAOREMARCREPASSE;
                     _item.NCOMISSAOREMARCREPASSEMO = Item.NCOMISSAOREMARCREPASSEMO;
                     _item.NADICBONUSMO = Item.NADICBONUSMO;
-                    _item.NADICBONUS = Item.NADICBONUSMO;
+                    _item.NADICBONUS = Item.NADICBONUS;
                     _item.NRAV = Item.NRAV;
                     _item.NRAVMO = Item.NRAVMO;
                     _item.NTOTALDESCONTO = Item.NTOTALDESCONTO;
