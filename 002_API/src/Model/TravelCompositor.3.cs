@@ -106,7 +106,7 @@ namespace API.Model
                 itemVenda.NVALORDESCONTO = funcoes.CalcularValorItem("/", itemVenda.NTOTALDESCONTO, itemVenda.NPAX, 0, 3);
                 // The discount percentage is taken against the whole fare for all passengers. For
                 // example, 30.00 * 100 / (100.00 * 3) gives 10.00.
-                itemVenda.NPERDESCONTO = Math.Round(((itemVenda.NTOTALDESCONTOMO * 100) / (itemVenda.NTARIFAMO * itemVenda.NPAX)), 2);
+                itemVenda.NPERDESCONTO = (itemVenda.NTARIFAMO * itemVenda.NPAX) == 0 ? 0 : Math.Round(((itemVenda.NTOTALDESCONTOMO * 100) / (itemVenda.NTARIFAMO * itemVenda.NPAX)), 2);
                 decimal comissaoreasse = Math.Round(((itemVenda.NTARIFA * itemVenda.NPERCOMISSAOREPASSE) / 100), 2);
                 decimal comissaoreasseMO = Math.Round(((itemVenda.NTARIFAMO * itemVenda.NPERCOMISSAOREPASSE) / 100), 2);
                 // The amount passed on to the client is the repasse commission plus RAV. With
@@ -258,7 +258,7 @@ namespace API.Model
                     itemVenda.NVALORDESCONTOMO = funcoes.CalcularValorItem("/", itemVenda.NTOTALDESCONTOMO, itemVenda.NPAX, 0, 3);
                     itemVenda.NVALORDESCONTO = funcoes.CalcularValorItem("/", itemVenda.NTOTALDESCONTO, itemVenda.NPAX, 0, 3);
                     // This uses the same per-passenger discount percentage as transport.
-                    itemVenda.NPERDESCONTO = Math.Round(((itemVenda.NTOTALDESCONTOMO * 100) / (itemVenda.NTARIFAMO * itemVenda.NPAX)), 2);
+                    itemVenda.NPERDESCONTO = (itemVenda.NTARIFAMO * itemVenda.NPAX) == 0 ? 0 : Math.Round(((itemVenda.NTOTALDESCONTOMO * 100) / (itemVenda.NTARIFAMO * itemVenda.NPAX)), 2);
                     decimal comissaoreasse = Math.Round(((itemVenda.NTARIFA * itemVenda.NPERCOMISSAOREPASSE) / 100), 2);
                     decimal comissaoreasseMO = Math.Round(((itemVenda.NTARIFAMO * itemVenda.NPERCOMISSAOREPASSE) / 100), 2);
                     itemVenda.NCOMISSAOREPASSEMO = comissaoreasseMO + itemVenda.NRAVMO;
