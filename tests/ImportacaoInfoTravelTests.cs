@@ -349,6 +349,19 @@ namespace Tests
             Assert.Equal(600.00m, Convert.ToDecimal(cartao["nValorCartao"]));
             Assert.Equal(7, Convert.ToInt32(cartao["idAgrupamentoPagamento"]));
             Assert.Equal("Carla Lima", cartao["dsnome"]);
+
+            // a transfer instead of the ticket: the two persons of the one distribution entry are its two passengers
+            JObject traslado = ReservaTravelCompositor("TC2002", "20");
+            traslado["transferservice"] = JArray.FromObject(new[] { new { id = "X1", status = "BOOKED", provider = "Passeios 20", country = "BR", bookingReference = "TR-TC2002", destinationCode = "Gramado",
+                startDate = "2027-04-05T00:00:00", endDate = "2027-04-05T00:00:00", fromPlace = new { type = "Airport", name = "Aeroporto" }, toPlace = new { type = "Hotel", name = "Hotel Serra" },
+                pricebreakdown = traslado["ticketservice"][0]["pricebreakdown"] } });
+            traslado["ticketservice"] = new JArray();
+            Servico("travelcompositor/reservas/42", traslado);
+            (status, texto) = Envia("Integrador/TravelCompositor", new { Integrador = "Travel Compositor", Localizador = "TC2002", TipoImportacao = "IMP.MANUAL" });
+            Assert.True(status == HttpStatusCode.OK, texto);
+            item = banco.Tabela($"SELECT IDITEM, NPAX FROM vendaitens WHERE IDVENDA = {(int)JObject.Parse(texto)["Venda"]}").Rows.Cast<DataRow>().Single();
+            Assert.Equal(2, Convert.ToInt32(item["NPAX"]));
+            Assert.Equal(2, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM vendapax WHERE IDITEM = {item["IDITEM"]}")));
         }
 
         [Fact]

@@ -37,9 +37,9 @@ namespace API.Model
                 itemVenda.DVENCIMENTOFORNECEDOR = DataVencimento;
                 itemVenda.DSCIDADEPRESTADOR = "";
                 itemVenda.NNOITES = 1;
-                // The passenger count includes only distribution entries that have a person, and
+                // The passenger count is the persons of the distribution entries that have them, and
                 // it is the same for every item of the booking.
-                itemVenda.NPAX = booking.distribution.Where(x => x.person != null).Count();
+                itemVenda.NPAX = booking.distribution.Where(x => x.person != null).Sum(x => x.person.Count);
 
                 // This must run before the commission, discount, profit and billing lines below,
                 // because they read NTARIFA, NTARIFAMO, the totals and the discounts that it fills
@@ -202,7 +202,7 @@ namespace API.Model
                     // item always shows at least one night.
                     itemVenda.NNOITES = funcoes.PegarIntervaloDeDias(itemServico.startDate, itemServico.endDate);
                     itemVenda.NNOITES = itemVenda.NNOITES == 0 ? 1 : itemVenda.NNOITES;
-                    itemVenda.NPAX = booking.distribution.Where(x => x.person != null).Count();
+                    itemVenda.NPAX = booking.distribution.Where(x => x.person != null).Sum(x => x.person.Count);
 
                     // This has to come before the values derived from the fare further down.
                     MontarTarifas(booking, itemVenda, itemServico.pricebreakdown, tarifas);

@@ -40,10 +40,10 @@ namespace API.Model
                     // A zero-day interval (pickup and drop-off on the same date) is recorded as
                     // one night, so the field is never zero.
                     item.NNOITES = item.NNOITES == 0 ? 1 : item.NNOITES;
-                    // NPAX counts distribution entries that have a person list, not the persons
-                    // inside them. AdicionarPax stops adding passengers once it reaches this
+                    // NPAX counts the persons inside every distribution entry that has a person
+                    // list. AdicionarPax stops adding passengers once it reaches this
                     // count.
-                    item.NPAX = booking.distribution.Where(x => x.person != null).Count();
+                    item.NPAX = booking.distribution.Where(x => x.person != null).Sum(x => x.person.Count);
                     // MontarTarifas fills the tariff, total, discount and commission fields and
                     // moedaPadrao.cambio. Everything below reads those values, so this call must
                     // stay ahead of them.
@@ -90,7 +90,7 @@ namespace API.Model
                     item.NVALORIRRF = valorIRSource;
                     item.NVALORDESCONTOMO = funcoes.CalcularValorItem("/", item.NTOTALDESCONTOMO, item.NPAX, 0, 3);
                     item.NVALORDESCONTO = funcoes.CalcularValorItem("/", item.NTOTALDESCONTO, item.NPAX, 0, 3);
-                    item.NPERDESCONTO = Math.Round((item.NTOTALDESCONTOMO * 100 / (item.NTARIFAMO * item.NPAX)), 2);
+                    item.NPERDESCONTO = item.NTARIFAMO * item.NPAX == 0 ? 0.00m : Math.Round((item.NTOTALDESCONTOMO * 100 / (item.NTARIFAMO * item.NPAX)), 2);
                     decimal comissaoRepasse = Math.Round((item.NTARIFA * item.NPERCOMISSAOREPASSE / 100), 2);
                     decimal comissaoRepasseMO = Math.Round((item.NTARIFAMO * item.NPERCOMISSAOREPASSE / 100), 2);
                     item.NCOMISSAOREPASSEMO = comissaoRepasseMO + item.NRAVMO;
@@ -215,7 +215,7 @@ namespace API.Model
                     item.NVALORIRRF = valorIRSource;
                     item.NVALORDESCONTOMO = funcoes.CalcularValorItem("/", item.NTOTALDESCONTOMO, item.NPAX, 0, 3);
                     item.NVALORDESCONTO = funcoes.CalcularValorItem("/", item.NTOTALDESCONTO, item.NPAX, 0, 3);
-                    item.NPERDESCONTO = Math.Round((item.NTOTALDESCONTOMO * 100 / (item.NTARIFAMO * item.NPAX)), 2);
+                    item.NPERDESCONTO = item.NTARIFAMO * item.NPAX == 0 ? 0.00m : Math.Round((item.NTOTALDESCONTOMO * 100 / (item.NTARIFAMO * item.NPAX)), 2);
                     decimal comissaoRepasse = Math.Round((item.NTARIFA * item.NPERCOMISSAOREPASSE / 100), 2);
                     decimal comissaoRepasseMO = Math.Round((item.NTARIFAMO * item.NPERCOMISSAOREPASSE / 100), 2);
                     item.NCOMISSAOREPASSEMO = comissaoRepasseMO + item.NRAVMO;
