@@ -70,7 +70,7 @@ public partial class ImportacaoReceptivo : Seguranca.cSessionControl
                 }
          
 
-                using (cVendaItensReceptivo fr = new cVendaItensReceptivo())
+                using (cVendaItensReceptivo itensReceptivo = new cVendaItensReceptivo())
                 {
                     // Doubling single quotes keeps the id usable inside the SQL string literal,
                     // because the value is interpolated into the query rather than bound as a
@@ -85,7 +85,7 @@ public partial class ImportacaoReceptivo : Seguranca.cSessionControl
                                             WHERE(VI.nimportadorvenda = 'AFW{idReserva}' 
                                                 AND nSituacao IN(0, 1, 2))";
 
-                    List<Dictionary<string, string>> dadosReserva = fr.executaQuerySqlList(query);
+                    List<Dictionary<string, string>> dadosReserva = itensReceptivo.executaQuerySqlList(query);
 
                     if (dadosReserva.Count > 0)
                     {

@@ -105,11 +105,11 @@ namespace API.Model
             Fare comMarkup = tarifasBase.FirstOrDefault(f => f.markup != null);
             tarifas.TaxaMarkup = comMarkup == null ? 0 : Convert.ToInt32(comMarkup.markup.percent);
 
-            // Per passenger and night (fa rounds to 3 places).
-            tarifas.Tarifa = pax > 0 ? fa("/", tarifas.TotalTarifa, pax, noites) : 0;
-            tarifas.Net = pax > 0 ? fa("/", tarifas.TotalNet, pax, noites) : 0;
-            tarifas.DU = pax > 0 ? fa("/", totalDu, pax) : 0;
-            decimal taxaEmbarque = pax > 0 ? fa("/", tarifas.Taxas, pax) : 0;
+            // Per passenger and night (CalcularPorPaxNoites rounds to 3 places).
+            tarifas.Tarifa = pax > 0 ? CalcularPorPaxNoites("/", tarifas.TotalTarifa, pax, noites) : 0;
+            tarifas.Net = pax > 0 ? CalcularPorPaxNoites("/", tarifas.TotalNet, pax, noites) : 0;
+            tarifas.DU = pax > 0 ? CalcularPorPaxNoites("/", totalDu, pax) : 0;
+            decimal taxaEmbarque = pax > 0 ? CalcularPorPaxNoites("/", tarifas.Taxas, pax) : 0;
 
             item.IDMOEDA = Convert.ToInt32(tarifas.MoedaItem["Id"]);
             if (item.IDMOEDACOB == 0)

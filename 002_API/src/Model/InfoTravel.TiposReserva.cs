@@ -768,7 +768,7 @@ namespace API.Model
         /// Spreads a value across passengers and nights, or multiplies it out, depending on the
         /// operator. Any operator other than "*" or "/" returns 0.
         /// </summary>
-        internal static decimal fa(string operador, decimal valor, int pax, int noites = 1)
+        internal static decimal CalcularPorPaxNoites(string operador, decimal valor, int pax, int noites = 1)
         {
             decimal? r  = 0.00M;
             switch (operador)

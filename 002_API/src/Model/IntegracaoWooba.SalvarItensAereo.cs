@@ -195,7 +195,7 @@ namespace API.Model
 
         /// <summary>
         /// Writes an air item and its passengers (Itens), and, once per sale, the card the
-        /// integrator sent (fk). The sale and its locator are kept for SalvarLocalizador.
+        /// integrator sent (SalvarCartaoIntegracao). The sale and its locator are kept for SalvarLocalizador.
         /// </summary>
         private static void AdicionarItem(cVendaItensEmissivo _item, VendaItensEmissivo _aereo, int _id, ref int _sequencia, bool TemSeatFee, ref cCartoesDaVenda vendaCartoes, ref cIntegracaoCartoes cartoes, IntegracaoCartoes integracaoCartoes)
         {
@@ -205,8 +205,8 @@ namespace API.Model
             // The card row is written with the first item only: InsertObj sets its Id.
             if (cartoes.Id == 0 && integracaoCartoes != null)
             {
-                var b = new bo { id = _id, item = _item, IntegracaoCartoes = integracaoCartoes, _integracaoCartoes = cartoes };
-                fk(ref b);
+                var b = new ItemEmGravacao { id = _id, item = _item, IntegracaoCartoes = integracaoCartoes, _integracaoCartoes = cartoes };
+                SalvarCartaoIntegracao(ref b);
             }
         }
 

@@ -15,7 +15,7 @@ namespace API.Model
         /// What the hotel writers share: the sale (id), the item being written (item), and the
         /// card the integrator sent (IntegracaoCartoes) with the row it goes to (_integracaoCartoes).
         /// </summary>
-        private class bo
+        private class ItemEmGravacao
         {
             public int id { get; set; }
             public cVendaItensEmissivo item { get; set; }
@@ -23,11 +23,11 @@ namespace API.Model
             public cIntegracaoCartoes _integracaoCartoes { get; set; }
         }
 
-        /// <summary>Writes a hotel item and its passengers (fi) in the sale's transaction.</summary>
+        /// <summary>Writes a hotel item and its passengers (SalvarItemHotel) in the sale's transaction.</summary>
         private static void AdicionarHotel(Seguranca.cVendaItensEmissivo _item, API.Model.VendaItensEmissivo _hotel, int _id, ref int _sequencia, ref cCartoesDaVenda vendaCartoes, ref cIntegracaoCartoes cartoes)
         {
-            var e = new bo { id = _id, item = _item, _integracaoCartoes = cartoes };
-            fi(_item, _hotel, _id, ref _sequencia, ref e);
+            var e = new ItemEmGravacao { id = _id, item = _item, _integracaoCartoes = cartoes };
+            SalvarItemHotel(_item, _hotel, _id, ref _sequencia, ref e);
             LembrarVenda(_id, _hotel);
         }
 
@@ -37,7 +37,7 @@ namespace API.Model
         /// numbers its items 1, 2, 3. Passing it by ref keeps the caller's counter in step across
         /// calls.
         /// </summary>
-        private static void fi(Seguranca.cVendaItensEmissivo _item, API.Model.VendaItensEmissivo _hotel, int _id, ref int _sequencia, ref bo e)
+        private static void SalvarItemHotel(Seguranca.cVendaItensEmissivo _item, API.Model.VendaItensEmissivo _hotel, int _id, ref int _sequencia, ref ItemEmGravacao e)
         {
             _sequencia++;
 
@@ -156,15 +156,15 @@ namespace API.Model
             _item.NIMPORTADORVENDA = _hotel.NIMPORTADORVENDA;
             _item.WOOBAID = _hotel.WOOBAID;
 
-            // The item is inserted before its passengers are written. fj builds its passenger
+            // The item is inserted before its passengers are written. SalvarPaxItem builds its passenger
             // writer from _item.trasacao.
             _item.InsertObj(Cons.TipoInsert.INICIAL, true);
 
             //Gravar Passageiros
-            fj(_item, _hotel.PAX, ref e);
+            SalvarPaxItem(_item, _hotel.PAX, ref e);
 
 
-            // AllClean runs only after fj has finished, because fj still reads _item.
+            // AllClean runs only after SalvarPaxItem has finished, because SalvarPaxItem still reads _item.
             _item.AllClean();
 
         }
@@ -175,7 +175,7 @@ namespace API.Model
         /// Sale id, item key and item sequence come from e.item, not from _item, so e.item must
         /// refer to the item these passengers belong to when this runs.
         /// </summary>
-        private static void fj(Seguranca.cVendaItensEmissivo _item, List<VendaPax> paxs, ref bo e)
+        private static void SalvarPaxItem(Seguranca.cVendaItensEmissivo _item, List<VendaPax> paxs, ref ItemEmGravacao e)
         {
             Seguranca.cVendaPax _passageiros = new cVendaPax(_item.trasacao);
             String localizador = "";
@@ -212,7 +212,7 @@ namespace API.Model
         /// NumeroCartao skips the write, while an empty string still passes the check.
         /// e.IntegracaoCartoes must not be null, or the check itself throws.
         /// </summary>
-        private static void fk(ref bo e)
+        private static void SalvarCartaoIntegracao(ref ItemEmGravacao e)
         {
             if (e.IntegracaoCartoes.NumeroCartao != null)
             {

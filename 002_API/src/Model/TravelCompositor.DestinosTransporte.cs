@@ -6,14 +6,14 @@ namespace API.Model
     {
         /// <summary>
         /// The route of a transport service as its destinations (every segment's departure and
-        /// arrival, as fr gives them: "GRU / LIS / LIS / MAD") and its origin (the first segment's
+        /// arrival, as MontarTrechos gives them: "GRU / LIS / LIS / MAD") and its origin (the first segment's
         /// departure, "GRU"); without segments, the service's own departure and arrival airports.
         /// </summary>
-        private static (string DSDESTINOS, string DSORIGEM) DSDESTINON(Transportservice transporte)
+        private static (string DSDESTINOS, string DSORIGEM) MontarOrigemDestinos(Transportservice transporte)
         {
             if (transporte.segment == null || !transporte.segment.Any())
                 return (transporte.departureAirport + " / " + transporte.arrivalAirport, transporte.departureAirport);
-            return (fr(transporte).voo, transporte.segment[0].departureAirport);
+            return (MontarTrechos(transporte).voo, transporte.segment[0].departureAirport);
         }
     }
 }

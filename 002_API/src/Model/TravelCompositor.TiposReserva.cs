@@ -158,7 +158,7 @@ namespace API.Model
         /// arrival as the destination. Example: segments GRU→LIS and LIS→MAD give ("GRU / LIS / LIS
         /// / MAD", "MAD").
         /// </summary>
-        internal static (string voo, string destinoArrivalToFlight) fr(Transportservice transporte)
+        internal static (string voo, string destinoArrivalToFlight) MontarTrechos(Transportservice transporte)
         {
             string TransportService = "";
             // The index below needs at least one segment. With an empty list, segment[-1] throws

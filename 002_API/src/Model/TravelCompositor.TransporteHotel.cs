@@ -54,7 +54,7 @@ namespace API.Model
                 itemVenda.NADT = itemVenda.NPAX;
                 itemVenda.NCHD = 0;
                 itemVenda.DSTAXABRL = "S";
-                (string DSDESTINOS, string DSORIGEM) = DSDESTINON(itemServico);
+                (string DSDESTINOS, string DSORIGEM) = MontarOrigemDestinos(itemServico);
                 itemVenda.DSDESCRICAO1 = DSDESTINOS;
                 itemVenda.DSDESTINOS = DSDESTINOS;
                 itemVenda.DSORIGEM = DSORIGEM;
