@@ -78,7 +78,7 @@ namespace Seguranca
 
     public int gerarContasPagoDinheiroVenda(cVendasEmissivo venda, int nrParcela, cParametrosContabeis param, int idUsuarioSession)
     {
-      bool flag = param.dsGerarContasPagoDinheiro == 1;
+      bool gerarContasPagoDinheiro = param.dsGerarContasPagoDinheiro == 1;
       decimal pagamentosCliente = this.getPagamentosCliente(venda.idVenda, 0, 1);
       // Cash and post-dated cheque entries are rebuilt only for emissivo sales with no recorded
       // client payments. The cash entry also needs dsGerarContasPagoDinheiro set to 1, while the
@@ -86,91 +86,91 @@ namespace Seguranca
       if (pagamentosCliente == Decimal.Zero && venda.nSistema == cVendasEmissivo.EMISSIVO)
       {
         this.removeContasParcelas(venda.idVenda);
-        if (venda.nPagoDinheiro > 0M & flag)
+        if (venda.nPagoDinheiro > 0M & gerarContasPagoDinheiro)
         {
           cContas cContas = new cContas(this.trasacao);
-          cContas.addCampo("idtitulo", (object) venda.idVenda, true);
-          cContas.addCampo("idvenda", (object) venda.idVenda, true);
-          cContas.addCampo("dsnfautorizacao", (object) venda.nNotaFiscal, true);
-          cContas.addCampo("dtemissao", (object) venda.dDataEmissao, true);
-          cContas.addCampo("dtvencimento", (object) venda.dVencimentoUnico, true);
-          cContas.addCampo("idmoeda", (object) venda.idMoeda, true);
-          cContas.addCampo("dsobservacao", (object) venda.dsObsCredito, true);
-          cContas.addCampo("idbanco", (object) venda.idbanco, true);
-          cContas.addCampo("idcreddev", (object) venda.idCliente, true);
-          cContas.addCampo("idservico", (object) venda.IdPacote, true);
-          cContas.addCampo("idunidade", (object) venda.idEmpresa, true);
-          cContas.addCampo("idempresa", (object) venda.idEmpresa, true);
-          cContas.addCampo("naberfech", (object) 0, true);
-          cContas.addCampo("tpconta", (object) 1, true);
-          cContas.addCampo("idtptitulo", (object) 6, true);
+          cContas.addCampo("idtitulo", venda.idVenda, true);
+          cContas.addCampo("idvenda", venda.idVenda, true);
+          cContas.addCampo("dsnfautorizacao", venda.nNotaFiscal, true);
+          cContas.addCampo("dtemissao", venda.dDataEmissao, true);
+          cContas.addCampo("dtvencimento", venda.dVencimentoUnico, true);
+          cContas.addCampo("idmoeda", venda.idMoeda, true);
+          cContas.addCampo("dsobservacao", venda.dsObsCredito, true);
+          cContas.addCampo("idbanco", venda.idbanco, true);
+          cContas.addCampo("idcreddev", venda.idCliente, true);
+          cContas.addCampo("idservico", venda.IdPacote, true);
+          cContas.addCampo("idunidade", venda.idEmpresa, true);
+          cContas.addCampo("idempresa", venda.idEmpresa, true);
+          cContas.addCampo("naberfech", 0, true);
+          cContas.addCampo("tpconta", 1, true);
+          cContas.addCampo("idtptitulo", 6, true);
           // A cash entry is fully invoiced at creation, so title and invoice amounts are equal in
           // both currencies.
-          cContas.addCampo("vltitulo", (object) venda.nPagoDinheiro, true);
-          cContas.addCampo("vltitulomo", (object) venda.nPagoDinheiro, true);
-          cContas.addCampo("vlfatura", (object) venda.nPagoDinheiro, true);
-          cContas.addCampo("vlfaturamo", (object) venda.nPagoDinheiro, true);
-          cContas.addCampo("idcategoria", (object) 1, true);
+          cContas.addCampo("vltitulo", venda.nPagoDinheiro, true);
+          cContas.addCampo("vltitulomo", venda.nPagoDinheiro, true);
+          cContas.addCampo("vlfatura", venda.nPagoDinheiro, true);
+          cContas.addCampo("vlfaturamo", venda.nPagoDinheiro, true);
+          cContas.addCampo("idcategoria", 1, true);
           Seguranca.cTipoCategoria cTipoCategoria = new Seguranca.cTipoCategoria(this.trasacao);
-          cTipoCategoria.addWhere("idtpcategoria", (object) 1);
+          cTipoCategoria.addWhere("idtpcategoria", 1);
           cTipoCategoria.Carregar();
           // Every entry needs the ledger account of category 1. If that category is missing, the
           // method throws instead of inserting an entry without idPartida.
           if (!cTipoCategoria.temregistro)
             throw new Exception("Não foi possível encontrar a conta contabil para a categoria 1");
           cContas.addCampo("idPartida", cTipoCategoria.getValor("idcontacontabil"), true);
-          cContas.addCampo("idcentrocusto", (object) venda.idCentroCusto, true);
-          cContas cont = new cContas(this.trasacao);
-          cont.addWhere("idtitulo", (object) venda.idVenda);
-          cont.addWhere("nrparcelas", (object) nrParcela);
-          cont.Carregar();
+          cContas.addCampo("idcentrocusto", venda.idCentroCusto, true);
+          cContas contaExistente = new cContas(this.trasacao);
+          contaExistente.addWhere("idtitulo", venda.idVenda);
+          contaExistente.addWhere("nrparcelas", nrParcela);
+          contaExistente.Carregar();
           // Moves nrParcela forward to the first instalment number not yet used for this title.
           // Starting at 1 with instalments 1 and 2 already stored, the row is written as 3.
-          while (cont.temregistro)
+          while (contaExistente.temregistro)
           {
-            cont.WhereClean();
-            cont.addWhere("idtitulo", (object) venda.idVenda);
-            cont.addWhere("nrparcelas", (object) ++nrParcela);
-            cont.Carregar();
+            contaExistente.WhereClean();
+            contaExistente.addWhere("idtitulo", venda.idVenda);
+            contaExistente.addWhere("nrparcelas", ++nrParcela);
+            contaExistente.Carregar();
           }
-          cContas.addCampo("idparcela", (object) nrParcela, true);
-          cContas.addCampo("nrparcelas", (object) nrParcela, true);
-          cContas.Insert((object) idUsuarioSession);
+          cContas.addCampo("idparcela", nrParcela, true);
+          cContas.addCampo("nrparcelas", nrParcela, true);
+          cContas.Insert(idUsuarioSession);
           ++nrParcela;
         }
         if (venda.nPagoChequesPre > 0M)
         {
           cContas cContas = new cContas(this.trasacao);
-          cContas.addCampo("idtitulo", (object) venda.idVenda, true);
-          cContas.addCampo("idvenda", (object) venda.idVenda, true);
-          cContas.addCampo("idparcela", (object) nrParcela, true);
-          cContas.addCampo("nrparcelas", (object) nrParcela, true);
-          cContas.addCampo("dsnfautorizacao", (object) venda.nNotaFiscal, true);
-          cContas.addCampo("dtemissao", (object) venda.dDataEmissao, true);
-          cContas.addCampo("dtvencimento", (object) venda.dVencimentoUnico, true);
-          cContas.addCampo("idmoeda", (object) venda.idMoeda, true);
-          cContas.addCampo("dsobservacao", (object) venda.dsObsCredito, true);
-          cContas.addCampo("idbanco", (object) venda.idbanco, true);
-          cContas.addCampo("idcreddev", (object) venda.idCliente, true);
-          cContas.addCampo("idservico", (object) venda.IdPacote, true);
-          cContas.addCampo("idunidade", (object) venda.idEmpresa, true);
-          cContas.addCampo("idempresa", (object) venda.idEmpresa, true);
-          cContas.addCampo("naberfech", (object) 0, true);
-          cContas.addCampo("tpconta", (object) 1, true);
-          cContas.addCampo("idtptitulo", (object) 6, true);
-          cContas.addCampo("vltitulo", (object) venda.nPagoChequesPre, true);
-          cContas.addCampo("vltitulomo", (object) venda.nPagoChequesPre, true);
-          cContas.addCampo("vlfatura", (object) venda.nPagoChequesPre, true);
-          cContas.addCampo("vlfaturamo", (object) venda.nPagoChequesPre, true);
-          cContas.addCampo("idcategoria", (object) 1, true);
+          cContas.addCampo("idtitulo", venda.idVenda, true);
+          cContas.addCampo("idvenda", venda.idVenda, true);
+          cContas.addCampo("idparcela", nrParcela, true);
+          cContas.addCampo("nrparcelas", nrParcela, true);
+          cContas.addCampo("dsnfautorizacao", venda.nNotaFiscal, true);
+          cContas.addCampo("dtemissao", venda.dDataEmissao, true);
+          cContas.addCampo("dtvencimento", venda.dVencimentoUnico, true);
+          cContas.addCampo("idmoeda", venda.idMoeda, true);
+          cContas.addCampo("dsobservacao", venda.dsObsCredito, true);
+          cContas.addCampo("idbanco", venda.idbanco, true);
+          cContas.addCampo("idcreddev", venda.idCliente, true);
+          cContas.addCampo("idservico", venda.IdPacote, true);
+          cContas.addCampo("idunidade", venda.idEmpresa, true);
+          cContas.addCampo("idempresa", venda.idEmpresa, true);
+          cContas.addCampo("naberfech", 0, true);
+          cContas.addCampo("tpconta", 1, true);
+          cContas.addCampo("idtptitulo", 6, true);
+          cContas.addCampo("vltitulo", venda.nPagoChequesPre, true);
+          cContas.addCampo("vltitulomo", venda.nPagoChequesPre, true);
+          cContas.addCampo("vlfatura", venda.nPagoChequesPre, true);
+          cContas.addCampo("vlfaturamo", venda.nPagoChequesPre, true);
+          cContas.addCampo("idcategoria", 1, true);
           Seguranca.cTipoCategoria cTipoCategoria = new Seguranca.cTipoCategoria(this.trasacao);
-          cTipoCategoria.addWhere("idtpcategoria", (object) 1);
+          cTipoCategoria.addWhere("idtpcategoria", 1);
           cTipoCategoria.Carregar();
           if (!cTipoCategoria.temregistro)
             throw new Exception("Não foi possível encontrar a conta contabil para a categoria 1");
           cContas.addCampo("idPartida", cTipoCategoria.getValor("idcontacontabil"), true);
-          cContas.addCampo("idcentrocusto", (object) venda.idCentroCusto, true);
-          cContas.Insert((object) idUsuarioSession);
+          cContas.addCampo("idcentrocusto", venda.idCentroCusto, true);
+          cContas.Insert(idUsuarioSession);
           ++nrParcela;
         }
       }
@@ -185,130 +185,128 @@ namespace Seguranca
       string provisionarRepasseContas,
       int nComRepasse)
     {
-      string str = "0";
-      cParametros cParametros1 = new cParametros();
-      cParametros1.addWhere("nmparametro", (object) "alterarvendarecebida");
-      cParametros1.Carregar();
-      if (cParametros1.temregistro)
-        str = cParametros1.getValorAsString("vlparametro");
-      decimal num2;
-      decimal num3;
+      string alterarVendaRecebida = "0";
+      cParametros parametroAlterarVendaRecebida = new cParametros();
+      parametroAlterarVendaRecebida.addWhere("nmparametro", "alterarvendarecebida");
+      parametroAlterarVendaRecebida.Carregar();
+      if (parametroAlterarVendaRecebida.temregistro)
+        alterarVendaRecebida = parametroAlterarVendaRecebida.getValorAsString("vlparametro");
+      decimal valorPago;
       // Unless alterarvendarecebida is "0" (also the default when the parameter is absent), the
-      // payment check is skipped and num3 stays zero, so entries are rebuilt even for sales
+      // payment check is skipped and valorPago stays zero, so entries are rebuilt even for sales
       // already paid.
-      if (str == "0")
+      if (alterarVendaRecebida == "0")
       {
-        num3 = this.getPagamentosCliente(venda.idVenda, 0, 1);
+        valorPago = this.getPagamentosCliente(venda.idVenda, 0, 1);
       }
       else
       {
-        num2 = new decimal();
-        num3 = num2;
+        valorPago = 0M;
       }
       // Default used when the idrepasseretido parameter is absent. Its value becomes the title
       // type of withheld transfers.
-      string str1 = "1";
-      cParametros cParametros2 = new cParametros();
-      cParametros2.addWhere("nmparametro", (object) "idrepasseretido");
-      cParametros2.Carregar();
-      if (cParametros2.temregistro)
-        str1 = cParametros2.getValorAsString("vlparametro");
+      string idTipoTituloRepasseRetido = "1";
+      cParametros parametroRepasseRetido = new cParametros();
+      parametroRepasseRetido.addWhere("nmparametro", "idrepasseretido");
+      parametroRepasseRetido.Carregar();
+      if (parametroRepasseRetido.temregistro)
+        idTipoTituloRepasseRetido = parametroRepasseRetido.getValorAsString("vlparametro");
       // Entries are rebuilt only when no client payment has been recorded. Existing instalment
       // entries are removed first, so calling this twice does not duplicate rows.
-      if (num3 == Decimal.Zero)
+      if (valorPago == Decimal.Zero)
       {
         this.removeContasParcelas(venda.idVenda);
-        cContas cContas1 = new cContas(this.trasacao);
-        cContas cContas2 = new cContas(this.trasacao);
+        cContas contaDaParcela = new cContas(this.trasacao);
+        cContas novaConta = new cContas(this.trasacao);
         Seguranca.cTipoCategoria cTipoCategoria = new Seguranca.cTipoCategoria(this.trasacao);
         cParcelasDaVenda cParcelasDaVenda = new cParcelasDaVenda(this.trasacao);
-        cParcelasDaVenda.addWhere("idVenda", (object) venda.idVenda);
+        cParcelasDaVenda.addWhere("idVenda", venda.idVenda);
         foreach (DataRow row in cParcelasDaVenda.getTodosRegistros(false).Rows)
         {
-          num3 = Convert.ToDecimal(row["VlPago"]);
-          Decimal num5 = Convert.ToDecimal(row["nValor"]);
-          Decimal num6 = Convert.ToDecimal(row["nValorMoeda"]);
+          valorPago = Convert.ToDecimal(row["VlPago"]);
+          Decimal valorParcela = Convert.ToDecimal(row["nValor"]);
+          Decimal valorParcelaMoeda = Convert.ToDecimal(row["nValorMoeda"]);
           // Instalments whose value is zero, or that already show a paid amount, produce no entry.
-          // num3 is reused here as the paid amount of the current row.
-          if (!(num5 == Decimal.Zero) && num3 == Decimal.Zero)
+          // valorPago is reused here as the paid amount of the current row.
+          if (!(valorParcela == Decimal.Zero) && valorPago == Decimal.Zero)
           {
-            cContas2.addCampo("idtitulo", (object) venda.idVenda, true);
-            cContas2.addCampo("idvenda", (object) venda.idVenda, true);
-            cContas2.addCampo("dsnfautorizacao", (object) venda.nNotaFiscal, true);
-            cContas2.addCampo("dtemissao", (object) venda.dDataEmissao, true);
-            cContas2.addCampo("dtvencimento", (object) Convert.ToDateTime(row["dVencimento"]), true);
-            cContas2.addCampo("idmoeda", (object) venda.idMoeda, true);
-            cContas2.addCampo("dsobservacao", (object) venda.dsObsCredito, true);
-            cContas2.addCampo("idbanco", (object) venda.idbanco, true);
-            cContas2.addCampo("idcreddev", (object) venda.idCliente, true);
-            cContas2.addCampo("idservico", (object) venda.IdPacote, true);
-            cContas2.addCampo("idunidade", (object) venda.idEmpresa, true);
-            cContas2.addCampo("idempresa", (object) venda.idEmpresa, true);
-            cContas2.addCampo("naberfech", (object) 0, true);
-            cContas2.addCampo("idVencimentoParcela", row["IdLancamento"], true);
+            novaConta.addCampo("idtitulo", venda.idVenda, true);
+            novaConta.addCampo("idvenda", venda.idVenda, true);
+            novaConta.addCampo("dsnfautorizacao", venda.nNotaFiscal, true);
+            novaConta.addCampo("dtemissao", venda.dDataEmissao, true);
+            novaConta.addCampo("dtvencimento", Convert.ToDateTime(row["dVencimento"]), true);
+            novaConta.addCampo("idmoeda", venda.idMoeda, true);
+            novaConta.addCampo("dsobservacao", venda.dsObsCredito, true);
+            novaConta.addCampo("idbanco", venda.idbanco, true);
+            novaConta.addCampo("idcreddev", venda.idCliente, true);
+            novaConta.addCampo("idservico", venda.IdPacote, true);
+            novaConta.addCampo("idunidade", venda.idEmpresa, true);
+            novaConta.addCampo("idempresa", venda.idEmpresa, true);
+            novaConta.addCampo("naberfech", 0, true);
+            novaConta.addCampo("idVencimentoParcela", row["IdLancamento"], true);
             // A negative instalment value is an amount owed by the agency, so it becomes a payable
             // (tpconta 2) stored with a positive sign. For example, -150.00 is written as vltitulo
             // 150.00.
             if (Convert.ToDecimal(row["nValor"]) < Decimal.Zero)
             {
-              cContas2.addCampo("tpconta", (object) 2, true);
+              novaConta.addCampo("tpconta", 2, true);
               if (venda.FLREPASSERETICO == 1)
-                cContas2.addCampo("idtptitulo", (object) str1, true);
+                novaConta.addCampo("idtptitulo", idTipoTituloRepasseRetido, true);
               else
-                cContas2.addCampo("idtptitulo", (object) 2, true);
-              num5 *= Decimal.MinusOne;
-              num6 *= Decimal.MinusOne;
-              cContas2.addCampo("vltitulo", (object) num5, true);
-              cContas2.addCampo("vltitulomo", (object) num6, true);
-              cContas2.addCampo("vlfatura", (object) num5, true);
-              cContas2.addCampo("vlfaturamo", (object) num6, true);
+                novaConta.addCampo("idtptitulo", 2, true);
+              valorParcela *= Decimal.MinusOne;
+              valorParcelaMoeda *= Decimal.MinusOne;
+              novaConta.addCampo("vltitulo", valorParcela, true);
+              novaConta.addCampo("vltitulomo", valorParcelaMoeda, true);
+              novaConta.addCampo("vlfatura", valorParcela, true);
+              novaConta.addCampo("vlfaturamo", valorParcelaMoeda, true);
               // When provisioning is on, the payable is flagged as a provision dated on the sale's
               // accounting date, with nComRepasse as the counter-account.
               if (provisionarRepasseContas == "1")
               {
-                cContas2.addCampo("dtcompetencia", (object) venda.dDataContabil, true);
-                cContas2.addCampo("flprovisao", (object) 1, true);
-                cContas2.addCampo("idcontrapartida", (object) nComRepasse, true);
+                novaConta.addCampo("dtcompetencia", venda.dDataContabil, true);
+                novaConta.addCampo("flprovisao", 1, true);
+                novaConta.addCampo("idcontrapartida", nComRepasse, true);
               }
             }
             else
             {
-              cContas2.addCampo("tpconta", (object) 1, true);
-              cContas2.addCampo("idtptitulo", (object) 1, true);
-              cContas2.addCampo("vltitulo", (object) num5, true);
-              cContas2.addCampo("vltitulomo", (object) num6, true);
-              cContas2.addCampo("vlfatura", (object) venda.nPagoCreditoLoja, true);
-              cContas2.addCampo("vlfaturamo", (object) venda.nPagoCreditoLoja, true);
+              novaConta.addCampo("tpconta", 1, true);
+              novaConta.addCampo("idtptitulo", 1, true);
+              novaConta.addCampo("vltitulo", valorParcela, true);
+              novaConta.addCampo("vltitulomo", valorParcelaMoeda, true);
+              novaConta.addCampo("vlfatura", venda.nPagoCreditoLoja, true);
+              novaConta.addCampo("vlfaturamo", venda.nPagoCreditoLoja, true);
             }
-            cContas2.addCampo("idcategoria", (object) 1, true);
-            cTipoCategoria.addWhere("idtpcategoria", (object) 1);
+            novaConta.addCampo("idcategoria", 1, true);
+            cTipoCategoria.addWhere("idtpcategoria", 1);
             cTipoCategoria.Carregar();
             if (!cTipoCategoria.temregistro)
               throw new Exception("Não foi possível encontrar a conta contabil para a categoria 1");
-            cContas2.addCampo("idPartida", cTipoCategoria.getValor("idcontacontabil"), true);
-            cContas2.addCampo("idcentrocusto", (object) venda.idCentroCusto, true);
-            cContas1.addWhere("idtitulo", (object) venda.idVenda);
-            cContas1.addWhere("nrparcelas", (object) nrParcela);
-            cContas1.Carregar();
-            while (cContas1.temregistro)
+            novaConta.addCampo("idPartida", cTipoCategoria.getValor("idcontacontabil"), true);
+            novaConta.addCampo("idcentrocusto", venda.idCentroCusto, true);
+            contaDaParcela.addWhere("idtitulo", venda.idVenda);
+            contaDaParcela.addWhere("nrparcelas", nrParcela);
+            contaDaParcela.Carregar();
+            while (contaDaParcela.temregistro)
             {
-              cContas1.WhereClean();
-              cContas1.addWhere("idtitulo", (object) venda.idVenda);
-              cContas1.addWhere("nrparcelas", (object) ++nrParcela);
-              cContas1.Carregar();
+              contaDaParcela.WhereClean();
+              contaDaParcela.addWhere("idtitulo", venda.idVenda);
+              contaDaParcela.addWhere("nrparcelas", ++nrParcela);
+              contaDaParcela.Carregar();
             }
-            cContas2.addCampo("idparcela", (object) nrParcela, true);
-            cContas2.addCampo("nrparcelas", (object) nrParcela, true);
+            novaConta.addCampo("idparcela", nrParcela, true);
+            novaConta.addCampo("nrparcelas", nrParcela, true);
             // Payables are tagged RECEBERFATURADO as well, so gerarUpdateClienteContas will also
             // reassign their idcreddev.
-            cContas2.addCampo("dsOperacao", (object) "RECEBERFATURADO", true);
-            cContas2.Insert((object) idUsuarioSession);
+            novaConta.addCampo("dsOperacao", "RECEBERFATURADO", true);
+            novaConta.Insert(idUsuarioSession);
             ++nrParcela;
             // The same objects are reused for every instalment, so fields and filters are cleared
             // before the next row is built.
-            cContas2.AllClean();
+            novaConta.AllClean();
             cTipoCategoria.AllClean();
-            cContas1.AllClean();
+            contaDaParcela.AllClean();
           }
         }
       }
@@ -321,13 +319,13 @@ namespace Seguranca
     /// </summary>
     public Decimal conferirContasParcelasVenda(cVendasEmissivo venda)
     {
-      Decimal num = new Decimal();
+      Decimal totalParcelas = 0M;
       cContas cContas = new cContas(this.trasacao);
       cParcelasDaVenda cParcelasDaVenda = new cParcelasDaVenda(this.trasacao);
-      cParcelasDaVenda.addWhere("idVenda", (object) venda.idVenda);
+      cParcelasDaVenda.addWhere("idVenda", venda.idVenda);
       foreach (DataRow row in cParcelasDaVenda.getTodosRegistros(false).Rows)
-        num += Convert.ToDecimal(row["nValor"]);
-      return num;
+        totalParcelas += Convert.ToDecimal(row["nValor"]);
+      return totalParcelas;
     }
   }
 }
