@@ -352,10 +352,10 @@ namespace API.Controller
         public API.Model.IntegracaoPagSeguro.Juros consultaJurosCartão([FromBody] JObject data)
         {
 
-            string valor = ((object)data["valor"]).ToString().Replace(".", string.Empty).Replace(",", string.Empty);
-            string bin = ((object)data["bin"]).ToString();
-            string maxParcelasCC = ((object)data["maxParcelasCC"]).ToString();
-            string maxParcelasSJurosCC = ((object)data["maxParcelasSJurosCC"]).ToString();
+            string valor = data["valor"].ToString().Replace(".", string.Empty).Replace(",", string.Empty);
+            string bin = data["bin"].ToString();
+            string maxParcelasCC = data["maxParcelasCC"].ToString();
+            string maxParcelasSJurosCC = data["maxParcelasSJurosCC"].ToString();
 
             maxParcelasSJurosCC = maxParcelasCC == "1" ? "2" : maxParcelasCC;
 
@@ -409,7 +409,7 @@ namespace API.Controller
             API.Model.IntegracaoPagSeguro.ResponseOrder confirmacao = new Model.IntegracaoPagSeguro.ResponseOrder();
             Model.Erro erro = new Model.Erro();
             int idLancamento = Convert.ToInt32(data["idLancamento"]);
-            string referenceid = ((object)data["reference"]).ToString();
+            string referenceid = data["reference"].ToString();
             string alerrt = "";
 
             try

@@ -100,18 +100,18 @@ namespace API.Model
 
         private static Dictionary<string, object> BuscarDadosDoConsultor(IntegracaoCompreFacil.ReservaCompreFacil reserva, string emailEmissor, int operadora)
         {
-            Dictionary<string, object> dictionary1 = new Dictionary<string, object>();
+            Dictionary<string, object> dadosEmissor = new Dictionary<string, object>();
             new cUsuario();
             Dictionary<string, dynamic> consultor = new cUsuario().BuscaEmailEmissor(Convert.ToInt32(reserva.Consultor.IdErp));
             // The consultant's email replaces the given one only when the row has both DSEMAIL and
             // IDCATEGORIA filled.
             emailEmissor = consultor.Any() && !string.IsNullOrEmpty(consultor["DSEMAIL"]) && !string.IsNullOrEmpty(consultor["IDCATEGORIA"]) ? consultor["DSEMAIL"] : emailEmissor;
-            dictionary1 = new cUsuario().BuscarDadosEmissor(emailEmissor, operadora);
+            dadosEmissor = new cUsuario().BuscarDadosEmissor(emailEmissor, operadora);
             // When no emitter data is found, the integrator's "emissornaolocalizado" record is
             // used.
-            if (!dictionary1.Any())
-                dictionary1 = IntegracaoCompreFacil.BuscarDadosdoIntegrador("emissornaolocalizado", true);
-            return dictionary1;
+            if (!dadosEmissor.Any())
+                dadosEmissor = IntegracaoCompreFacil.BuscarDadosdoIntegrador("emissornaolocalizado", true);
+            return dadosEmissor;
         }
 
         private static Dictionary<string, object> BuscarDadosdoIntegrador(string tipoBusca, bool fechaConexao = false)
@@ -167,7 +167,7 @@ namespace API.Model
                     // This is assigned before the request, so the caller receives it even when the
                     // portal call fails.
                     idConsultorAgencia = cws.emailconsultor;
-                    RestClient restClient = new RestClient(string.Format("{0}Reserva/{1}", (object)cws.dsurl2, (object)localizador));
+                    RestClient restClient = new RestClient(string.Format("{0}Reserva/{1}", cws.dsurl2, localizador));
                     // A timeout of -1 means the request waits as long as the portal takes.
                     restClient.Timeout = -1;
                     RestRequest request = new RestRequest(Method.GET);
@@ -270,8 +270,8 @@ namespace API.Model
             // This returns the item's share of the total with interest, excluding over and
             // JurosTaxas.juros. For example, 250 over 1000 gives 0.2500. A zero base throws
             // DivideByZeroException.
-            decimal num = Convert.ToDecimal(reserva.ValorTotalComJuros - reserva.ValorOver - JurosTaxas.juros);
-            return Math.Round(valorTotalDoItem / num, 4);
+            decimal baseTermometro = Convert.ToDecimal(reserva.ValorTotalComJuros - reserva.ValorOver - JurosTaxas.juros);
+            return Math.Round(valorTotalDoItem / baseTermometro, 4);
         }
 
         private static void CalcularDescontoPromocional(IntegracaoCompreFacil.ReservaCompreFacil reserva)
@@ -281,16 +281,15 @@ namespace API.Model
             // uses reserva.ValorDesconto.
             if (reserva.Descontos.Count <= 0 || reserva.Descontos[0].ValorDesconto <= 0.0)
                 return;
-            double num = 0.0;
-            num = reserva.Aereos.SelectMany(x => x.PaxesTarifa, (x, y) => new { x, y }).Sum(_param2 =>
+            double totalTaxasAereo = reserva.Aereos.SelectMany(x => x.PaxesTarifa, (x, y) => new { x, y }).Sum(par =>
             {
-                return _param2.y.ValorTaxa * _param2.y.QtdPax;
+                return par.y.ValorTaxa * par.y.QtdPax;
             });
             double valorDesconto = reserva.ValorDesconto;
             // Air taxes (ValorTaxa × QtdPax per fare) are kept out of the base. For example, total
             // 1100, taxes 100 and discount 50 give 0.0500. A zero base yields an infinite double,
             // which Convert.ToDecimal rejects with OverflowException.
-            double dividendo = reserva.ValorTotal - num;
+            double dividendo = reserva.ValorTotal - totalTaxasAereo;
             descontoPromocional = Convert.ToDecimal(Math.Round(valorDesconto / dividendo, 4));
         }
 
@@ -300,19 +299,19 @@ namespace API.Model
             IntegracaoCompreFacil.StatusCode = HttpStatusCode.OK;
             IntegracaoCompreFacil.Menssagem = "";
             IntegracaoCompreFacil.Venda = 0;
-            string str2 = "";
+            string queryString = "";
             // A positive reservation id takes priority, and the date range is sent empty.
             if (!string.IsNullOrEmpty(parametros.Reserva.ToString()) && parametros.Reserva > 0)
             {
-                str2 = string.Format("?ReservaId={0}&DataInicial=&DataFinal=", parametros.Reserva);
+                queryString = string.Format("?ReservaId={0}&DataInicial=&DataFinal=", parametros.Reserva);
             }
             else
             {
                 // Without an id both dates are required; they are sent as yyyy-MM-dd.
                 if (string.IsNullOrEmpty(parametros.DataInicial.ToString()) || string.IsNullOrEmpty(parametros.DataFinal.ToString()))
-                    throw new Exception(string.Format("#Falta parametros para busca da reserva, código: {0}", (object)HttpStatusCode.BadRequest));
+                    throw new Exception(string.Format("#Falta parametros para busca da reserva, código: {0}", HttpStatusCode.BadRequest));
 
-                str2 = "?ReservaId=&DataInicial=" + parametros.DataInicial.ToString("yyyy-MM-dd") + "&DataFinal=" + parametros.DataFinal.ToString("yyyy-MM-dd");
+                queryString = "?ReservaId=&DataInicial=" + parametros.DataInicial.ToString("yyyy-MM-dd") + "&DataFinal=" + parametros.DataFinal.ToString("yyyy-MM-dd");
             }
             if (string.IsNullOrEmpty(parametros.Integrador))
                 parametros.Integrador = "Portal";
@@ -328,7 +327,7 @@ namespace API.Model
             // connection.
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            RestClient restClient = new RestClient(cws.dsurl2 + "reservas/reservasporperiodo/" + str2);
+            RestClient restClient = new RestClient(cws.dsurl2 + "reservas/reservasporperiodo/" + queryString);
             restClient.Timeout = -1;
             RestRequest request = new RestRequest(Method.GET);
             request.AddHeader("Authorization", token.token_type + " " + token.token);
@@ -345,29 +344,29 @@ namespace API.Model
 
                 if (!reservaSourceList.Any())
                 {
-                IntegracaoCompreFacil.Menssagem = string.Format("#Reserva: {0} não disponibilizada pelo Portal. código: {1}", parametros.Reserva, (object)HttpStatusCode.BadRequest);
+                IntegracaoCompreFacil.Menssagem = string.Format("#Reserva: {0} não disponibilizada pelo Portal. código: {1}", parametros.Reserva, HttpStatusCode.BadRequest);
                 throw new Exception(IntegracaoCompreFacil.Menssagem);
             }
-            string str5 = "";
+            string reservasSql = "";
             // Automatic import sends a batch of inserts into #temp_reservas, one per returned id.
             // Manual import passes only the first id.
             if (parametros.TipoImportacao == "Importação Automática")
             {
                 foreach (IntegracaoCompreFacil.Reservas reservas in reservaSourceList)
-                    str5 += string.Format("insert into #temp_reservas (reserva) values ({0}); ", (object)reservas.Id);
+                    reservasSql += string.Format("insert into #temp_reservas (reserva) values ({0}); ", reservas.Id);
             }
             else
-                str5 = reservaSourceList[0].Id.ToString();
+                reservasSql = reservaSourceList[0].Id.ToString();
             cVendaItensEmissivo vendaItensEmissivo = new cVendaItensEmissivo();
-            List<Dictionary<string, string>> dictionaryList;
+            List<Dictionary<string, string>> reservasNaoImportadas;
             try
             {
-                dictionaryList = vendaItensEmissivo.SelecionarReservasNaoImportadas(str5, parametros.TipoImportacao);
+                reservasNaoImportadas = vendaItensEmissivo.SelecionarReservasNaoImportadas(reservasSql, parametros.TipoImportacao);
             }
             catch (Exception ex)
             {
-                Utils.GravarErro(string.Format("Erro ao tentar inserir -  Reserva: {0} - {1} - {2}", (object)str1, (object)ex.Message, (object)ex.InnerException));
-                IntegracaoCompreFacil.Menssagem = string.Format("#{0} - {1}", (object)ex.Message, (object)HttpStatusCode.BadRequest);
+                Utils.GravarErro(string.Format("Erro ao tentar inserir -  Reserva: {0} - {1} - {2}", str1, ex.Message, ex.InnerException));
+                IntegracaoCompreFacil.Menssagem = string.Format("#{0} - {1}", ex.Message, HttpStatusCode.BadRequest);
                 throw new Exception(IntegracaoCompreFacil.Menssagem);
             }
             finally
@@ -380,41 +379,41 @@ namespace API.Model
             // parameter is absent.
             using (cParametros cparametros = new cParametros())
             {
-                cparametros.addWhere("nmparametro", (object)"titulosistema");
+                cparametros.addWhere("nmparametro", "titulosistema");
                 cparametros.CarregarObj();
                 parametros.Empresa = cparametros.temregistro ? cparametros.vlparametro : "";
             }
 
             // An automatic run with nothing left to import is reported as an error, not as an
             // empty result.
-            if (dictionaryList.Count == 0 && parametros.TipoImportacao == "Importação Automática")
+            if (reservasNaoImportadas.Count == 0 && parametros.TipoImportacao == "Importação Automática")
             {
                 IntegracaoCompreFacil.Menssagem = string.Format("#Não tem reservas para importar {0}", HttpStatusCode.BadRequest);
                 throw new Exception(IntegracaoCompreFacil.Menssagem);
             }
             // Situacao "0" or "1" means the reservation already belongs to a sale. The type string
             // must match exactly, including its trailing space.
-            if (dictionaryList.Count > 0 && (dictionaryList[0]["situacao"] == "0" || dictionaryList[0]["situacao"] == "1") && parametros.TipoImportacao == "IMP.MANUAL ")
+            if (reservasNaoImportadas.Count > 0 && (reservasNaoImportadas[0]["situacao"] == "0" || reservasNaoImportadas[0]["situacao"] == "1") && parametros.TipoImportacao == "IMP.MANUAL ")
             {
-                IntegracaoCompreFacil.Menssagem = string.Format("#Reserva Importada para venda {0} - {1}", (object)dictionaryList[0]["venda"], (object)HttpStatusCode.BadRequest);
+                IntegracaoCompreFacil.Menssagem = string.Format("#Reserva Importada para venda {0} - {1}", reservasNaoImportadas[0]["venda"], HttpStatusCode.BadRequest);
                 throw new Exception(IntegracaoCompreFacil.Menssagem);
             }
-            return dictionaryList;
+            return reservasNaoImportadas;
         }
-        private static decimal CalcularValorAgencia(decimal valor1, decimal valor2, string tipo = "")
+        private static decimal CalcularValorAgencia(decimal valor, decimal percentual, string tipo = "")
         {
-            decimal d;
+            decimal resultado;
             // "quartoNet" returns the value less the percentage; any other type returns the
             // percentage amount. For example, 200 and 10 give 180.00 and 20.00.
             if (tipo == "quartoNet")
             {
-                d = valor1 - valor1 * valor2 / 100M;
+                resultado = valor - valor * percentual / 100M;
             }
             else
             {
-                d = valor1 * valor2 / 100M;
+                resultado = valor * percentual / 100M;
             }
-            return Math.Round(d, 2);
+            return Math.Round(resultado, 2);
             
         }
     }
