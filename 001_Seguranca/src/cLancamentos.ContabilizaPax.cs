@@ -59,17 +59,17 @@ namespace Seguranca
                                               "{7},\r\n" +
                                               "{8},\r\n" +
                                               "'{9}','{10}','{11}',{12},{13},{14},\r\n" +
-                                              "'S','{15}',{16}, ", (object)dtr["idempresa"], (object)dtr["idempresa"], (object)dtpagametno.ToString("yyyy-MM-dd"), (object)dtpagametno.ToString("yyyy-MM-dd"),
-                                                  (object)Convert.ToDateTime(dtr["dtvencimento"]).ToString("yyyy-MM-dd"), (object)dtpagametno.ToString("yyyy-MM-dd"), (object)complemento, (object)valor.ToString().Replace(".", "").Replace(",", "."),
-                                                  (object)valor.ToString().Replace(".", "").Replace(",", "."), (object)operacao, (object)dtr["idcentrocusto"].ToString(), (object)dtr["dsPartida"], (object)dtr["idcontacontabil"], (object)dtr["idfornecedor"], (object)dtr["MoedaCobranca"],
-                                                  (object)dtr["idpacote"].ToString(), (object)dtr["idVenda"]);
+                                              "'S','{15}',{16}, ", dtr["idempresa"], dtr["idempresa"], dtpagametno.ToString("yyyy-MM-dd"), dtpagametno.ToString("yyyy-MM-dd"),
+                                                  Convert.ToDateTime(dtr["dtvencimento"]).ToString("yyyy-MM-dd"), dtpagametno.ToString("yyyy-MM-dd"), complemento, valor.ToString().Replace(".", "").Replace(",", "."),
+                                                  valor.ToString().Replace(".", "").Replace(",", "."), operacao, dtr["idcentrocusto"].ToString(), dtr["dsPartida"], dtr["idcontacontabil"], dtr["idfornecedor"], dtr["MoedaCobranca"],
+                                                  dtr["idpacote"].ToString(), dtr["idVenda"]);
                 if (idFatAgrupada > 0)
                 {
-                    oplanocustos += string.Format("{0}, {1},'BAIXAAGRUPADAPAXSALDO'); ", (object)idFatAgrupada, (object)idcontrapartida);
+                    oplanocustos += string.Format("{0}, {1},'BAIXAAGRUPADAPAXSALDO'); ", idFatAgrupada, idcontrapartida);
                 }
                 else
                 {
-                    oplanocustos += string.Format("{0}, {1},'BAIXAAGRUPADAPAXSALDO'); ", (object)idPagamento, (object)idcontrapartida);
+                    oplanocustos += string.Format("{0}, {1},'BAIXAAGRUPADAPAXSALDO'); ", idPagamento, idcontrapartida);
                 }
 
                 sql.Append(oplanocustos);
@@ -93,16 +93,16 @@ namespace Seguranca
                                               "{5},\r\n" +
                                               "{6},\r\n" +
                                               "'{7}','{8}','{9}',{10},{11},{12},\r\n" +
-                                              "'S','{13}',{14}, ", (object)dtr["idempresa"], (object)dtr["idempresa"], (object)Convert.ToDateTime(dtr["dtvencimento"]).ToString("yyyy-MM-dd"), (object)dtpagametno.ToString("yyyy-MM-dd"),
-                                                  (object)complemento, (object)valor.ToString().Replace(".", "").Replace(",", "."), (object)valor.ToString().Replace(".", "").Replace(",", "."), (object)operacao, (object)dtr["idcentrocusto"].ToString(), (object)dtr["dsPartida"],
-                                                  (object)dtr["idcontacontabil"], (object)dtr["idfornecedor"], (object)dtr["MoedaCobranca"], (object)dtr["idpacote"].ToString(), (object)dtr["idVenda"]);
+                                              "'S','{13}',{14}, ", dtr["idempresa"], dtr["idempresa"], Convert.ToDateTime(dtr["dtvencimento"]).ToString("yyyy-MM-dd"), dtpagametno.ToString("yyyy-MM-dd"),
+                                                  complemento, valor.ToString().Replace(".", "").Replace(",", "."), valor.ToString().Replace(".", "").Replace(",", "."), operacao, dtr["idcentrocusto"].ToString(), dtr["dsPartida"],
+                                                  dtr["idcontacontabil"], dtr["idfornecedor"], dtr["MoedaCobranca"], dtr["idpacote"].ToString(), dtr["idVenda"]);
                 if (idFatAgrupada > 0)
                 {
-                    oplanocustos += string.Format("{0},{1},'BAIXAAGRUPADAPAXSALDO') ;", (object)idFatAgrupada, (object)idcontrapartida);
+                    oplanocustos += string.Format("{0},{1},'BAIXAAGRUPADAPAXSALDO') ;", idFatAgrupada, idcontrapartida);
                 }
                 else
                 {
-                    oplanocustos += string.Format("{0},{1},'BAIXAAGRUPADAPAXSALDO'); ", (object)idPagamento, (object)idcontrapartida);
+                    oplanocustos += string.Format("{0},{1},'BAIXAAGRUPADAPAXSALDO'); ", idPagamento, idcontrapartida);
                 }
                 sql.Append(oplanocustos);
 
@@ -125,16 +125,16 @@ namespace Seguranca
                                               "{5},\r\n" +
                                               "{6},\r\n" +
                                               "'{7}','{8}','{9}',{10},0,1,\r\n" +
-                                              "'S','{11}',{12}, ", (object)dtr["idempresa"], (object)dtr["idempresa"], (object)Convert.ToDateTime(dtr["dtvencimento"]).ToString("yyyy-MM-dd"), (object)dtpagametno.ToString("yyyy-MM-dd"),
-                                                  (object)complemento, (object)comissaoParcial.ToString().Replace(".", "").Replace(",", "."), (object)comissaoParcial.ToString().Replace(".", "").Replace(",", "."), (object)operacao, (object)dtr["idcentrocusto"].ToString(), (object)dtr["dscodcontabilcomissao"],
-                                                  (object)dtr["ncontacon"],  (object)dtr["idpacote"].ToString(), (object)dtr["idVenda"]);
+                                              "'S','{11}',{12}, ", dtr["idempresa"], dtr["idempresa"], Convert.ToDateTime(dtr["dtvencimento"]).ToString("yyyy-MM-dd"), dtpagametno.ToString("yyyy-MM-dd"),
+                                                  complemento, comissaoParcial.ToString().Replace(".", "").Replace(",", "."), comissaoParcial.ToString().Replace(".", "").Replace(",", "."), operacao, dtr["idcentrocusto"].ToString(), dtr["dscodcontabilcomissao"],
+                                                  dtr["ncontacon"],  dtr["idpacote"].ToString(), dtr["idVenda"]);
                 if (idFatAgrupada > 0)
                 {
-                    oplanocustos += string.Format("{0},{1},'COMISSAOVENDACARTAO') ;", (object)idFatAgrupada, (object)idcontrapartida);
+                    oplanocustos += string.Format("{0},{1},'COMISSAOVENDACARTAO') ;", idFatAgrupada, idcontrapartida);
                 }
                 else
                 {
-                    oplanocustos += string.Format("{0},{1},'COMISSAOVENDACARTAO'); ", (object)idPagamento, (object)idcontrapartida);
+                    oplanocustos += string.Format("{0},{1},'COMISSAOVENDACARTAO'); ", idPagamento, idcontrapartida);
                 }
                 sql.Append(oplanocustos);
                
@@ -183,17 +183,17 @@ namespace Seguranca
                                               "{7},\r\n" +
                                               "{8},\r\n" +
                                               "'{9}','{10}','{11}',{12},0,{13},\r\n" +
-                                              "'S','{14}',{15},", (object)dtr["idempresa"], (object)dtr["idempresa"], (object)dtpagametno.ToString("yyyy-MM-dd"), (object)dtpagametno.ToString("yyyy-MM-dd"),
-                                                  (object)Convert.ToDateTime(dtr["dtvencimento"]).ToString("yyyy-MM-dd"), (object)dtpagametno.ToString("yyyy-MM-dd"), (object)complemento, (object)valor.ToString().Replace(".", "").Replace(",", "."),
-                                                  (object)valor.ToString().Replace(".", "").Replace(",", "."), (object)operacao, (object)dtr["idcentrocusto"].ToString(), (object)contabil.getValor("dscodcontabil"), (object)param.getValor("nDifeCambio"), (object)dtr["MoedaCobranca"],
-                                                  (object)dtr["idpacote"].ToString(), (object)dtr["idVenda"]);
+                                              "'S','{14}',{15},", dtr["idempresa"], dtr["idempresa"], dtpagametno.ToString("yyyy-MM-dd"), dtpagametno.ToString("yyyy-MM-dd"),
+                                                  Convert.ToDateTime(dtr["dtvencimento"]).ToString("yyyy-MM-dd"), dtpagametno.ToString("yyyy-MM-dd"), complemento, valor.ToString().Replace(".", "").Replace(",", "."),
+                                                  valor.ToString().Replace(".", "").Replace(",", "."), operacao, dtr["idcentrocusto"].ToString(), contabil.getValor("dscodcontabil"), param.getValor("nDifeCambio"), dtr["MoedaCobranca"],
+                                                  dtr["idpacote"].ToString(), dtr["idVenda"]);
                 if (idFatAgrupada > 0)
                 {
-                    oplanocustos += string.Format("{0},{1},'BAIXAAGRUPADAPAXDIFCAMBIO') ;", (object)idFatAgrupada, (object)idcontrapartida);
+                    oplanocustos += string.Format("{0},{1},'BAIXAAGRUPADAPAXDIFCAMBIO') ;", idFatAgrupada, idcontrapartida);
                 }
                 else
                 {
-                    oplanocustos += string.Format("{0},{1},'BAIXAAGRUPADAPAXDIFCAMBIO'); ", (object)idPagamento, (object)idcontrapartida);
+                    oplanocustos += string.Format("{0},{1},'BAIXAAGRUPADAPAXDIFCAMBIO'); ", idPagamento, idcontrapartida);
                 }
                 sql.Append(oplanocustos);
 
