@@ -196,21 +196,18 @@ public int flTipoVendaPacote { get; set; }
         public DataTable executaProcedure0()
         {
             string str = @"vendas_nao_contabilizadas";
-            str = String.Format(str);
             return executaQuerySql(str, true);
         }
 
         public DataTable vendas_entradas_naobaixadas()
         {
             string str = @"vendas_entradas_naobaixadas";
-            str = String.Format(str);
             return executaQuerySql(str, true);
         }
 
         public DataTable executaProcedure1()
         {
             string str = @"vendas_FormaPagto_NaoConferido";
-            str = String.Format(str);
             return executaQuerySql(str, true);
         }
 
