@@ -1,11 +1,11 @@
--- Financial tables of the library jobs L4, L7, L8, L15 and L16 (issue 4): cash-flow
+-- Financial tables: cash-flow
 -- reconciliation, payments and their distribution, pass-on percentages, imports of tickets and
 -- card statements, traveller invoice data, NF-e batches, affiliates' tickets, linked devices
 -- and vehicle costs. Columns are those that the classes and their callers read and write.
 -- The columns that the same SQL reads in tables that other files define (people, sales, items,
 -- accounts, entries, payments ...) are in those tables' CREATE TABLE.
 
--- L4: bank statements imported for reconciliation, their lines and the lines' split by unit.
+-- Bank statements imported for reconciliation, their lines and the lines' split by unit.
 CREATE TABLE FluxoCaixaConciliacao (
     idFluxoCaixaConciliacao INT IDENTITY(1,1) PRIMARY KEY,
     banco NVARCHAR(100) NULL,
@@ -119,7 +119,7 @@ CREATE TABLE MultiPagLotes (
 )
 GO
 
--- L8: pass-on percentages; a key of 0 matches any client, state or provider.
+-- Pass-on percentages; a key of 0 matches any client, state or provider.
 CREATE TABLE PerRepasse (
     idparamcliente INT IDENTITY(1,1) PRIMARY KEY,
     idcliente INT NOT NULL DEFAULT 0,
@@ -145,7 +145,7 @@ GO
 CREATE VIEW parametro AS SELECT idparametro, nmparametro, vlparametro FROM parametros
 GO
 
--- L15: air tickets imported from a supplier's file, and card/bank statements imported.
+-- Air tickets imported from a supplier's file, and card/bank statements imported.
 CREATE TABLE importacaobilhetes (
     idimportacao INT IDENTITY(1,1) PRIMARY KEY,
     idusuario INT NULL,
@@ -213,7 +213,7 @@ CREATE TABLE importacaoCartoes (
 )
 GO
 
--- L16: invoice data of each traveller, NF-e batches, affiliates' tickets, linked devices.
+-- Invoice data of each traveller, NF-e batches, affiliates' tickets, linked devices.
 CREATE TABLE VendaPax_NotaFiscal (
     id INT IDENTITY(1,1) PRIMARY KEY,
     idvendapax INT NOT NULL,

@@ -1,5 +1,5 @@
 -- Packages, tariffs, catalogue lookups, online-shop content, service orders and surveys
--- (library jobs L9-L14), with the shared tables their queries join (accounts and entries: 040_contabil.sql).
+-- with the shared tables their queries join (accounts and entries: 040_contabil.sql).
 
 -- Shared lookups: people, services, currencies, cities, room types and board plans.
 CREATE TABLE pessoas (
@@ -580,7 +580,7 @@ CREATE TABLE VendaItens (
 )
 GO
 
--- L9: packages, their items, hotel blocks and prices.
+-- Packages, their items, hotel blocks and prices.
 CREATE TABLE Pacotes (
     IdPacote INT IDENTITY(1,1) PRIMARY KEY,
     DsNome NVARCHAR(150) NOT NULL,
@@ -705,7 +705,7 @@ BEGIN
 END
 GO
 
--- L10: tariffs of guides and hotel items.
+-- Tariffs of guides and hotel items.
 CREATE TABLE Idiomas (
     idIdioma INT IDENTITY(1,1) PRIMARY KEY,
     dsNome NVARCHAR(50) NOT NULL,
@@ -756,7 +756,7 @@ CREATE TABLE TarifarioItemHotel (
 )
 GO
 
--- L11: catalogue lookups.
+-- Catalogue lookups.
 CREATE TABLE hof_regimes (
     idregime INT IDENTITY(1,1) PRIMARY KEY,
     dsregime NVARCHAR(100) NOT NULL
@@ -846,7 +846,7 @@ CREATE TABLE oficiootica (
 )
 GO
 
--- L12: online-shop content.
+-- Online-shop content.
 CREATE TABLE OtaBanners (
     idbanner INT IDENTITY(1,1) PRIMARY KEY,
     imgbanner NVARCHAR(300) NULL,
@@ -936,7 +936,7 @@ BEGIN
 END
 GO
 
--- L13: service orders and the templates that generate them.
+-- Service orders and the templates that generate them.
 CREATE TABLE ostemplates (
     idtemplate INT IDENTITY(1,1) PRIMARY KEY,
     dstitulo NVARCHAR(200) NOT NULL,
@@ -985,7 +985,7 @@ CREATE TABLE osanexos (
 )
 GO
 
--- L14: guest surveys.
+-- Guest surveys.
 CREATE TABLE pesqsetores (
     idsetor INT IDENTITY(1,1) PRIMARY KEY,
     nmsetor NVARCHAR(100) NOT NULL

@@ -1,4 +1,4 @@
--- Sales and refunds (L5, L6): the sale header (vendames), its items (vendaitens), passengers
+-- Sales and refunds: the sale header (vendames), its items (vendaitens), passengers
 -- (vendapax) and payments (cartoesdavenda), the people, currencies and services they name, the
 -- refunds, the settings and sequences the sale processing reads, and the procedures it EXECs.
 -- vendames, VendaItens, pessoas, Moedas and Servicos are created, with all their columns, in

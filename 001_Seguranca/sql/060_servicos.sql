@@ -1,4 +1,4 @@
--- The API's jobs that talk to outside services (P6-P8): the invoices and notices sent by mail,
+-- What the API sends to outside services: the invoices and notices sent by mail,
 -- the NFS-e sent to the provider with their log and control sequence, and the seed rows that
 -- point each outside service (table ws) at its stand-in (stubs/services, default port 9100;
 -- start.sh and the tests put their own port in) and the mail templates and addresses the jobs read.

@@ -1,4 +1,4 @@
--- Payment gateways (PagamentosController, jobs P9-P14): their log and the ws rows that point each
+-- Payment gateways (PagamentosController): their log and the ws rows that point each
 -- gateway at the services stand-in (stubs/services, default port 9100 on 127.0.0.1). The accounts
 -- their payments are booked to are Integrador rows (dsChave PGS_VISA_MASTERCARD, PGS_OUTRAS, PIX,
 -- PIX_PM, PM_MASTER_VISA, PM_ELO, PM_AMEX, MERCADOPAGO, PIXMP, CIELO, TURPAG).

@@ -1,4 +1,4 @@
--- Receptive imports (ImportacaoReceptivo, jobs P20 and P23): the integrators' codes, the logs of
+-- Receptive imports (ImportacaoReceptivo): the integrators' codes, the logs of
 -- the affiliates portal and of the CRM, and the combos' tariffs.
 
 -- What an integrator's code stands for in the back office (funcoes.BuscarDadosIntegrador and

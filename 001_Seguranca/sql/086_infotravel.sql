@@ -1,4 +1,4 @@
--- The booking integrations InfoTravel and TravelCompositor (jobs P16, P17).
+-- The booking integrations InfoTravel and TravelCompositor.
 
 -- The company's commission settings for a service, supplier and provider (cPerEmpresa):
 -- commission and over percentages, the pass-on percentage and over, the deflators of commission

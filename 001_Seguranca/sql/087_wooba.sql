@@ -1,4 +1,4 @@
--- The Wooba import (job P21): the card an imported sale was paid with (cIntegracaoCartoes) and
+-- The Wooba import: the card an imported sale was paid with (cIntegracaoCartoes) and
 -- the flights of its air items (cDadosVoo).
 CREATE TABLE integracaocartoes (
     Id INT IDENTITY(1,1) PRIMARY KEY,

@@ -1,4 +1,4 @@
--- IntegradorController (jobs P19, P24): the tokens kept per integrator, the partner ticket API's
+-- IntegradorController: the tokens kept per integrator, the partner ticket API's
 -- countries and issued vouchers, its partner id, and the ws rows that point each integrator at the
 -- services stand-in (stubs/services, default port 9100 on 127.0.0.1): dsurl the token (or, for
 -- Limber, the API's base address), dsurl2 the bookings.

@@ -1,4 +1,4 @@
--- The booking integrations InfoTravel and Travel Compositor (jobs P16-P18), whose default currency
+-- The booking integrations InfoTravel and Travel Compositor, whose default currency
 -- (id 1, MoedaPadrao) 091_comprefacil.sql puts in: the default records of each kind of service
 -- (cIntegrador.BuscarServicoPadrao): a booking's supplier, card brand, hotel or airline without a
 -- row of its own in Integrador takes these; onasys 19723 is the supplier to be registered (the

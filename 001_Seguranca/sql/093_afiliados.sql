@@ -1,4 +1,4 @@
--- The affiliates' system (jobs P20, P23) and the CRM (job P22): the ws rows that point them at the
+-- The affiliates' system and the CRM: the ws rows that point them at the
 -- services stand-in (stubs/services, default port 9100 on 127.0.0.1). Afiliados: dsurl the paged
 -- list of bookings (ConsultaOSAfiliadosII), idCategoriaComissao/idCategoriaComissaoExterno the
 -- commission categories of the import (none here); AfiliadosWebHook: the webhook's default issuer and

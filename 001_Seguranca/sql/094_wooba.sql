@@ -1,4 +1,4 @@
--- The Wooba sales integration (job P21, IntegracaoWooba): the ws row that points it at the
+-- The Wooba sales integration (IntegracaoWooba): the ws row that points it at the
 -- services stand-in (stubs/services, /wooba on the default port 9100): dsurl the API's base
 -- address, dsuser and dssenha the company's credentials, Token the developer token, ChavePublica
 -- (RSA, XML) the key that the access code (CodigoAcesso and the day) is encrypted with, tourcode the
