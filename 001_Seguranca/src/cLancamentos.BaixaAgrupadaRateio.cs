@@ -147,7 +147,7 @@ namespace Seguranca
             }
 
             StringBuilder strSql = new StringBuilder();
-            StringBuilder strSql5 = new StringBuilder();
+            StringBuilder sqlContabilizaPax = new StringBuilder();
 
             decimal cambioUsado = 0;
 
@@ -252,7 +252,7 @@ namespace Seguranca
                 /*-------------------------------
                  * Armazena a sql para contabilizacao
                  ---------------------------------*/
-                strSql5.Append(_cLancamento.ContabilizaPax_pi(_cLancamento, linha2, Convert.ToDateTime(linha2["dDataPagamento"]), apagarOriginal, idfatagrupada, ApagarMoeda, parcontabeis, pconta, idusuarioSession, contaFornecedor, 0, Convert.ToInt32(contaContabil), "0"));
+                sqlContabilizaPax.Append(_cLancamento.ContabilizaPax_pi(_cLancamento, linha2, Convert.ToDateTime(linha2["dDataPagamento"]), apagarOriginal, idfatagrupada, ApagarMoeda, parcontabeis, pconta, idusuarioSession, contaFornecedor, 0, Convert.ToInt32(contaContabil), "0"));
 
             }
 
@@ -263,9 +263,9 @@ namespace Seguranca
                 vendapax.executaNaoQuery(strSql.ToString(), false);
             }
 
-            if (strSql5.Length > 0)
+            if (sqlContabilizaPax.Length > 0)
             {
-                vendapax.executaNaoQuery(strSql5.ToString(), false);
+                vendapax.executaNaoQuery(sqlContabilizaPax.ToString(), false);
             }
 
             /*-------------------------------

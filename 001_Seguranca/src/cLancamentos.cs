@@ -326,40 +326,40 @@ namespace Seguranca
                 // ntotalrecebido adds type-1 payments and subtracts types 2 and 3. It also
                 // subtracts any interest above 1. npagodireto is added in the item loop. The
                 // client receivable near the end is the item totals minus this running value.
-                foreach (DataRow dr1 in dt.Rows)
+                foreach (DataRow cartaoDaVenda in dt.Rows)
                 {
-                    ddataemissao = dr1["dDataEmissao"].ToString();
+                    ddataemissao = cartaoDaVenda["dDataEmissao"].ToString();
                     if (nsistema == 1)
                     {//seguridade
-                        ddatacont = dr1["dDataEmissao"].ToString();
+                        ddatacont = cartaoDaVenda["dDataEmissao"].ToString();
                     }
 
-                    if (dr1["tpConta"].ToString() == "3")
+                    if (cartaoDaVenda["tpConta"].ToString() == "3")
                     {
-                        ntotalrecebido = ntotalrecebido - Convert.ToDecimal(dr1["nValorCartao"]);
+                        ntotalrecebido = ntotalrecebido - Convert.ToDecimal(cartaoDaVenda["nValorCartao"]);
                     }
-                    else if (dr1["tpConta"].ToString() == "1")
+                    else if (cartaoDaVenda["tpConta"].ToString() == "1")
                     {
-                        ntotalrecebido = ntotalrecebido + Convert.ToDecimal(dr1["nValorCartao"]);
+                        ntotalrecebido = ntotalrecebido + Convert.ToDecimal(cartaoDaVenda["nValorCartao"]);
                     }
-                    else if (dr1["tpConta"].ToString() == "2")
+                    else if (cartaoDaVenda["tpConta"].ToString() == "2")
                     {
-                        ntotalrecebido = ntotalrecebido - Convert.ToDecimal(dr1["nValorCartao"]);
+                        ntotalrecebido = ntotalrecebido - Convert.ToDecimal(cartaoDaVenda["nValorCartao"]);
                     }
-                    if (Convert.ToDecimal(dr1["juros"]) > 1)
+                    if (Convert.ToDecimal(cartaoDaVenda["juros"]) > 1)
                     {
-                        ntotalrecebido = ntotalrecebido - Convert.ToDecimal(dr1["juros"]);
+                        ntotalrecebido = ntotalrecebido - Convert.ToDecimal(cartaoDaVenda["juros"]);
                     }
 
                     if (flmoedavenda == "0")
                     {
-                        smoeda = dr1["idMoeda"].ToString();
+                        smoeda = cartaoDaVenda["idMoeda"].ToString();
                     }
                     decimal nvalocarantecipado = 0;
 
                     // Types 2 and 3 post as credit, all others as debit. soriginal keeps this
                     // value until a later block in the same iteration overwrites it.
-                    if (dr1["tpConta"].ToString() == "2" || dr1["tpConta"].ToString() == "3")
+                    if (cartaoDaVenda["tpConta"].ToString() == "2" || cartaoDaVenda["tpConta"].ToString() == "3")
                     {//cartao a debito
                         soriginal = "C";
                     }
@@ -371,16 +371,16 @@ namespace Seguranca
                     // First branch: a refund account is set, there is no operator, and an own
                     // account is given. It posts a debit/credit pair on the refund account and
                     // then a client debit of the same amount.
-                    if (!string.IsNullOrEmpty(dr1["idcontareembolsos"].ToString()) && string.IsNullOrEmpty(dr1["IdOperadora"].ToString()) && !string.IsNullOrEmpty(dr1["idContaContabil"].ToString()) && dr1["idcontareembolsos"].ToString() != "0")
+                    if (!string.IsNullOrEmpty(cartaoDaVenda["idcontareembolsos"].ToString()) && string.IsNullOrEmpty(cartaoDaVenda["IdOperadora"].ToString()) && !string.IsNullOrEmpty(cartaoDaVenda["idContaContabil"].ToString()) && cartaoDaVenda["idcontareembolsos"].ToString() != "0")
                     {
                         cancelado = "0";
                         dsrazaoresumida = "";
                         siglacategoria = "";
-                        evidencia = dr1["dsnome"].ToString() + " AUT: " + dr1["dsautorizacao"].ToString();
-                        string dsagrupamentoreceptivo = dr1["dsAgrupamento"].ToString();
+                        evidencia = cartaoDaVenda["dsnome"].ToString() + " AUT: " + cartaoDaVenda["dsautorizacao"].ToString();
+                        string dsagrupamentoreceptivo = cartaoDaVenda["dsAgrupamento"].ToString();
 
                         cancelado = "0";
-                        ncartaocc = Convert.ToInt32(dr1["idContaContabil"].ToString());
+                        ncartaocc = Convert.ToInt32(cartaoDaVenda["idContaContabil"].ToString());
                         nconta = ncartaocc;
 
                         string tipoReembolso = "";
@@ -390,13 +390,13 @@ namespace Seguranca
                         {
                             //Encontrar o codigo do reembolso nos parametros contabeis financeiros
                             rrecep.AllClean();
-                            rrecep.addWhere("idconta", dr1["idcontareembolsos"].ToString());
+                            rrecep.addWhere("idconta", cartaoDaVenda["idcontareembolsos"].ToString());
                             rrecep.Carregar();
                             tipoReembolso = rrecep.getValorAsString("tipovenda").ToString();
                         }
                         if (tipoReembolso == "EXTRA")
                         {
-                            hist = "VENDA Nº " + idvenda + " " + dr1["dsnome"] + "," + dsagrupamentoreceptivo;
+                            hist = "VENDA Nº " + idvenda + " " + cartaoDaVenda["dsnome"] + "," + dsagrupamentoreceptivo;
                         }
                         else
                         {
@@ -432,18 +432,18 @@ namespace Seguranca
                             dsconta = dsconta.Substring(0, 20);
                         }
 
-                        nvalido = Convert.ToDecimal(dr1["nValorCartao"]);
-                        nvalidomoeda = Convert.ToDecimal(dr1["nValorCartaoMO"]);
-                        nvalidooriginal = Convert.ToDecimal(dr1["nCambio"]);
+                        nvalido = Convert.ToDecimal(cartaoDaVenda["nValorCartao"]);
+                        nvalidomoeda = Convert.ToDecimal(cartaoDaVenda["nValorCartaoMO"]);
+                        nvalidooriginal = Convert.ToDecimal(cartaoDaVenda["nCambio"]);
 
-                        ddataemissao = dr1["dDataEmissao"].ToString();
+                        ddataemissao = cartaoDaVenda["dDataEmissao"].ToString();
                         if (nsistema == 1)
                         {//seguridade
-                            ddatacont = dr1["dDataEmissao"].ToString();
+                            ddatacont = cartaoDaVenda["dDataEmissao"].ToString();
                         }
 
-                        incluilancamento(venda, smoeda, "D", hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), nvalidooriginal.ToString(), Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, dsagrupamentoreceptivo, "", @ncliente.ToString(), dr1["idLancamento"].ToString(), "0");
-                        incluilancamento(venda, smoeda, "C", hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), nvalidooriginal.ToString(), Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, dsagrupamentoreceptivo, "", @ncliente.ToString(), dr1["idLancamento"].ToString(), "0");
+                        incluilancamento(venda, smoeda, "D", hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), nvalidooriginal.ToString(), Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, dsagrupamentoreceptivo, "", @ncliente.ToString(), cartaoDaVenda["idLancamento"].ToString(), "0");
+                        incluilancamento(venda, smoeda, "C", hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), nvalidooriginal.ToString(), Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, dsagrupamentoreceptivo, "", @ncliente.ToString(), cartaoDaVenda["idLancamento"].ToString(), "0");
 
                         //Parte 2
                         cancelado = "0";
@@ -471,21 +471,21 @@ namespace Seguranca
                         {
                             dsconta = dsconta.Substring(0, 20);
                         }
-                        incluilancamento(venda, smoeda, "D", hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), nvalidooriginal.ToString(), Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, dsagrupamentoreceptivo, "", @ncliente.ToString(), dr1["idLancamento"].ToString(), "0");
+                        incluilancamento(venda, smoeda, "D", hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), nvalidooriginal.ToString(), Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, dsagrupamentoreceptivo, "", @ncliente.ToString(), cartaoDaVenda["idLancamento"].ToString(), "0");
                     }
-                    else if (string.IsNullOrEmpty(dr1["IdOperadora"].ToString()) && !string.IsNullOrEmpty(dr1["idContaContabil"].ToString()))
+                    else if (string.IsNullOrEmpty(cartaoDaVenda["IdOperadora"].ToString()) && !string.IsNullOrEmpty(cartaoDaVenda["idContaContabil"].ToString()))
                     {
                         cancelado = "0";
                         dsrazaoresumida = "";
                         siglacategoria = "";
 
-                        ncartaocc = Convert.ToInt32(dr1["idContaContabil"].ToString());
+                        ncartaocc = Convert.ToInt32(cartaoDaVenda["idContaContabil"].ToString());
                         nconta = ncartaocc;
-                        hist = "VENDA Nº " + idvenda + " " + dr1["dsnome"] + ", ENTRADA";
-                        if (dr1["tpConta"].ToString() == "3")
+                        hist = "VENDA Nº " + idvenda + " " + cartaoDaVenda["dsnome"] + ", ENTRADA";
+                        if (cartaoDaVenda["tpConta"].ToString() == "3")
                         {//recebimento a maior
                             ncartaocc = ncliente;
-                            hist = "VENDA Nº " + idvenda + " " + dr1["dsnome"] + ", PAGTO MAIOR";
+                            hist = "VENDA Nº " + idvenda + " " + cartaoDaVenda["dsnome"] + ", PAGTO MAIOR";
                             cancelado = venda.getValor("idCliente").ToString();
                         }
 
@@ -504,14 +504,14 @@ namespace Seguranca
                         {
                             dsconta = dsconta.Substring(0, 20);
                         }
-                        nvalido = Convert.ToDecimal(dr1["nValorLiquido"]);
-                        nvalidomoeda = Convert.ToDecimal(dr1["nValorLiquidoMO"]);
-                        nvalidooriginal = Convert.ToDecimal(dr1["nCambio"]);
+                        nvalido = Convert.ToDecimal(cartaoDaVenda["nValorLiquido"]);
+                        nvalidomoeda = Convert.ToDecimal(cartaoDaVenda["nValorLiquidoMO"]);
+                        nvalidooriginal = Convert.ToDecimal(cartaoDaVenda["nCambio"]);
 
-                        ddataemissao = dr1["dDataEmissao"].ToString();
+                        ddataemissao = cartaoDaVenda["dDataEmissao"].ToString();
                         if (nsistema == 1)
                         {//seguridade
-                            ddatacont = dr1["dDataEmissao"].ToString();
+                            ddatacont = cartaoDaVenda["dDataEmissao"].ToString();
                         }
 
                         // Cash goes to its own account only when dsGerarContasPagoDinheiro is 0.
@@ -519,7 +519,7 @@ namespace Seguranca
                         // exchange fields are posted as zero.
                         if (fgerarcontasreceberdinheiro == 0)
                         {
-                            incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), nvalidooriginal.ToString(), Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, "FATENTRADAS", "", ncliente.ToString(), dr1["idLancamento"].ToString(), "0");
+                            incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), nvalidooriginal.ToString(), Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, "FATENTRADAS", "", ncliente.ToString(), cartaoDaVenda["idLancamento"].ToString(), "0");
                         }
                         else if (flcontabilibarpessoas == 1)
                         {
@@ -527,15 +527,15 @@ namespace Seguranca
                             cc.addWhere("idcontacontabil", ncliente);
                             cc.Carregar();
                             cancelado = venda.getValor("idCliente").ToString();
-                            incluilancamento(venda, smoeda, "D", hist, evidencia, nvalido.ToString(), cc.getValor("dscodcontabil").ToString(), ncliente.ToString(), cancelado, "0", "0", Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, "FATENTRADAS", "", nfornecedor.ToString(), dr1["idLancamento"].ToString(), "0");
+                            incluilancamento(venda, smoeda, "D", hist, evidencia, nvalido.ToString(), cc.getValor("dscodcontabil").ToString(), ncliente.ToString(), cancelado, "0", "0", Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, "FATENTRADAS", "", nfornecedor.ToString(), cartaoDaVenda["idLancamento"].ToString(), "0");
                         }
                     }
-                    else if (!string.IsNullOrEmpty(dr1["IdOperadora"].ToString()) && string.IsNullOrEmpty(dr1["idContaContabil"].ToString()) && flcontabilibarpessoas == 1)
+                    else if (!string.IsNullOrEmpty(cartaoDaVenda["IdOperadora"].ToString()) && string.IsNullOrEmpty(cartaoDaVenda["idContaContabil"].ToString()) && flcontabilibarpessoas == 1)
                     {//paga no contas a pagar
                         ap.camposClean();
                         ap.WhereClean();
                         ap.AllClean();
-                        ap.addWhere("idAgrupamentoPagamento", dr1["idAgrupamentoPagamento"]);
+                        ap.addWhere("idAgrupamentoPagamento", cartaoDaVenda["idAgrupamentoPagamento"]);
                         ap.Carregar();
 
                         siglacategoria = ap.getValor("tpCategoria").ToString();
@@ -552,18 +552,18 @@ namespace Seguranca
                         nconta = ncartaocc;
                         dscodcontabil = Convert.ToString(cc.getValor("dscodcontabil"));
 
-                        cancelado = dr1["IdOperadora"].ToString();
+                        cancelado = cartaoDaVenda["IdOperadora"].ToString();
 
                         dsrazaoresumida = Convert.ToString(pessoas.getValor("dsRazao"));
                         if (dsrazaoresumida.Length > 30)
                         {
                             dsrazaoresumida = dsrazaoresumida.Substring(0, 30);
                         }
-                        hist = "VENDA Nº " + idvenda + " " + dr1["dsAutorizacao"] + " " + dr1["dscpfcnpj"];
-                        nvalido = Convert.ToDecimal(dr1["nValorLiquido"]);
+                        hist = "VENDA Nº " + idvenda + " " + cartaoDaVenda["dsAutorizacao"] + " " + cartaoDaVenda["dscpfcnpj"];
+                        nvalido = Convert.ToDecimal(cartaoDaVenda["nValorLiquido"]);
 
                         string tpcatencia = "";
-                        if (dr1["tpConta"].ToString() == "1")
+                        if (cartaoDaVenda["tpConta"].ToString() == "1")
                         {
                             tpcatencia = "FATCARTAO";
                         }
@@ -575,7 +575,7 @@ namespace Seguranca
                         // scambio is passed as the exchange value here and may still hold a value
                         // from an earlier payment row. nvalidomoeda may likewise carry over from
                         // the previous branch.
-                        incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, tpcatencia, "", nfornecedor.ToString(), dr1["idLancamento"].ToString(), "0");
+                        incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, tpcatencia, "", nfornecedor.ToString(), cartaoDaVenda["idLancamento"].ToString(), "0");
                     }
 
                     DateTime dpracacc = Convert.ToDateTime("2023-03-21");
@@ -583,15 +583,15 @@ namespace Seguranca
                     decimal nvaloremissao = 0;
                     // Interest is subtracted from the advance base only for sales issued on or
                     // after the cutoff date in dpracacc, and only when the interest exceeds 1.
-                    if (!string.IsNullOrEmpty(dr1["juros"].ToString()) && Convert.ToDecimal(dr1["juros"]) > 1 && Convert.ToDateTime(venda.getValor("dDataEmissao")) >= dpracacc)
+                    if (!string.IsNullOrEmpty(cartaoDaVenda["juros"].ToString()) && Convert.ToDecimal(cartaoDaVenda["juros"]) > 1 && Convert.ToDateTime(venda.getValor("dDataEmissao")) >= dpracacc)
                     {
-                        nvaloremissao = Convert.ToDecimal(dr1["juros"]);
+                        nvaloremissao = Convert.ToDecimal(cartaoDaVenda["juros"]);
                     }
 
                     //Calcular a Antecipacao pois no sistema está ao contrário
-                    nvalocarantecipado = (Convert.ToDecimal(dr1["nValorLiquido"]) - nvaloremissao) * Convert.ToDecimal(dr1["nTaxaAntecip"]) / 100;
+                    nvalocarantecipado = (Convert.ToDecimal(cartaoDaVenda["nValorLiquido"]) - nvaloremissao) * Convert.ToDecimal(cartaoDaVenda["nTaxaAntecip"]) / 100;
 
-                    hist = "VENDA Nº " + idvenda + " " + dsrazaoresumida + " " + dr1["dsAutorizacao"];
+                    hist = "VENDA Nº " + idvenda + " " + dsrazaoresumida + " " + cartaoDaVenda["dsAutorizacao"];
                     //Antecipacãopara Fornecedor
                     cParametrosContabeisFinanceiro pcf;
                     // pcf is read after the using block disposes it. This relies on the loaded
@@ -599,18 +599,18 @@ namespace Seguranca
                     using (pcf = new cParametrosContabeisFinanceiro())
                     {
                         pcf.addWhere("idempresa", venda.getValor("idEmpresa"));
-                        pcf.addWhere("idpessoa", dr1["IdOperadora"]);
+                        pcf.addWhere("idpessoa", cartaoDaVenda["IdOperadora"]);
                         pcf.Carregar();
                     }
                     // Without financial parameters for a non-CLI operator, the sale is aborted.
                     // Everything already posted is left to the caller's transaction.
                     if (siglacategoria == "") { siglacategoria = "CLI"; }
-                    if (!pcf.temregistro && dr1["IdOperadora"].ToString() != "" && siglacategoria != "CLI")
+                    if (!pcf.temregistro && cartaoDaVenda["IdOperadora"].ToString() != "" && siglacategoria != "CLI")
                     {//financeiro
                         cPessoas pessoasfor;
                         using (pessoasfor = new cPessoas())
                         {
-                            pessoasfor.addWhere("idpessoa", dr1["IdOperadora"]);
+                            pessoasfor.addWhere("idpessoa", cartaoDaVenda["IdOperadora"]);
                             pessoasfor.Carregar();
                         }
                         throw new Exception("#Não tem cadastros contabeis financeiros para o pagamento " + pessoasfor.getValorAsString("dsrazao") + ".");
@@ -667,7 +667,7 @@ namespace Seguranca
 
                     // Worked example of the card fee: card 300 at 2.5% gives 7.5. For a type-2
                     // payment the debit and credit sides are flipped.
-                    decimal ntaxacc = Convert.ToDecimal(dr1["nValorCartao"]) * (Convert.ToDecimal(dr1["nTaxaCC"]) / 100);
+                    decimal ntaxacc = Convert.ToDecimal(cartaoDaVenda["nValorCartao"]) * (Convert.ToDecimal(cartaoDaVenda["nTaxaCC"]) / 100);
                     if (ntaxacc != 0)
                     {
                         // Outside seguridade, the fee debit goes to the operator's interest-debit
@@ -684,7 +684,7 @@ namespace Seguranca
                                 cc.Carregar();
 
                                 nvalido = ntaxacc;
-                                if (dr1["tpConta"].ToString() == "2")
+                                if (cartaoDaVenda["tpConta"].ToString() == "2")
                                 {
                                     soriginal = "C";
                                 }
@@ -707,7 +707,7 @@ namespace Seguranca
                                 cc.Carregar();
 
                                 nvalido = ntaxacc;
-                                if (dr1["tpConta"].ToString() == "2")
+                                if (cartaoDaVenda["tpConta"].ToString() == "2")
                                 {
                                     soriginal = "C";
                                 }
@@ -738,7 +738,7 @@ namespace Seguranca
                                 cc.Carregar();
 
                                 nvalido = ntaxacc;
-                                if (dr1["tpConta"].ToString() == "2")
+                                if (cartaoDaVenda["tpConta"].ToString() == "2")
                                 {
                                     soriginal = "D";
                                 }
@@ -756,7 +756,7 @@ namespace Seguranca
                     // Any non-zero interest is credited to the operator's credit-provision
                     // account. Interest of 1 or less also gets a matching debit, which nets it
                     // out.
-                    if (!string.IsNullOrEmpty(dr1["juros"].ToString()) && Convert.ToDecimal(dr1["juros"]) != 0)
+                    if (!string.IsNullOrEmpty(cartaoDaVenda["juros"].ToString()) && Convert.ToDecimal(cartaoDaVenda["juros"]) != 0)
                     {
                         nconta = Convert.ToInt32(pcf.getValorAsInt("nContaCreditoProvisao"));
 
@@ -765,7 +765,7 @@ namespace Seguranca
                         cc.addWhere("idcontacontabil", nconta);
                         cc.Carregar();
 
-                        nvalido = Convert.ToDecimal(dr1["juros"]);
+                        nvalido = Convert.ToDecimal(cartaoDaVenda["juros"]);
 
                         dscodcontabil = Convert.ToString(cc.getValor("dscodcontabil"));
                         nvalidomoeda = 0;
@@ -774,7 +774,7 @@ namespace Seguranca
                         soriginal = "C";
 
                         incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, "JUROSFINANCIMANENTO", null, null, "", "0");
-                        if (Convert.ToDecimal(dr1["juros"]) <= 1)
+                        if (Convert.ToDecimal(cartaoDaVenda["juros"]) <= 1)
                         {
                             soriginal = "D";
                             incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, "JUROSFINANCIMANENTO", null, null, "", "0");
@@ -816,7 +816,7 @@ namespace Seguranca
                         dtmoedasantecip = param.executaQuerySql(querymoedaantecipcao, false);
 
                         hist = "VENDA Nº " + idvenda + pessoas.getValor("dsRazao") + " " + venda.getValor("nNotaFiscal");
-                        foreach (DataRow dr2 in dtmoedasantecip.Rows)
+                        foreach (DataRow moedaAntecipada in dtmoedasantecip.Rows)
                         {
                             ddataemissao = venda.getValor("dDataEmissao").ToString();
                             ddatacont = venda.getValor("dDataContabil").ToString();
@@ -824,7 +824,7 @@ namespace Seguranca
                             // Worked example of the invoiced advance: invoiced 2000, pass-through
                             // 500, 4% gives (2000 - 500) * 4 / 100 = 60. A null ValorRepasse (no
                             // items) makes Convert throw.
-                            nvalido = (Convert.ToDecimal(dr2["ValorFaturado"]) - Convert.ToDecimal(dr2["ValorRepasse"])) * (Convert.ToDecimal(venda.getValor("nPerAntecVenda"))) / 100;
+                            nvalido = (Convert.ToDecimal(moedaAntecipada["ValorFaturado"]) - Convert.ToDecimal(moedaAntecipada["ValorRepasse"])) * (Convert.ToDecimal(venda.getValor("nPerAntecVenda"))) / 100;
 
                             cc.AllClean();
                             cc.WhereClean();
@@ -837,7 +837,7 @@ namespace Seguranca
                             nvalidomoeda = 0;
                             cancelado = "0";
 
-                            incluilancamento(venda, dr2["idmoeda"].ToString(), soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, "FATANTECFATURADO", "", null, "", "0");
+                            incluilancamento(venda, moedaAntecipada["idmoeda"].ToString(), soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, "FATANTECFATURADO", "", null, "", "0");
 
                             cc.AllClean();
                             cc.WhereClean();
@@ -848,7 +848,7 @@ namespace Seguranca
                             nconta = nCtContaCreditoProvisaoJuros;
                             dscodcontabil = Convert.ToString(cc.getValor("dscodcontabil"));
                             nvalidomoeda = 0;
-                            incluilancamento(venda, dr2["idmoeda"].ToString(), soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, "FATANTECFATURADO", "", null, "", "0");
+                            incluilancamento(venda, moedaAntecipada["idmoeda"].ToString(), soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, 0, 0, "FATANTECFATURADO", "", null, "", "0");
                         }
                     }
                 }
@@ -891,7 +891,7 @@ namespace Seguranca
             decimal ntotalnetsumsum = 0;
             decimal totalcomissaorepassereceptivo = 0;
 
-            DataTable dt1 = new DataTable();
+            DataTable itensDaVenda = new DataTable();
 
             // A partial repost first deletes that item's existing entries so they are not
             // duplicated.
@@ -958,88 +958,88 @@ namespace Seguranca
                 itensdavenda.addWhere("IDITEM", iditemalterado);
             }
             itensdavenda.Carregar();
-            dt1 = itensdavenda.getTodosRegistros(false);
+            itensDaVenda = itensdavenda.getTodosRegistros(false);
             decimal totaladicionalbonus = 0;
             // This counter makes the sale-level integration difference post once, on the first
             // item that reaches the commission block.
             int tdiferenca = 1;
 
-            foreach (DataRow dr3 in dt1.Rows)
+            foreach (DataRow itemDaVenda in itensDaVenda.Rows)
             {
                 //Reembolso de Receptivo descartar
                 if (nsistema == 1)
                 {//seguridade
                     // In seguridade, items with service status 4 produce no entries.
-                    if (( !string.IsNullOrEmpty(dr3["IDSTATUSSERVICO"].ToString()) ? Convert.ToInt32(dr3["IDSTATUSSERVICO"]) : 0) == 4)
+                    if (( !string.IsNullOrEmpty(itemDaVenda["IDSTATUSSERVICO"].ToString()) ? Convert.ToInt32(itemDaVenda["IDSTATUSSERVICO"]) : 0) == 4)
                     {
                         continue;
                     }
                 }
 
-                if (dr3["TIPOVENDA"].ToString() != "REEMBOLSO")
+                if (itemDaVenda["TIPOVENDA"].ToString() != "REEMBOLSO")
                 {
-                    // This compares against the loader's current row, not against dr3. The check
+                    // This compares against the loader's current row, not against itemDaVenda. The check
                     // holds for a full post (id 0) and for a single loaded item.
                     if (iditemalterado <= 0 || iditemalterado == itensdavenda.getValorAsInt("IDITEM"))
                     {
                         pessoas.AllClean();
-                        pessoas.addWhere("idPessoa", dr3["idFornecedor"]);
+                        pessoas.addWhere("idPessoa", itemDaVenda["idFornecedor"]);
                         pessoas.Carregar();
 
                         smoeda = "1";
                         if (flmoedavenda == "0")
                         {
-                            smoeda = dr3["IDMOEDA"].ToString();
+                            smoeda = itemDaVenda["IDMOEDA"].ToString();
                         }
 
-                        decimal ntaxa = Convert.ToDecimal(dr3["NTARIFA"].ToString());
-                        ntaxadu = Convert.ToDecimal(dr3["NTAXADU"]);
+                        decimal ntaxa = Convert.ToDecimal(itemDaVenda["NTARIFA"].ToString());
+                        ntaxadu = Convert.ToDecimal(itemDaVenda["NTAXADU"]);
 
                         nEmpresaVenda = 0;
-                        if (!string.IsNullOrEmpty(dr3["IDUNIDADE"].ToString()))
+                        if (!string.IsNullOrEmpty(itemDaVenda["IDUNIDADE"].ToString()))
                         {
-                            nEmpresaVenda = Convert.ToInt32(dr3["IDUNIDADE"]);
+                            nEmpresaVenda = Convert.ToInt32(itemDaVenda["IDUNIDADE"]);
                         }
 
-                        nseqitem = Convert.ToInt32(dr3["IDITEM"]);
+                        nseqitem = Convert.ToInt32(itemDaVenda["IDITEM"]);
 
-                        decimal ntaxadu1 = Convert.ToDecimal(dr3["NTAXADU"].ToString());
+                        decimal ntaxadu1 = Convert.ToDecimal(itemDaVenda["NTAXADU"].ToString());
 
-                        ntaxaembarque = Convert.ToDecimal(dr3["NTAXAEMBARQUE"].ToString());
-                        nseguros = Convert.ToDecimal(dr3["NSEGUROS"].ToString());
-                        noutrastaxas = Convert.ToDecimal(dr3["NOUTRASTAXAS"].ToString());
-                        nvalordesconto = Convert.ToDecimal(dr3["NVALORDESCONTO"].ToString());
-                        npagodireto = Convert.ToDecimal(dr3["NPAGODIRETO"].ToString());
+                        ntaxaembarque = Convert.ToDecimal(itemDaVenda["NTAXAEMBARQUE"].ToString());
+                        nseguros = Convert.ToDecimal(itemDaVenda["NSEGUROS"].ToString());
+                        noutrastaxas = Convert.ToDecimal(itemDaVenda["NOUTRASTAXAS"].ToString());
+                        nvalordesconto = Convert.ToDecimal(itemDaVenda["NVALORDESCONTO"].ToString());
+                        npagodireto = Convert.ToDecimal(itemDaVenda["NPAGODIRETO"].ToString());
 
-                        ncomissao = Convert.ToDecimal(dr3["NCOMISSAOEMPRESA"].ToString());
+                        ncomissao = Convert.ToDecimal(itemDaVenda["NCOMISSAOEMPRESA"].ToString());
                         // Worked example of the pass-through commission: unit 10, RAV 2, quantity
                         // 3 gives (10 - 2) * 3 = 24 as the pass-through, with RAV 6 tracked
                         // separately. A quantity beyond Int16 throws.
-                        ncomissaorepasse = (Convert.ToDecimal(dr3["NCOMISSAOREPASSE"]) * Convert.ToInt16(dr3["NQUANTIDADE"].ToString()));
+                        ncomissaorepasse = (Convert.ToDecimal(itemDaVenda["NCOMISSAOREPASSE"]) * Convert.ToInt16(itemDaVenda["NQUANTIDADE"].ToString()));
 
-                        ncomissaorepasse = ncomissaorepasse - (Convert.ToDecimal(dr3["NRAV"]) * Convert.ToInt16(dr3["NQUANTIDADE"].ToString()));
+                        ncomissaorepasse = ncomissaorepasse - (Convert.ToDecimal(itemDaVenda["NRAV"]) * Convert.ToInt16(itemDaVenda["NQUANTIDADE"].ToString()));
 
-                        nvalorrav = (Convert.ToDecimal(dr3["NRAV"]) * Convert.ToInt16(dr3["NQUANTIDADE"].ToString()));
+                        nvalorrav = (Convert.ToDecimal(itemDaVenda["NRAV"]) * Convert.ToInt16(itemDaVenda["NQUANTIDADE"].ToString()));
 
                         totalcomissaorepasse += ncomissaorepasse;
                         totalcomissaorepassereceptivo += nvalorrav;
 
-                        diferenca = Convert.ToDecimal(dr3["NDIFERENCACAMBIO"].ToString());
+                        diferenca = Convert.ToDecimal(itemDaVenda["NDIFERENCACAMBIO"].ToString());
 
-                        adicionallucro = Convert.ToDecimal(dr3["NADICLUCRO"].ToString());
-                        adicionaldespesa = Convert.ToDecimal(dr3["NADICDESPESA"].ToString());
-                        adicionalbrindes = Convert.ToDecimal(dr3["NADICBRINDES"].ToString());
-                        ncomissaopromotor = (Convert.ToDecimal(dr3["NCOMISSAOPROMOTOR"]) * Convert.ToInt16(dr3["NQUANTIDADE"].ToString()));
-                        ncomissaocomercial = (Convert.ToDecimal(dr3["NCOMISSAOCOMERCIAL"]) * Convert.ToInt16(dr3["NQUANTIDADE"].ToString()));
-                        adicionalbonus = Convert.ToDecimal(dr3["NADICBONUS"].ToString());
+                        adicionallucro = Convert.ToDecimal(itemDaVenda["NADICLUCRO"].ToString());
+                        adicionaldespesa = Convert.ToDecimal(itemDaVenda["NADICDESPESA"].ToString());
+                        adicionalbrindes = Convert.ToDecimal(itemDaVenda["NADICBRINDES"].ToString());
+                        ncomissaopromotor = (Convert.ToDecimal(itemDaVenda["NCOMISSAOPROMOTOR"]) * Convert.ToInt16(itemDaVenda["NQUANTIDADE"].ToString()));
+                        ncomissaocomercial = (Convert.ToDecimal(itemDaVenda["NCOMISSAOCOMERCIAL"]) * Convert.ToInt16(itemDaVenda["NQUANTIDADE"].ToString()));
+                        adicionalbonus = Convert.ToDecimal(itemDaVenda["NADICBONUS"].ToString());
                         totaladicionalbonus += adicionalbonus;
 
-                        ncomissaoemissor = Convert.ToDecimal(dr3["NCOMISSAOEMISSOR"].ToString()) * Convert.ToInt16(dr3["NQUANTIDADE"].ToString());
-                        nvalorirrf = Convert.ToDecimal(dr3["NVALORIRRF"].ToString());
+                        ncomissaoemissor = Convert.ToDecimal(itemDaVenda["NCOMISSAOEMISSOR"].ToString()) * Convert.ToInt16(itemDaVenda["NQUANTIDADE"].ToString());
+                        nvalorirrf = Convert.ToDecimal(itemDaVenda["NVALORIRRF"].ToString());
 
                         // IOF may be null, in which case it is treated as zero. The neighbouring
                         // fields use Convert and must be present.
-                        nvalIof = !string.IsNullOrEmpty(dr3["NVALORIOF"].ToString()) ? Convert.ToDecimal(dr3["NVALORIOF"].ToString()) : 0M;
+                        nvalIof = !string.IsNullOrEmpty(itemDaVenda["NVALORIOF"].ToString()) ? Convert.ToDecimal(itemDaVenda["NVALORIOF"].ToString()) : 0M;
 
                         #region EMISSIVOS
                         // Per-item accumulators are reset here.
@@ -1050,43 +1050,43 @@ namespace Seguranca
                         nvappagarguia = 0;
                         nvappagarestacionamento = 0;
                         nvalorauxextrasdoitens = 0;
-                        adicionalextraslucro = Convert.ToDecimal(dr3["NADICEXTRASLUCRO"].ToString());
+                        adicionalextraslucro = Convert.ToDecimal(itemDaVenda["NADICEXTRASLUCRO"].ToString());
 
-                        if (!string.IsNullOrEmpty(dr3["NPAGOCCCREDITO"].ToString()))
+                        if (!string.IsNullOrEmpty(itemDaVenda["NPAGOCCCREDITO"].ToString()))
                         {
-                            nvalordescontado = Convert.ToDecimal(dr3["NPAGOCCCREDITO"].ToString());
+                            nvalordescontado = Convert.ToDecimal(itemDaVenda["NPAGOCCCREDITO"].ToString());
                         }
 
                         ntotalrecebido += npagodireto;
 
-                        totalsobreescritaprincipal = Convert.ToDecimal(dr3["NTOTALITEM"].ToString());
+                        totalsobreescritaprincipal = Convert.ToDecimal(itemDaVenda["NTOTALITEM"].ToString());
                         ntotalnetsumsum += totalsobreescritaprincipal;
-                        ntotaldesconto += nvalordesconto * Convert.ToInt16(dr3["NQUANTIDADE"].ToString());
-                        ntotalnetitem = Convert.ToDecimal(dr3["NTOTALNET"].ToString());
+                        ntotaldesconto += nvalordesconto * Convert.ToInt16(itemDaVenda["NQUANTIDADE"].ToString());
+                        ntotalnetitem = Convert.ToDecimal(itemDaVenda["NTOTALNET"].ToString());
                         nvalorauxextrasdoitens = 0;
 
                         soriginal = "";
                         nvalido = 0;
-                        if (!string.IsNullOrEmpty(dr3["VLGUIA"].ToString()))
+                        if (!string.IsNullOrEmpty(itemDaVenda["VLGUIA"].ToString()))
                         {
-                            nvappagarguia = Convert.ToDecimal(dr3["VLGUIA"].ToString());
+                            nvappagarguia = Convert.ToDecimal(itemDaVenda["VLGUIA"].ToString());
                         }
-                        if (!string.IsNullOrEmpty(dr3["VLESTACIONAMENTO"].ToString()))
+                        if (!string.IsNullOrEmpty(itemDaVenda["VLESTACIONAMENTO"].ToString()))
                         {
-                            nvappagarestacionamento = Convert.ToDecimal(dr3["VLESTACIONAMENTO"].ToString());
+                            nvappagarestacionamento = Convert.ToDecimal(itemDaVenda["VLESTACIONAMENTO"].ToString());
                         }
-                        if (!string.IsNullOrEmpty(dr3["NTAXAPROVISAO"].ToString()))
+                        if (!string.IsNullOrEmpty(itemDaVenda["NTAXAPROVISAO"].ToString()))
                         {
-                            nvalorauxestacr = Convert.ToDecimal(dr3["NTAXAPROVISAO"].ToString());
+                            nvalorauxestacr = Convert.ToDecimal(itemDaVenda["NTAXAPROVISAO"].ToString());
                         }
-                        if (!string.IsNullOrEmpty(dr3["VLPARADA"].ToString()))
+                        if (!string.IsNullOrEmpty(itemDaVenda["VLPARADA"].ToString()))
                         {
-                            vlTaxaParada = Convert.ToDecimal(dr3["VLPARADA"].ToString());
+                            vlTaxaParada = Convert.ToDecimal(itemDaVenda["VLPARADA"].ToString());
                         }
 
-                        if (!string.IsNullOrEmpty(dr3["VLRESGATE"].ToString()))
+                        if (!string.IsNullOrEmpty(itemDaVenda["VLRESGATE"].ToString()))
                         {
-                            vlResgate = Convert.ToDecimal(dr3["VLRESGATE"].ToString());
+                            vlResgate = Convert.ToDecimal(itemDaVenda["VLRESGATE"].ToString());
                         }
 
                         // The grouping name is cut to 20 characters once, and it stays cut for
@@ -1097,14 +1097,14 @@ namespace Seguranca
                         }
                         nvalidomoeda = 0;
                         scambio = "0";
-                        hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + ", " + dsagrupamento;
+                        hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + ", " + dsagrupamento;
                         evidencia = "";
                         #endregion
 
                         if (nsistema == 1)
                         {//seguridade
-                            ddataemissao = dr3["ddatareserva"].ToString();
-                            ddatacont = dr3["DATAAPRESENTACAO"].ToString();
+                            ddataemissao = itemDaVenda["ddatareserva"].ToString();
+                            ddatacont = itemDaVenda["DATAAPRESENTACAO"].ToString();
                         }
                         else
                         {
@@ -1117,7 +1117,7 @@ namespace Seguranca
                             #region CC Empresa
                             // Per-item seguridade provisions are multiplied by quantity, using
                             // Int32 here rather than Int16.
-                            nvalido = (Convert.ToDecimal(dr3["NTAXAANTECCCEMPRESA"].ToString()) * Convert.ToInt32(dr3["NQUANTIDADE"].ToString()));
+                            nvalido = (Convert.ToDecimal(itemDaVenda["NTAXAANTECCCEMPRESA"].ToString()) * Convert.ToInt32(itemDaVenda["NQUANTIDADE"].ToString()));
                             if (nvalido != 0)
                             {
                                 nconta = nCtContaJurosProvisao;
@@ -1147,7 +1147,7 @@ namespace Seguranca
                             }
                             #endregion
                             #region CC EM| CC Antecipação
-                            nvalido = (Convert.ToDecimal(dr3["NTAXACCEMPRESA"].ToString()) * Convert.ToInt32(dr3["NQUANTIDADE"].ToString()));
+                            nvalido = (Convert.ToDecimal(itemDaVenda["NTAXACCEMPRESA"].ToString()) * Convert.ToInt32(itemDaVenda["NQUANTIDADE"].ToString()));
                             if (nvalido != 0)
                             {
                                 nconta = ntaxascc;
@@ -1171,20 +1171,20 @@ namespace Seguranca
                             {
                                 decimal ntaxaprovisaotodas = 0;
                                 pcs.AllClean();
-                                pcs.addWhere("IdUnidade", dr3["IDUNIDADE"].ToString());
+                                pcs.addWhere("IdUnidade", itemDaVenda["IDUNIDADE"].ToString());
                                 pcs.Carregar();
                                 // The provision rate is applied to the item total and rounded to 2
                                 // places. Worked example: 1000 at 1.5% gives 15.00. The remainder
                                 // of NTAXAPROVISAO minus this amount goes to the regular provision
                                 // accounts.
-                                if (taxarecepprovisionartodasII > 0 && Convert.ToDateTime(dr3["ddatareserva"].ToString()) >= Convert.ToDateTime("2026-04-01"))
+                                if (taxarecepprovisionartodasII > 0 && Convert.ToDateTime(itemDaVenda["ddatareserva"].ToString()) >= Convert.ToDateTime("2026-04-01"))
                                 {
-                                    nvalido = decimal.Round(Convert.ToDecimal(dr3["NTOTALITEM"]) * taxarecepprovisionartodasII / 100, 2);
+                                    nvalido = decimal.Round(Convert.ToDecimal(itemDaVenda["NTOTALITEM"]) * taxarecepprovisionartodasII / 100, 2);
                                     ntaxaprovisaotodas = nvalido;
                                 }
-                                else if (taxarecepprovisionartodas > 0 && Convert.ToDateTime(dr3["ddatareserva"].ToString()) >= Convert.ToDateTime("2025-03-01"))
+                                else if (taxarecepprovisionartodas > 0 && Convert.ToDateTime(itemDaVenda["ddatareserva"].ToString()) >= Convert.ToDateTime("2025-03-01"))
                                 {
-                                    nvalido = decimal.Round(Convert.ToDecimal(dr3["NTOTALITEM"]) * taxarecepprovisionartodas / 100, 2);
+                                    nvalido = decimal.Round(Convert.ToDecimal(itemDaVenda["NTOTALITEM"]) * taxarecepprovisionartodas / 100, 2);
                                     ntaxaprovisaotodas = nvalido;
                                 }
 
@@ -1270,7 +1270,7 @@ namespace Seguranca
                         if (nsistema == 1)
                         {//seguridade
                             #region lancamentos entarada CC
-                            int idservicoaux = Convert.ToInt32(dr3["IdServico"]);
+                            int idservicoaux = Convert.ToInt32(itemDaVenda["IdServico"]);
                             s.AllClean();
                             s.addWhere("idservico", idservicoaux);
                             s.Carregar();
@@ -1282,7 +1282,7 @@ namespace Seguranca
 
                             if (cc.getValor("flexterno").ToString() == "1")
                             {//externo
-                                cancelado = dr3["IDFORNECEDOR"].ToString();
+                                cancelado = itemDaVenda["IDFORNECEDOR"].ToString();
                             }
                             dscodcontabil = Convert.ToString(cc.getValor("dscodcontabil"));
 
@@ -1292,7 +1292,7 @@ namespace Seguranca
                             // debit.
                             if (s.getValorAsString("dsCateg") == "A" || s.getValorAsString("dsCateg") == "H")
                             {
-                                nvalido = Math.Round(ncomissao * Convert.ToInt16(dr3["NQUANTIDADE"].ToString()), 2);
+                                nvalido = Math.Round(ncomissao * Convert.ToInt16(itemDaVenda["NQUANTIDADE"].ToString()), 2);
                             }
                             else
                             {
@@ -1307,7 +1307,7 @@ namespace Seguranca
                             }
                             if (nvalido != 0)
                             {
-                                incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, nEmpresaVenda, nseqitem, "FATCOMISSAOITEM", dr3["IDESCALA"].ToString(), null, "", "0");
+                                incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, nEmpresaVenda, nseqitem, "FATCOMISSAOITEM", itemDaVenda["IDESCALA"].ToString(), null, "", "0");
                             }
 
                             //Agora cria a conta do fornecedor líquido e deixa não repassado para baixar depois com IR
@@ -1327,7 +1327,7 @@ namespace Seguranca
                                 nvalorauxextrasdoitens = totalsobreescritaprincipal - nvalordescontado;
                                 nvalorfaturado = totalsobreescritaprincipal - nvalordescontado;
 
-                                cancelado = dr3["IDFORNECEDOR"].ToString();
+                                cancelado = itemDaVenda["IDFORNECEDOR"].ToString();
 
                                 cc.AllClean();
                                 cc.addWhere("idcontacontabil", nfornecedor);
@@ -1335,15 +1335,15 @@ namespace Seguranca
 
                                 nconta = nfornecedor;
                                 dscodcontabil = Convert.ToString(cc.getValor("dscodcontabil"));
-                                incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, nEmpresaVenda, nseqitem, "FATPAGARITEM", dr3["IDESCALA"].ToString(), null, "", "0");
+                                incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado, nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, nEmpresaVenda, nseqitem, "FATPAGARITEM", itemDaVenda["IDESCALA"].ToString(), null, "", "0");
                             }
                             #endregion
                         }
 
                         #region lançamentos entrada cliente
-                        if (nsistema == 1 && nvalorfaturado > 0 && dr3["TIPOVENDA"].ToString() == "FATURADO" && flcontabilibarpessoas == 1)
+                        if (nsistema == 1 && nvalorfaturado > 0 && itemDaVenda["TIPOVENDA"].ToString() == "FATURADO" && flcontabilibarpessoas == 1)
                         {
-                            hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + ", " + dsagrupamento + ",FATURADO";
+                            hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + ", " + dsagrupamento + ",FATURADO";
 
                             nconta = ncliente;
                             dscodcontabil = dscodcontabilcliente;
@@ -1357,12 +1357,12 @@ namespace Seguranca
                         #endregion
 
                         #region lançamentos entrada cliente EXTRA
-                        if (nsistema == 1 && nvalorauxextrasdoitens > 0 && dr3["TIPOVENDA"].ToString() == "EXTRA" && flcontabilibarpessoas == 1)
+                        if (nsistema == 1 && nvalorauxextrasdoitens > 0 && itemDaVenda["TIPOVENDA"].ToString() == "EXTRA" && flcontabilibarpessoas == 1)
                         {
-                            hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + ", " + dsagrupamento + ",EXTRA";
+                            hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + ", " + dsagrupamento + ",EXTRA";
                             nvalido = nvalorauxextrasdoitens;
                             soriginal = "D";
-                            cancelado = dr3["idEmissorItem"].ToString();
+                            cancelado = itemDaVenda["idEmissorItem"].ToString();
 
                             cc.AllClean();
                             cc.addWhere("idcontacontabil", ncliente);
@@ -1378,7 +1378,7 @@ namespace Seguranca
                         #region  Valor Comissao repasse para conta do fornecedor
                         if (nsistema == 1 && ncomissaorepasse != 0)
                         {
-                            hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"].ToString() + ", COMISSAO REPASSE";
+                            hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"].ToString() + ", COMISSAO REPASSE";
                             // Cash is used only when the sale is cash-only and the cash option is
                             // 0, then pre-dated cheques. Otherwise the posting goes to the client
                             // account.
@@ -1421,7 +1421,7 @@ namespace Seguranca
                                 incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado.ToString(), nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, nEmpresaVenda, nseqitem, "FATPAGARREPASSE", null, null, "", "0");
                             }
 
-                            hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"];
+                            hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"];
                             cancelado = "0";
                             nconta = nComRepasse;
                             cc.AllClean();
@@ -1448,10 +1448,10 @@ namespace Seguranca
                         #region GUIA
                         if (nvappagarguia > 0 && flcontabilibarpessoas == 1)
                         {
-                            hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + ",GUIA";
+                            hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + ",GUIA";
                             nvalido = nvappagarguia;
                             soriginal = "C";
-                            cancelado = dr3["IDGUIA"].ToString();
+                            cancelado = itemDaVenda["IDGUIA"].ToString();
 
                             cc.AllClean();
                             cc.addWhere("idcontacontabil", nfornecedor);
@@ -1466,10 +1466,10 @@ namespace Seguranca
                         #region estacionamento
                         if (nvappagarestacionamento > 0 && flcontabilibarpessoas == 1)
                         {
-                            hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + ",ESTACIONAMENTO";
+                            hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + ",ESTACIONAMENTO";
                             nvalido = nvappagarestacionamento;
                             soriginal = "C";
-                            cancelado = dr3["IDMOTORISTA"].ToString();
+                            cancelado = itemDaVenda["IDMOTORISTA"].ToString();
 
                             cc.AllClean();
                             cc.addWhere("idcontacontabil", nfornecedor);
@@ -1502,7 +1502,7 @@ namespace Seguranca
                                     flprovisionar = "0";
                                 }
 
-                                cancelado = dr3["IDFORNECEDOR"].ToString();
+                                cancelado = itemDaVenda["IDFORNECEDOR"].ToString();
 
                                 cc.AllClean();
                                 cc.addWhere("idcontacontabil", nfornecedor);
@@ -1515,7 +1515,7 @@ namespace Seguranca
                             #endregion
 
                             #region  Comissao tirar do valor apagar
-                            decimal nvalorcomissaoMO = ncomissao * Convert.ToInt16(dr3["NQUANTIDADE"].ToString());
+                            decimal nvalorcomissaoMO = ncomissao * Convert.ToInt16(itemDaVenda["NQUANTIDADE"].ToString());
 
                             usuario.AllClean();
                             usuario.addWhere("idpessoa", venda.getValor("idEmissor"));
@@ -1528,7 +1528,7 @@ namespace Seguranca
 
                             if (adicionaldespesa != 0)
                             {
-                                hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + ", " + dsagrupamento;
+                                hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + ", " + dsagrupamento;
                                 // The emissor's additional-expenses account comes from the
                                 // emissor's own permission, then from the unit's emissor account,
                                 // then from the general account.
@@ -1567,7 +1567,7 @@ namespace Seguranca
 
                             if (adicionalbrindes != 0)
                             {
-                                hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + ", " + dsagrupamento;
+                                hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + ", " + dsagrupamento;
                                 nconta = conTaxaServicoEmpresa;
 
                                 cancelado = "0";
@@ -1594,7 +1594,7 @@ namespace Seguranca
                                 incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado.ToString(), nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, nEmpresaVenda, nseqitem, "ADICBRINDES", null, null, "", "0");
                             }
 
-                            int idservicoaux = Convert.ToInt32(dr3["IdServico"]);
+                            int idservicoaux = Convert.ToInt32(itemDaVenda["IdServico"]);
                             s.AllClean();
                             s.addWhere("idservico", idservicoaux);
                             s.Carregar();
@@ -1603,7 +1603,7 @@ namespace Seguranca
                             // every item even when the item has no commission or extras.
                             if (nvalorcomissaoMO != 0 || adicionalextraslucro != 0 || nvalordiferenca != 0)
                             {
-                                hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + ", " + dsagrupamento;
+                                hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + ", " + dsagrupamento;
                                 nconta = (s.getValorAsInt("nContaCon"));
                                 cancelado = "0";
                                 cc.AllClean();
@@ -1611,7 +1611,7 @@ namespace Seguranca
                                 cc.Carregar();
                                 if (cc.getValor("flexterno").ToString() == "1")
                                 {
-                                    cancelado = dr3["IDFORNECEDOR"].ToString();
+                                    cancelado = itemDaVenda["IDFORNECEDOR"].ToString();
                                 }
 
                                 dscodcontabil = Convert.ToString(cc.getValor("dscodcontabil"));
@@ -1626,10 +1626,10 @@ namespace Seguranca
                                 }
 
                                 cPessoas pess = new cPessoas();
-                                pess.addWhere("idPessoa", dr3["IDFORNECEDOR"].ToString());
+                                pess.addWhere("idPessoa", itemDaVenda["IDFORNECEDOR"].ToString());
                                 pess.Carregar();
 
-                                hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + " " + pess.getValorAsString("dsRazao");
+                                hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + " " + pess.getValorAsString("dsRazao");
 
                                 if (ntotalnetitem > 0 && provisionarcontasdespesasdavenda == "1")
                                 {
@@ -1639,7 +1639,7 @@ namespace Seguranca
 
                                 if (nvalordiferenca != 0 && tdiferenca == 1)
                                 {
-                                    hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + ", " + "DIFERENCA INTEGRACAO";
+                                    hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + ", " + "DIFERENCA INTEGRACAO";
                                     nvalidomoeda = 0;
                                     nvalido = nvalordiferenca;
                                     soriginal = "D";
@@ -1657,7 +1657,7 @@ namespace Seguranca
 
                                 if (adicionalextraslucro != 0)
                                 {
-                                    hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + ", EXTRAS";
+                                    hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + ", EXTRAS";
                                     nvalido = adicionalextraslucro;
                                     nvalidomoeda = 0;
                                     soriginal = "C";
@@ -1680,7 +1680,7 @@ namespace Seguranca
                                 cc.Carregar();
                                 if (cc.getValor("flexterno").ToString() == "1")
                                 {
-                                    cancelado = dr3["IDFORNECEDOR"].ToString();
+                                    cancelado = itemDaVenda["IDFORNECEDOR"].ToString();
                                 }
 
                                 dscodcontabil = Convert.ToString(cc.getValor("dscodcontabil"));
@@ -1693,7 +1693,7 @@ namespace Seguranca
                                     soriginal = "D";
                                 }
 
-                                hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + ", DIFERENCA CAMBIO DA VENDA";
+                                hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + ", DIFERENCA CAMBIO DA VENDA";
                                 incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado.ToString(), nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, nEmpresaVenda, nseqitem, "DIFERENCIACAMBIO", null, null, "", "0");
                             }
 
@@ -1706,7 +1706,7 @@ namespace Seguranca
                                 cc.Carregar();
                                 if (cc.getValor("flexterno").ToString() == "1")
                                 {
-                                    cancelado = dr3["IDFORNECEDOR"].ToString();
+                                    cancelado = itemDaVenda["IDFORNECEDOR"].ToString();
                                 }
 
                                 dscodcontabil = Convert.ToString(cc.getValor("dscodcontabil"));
@@ -1719,7 +1719,7 @@ namespace Seguranca
                                     soriginal = "D";
                                 }
 
-                                hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"].ToString() + ", ADICIONAL ";
+                                hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"].ToString() + ", ADICIONAL ";
                                 incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado.ToString(), nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, nEmpresaVenda, nseqitem, "ADICLUCRO", null, null, "", "0");
                             }
                             #endregion
@@ -1728,10 +1728,10 @@ namespace Seguranca
                         //Emissivos
                         if (nsistema == 1 && ncomissaoemissor > 0)
                         {//seguridade
-                            hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"].ToString();
+                            hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"].ToString();
 
                             cPessoas pessoaemissor = new cPessoas();
-                            pessoaemissor.addWhere("idpessoa", dr3["idEmissorItem"]);
+                            pessoaemissor.addWhere("idpessoa", itemDaVenda["idEmissorItem"]);
                             pessoaemissor.Carregar();
 
                             string siglacategoriaemissor = "USUVI";
@@ -1767,7 +1767,7 @@ namespace Seguranca
                             cc.Carregar();
                             if (cc.getValor("flexterno").ToString() == "1")
                             {
-                                cancelado = dr3["idEmissorItem"].ToString();
+                                cancelado = itemDaVenda["idEmissorItem"].ToString();
                             }
                             dscodcontabil = Convert.ToString(cc.getValor("dscodcontabil"));
 
@@ -1778,7 +1778,7 @@ namespace Seguranca
 
                             incluilancamento(venda, smoeda, soriginal, hist, evidencia, nvalido.ToString(), dscodcontabil, nconta.ToString(), cancelado.ToString(), nvalidomoeda.ToString(), scambio, Convert.ToInt16(idusuario), idPacote, transacao, ddataemissao, ddatacont, nEmpresaVenda, nseqitem, "FATPAGAREMISSOR", null, null, "", "0");
 
-                            hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"];
+                            hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"];
 
                             if (flcontabilibarpessoas == 1)
                             {
@@ -1790,7 +1790,7 @@ namespace Seguranca
                                 cancelado = "0";
                                 if (cc.getValor("flexterno").ToString() == "1")
                                 {
-                                    cancelado = dr3["idEmissorItem"].ToString();
+                                    cancelado = itemDaVenda["idEmissorItem"].ToString();
                                 }
 
                                 dscodcontabil = Convert.ToString(cc.getValor("dscodcontabil"));
@@ -1804,7 +1804,7 @@ namespace Seguranca
 
                         if (ncomissaopromotor != 0)
                         {
-                            hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"];
+                            hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"];
                             nconta = conPromotor;
                             cancelado = "0";
                             cc.AllClean();
@@ -1829,7 +1829,7 @@ namespace Seguranca
                                 {
                                     if (nsistema == 1)
                                     {
-                                        cancelado = dr3["IDPROMOTORITEM"].ToString();
+                                        cancelado = itemDaVenda["IDPROMOTORITEM"].ToString();
                                     }
                                     else
                                     {
@@ -1848,7 +1848,7 @@ namespace Seguranca
 
                         if (ncomissaocomercial != 0)
                         {
-                            hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"];
+                            hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"];
                             nconta = conComPromotor;
                             cancelado = "0";
                             cc.AllClean();
@@ -1873,7 +1873,7 @@ namespace Seguranca
                                 {
                                     if (nsistema == 1)
                                     {
-                                        cancelado = dr3["IDCOMERCIALITEM"].ToString();
+                                        cancelado = itemDaVenda["IDCOMERCIALITEM"].ToString();
                                     }
                                     else
                                     {
@@ -1894,7 +1894,7 @@ namespace Seguranca
                         // sale-level totaladicionalbonus below posts only otherwise.
                         if (adicionalbonus != 0 && debitoseparadopagoloja == "1")
                         {
-                            hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"];
+                            hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"];
                             nconta = nfornecedor;
                             cancelado = conFornecedorBonus.ToString();
 
@@ -1942,7 +1942,7 @@ namespace Seguranca
                         #region calcular IRRF fornecedor
                         if (nvalorirrf != 0)
                         {
-                            hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + " - SERVICO: " + dr3["Idservico"].ToString();
+                            hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + " - SERVICO: " + itemDaVenda["Idservico"].ToString();
 
                             nconta = nContaIss;
                             // With an IRRF supplier configured, the tax goes to the supplier
@@ -1979,7 +1979,7 @@ namespace Seguranca
                         #region calcular IOF
                         if (nvalIof != 0)
                         {
-                            hist = "VENDA Nº " + idvenda + "-" + dr3["Idseqitens"] + " - SERVICO: " + dr3["Idservico"].ToString();
+                            hist = "VENDA Nº " + idvenda + "-" + itemDaVenda["Idseqitens"] + " - SERVICO: " + itemDaVenda["Idservico"].ToString();
 
                             nconta = nfornecedor;
                             // IOF always goes to the supplier account with the IRRF person id,

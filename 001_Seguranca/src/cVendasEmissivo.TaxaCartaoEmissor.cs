@@ -27,7 +27,7 @@ namespace Seguranca
 
             decimal totalVenda;
             totalVenda = 0;
-            int flag = 0;
+            int processaPrejuizo = 0;
             cVendaItensEmissivo VendaItensEmissivo = new cVendaItensEmissivo(trasacao);
             cParametrosContabeis ParametrosContabeis = new cParametrosContabeis(trasacao);
             cPacotes_ValorVenda PacotesValorVenda = new cPacotes_ValorVenda(trasacao);
@@ -76,17 +76,17 @@ namespace Seguranca
             // filled. Either gap aborts the whole recalculation with an exception.
             if (ParametrosContabeis.temregistro && !ParametrosContabeis.getValor("nProcessaPrejuizo").Equals(DBNull.Value))
             {
-                flag = Convert.ToInt32(ParametrosContabeis.getValor("nProcessaPrejuizo"));
+                processaPrejuizo = Convert.ToInt32(ParametrosContabeis.getValor("nProcessaPrejuizo"));
             }
             else
             {
                 throw new Exception("Não foi encontrato empresa cadastrada: no Processo de AtualizarTaxaCartao.");
             }
-            // The instance field nProcessaPrejuizo can force flag to 1 even when the company
+            // The instance field nProcessaPrejuizo can force processaPrejuizo to 1 even when the company
             // setting is 0. Flag 1 turns off the negative profit check further down.
             if (nProcessaPrejuizo == 1)
             {
-                flag = 1;
+                processaPrejuizo = 1;
             }
 
 
@@ -392,8 +392,8 @@ namespace Seguranca
                 }
 
                 // Negative profit blocks saving only for sales issued from the cutoff date onward,
-                // and only while flag is 0.
-                if (cVendaItensEmissivo.NLUCROVENDAMO < 0 && dDataEmissao >= Convert.ToDateTime("2016-12-01") && flag.Equals(0))
+                // and only while processaPrejuizo is 0.
+                if (cVendaItensEmissivo.NLUCROVENDAMO < 0 && dDataEmissao >= Convert.ToDateTime("2016-12-01") && processaPrejuizo.Equals(0))
                 {
                     throw new Exception($"#Item  [{cVendaItensEmissivo.IDSEQITENS}] com valor do lucro negativo: {cVendaItensEmissivo.NLUCROVENDAMO}");
                 }

@@ -16,9 +16,9 @@ namespace API.Controller
         /// </summary>
         static void cadVenda(List<Dictionary<string, dynamic>> Venda)
         {
-            Seguranca.cVendasEmissivo gLancamentos = new Seguranca.cVendasEmissivo();
-            Seguranca.cParametrosContabeis pc = new Seguranca.cParametrosContabeis(gLancamentos.trasacao);
-            Seguranca.cPessoas pessoa = new Seguranca.cPessoas(gLancamentos.trasacao);
+            Seguranca.cVendasEmissivo vendaEmissivo = new Seguranca.cVendasEmissivo();
+            Seguranca.cParametrosContabeis pc = new Seguranca.cParametrosContabeis(vendaEmissivo.trasacao);
+            Seguranca.cPessoas pessoa = new Seguranca.cPessoas(vendaEmissivo.trasacao);
 
             string msgRetorno = "";
             int? idpacote = null;
@@ -29,11 +29,11 @@ namespace API.Controller
                 {
                     // Clears the fields set for the previous sale so none of its values reach this
                     // insert.
-                    gLancamentos.AllClean();
+                    vendaEmissivo.AllClean();
 
                     vendas venda = new vendas();
 
-                    Seguranca.cUsuario user = new Seguranca.cUsuario(gLancamentos.trasacao);
+                    Seguranca.cUsuario user = new Seguranca.cUsuario(vendaEmissivo.trasacao);
                     string dsIncluir = DateTime.Now.ToString("dd/MM/yy HH:mm:ss") + " API BRIVERIX";
                     string idEmissor = Venda[i]["idEmissor"];
 
@@ -45,20 +45,20 @@ namespace API.Controller
                     }
 
                     //BUSCA O PRÓXIMO IDVENDA                                        
-                    int idVenda = Seguranca.cSequenciaControle.gerarSeqVenda(gLancamentos.trasacao, 1);
+                    int idVenda = Seguranca.cSequenciaControle.gerarSeqVenda(vendaEmissivo.trasacao, 1);
                     // The single due date has to be worked out first because the pass-on due date
                     // takes it as an input.
-                    DateTime dVencimentoUnico = cVendasEmissivo.calculaDataVencimento(gLancamentos.trasacao, Venda[i]["idEmpresa"], Venda[i]["dDataEmissao"], 0, Venda[i]["idCliente"]);
+                    DateTime dVencimentoUnico = cVendasEmissivo.calculaDataVencimento(vendaEmissivo.trasacao, Venda[i]["idEmpresa"], Venda[i]["dDataEmissao"], 0, Venda[i]["idCliente"]);
                     DateTime dVencimentoRepasse = cVendasEmissivo.calculaVencimentoRepasse(Venda[i]["idEmpresa"], Venda[i]["dDataEmissao"]
                                                                                             , dVencimentoUnico, Venda[i]["nPagoCreditoLoja"]);
                     //INCLUIR A VENDA                   
-                    gLancamentos.addCampo("idVenda", idVenda);
-                    gLancamentos.addCampo("nSituacao", cVendasEmissivo.RASCUNHO);
-                    gLancamentos.addCampo("nSistema", cVendasEmissivo.EMISSIVO);
-                    gLancamentos.addCampo("dVencimentoRepasse", dVencimentoRepasse);
-                    gLancamentos.addCampo("dVencimentoUnico", dVencimentoUnico);
-                    gLancamentos.addCampo("nDiaVencimento", Venda[i]["nDiaVencimento"]);
-                    gLancamentos.addCampo("dsincluiu", dsIncluir);
+                    vendaEmissivo.addCampo("idVenda", idVenda);
+                    vendaEmissivo.addCampo("nSituacao", cVendasEmissivo.RASCUNHO);
+                    vendaEmissivo.addCampo("nSistema", cVendasEmissivo.EMISSIVO);
+                    vendaEmissivo.addCampo("dVencimentoRepasse", dVencimentoRepasse);
+                    vendaEmissivo.addCampo("dVencimentoUnico", dVencimentoUnico);
+                    vendaEmissivo.addCampo("nDiaVencimento", Venda[i]["nDiaVencimento"]);
+                    vendaEmissivo.addCampo("dsincluiu", dsIncluir);
 
                     venda.idVenda = idVenda;
                     venda.dsIncluiu = dsIncluir;
@@ -68,10 +68,10 @@ namespace API.Controller
                     // Throws FormatException unless the issue date is exactly dd/MM/yyyy; it is
                     // stored as yyyy-MM-dd.
                     DateTime dDataContbail = DateTime.ParseExact(Venda[i]["dDataEmissao"], "dd/MM/yyyy", null); //Busca data contabil
-                    gLancamentos.addCampo("ddatacontabil", dDataContbail.ToString("yyyy-MM-dd"));
+                    vendaEmissivo.addCampo("ddatacontabil", dDataContbail.ToString("yyyy-MM-dd"));
 
 
-                    gLancamentos.addCampo("idEmpresa", Venda[i]["idEmpresa"]);
+                    vendaEmissivo.addCampo("idEmpresa", Venda[i]["idEmpresa"]);
 
                     // An empty, null or "0" package id stores null, and "12" stores 12. A
                     // non-numeric value throws and aborts the import.
@@ -90,42 +90,42 @@ namespace API.Controller
                     // of 123 gives "ONA123".
                     string idpayment = string.Format("ONA{0}", Venda[i]["idVenda"]);
 
-                    gLancamentos.addCampo("IdPacote", idpacote);
-                    gLancamentos.addCampo("idCentroCusto", Venda[i]["idcentrodecusto"]);
-                    gLancamentos.addCampo("nImportadorVenda", idpayment);
-                    gLancamentos.addCampo("idCliente", Venda[i]["idCliente"]);
-                    gLancamentos.addCampo("dsSolicitante", Venda[i]["dsSolicitante"]);
-                    gLancamentos.addCampo("idagente", Venda[i]["idAgente"]);
-                    gLancamentos.addCampo("idPromotor", Venda[i]["idPromotor"]);
-                    gLancamentos.addCampo("idComercial", Venda[i]["idComercial"]);
-                    gLancamentos.addCampo("idEmissor", idEmissor);
+                    vendaEmissivo.addCampo("IdPacote", idpacote);
+                    vendaEmissivo.addCampo("idCentroCusto", Venda[i]["idcentrodecusto"]);
+                    vendaEmissivo.addCampo("nImportadorVenda", idpayment);
+                    vendaEmissivo.addCampo("idCliente", Venda[i]["idCliente"]);
+                    vendaEmissivo.addCampo("dsSolicitante", Venda[i]["dsSolicitante"]);
+                    vendaEmissivo.addCampo("idagente", Venda[i]["idAgente"]);
+                    vendaEmissivo.addCampo("idPromotor", Venda[i]["idPromotor"]);
+                    vendaEmissivo.addCampo("idComercial", Venda[i]["idComercial"]);
+                    vendaEmissivo.addCampo("idEmissor", idEmissor);
 
-                    gLancamentos.addCampo("dsObservacoes1", Venda[i]["dsObservacoes1"]);
-                    gLancamentos.addCampo("dsObservacoes2", Venda[i]["dsObservacoes2"]);
-                    gLancamentos.addCampo("dsObservacoes3", Venda[i]["dsObservacoes3"]);
+                    vendaEmissivo.addCampo("dsObservacoes1", Venda[i]["dsObservacoes1"]);
+                    vendaEmissivo.addCampo("dsObservacoes2", Venda[i]["dsObservacoes2"]);
+                    vendaEmissivo.addCampo("dsObservacoes3", Venda[i]["dsObservacoes3"]);
 
-                    gLancamentos.addCampo("idUsuario", 1);
-                    gLancamentos.addCampo("dtHora", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fffff"));
+                    vendaEmissivo.addCampo("idUsuario", 1);
+                    vendaEmissivo.addCampo("dtHora", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fffff"));
 
                     //// Informações Pacote
-                    gLancamentos.addCampo("dsOpcaoPacote", Venda[i]["dsOpcaoPacote"]);
-                    gLancamentos.addCampo("idOcupacaoPacote", null);
-                    gLancamentos.addCampo("idTipoQuartoPacote", null);
-                    gLancamentos.addCampo("idMoedaPacote", null);
-                    gLancamentos.addCampo("idOcupacaoPacote", Venda[i]["idOcupacaoPacote"]);
-                    gLancamentos.addCampo("idTipoQuartoPacote", Venda[i]["idTipoQuartoPacote"]);
-                    gLancamentos.addCampo("idMoedaPacote", Venda[i]["idMoedapacote"]);
-                    gLancamentos.addCampo("vlValorPacote", Venda[i]["vlValorPacote"]);
-                    gLancamentos.addCampo("vlCambio", Venda[i]["vlCambio"]);
-                    gLancamentos.addCampo("nPerDesconto", Venda[i]["nPerDesconto"]);
+                    vendaEmissivo.addCampo("dsOpcaoPacote", Venda[i]["dsOpcaoPacote"]);
+                    vendaEmissivo.addCampo("idOcupacaoPacote", null);
+                    vendaEmissivo.addCampo("idTipoQuartoPacote", null);
+                    vendaEmissivo.addCampo("idMoedaPacote", null);
+                    vendaEmissivo.addCampo("idOcupacaoPacote", Venda[i]["idOcupacaoPacote"]);
+                    vendaEmissivo.addCampo("idTipoQuartoPacote", Venda[i]["idTipoQuartoPacote"]);
+                    vendaEmissivo.addCampo("idMoedaPacote", Venda[i]["idMoedapacote"]);
+                    vendaEmissivo.addCampo("vlValorPacote", Venda[i]["vlValorPacote"]);
+                    vendaEmissivo.addCampo("vlCambio", Venda[i]["vlCambio"]);
+                    vendaEmissivo.addCampo("nPerDesconto", Venda[i]["nPerDesconto"]);
 
                     // Writes every field added since AllClean as one row.
-                    gLancamentos.Insert(1);
+                    vendaEmissivo.Insert(1);
                 }
             }
             catch (Exception ex)
             {
-                gLancamentos.cancelaTransacao();
+                vendaEmissivo.cancelaTransacao();
 
                 msgRetorno = msgRetorno + "ERRO AO IMPORTAR VENDAS. " + ex.Message;
 
@@ -134,7 +134,7 @@ namespace API.Controller
             finally
             {
                 // Runs after both success and cancellation, so the transaction is always closed.
-                gLancamentos.fechaTransacao();
+                vendaEmissivo.fechaTransacao();
             }
         }
     }
