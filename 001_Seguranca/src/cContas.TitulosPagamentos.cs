@@ -311,7 +311,7 @@ ORDER BY CP.dtemissao, CP.dtvencimento, US.nmusuario";
 
         public decimal getPagamentosCreditosCliente(string idTitulo)
         {
-            decimal pagamento = (decimal)0.0;
+            decimal pagamento = 0m;
 
             try
             {
@@ -340,7 +340,7 @@ ORDER BY CP.dtemissao, CP.dtvencimento, US.nmusuario";
 
                     if (nrfatura != "" && nrfatura != "0" && nrfatura != null)
                     {
-                        pagamento = (decimal)1.00;
+                        pagamento = 1m;
                     }
                 }
                 return pagamento;
@@ -353,7 +353,7 @@ ORDER BY CP.dtemissao, CP.dtvencimento, US.nmusuario";
 
         public decimal getPagamentosCliente(int idVenda, int idSeqitens = 0, int flconferirfaturamento = 1)
         {
-            decimal pagamento = (decimal)0.0;
+            decimal pagamento = 0m;
 
             try
             {
@@ -391,7 +391,7 @@ ORDER BY CP.dtemissao, CP.dtvencimento, US.nmusuario";
 
                     if (nrfatura != "" && nrfatura != "0" && nrfatura != null)
                     {
-                        pagamento = (decimal)1.00;
+                        pagamento = 1m;
                     }
                 }
 
@@ -418,7 +418,7 @@ WHERE (c.idtitulo = {0}) ";
 
         public decimal getPagamentosCartaoOperadora(int idVenda, int idOperadora, int idCartoesDaVenda, bool fecharConexao = true)
         {
-            decimal pagamento = (decimal)0.0;
+            decimal pagamento = 0m;
 
             string sql = @"
             SELECT
@@ -458,7 +458,7 @@ WHERE (c.idtitulo = {0}) ";
                 object nrfatura = executaEscalar(sql, fecharConexao);
                 if (nrfatura != null && nrfatura != DBNull.Value && Convert.ToInt32(nrfatura) > 0)
                 {
-                    pagamento = (decimal)1.00;
+                    pagamento = 1m;
                 }
             }
 
@@ -475,7 +475,7 @@ WHERE (c.idtitulo = {0}) ";
 
 
             decimal pagamento;
-            pagamento = (decimal)0.00;
+            pagamento = 0m;
 
             string sql = String.Format(@"
             SELECT
@@ -499,7 +499,7 @@ WHERE (c.idtitulo = {0}) ";
 
                 if (nrfatura != "" && nrfatura != "0" && nrfatura != null)
                 {
-                    pagamento = (decimal)1.00;
+                    pagamento = 1m;
                 }
             }
 

@@ -166,7 +166,7 @@ namespace Seguranca
                 totalVenda += Convert.ToDecimal((dr["NTARIFA"].ToString() == "" ? 0 : dr["NTARIFA"])) * Convert.ToDecimal(dr["NQUANTIDADE"]);
                 // Items with a zero tariff add their whole item total instead. For example, a
                 // tariff of 0 with a total of 350 adds 350.
-                if (Convert.ToDecimal((dr["NTARIFA"].ToString() == "" ? 0 : dr["NTARIFA"])) == (decimal)0)
+                if (Convert.ToDecimal((dr["NTARIFA"].ToString() == "" ? 0 : dr["NTARIFA"])) == 0)
                 {
                     totalVenda += Convert.ToDecimal(dr["NTOTALITEM"].ToString());
                 }
@@ -178,7 +178,7 @@ namespace Seguranca
             percTxAntCC = 0;
             // A zero sale total leaves both percentages at 0, which avoids the division and gives
             // every item zero card fees.
-            if (totalVenda != (decimal)0)
+            if (totalVenda != 0)
             {
                 // Company card fee totals become a share of the sale, rounded to 6 decimals. For
                 // example, fees of 30 on a total of 1000 give 0.030000, so an item with tariff 200
@@ -206,7 +206,7 @@ namespace Seguranca
                 nTaxaProvisao = cVendaItensEmissivo.NCOMISSAONORMALREPASSEMO;
                 // A nonzero repasse commission has the item card fee taken off. A zero value stays
                 // zero and is later used in the emissive profit formula.
-                nTaxaProvisao = nTaxaProvisao != (decimal)0 ? nTaxaProvisao - cVendaItensEmissivo.NTAXACCCFMO : nTaxaProvisao;
+                nTaxaProvisao = nTaxaProvisao != 0 ? nTaxaProvisao - cVendaItensEmissivo.NTAXACCCFMO : nTaxaProvisao;
 
                 paramcont.AllClean();
                 // Accounting parameters are reloaded per item by unit, to read
@@ -224,7 +224,7 @@ namespace Seguranca
 
                 // Zero-tariff items spread the fee over the unit value, total divided by quantity.
                 // The quantity check keeps that division from running on zero.
-                if (Convert.ToDecimal((dr["NTARIFA"].ToString() == "" ? 0 : dr["NTARIFA"])) == (decimal)0 && cVendaItensEmissivo.NQUANTIDADE > 0)
+                if (Convert.ToDecimal((dr["NTARIFA"].ToString() == "" ? 0 : dr["NTARIFA"])) == 0 && cVendaItensEmissivo.NQUANTIDADE > 0)
                 {
                     cVendaItensEmissivo.NTAXACCEMPRESA = Math.Round(cVendaItensEmissivo.NTOTALITEM / (decimal)cVendaItensEmissivo.NQUANTIDADE * percTxCCEmpresa, 2);
                     cVendaItensEmissivo.NTAXAANTECCCEMPRESA = Math.Round(cVendaItensEmissivo.NTOTALITEM / (decimal)cVendaItensEmissivo.NQUANTIDADE * percTxAntCC, 2);
@@ -250,7 +250,7 @@ namespace Seguranca
 
                     // A zero client exchange rate is replaced by 1 so that the profit and
                     // commission divisions below never divide by zero.
-                    if (cVendaItensEmissivo.NCAMBIOCLIENTE == (decimal)0)
+                    if (cVendaItensEmissivo.NCAMBIOCLIENTE == 0)
                     {
                         cVendaItensEmissivo.NCAMBIOCLIENTE = 1;
                     }

@@ -30,9 +30,9 @@ namespace API.Model
             ValorTarifas valor = new ValorTarifas();
             Booking resposta = new Booking();
             int numero = 0;
-            decimal nTarifa = Convert.ToDecimal(0.00);
-            decimal nTarifaMo = Convert.ToDecimal(0.00);
-            decimal numeroPAX = Convert.ToDecimal(0.00);
+            decimal nTarifa = 0m;
+            decimal nTarifaMo = 0m;
+            decimal numeroPAX = 0m;
             int quantidadenoites = 0;
             if (booking.bookings == null)
                 return itens;
@@ -147,7 +147,7 @@ namespace API.Model
                     // they are zero.
                     item.NCAMBIOCLIENTE = item.IDMOEDA > 1 ? valor.Cambio : decimal.Zero;
                     item.NCAMBIOFORNECEDOR = item.IDMOEDA > 1 ? valor.Cambio : decimal.Zero;
-                    var effectiveCommissionPercentage = Convert.ToDecimal(0);
+                    var effectiveCommissionPercentage = 0m;
                     // The effective commission starts at zero, so the withholding tax values below
                     // come out as zero unless this input changes.
                     var effectiveCommission = (valor.Cambio > 1) ? Math.Round(funcoes.calculacambio(valor.MoedaItem["Operador"], effectiveCommissionPercentage, valor.Cambio), 2) : effectiveCommissionPercentage;

@@ -317,11 +317,11 @@ namespace API.Model
 
                     itemvenda.NTOTALNETCOB = operadora == 1 ? (itemvenda.NFORMALANCAMENTO == 0 ? itemvenda.NTOTALNETMO : itemvenda.NTOTALNET) : 0;
 
-                    itemvenda.NTAXADUCOB = (decimal)0;
-                    itemvenda.NSEGUROSCOB = (decimal)0;
-                    itemvenda.NOUTRASTAXASCOB = (decimal)0;
-                    itemvenda.NCOMISSAOOVERCOB = (decimal)0;
-                    itemvenda.NTAXACCCFCOB = (decimal)0;
+                    itemvenda.NTAXADUCOB = 0;
+                    itemvenda.NSEGUROSCOB = 0;
+                    itemvenda.NOUTRASTAXASCOB = 0;
+                    itemvenda.NCOMISSAOOVERCOB = 0;
+                    itemvenda.NTAXACCCFCOB = 0;
 
                     lista.Add(itemvenda);
                     AdicionarPax(reserva, itemvenda, ref ListaDePaxs, 0, ref criancas, false, false, 0, "", null, false, false, false, false, true);
