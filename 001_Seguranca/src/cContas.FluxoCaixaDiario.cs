@@ -63,8 +63,8 @@ namespace Seguranca
             string sql = $@"
                 SELECT  top(1) con.dtvencimento 
                 FROM    contas con 
-                WHERE   con.idvenda     = {TextoSql(financiamento["Venda"])}    AND	
-                        con.idcreddev   = {TextoSql(financiamento["idcreddev"])}  AND 
+                WHERE   con.idvenda     = '{escapaTextoSql(financiamento["Venda"])}'    AND	
+                        con.idcreddev   = '{escapaTextoSql(financiamento["idcreddev"])}'  AND 
                         con.naberfech   = 0 
                 ORDER BY con.dtvencimento asc
             ";
@@ -84,14 +84,9 @@ namespace Seguranca
             return executaQuerySqlListObj(sql, false);
         }
 
-        private static string TextoSql(object valor)
-        {
-            return "'" + Convert.ToString(valor).Replace("'", "''") + "'";
-        }
-
         private static string ListaSql(string valores)
         {
-            return string.Join(",", (valores ?? "").Split(',').Select(v => TextoSql(v.Trim())));
+            return string.Join(",", (valores ?? "").Split(',').Select(v => "'" + escapaTextoSql(v.Trim()) + "'"));
         }
 
         public decimal getCambioCartoesdaVenda(int idCartoesDaVenda)

@@ -536,6 +536,34 @@ namespace Seguranca
 
                 if (valorJuroMora != 0 && temDiferencaCambio)
                 {
+                    gravarLancamento();
+
+                    idreduzidoDiferenca = dtr["njurosrec"].ToString();
+                    cIc.AllClean();
+                    cIc.addWhere("idcontacontabil", idreduzidoDiferenca);
+                    cIc.Carregar();
+                    idccustoaux = cIc.getValor("flexterno").ToString().Equals("1") ? dtr["idcreddev"].ToString() : "0";
+                    dscodcontabilDiferenca = cIc.getValor("dscodcontabil").ToString();
+                }
+
+                if (valorJuroMora > 0)
+                {
+                    dsComplemento = "TITULO Nº " + dtr["idtitulo"] + "." + dtr["idparcela"] + ",JUROS DE MORA";
+                    resto = valorJuroMora;
+                    dsoperacao = dtr["tpconta"].ToString().Equals("1") ? "C" : "D";
+                }
+                else if (valorJuroMora < 0)
+                {
+                    dsComplemento = "TITULO Nº " + dtr["idtitulo"] + "." + dtr["idparcela"] + ",JUROS DE MORA";
+                    resto = valorJuroMora * -1;
+                    dsoperacao = dtr["tpconta"].ToString().Equals("1") ? "D" : "C";
+                }
+
+                gravarLancamento();
+
+                // Writes the entry that the variables above describe (account, amount, side, text).
+                void gravarLancamento()
+                {
                     cmdSql = "insert into lancamentos \r\n" +
                          "(idreduzidocpartida,idreduzidocpartidaAuxiliar,idvenda,idunidade,idempresa,dtmovimento,dtcompetencia,dtvencimento,dtpagamento,dscomplemento,dscomplementoII,\r\n" +
                          "vlvalor,vlvalormo,dsoperacao,idcentrocusto,idcontacontabil, idreduzido,idexterno,idmoeda,dssistemagerou,\r\n" +
@@ -567,59 +595,7 @@ namespace Seguranca
                         cmdSql += string.Format("{0})", IdPagamento);
                     }
                     lstArray.Append(cmdSql + ";");
-
-                    idreduzidoDiferenca = dtr["njurosrec"].ToString();
-                    cIc.AllClean();
-                    cIc.addWhere("idcontacontabil", idreduzidoDiferenca);
-                    cIc.Carregar();
-                    idccustoaux = cIc.getValor("flexterno").ToString().Equals("1") ? dtr["idcreddev"].ToString() : "0";
-                    dscodcontabilDiferenca = cIc.getValor("dscodcontabil").ToString();
                 }
-
-                if (valorJuroMora > 0)
-                {
-                    dsComplemento = "TITULO Nº " + dtr["idtitulo"] + "." + dtr["idparcela"] + ",JUROS DE MORA";
-                    resto = valorJuroMora;
-                    dsoperacao = dtr["tpconta"].ToString().Equals("1") ? "C" : "D";
-                }
-                else if (valorJuroMora < 0)
-                {
-                    dsComplemento = "TITULO Nº " + dtr["idtitulo"] + "." + dtr["idparcela"] + ",JUROS DE MORA";
-                    resto = valorJuroMora * -1;
-                    dsoperacao = dtr["tpconta"].ToString().Equals("1") ? "D" : "C";
-                }
-
-                cmdSql = "insert into lancamentos \r\n" +
-                     "(idreduzidocpartida,idreduzidocpartidaAuxiliar,idvenda,idunidade,idempresa,dtmovimento,dtcompetencia,dtvencimento,dtpagamento,dscomplemento,dscomplementoII,\r\n" +
-                     "vlvalor,vlvalormo,dsoperacao,idcentrocusto,idcontacontabil, idreduzido,idexterno,idmoeda,dssistemagerou,\r\n" +
-                     "idservico,idtitulo,nrparcela,idconta, ";
-                if (idFatAgrupada > 0)
-                {
-                    cmdSql += "idfatagrupada)";
-                }
-                else
-                {
-                    cmdSql += "idPagamento)";
-                }
-                cmdSql += string.Format("values({0},{1},'{2}','{3}','{4}',\r\n" +
-                                      "'{5}','{6}','{7}','{8}','{9}','{10}',\r\n" +
-                                      "{11},\r\n" +
-                                      "{12},\r\n" +
-                                      "'{13}','{14}','{15}',{16},{17},{18},\r\n" +
-                                      "'S','{19}',{20},{21},{22},",
-                                      numeroSql(idcontrapartida), dtr["idpartida"].ToString(), textoSql(dtr["idvenda"]), textoSql(dtr["idempresa"]), textoSql(dtr["idempresa"]), dtMovimento, dtMovimento, dtMovimento, dtMovimento,
-                                      textoSql(dsComplemento), textoSql(dsobservacao), resto.ToString().Replace(".", "").Replace(",", "."), resto.ToString().Replace(".", "").Replace(",", "."), dsoperacao, textoSql(dtr["idcentrocusto"]), textoSql(dscodcontabilDiferenca), idreduzidoDiferenca,
-                                      idccustoaux, dtr["idmoeda"], dtr["idservico"].ToString(), dtr["idtitulo"], dtr["idparcela"], dtr["idconta"]
-                                      );
-                if (idFatAgrupada > 0)
-                {
-                    cmdSql += string.Format("{0})", idFatAgrupada);
-                }
-                else
-                {
-                    cmdSql += string.Format("{0})", IdPagamento);
-                }
-                lstArray.Append(cmdSql + ";");
             }
             return lstArray;
         }

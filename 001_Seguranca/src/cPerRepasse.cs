@@ -263,10 +263,9 @@ namespace Seguranca
                             idservico       = {1}     AND
                             idfornecedor    = {2}  AND
                             idprestador     = {3}      
-                            AND idempresa IN (0, {4}) ORDER BY idempresa DESC
-                        ", Cliente, Servico, Fornecedor, Prestador, Empresa);
+                        ", Cliente, Servico, Fornecedor, Prestador);
 
-            dictRetorno = LocalizaDado(where);
+            dictRetorno = LocalizaDado(where, Empresa);
 
             if (dictRetorno.Any())
                 return dictRetorno;
@@ -280,10 +279,9 @@ namespace Seguranca
                             idservico       = {1}     AND
                             idfornecedor    = {2}  AND
                             idprestador     = {3}   
-                            AND idempresa IN (0, {4}) ORDER BY idempresa DESC
-                        ", estado, Servico, Fornecedor, Prestador, Empresa);
+                        ", estado, Servico, Fornecedor, Prestador);
 
-            dictRetorno = LocalizaDado(where);
+            dictRetorno = LocalizaDado(where, Empresa);
 
             if (dictRetorno.Any())
                 return dictRetorno;
@@ -298,10 +296,9 @@ namespace Seguranca
                             idservico       = {1}     AND
                             idfornecedor    = {2}  AND   
                             idprestador     = 0             
-                            AND idempresa IN (0, {3}) ORDER BY idempresa DESC
-                        ", Cliente, Servico, Fornecedor, Empresa);
+                        ", Cliente, Servico, Fornecedor);
 
-            dictRetorno = LocalizaDado(where);
+            dictRetorno = LocalizaDado(where, Empresa);
 
             if (dictRetorno.Any())
                 return dictRetorno;
@@ -315,11 +312,10 @@ namespace Seguranca
                             idservico       = {0}     AND
                             idfornecedor    = {1}  AND
                             idprestador     = {2}        
-                            AND idempresa IN (0, {3}) ORDER BY idempresa DESC
-                        ", Servico, Fornecedor, Prestador, Empresa);
+                        ", Servico, Fornecedor, Prestador);
 
             // The last step's result, empty when nothing matched, is returned as is.
-            dictRetorno = LocalizaDado(where);
+            dictRetorno = LocalizaDado(where, Empresa);
 
             #endregion
 
@@ -329,7 +325,8 @@ namespace Seguranca
         /// <summary>
         /// Retorna o repasse da tabela se existir.
         /// </summary>
-        private Dictionary<string, object> LocalizaDado(string where)
+        /// <summary>The first PerRepasse row that matches, of the company or else of the generic company 0.</summary>
+        private Dictionary<string, object> LocalizaDado(string where, int Empresa)
         {
             string sql = @"
                                 SELECT  taxaduate,
@@ -340,6 +337,7 @@ namespace Seguranca
                                         temtaxadu
                                 FROM    PerRepasse
                                 WHERE   " + where + @"
+                                        AND idempresa IN (0, " + Empresa + @") ORDER BY idempresa DESC
                             ";
 
             List<Dictionary<string, object>> list = executaQuerySqlListDynamic(sql, false, false);
