@@ -89,6 +89,12 @@ namespace Tests
             desfaz.fechaTransacao();
             Assert.Equal(DBNull.Value, banco.Sql($"SELECT FaturaTemporaria FROM reembolsos_emissivo WHERE idReembolsosEmissivo = {r1}"));
             Assert.Equal(500m, new cReembolsosEmissivo().getTotal_SP_ReembEmissivo("2024-06-01", "2024-06-30", cliente.ToString(), 0, 0, 0, 0, 0));
+
+            // The closing stamps the client's open refunds of the period with its temporary key.
+            var marca = new cFaturaCliente();
+            new cReembolsosEmissivo().AtualizaFaturaTemporaria(marca, "TMP-F6B", "2024-06-01", "2024-06-30", cliente, 0, 0);
+            marca.fechaTransacao();
+            Assert.Equal(2, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM reembolsos_emissivo WHERE FaturaTemporaria = 'TMP-F6B' AND idVenda = {venda}")));
         }
 
         [Fact]

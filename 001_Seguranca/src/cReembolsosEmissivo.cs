@@ -102,21 +102,22 @@ namespace Seguranca
         public void AtualizaFaturaTemporaria(cFaturaCliente obj, string FaturaTemporaria, string dtInicial, string dtFinal, int cliente, int emissor, int filial)
         {
 
-            string sql = string.Format(@"EXEC	[dbo].[fechamento_cliente_reembolsos_resumido]
-                                               @EmissaoInicial = {0},
-                                               @EmissaoFinal = {1},
-                                               @VctoInicial = {2},
-                                               @VctoFinal = {3},
-                                               @Cliente = {4},
-                                               @Emissor = {5},
-                                               @Filial = {6},
-                                               @Situacao = {7},
+            string sql = @"EXEC	[dbo].[fechamento_cliente_reembolsos_resumido]
+                                               @EmissaoInicial = @dtInicial,
+                                               @EmissaoFinal = @dtFinal,
+                                               @VctoInicial = @dtInicial,
+                                               @VctoFinal = @dtFinal,
+                                               @Cliente = @cliente,
+                                               @Emissor = @emissor,
+                                               @Filial = @filial,
+                                               @Situacao = 0,
                                                @PorPrestador = 0,
                                                @bsp = 2,
-                                               @nrfatura = 0", dtInicial, dtFinal, dtInicial, dtFinal, cliente, emissor, filial, 0);
+                                               @nrfatura = 0";
 
             
-            DataTable dt = obj.executaQuerySql(sql, false);
+            DataTable dt = obj.executaQuerySql(sql, false, new SqlParameter("@dtInicial", dtInicial), new SqlParameter("@dtFinal", dtFinal),
+                new SqlParameter("@cliente", cliente), new SqlParameter("@emissor", emissor), new SqlParameter("@filial", filial));
 
             if (dt != null && dt.Rows.Count > 0)
             {
@@ -152,20 +153,22 @@ namespace Seguranca
 
         public DataTable getSP_ReembolsosEmissivo(string dtInicial, string dtFinal, string cliente, int emissor, int filial, int situacao, int porPrestador, int nrfatura)
         {
-            string sql = string.Format(@"EXEC	[dbo].[fechamento_cliente_reembolsos_resumido]
-                                               @EmissaoInicial = '{0}',
-                                               @EmissaoFinal = '{1}',
-                                               @VctoInicial = '{2}',
-                                               @VctoFinal = '{3}',
-                                               @Cliente = {4},
-                                               @Emissor = {5},
-                                               @Filial = {6},
-                                               @Situacao = {7},
-                                               @PorPrestador = {8},
+            string sql = @"EXEC	[dbo].[fechamento_cliente_reembolsos_resumido]
+                                               @EmissaoInicial = @dtInicial,
+                                               @EmissaoFinal = @dtFinal,
+                                               @VctoInicial = @dtInicial,
+                                               @VctoFinal = @dtFinal,
+                                               @Cliente = @cliente,
+                                               @Emissor = @emissor,
+                                               @Filial = @filial,
+                                               @Situacao = @situacao,
+                                               @PorPrestador = @porPrestador,
                                                @bsp = 2,
-                                               @nrfatura = {9}", EscapaSql(dtInicial), EscapaSql(dtFinal), EscapaSql(dtInicial), EscapaSql(dtFinal), cliente, emissor, filial, situacao, porPrestador, nrfatura);
+                                               @nrfatura = @nrfatura";
 
-            return executaQuerySql(sql, false);
+            return executaQuerySql(sql, false, new SqlParameter("@dtInicial", dtInicial), new SqlParameter("@dtFinal", dtFinal),
+                new SqlParameter("@cliente", cliente), new SqlParameter("@emissor", emissor), new SqlParameter("@filial", filial),
+                new SqlParameter("@situacao", situacao), new SqlParameter("@porPrestador", porPrestador), new SqlParameter("@nrfatura", nrfatura));
         }
 
         public decimal getTotal_SP_ReembEmissivo(string dtInicial, string dtFinal, string cliente, int emissor, int filial, int situacao,int porPrestador, int nrfatura)
