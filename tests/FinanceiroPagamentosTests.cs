@@ -46,6 +46,7 @@ namespace Tests
 
             var pagamentos = new cPagamentos();
             Assert.Equal(200.50m, pagamentos.getValorTotalPagamentos(conta.ToString()));
+            Assert.Equal(80m, pagamentos.getValorTotalPagamentos(semPagamento.ToString()));
             Assert.Equal(47701, pagamentos.verificaPagamentoEfetuadoPorFatura(47701));
             Assert.Equal(0, pagamentos.verificaPagamentoEfetuadoPorFatura(47702));
 

@@ -24,14 +24,14 @@ namespace Seguranca
 
         /// <summary>
         /// Open balance of a bill: its title value minus the sum of its payments, for example 500
-        /// minus 200 gives 300. A bill with no payment yields no row.
+        /// minus 200 gives 300. A bill with no payment gives its whole title value.
         /// </summary>
         public decimal getValorTotalPagamentos(string idconta)
         {
-            string sql = @"select (c.vltitulo - sum(p.nvalor))  as valor
-                            from Pagamentos p
-                            join contas c on c.idconta = p.idconta
-                            where p.idconta = " + Convert.ToInt64(idconta) + @" 
+            string sql = @"select (c.vltitulo - isnull(sum(p.nvalor), 0))  as valor
+                            from contas c
+                            left join Pagamentos p on p.idconta = c.idconta
+                            where c.idconta = " + Convert.ToInt64(idconta) + @" 
                             group by c.vltitulo;";
             return Convert.ToDecimal(this.executaEscalar(sql, false));
         }
