@@ -57,6 +57,21 @@ namespace Tests
         }
 
         [Fact]
+        public void Faturas_do_fornecedor_pela_emissao_do_item()
+        {
+            int fornecedor = banco.Id("INSERT INTO pessoas (dsRazao) VALUES ('Cia FF')");
+            int venda = banco.NovaVenda("idCliente, nSituacao, dDataEmissao, nTotaldaVenda, nPagoCreditoLoja", "0, 1, '2024-05-02', 0, 0");
+            foreach (var (seq, emissao) in new[] { (1, "2024-05-02"), (2, "2024-06-02") })
+            {
+                banco.Sql($"INSERT INTO vendaitens (IDVENDA, IDSEQITENS, IDFORNECEDOR, NPAX, DDATAEMISSAOITEM) VALUES ({venda}, {seq}, {fornecedor}, 1, '{emissao}')");
+                banco.Sql($"INSERT INTO vendapax (idVenda, idSeqItens, idSeqPax, dsTipoPassagem, dsBilheteLocInicial) VALUES ({venda}, {seq}, 1, 'T', 'FF{seq}')");
+            }
+
+            var faturas = new cContas().BuscarFaturasFornecedor("", 0, 0, "", $" AND i.idfornecedor = {fornecedor}", "", new DateTime(2024, 5, 1), new DateTime(2024, 5, 31));
+            Assert.Equal("FF1", Assert.Single(faturas)["Etickt"]);
+        }
+
+        [Fact]
         public void L1_gera_confere_fecha_e_saldo_do_cliente()
         {
             var (unidade, cliente, contaClientes) = Cenario("L1");

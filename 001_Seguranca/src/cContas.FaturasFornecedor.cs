@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.Web;
 
 namespace Seguranca
@@ -271,7 +272,7 @@ namespace Seguranca
             }
         }
 
-        public List<Dictionary<string, object>> BuscarFaturasFornecedor(string sSearch, int iDisplayStart, int iDisplayFinish, string select, String where, string orderby)
+        public List<Dictionary<string, object>> BuscarFaturasFornecedor(string sSearch, int iDisplayStart, int iDisplayFinish, string select, String where, string orderby, DateTime dataInicial, DateTime dataFinal)
         {
             var strQuery = @"
                     Select 	isnull(f.nFormaRecComissao,0) nFormaRecComissao, 
@@ -409,13 +410,13 @@ namespace Seguranca
 				            LEFT JOIN Moedas	 	 	Mc on Mc.idmoeda 	= i.idmoedaCob
                     WHERE	0=0                                     AND
 				            p.dsTipoPassagem = 'T'	                AND
-				            i.ddataemissaoitem >= '+@Datainicial+'  AND 
-                            i.ddataemissaoitem <= '+@DataFinal+'
+				            i.ddataemissaoitem >= @Datainicial  AND 
+                            i.ddataemissaoitem <= @DataFinal
                             " + where + @"
                     ORDER BY	p.dsbilhetelocinicial " + orderby + @"
                 ";
 
-            return executaQuerySqlListObj(strQuery, false);
+            return listaObj(strQuery, new SqlParameter("@Datainicial", dataInicial), new SqlParameter("@DataFinal", dataFinal));
         }
 
         private static string EscapaAspas(object valor)
