@@ -193,6 +193,13 @@ namespace Tests
             payments = new[] { new { payment_method = "credit_card", credit_card = new { installments = 2, statement_descriptor = "AGENCIASOL", card = new { number = "5555444433331111", holder_name = "JOAO LIMA", holder_document = "39053344705", exp_month = 12, exp_year = 2030, cvv } } } },
         };
 
+        private object PedidoPixPagarMe(int venda) => new
+        {
+            items = new[] { new { code = venda.ToString(), description = "Passeio", amount = 12345, quantity = 1 } },
+            customer = new { name = "Rita Alves", email = "rita@exemplo.com.br", document = "39053344705", type = "individual" },
+            payments = new[] { new { payment_method = "pix", pix = new { expires_in = 3600 } } },
+        };
+
         [Fact]
         public void P10_pedido_pagarme_e_notificacao_gravam_o_pagamento_da_venda()
         {
@@ -236,10 +243,18 @@ namespace Tests
             Assert.Equal(HttpStatusCode.BadRequest, invalido.status);
             Assert.Contains("items", invalido.corpo);
 
-            int link = Link(venda, "or_pendente" + venda, "PIX_PM");
-            var pendente = new { id = "hook_p" + venda, type = "charge.pending", data = new { id = "ch_1", status = "pending", payment_method = "pix", order = new { id = "or_pendente" + venda } } };
+            JObject pix = JObject.Parse(Envia(HttpMethod.Post, "Pagamentos/pagamentoPagarMe", PedidoPixPagarMe(venda), token).corpo);
+            int link = Link(venda, (string)pix["id"], "PIX_PM");
+            var pendente = new { id = "hook_p" + venda, type = "charge.pending", data = pix["charges"][0] };
             Assert.Equal("\"webHook: ok\"", Envia(HttpMethod.Post, "Pagamentos/NotificacaoPagarMe", pendente).corpo);
             Assert.Equal("PENDENTE", StatusLink(link));
+
+            // a notification that says paid while Pagar.me has the charge pending
+            pix["charges"][0]["status"] = "paid";
+            pix["charges"][0]["last_transaction"]["payer"] = JObject.FromObject(new { name = "Rita Alves", document = "39053344705" });
+            Envia(HttpMethod.Post, "Pagamentos/NotificacaoPagarMe", new { id = "hook_f" + venda, type = "charge.paid", data = pix["charges"][0] });
+            Assert.Equal("PENDENTE", StatusLink(link));
+            Assert.Equal(0, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM cartoesdavenda WHERE IdVenda = {venda}")));
         }
 
         [Fact]
@@ -247,23 +262,14 @@ namespace Tests
         {
             int conta = Operadora("PIX_PM");
             int venda = banco.NovaVenda("ididioma", "NULL");
-            int link = Link(venda, "or_pix" + venda, "PIX_PM");
-            var pix = new
-            {
-                id = "hook_pix" + venda, type = "charge.paid",
-                data = new
-                {
-                    id = "ch_pix" + venda, status = "paid", payment_method = "pix",
-                    customer = new { name = "Rita Alves", email = "rita@exemplo.com.br" },
-                    order = new { id = "or_pix" + venda },
-                    last_transaction = new { id = "tran_pix" + venda, amount = 12345, created_at = "2024-05-10T15:00:00Z", pix_provider_tid = "E123", payer = new { name = " Rita Alves ", document = "39053344705" } },
-                },
-            };
-            Assert.Equal("\"webHook: ok\"", Envia(HttpMethod.Post, "Pagamentos/NotificacaoPagarMe", pix).corpo);
+            JObject pedido = JObject.Parse(Envia(HttpMethod.Post, "Pagamentos/pagamentoPagarMe", PedidoPixPagarMe(venda), Token("pm.pix")).corpo);
+            int link = Link(venda, (string)pedido["id"], "PIX_PM");
+            JToken cobranca = Servico(HttpMethod.Post, $"pagarme/charges/{pedido["charges"][0]["id"]}/pix", new { name = " Rita Alves ", document = "39053344705" });
+            Assert.Equal("\"webHook: ok\"", Envia(HttpMethod.Post, "Pagamentos/NotificacaoPagarMe", new { id = "hook_pix" + venda, type = "charge.paid", data = cobranca }).corpo);
             JObject pago = Pagamento(venda);
             Assert.Equal(123.45m, (decimal)pago["nValorCartao"]);
             Assert.Equal(conta, (int)pago["idContaContabil"]);
-            Assert.Equal("PIX E123", (string)pago["dsAutorizacao"]);
+            Assert.Equal("PIX " + cobranca["last_transaction"]["pix_provider_tid"], (string)pago["dsAutorizacao"]);
             Assert.Equal("Rita Alves", (string)pago["dsnome"]);
             Assert.Equal("PAGO", StatusLink(link));
         }

@@ -1,5 +1,8 @@
 // Stand-in for the Pagar.me core API (v5 orders): create an order with one charge, paid or failed
-// at once for a card, pending with a QR code for Pix. Under /pagarme.
+// at once for a card, pending with a QR code for Pix; a charge is looked up by its id as the back
+// office does on a notification (GET charges/{id}), and a Pix charge is paid as the payer would
+// (POST charges/{id}/pix, for the tests). Under /pagarme.
+using System.Collections.Concurrent;
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -7,13 +10,14 @@ namespace ServicesStub;
 
 public static class PagarMe
 {
+    private static readonly ConcurrentDictionary<string, JsonObject> cobrancas = new();
+
     public static void Map(WebApplication app)
     {
         // A card is refused when its cvv is 000; amounts are in cents.
         app.MapPost("/pagarme/orders", async (HttpRequest req) =>
         {
-            string auth = req.Headers.Authorization.ToString();
-            if (!auth.StartsWith("Basic ") || !Encoding.UTF8.GetString(Convert.FromBase64String(auth[6..])).EndsWith(":"))
+            if (!Autorizado(req))
                 return Erro(401, "Authorization has been denied for this request.");
             var corpo = (await JsonNode.ParseAsync(req.Body)) as JsonObject;
             if (corpo?["items"] is not JsonArray itens || itens.Count == 0)
@@ -69,6 +73,18 @@ public static class PagarMe
             else
                 return Erro(422, "The payment_method " + metodo + " is invalid.");
 
+            var cobranca = new JsonObject
+            {
+                ["id"] = "ch_" + Guid.NewGuid().ToString("N")[..16],
+                ["amount"] = valor,
+                ["status"] = status,
+                ["payment_method"] = metodo,
+                ["created_at"] = agora,
+                ["customer"] = cliente.DeepClone(),
+                ["order"] = new JsonObject { ["id"] = id },
+                ["last_transaction"] = transacao,
+            };
+            cobrancas[(string)cobranca["id"]] = cobranca;
             var pedido = new JsonObject
             {
                 ["id"] = id,
@@ -79,20 +95,33 @@ public static class PagarMe
                 ["created_at"] = agora,
                 ["items"] = itens.DeepClone(),
                 ["customer"] = cliente.DeepClone(),
-                ["charges"] = new JsonArray(new JsonObject
-                {
-                    ["id"] = "ch_" + Guid.NewGuid().ToString("N")[..16],
-                    ["amount"] = valor,
-                    ["status"] = status,
-                    ["payment_method"] = metodo,
-                    ["created_at"] = agora,
-                    ["customer"] = cliente.DeepClone(),
-                    ["order"] = new JsonObject { ["id"] = id },
-                    ["last_transaction"] = transacao,
-                }),
+                ["charges"] = new JsonArray(cobranca.DeepClone()),
             };
             return Results.Content(pedido.ToJsonString(), "application/json");
         });
+
+        app.MapGet("/pagarme/charges/{id}", (HttpRequest req, string id) =>
+            !Autorizado(req) ? Erro(401, "Authorization has been denied for this request.")
+            : cobrancas.TryGetValue(id, out JsonObject cobranca) ? Results.Content(cobranca.ToJsonString(), "application/json")
+            : Erro(404, "Charge not found."));
+
+        // The payer (name, document) pays a pending Pix charge's QR code.
+        app.MapPost("/pagarme/charges/{id}/pix", (string id, JsonObject pagador) =>
+        {
+            if (!cobrancas.TryGetValue(id, out JsonObject cobranca) || (string)cobranca["payment_method"] != "pix" || (string)cobranca["status"] != "pending")
+                return Erro(404, "Pending Pix charge not found.");
+            cobranca["status"] = "paid";
+            cobranca["last_transaction"]["status"] = "paid";
+            cobranca["last_transaction"]["pix_provider_tid"] = "E" + Guid.NewGuid().ToString("N")[..24].ToUpperInvariant();
+            cobranca["last_transaction"]["payer"] = new JsonObject { ["name"] = (string)pagador["name"], ["document"] = (string)pagador["document"] };
+            return Results.Content(cobranca.ToJsonString(), "application/json");
+        });
+    }
+
+    private static bool Autorizado(HttpRequest req)
+    {
+        string auth = req.Headers.Authorization.ToString();
+        return auth.StartsWith("Basic ") && Encoding.UTF8.GetString(Convert.FromBase64String(auth[6..])).EndsWith(":");
     }
 
     private static IResult Erro(int status, string mensagem) =>

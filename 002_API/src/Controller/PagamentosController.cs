@@ -873,7 +873,19 @@ namespace API.Controller
                 log.Insert();
                 log.trasacao.Commit();
             }
-            var retornoRequest = await AtualizarPagamentoPagarMe(order.data);
+
+            // A cobrança é consultada na PagarMe: o corpo da notificação não é prova de pagamento
+            Seguranca.cWS response = Model.Utils.DadosAPI("PM");
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+            RestClient restClient = new RestClient(response.dsurl + "/charges/" + Uri.EscapeDataString(order.data.id));
+            RestRequest restRequest = new RestRequest(Method.GET);
+            restRequest.AddHeader("accept", "application/json");
+            restRequest.AddHeader("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(response.Token + ":")));
+            IRestResponse cobranca = restClient.Execute(restRequest);
+            if (!cobranca.IsSuccessful)
+                throw new Exception("Erro ao consultar cobrança PagarMe: " + cobranca.StatusCode);
+
+            var retornoRequest = await AtualizarPagamentoPagarMe(JsonConvert.DeserializeObject<Model.IntegracaoPagarMe.Data>(cobranca.Content));
             return retornoRequest;
         }
 

@@ -6,7 +6,7 @@ namespace API.Model
     /// <summary>
     /// The Pagar.me orders API as the back office uses it: the order that the portal sends on
     /// (OrderPagarMe, POST /orders) and the charge notification that Pagar.me posts back
-    /// (WebHookPagarMe), whose charge (Data) is saved as a payment of the link's sale.
+    /// (WebHookPagarMe), whose charge (Data), as GET /charges/{id} answers it, is saved as a payment of the link's sale.
     /// </summary>
     public static class IntegracaoPagarMe
     {
