@@ -83,6 +83,26 @@ namespace Tests
 
         private JToken[] Recebidas(string @ref) => JArray.Parse(banco.GetServicos("nfse/recebidas")).Where(n => (string)n["ref"] == @ref).ToArray();
 
+        /// <summary>The municipality's outcome for a note that the provider received (status, numero, links), as the provider will give it.</summary>
+        private void Desfecho(string @ref, object desfecho)
+        {
+            using (var http = new HttpClient())
+                http.PostAsync(banco.Servicos + "nfse/processa/" + @ref, new StringContent(JsonConvert.SerializeObject(desfecho), Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+        }
+
+        /// <summary>A national note sent to the provider with this unit's token, and its NFSe row as the batch writes it.</summary>
+        private void NotaEnviada(string @ref, int unidade, string token, int valor)
+        {
+            var envio = new HttpRequestMessage(HttpMethod.Post, banco.Servicos + "nfse/v2/nfsen?ref=" + @ref)
+            {
+                Content = new StringContent(JsonConvert.SerializeObject(new { cnpj_prestador = "11222333000181", cpf_tomador = "12345678909", valor_servico = valor }), Encoding.UTF8, "application/json")
+            };
+            envio.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.ASCII.GetBytes(token + ":")));
+            using (var http = new HttpClient())
+                http.SendAsync(envio).Result.EnsureSuccessStatusCode();
+            banco.Sql($"INSERT INTO NFSe (ref, Status, Valor, Unidade) VALUES ('{@ref}', 'processando_autorizacao', {valor}, {unidade})");
+        }
+
         private (HttpStatusCode, string) Callback(string rota, object json)
         {
             var resposta = banco.Api.PostAsync(rota, new StringContent(JsonConvert.SerializeObject(json), Encoding.UTF8, "application/json")).Result;
@@ -113,10 +133,9 @@ namespace Tests
             Assert.Equal(150m, Convert.ToDecimal(banco.Sql($"SELECT Valor FROM NFSe WHERE ref = '{@ref}'")));
             Assert.Equal("processando_autorizacao", banco.Sql($"SELECT Status FROM NFSe WHERE ref = '{@ref}'"));
 
-            var resposta = banco.Programa.PostAsync("NotaFiscal/NotificacaoFocus", new StringContent(JsonConvert.SerializeObject(new
-            {
-                @ref, status = "autorizado", numero = "2024001", url = "https://nfse.example/nota", url_danfse = "https://nfse.example/danfse", caminho_xml_nota_fiscal = "/xml/nota.xml"
-            }), Encoding.UTF8, "application/json")).Result;
+            var autorizada = new { @ref, status = "autorizado", numero = "2024001", url = "https://nfse.example/nota", url_danfse = "https://nfse.example/danfse", caminho_xml_nota_fiscal = "/xml/nota.xml" };
+            Desfecho(@ref, autorizada);
+            var resposta = banco.Programa.PostAsync("NotaFiscal/NotificacaoFocus", new StringContent(JsonConvert.SerializeObject(autorizada), Encoding.UTF8, "application/json")).Result;
             Assert.Equal(HttpStatusCode.OK, resposta.StatusCode);
             Assert.Equal("2024001", banco.Sql($"SELECT Numero FROM NFSe WHERE ref = '{@ref}'"));
             Assert.Equal("autorizado", banco.Sql($"SELECT Status FROM NFSe WHERE ref = '{@ref}'"));
@@ -145,8 +164,12 @@ namespace Tests
         [Fact]
         public void P8_callbacks_autorizam_ou_apagam_a_nota_e_ficam_no_log()
         {
-            banco.Sql("INSERT INTO NFSe (ref, Status, Valor) VALUES ('CB_1', 'processando_autorizacao', 10)");
-            banco.Sql("INSERT INTO NFSe (ref, Status, Valor) VALUES ('CB_2', 'processando_autorizacao', 20)");
+            int unidade = Unidade("Filial Callback", "NFSeN", "token-callback");
+            NotaEnviada("CB_1", unidade, "token-callback", 10);
+            NotaEnviada("CB_2", unidade, "token-callback", 20);
+            NotaEnviada("CB_3", unidade, "token-callback", 30);
+            Desfecho("CB_1", new { status = "autorizado", numero = "77", url = "https://nfse.example/77" });
+            Desfecho("CB_2", new { status = "erro_autorizacao" });
 
             var (status, corpo) = Callback("NotaFiscal/NotificacaoFocusNacional", new { @ref = "CB_1", status = "autorizado", numero = "77", url = "https://nfse.example/77" });
             Assert.Equal(HttpStatusCode.OK, status);
@@ -158,6 +181,11 @@ namespace Tests
             Callback("NotaFiscal/NotificacaoFocus", new { @ref = "CB_1", status = "processando_autorizacao" });
             Assert.Null(banco.Sql("SELECT 1 FROM NFSe WHERE ref = 'CB_2'"));
             Assert.Equal("autorizado", banco.Sql("SELECT Status FROM NFSe WHERE ref = 'CB_1'"));
+
+            // callbacks that the provider's state of the note (still in processing) does not bear out
+            Callback("NotaFiscal/NotificacaoFocusNacional", new { @ref = "CB_3", status = "autorizado", numero = "99", url = "https://nfse.example/99" });
+            Callback("NotaFiscal/NotificacaoFocus", new { @ref = "CB_3", status = "erro_autorizacao" });
+            Assert.Equal("processando_autorizacao", banco.Sql("SELECT Status FROM NFSe WHERE ref = 'CB_3'"));
             Assert.Equal("WebHookNacional,WebHook,WebHook", string.Join(",", banco.Tabela("SELECT Operacao FROM NotasFiscais_Log WHERE reference IN ('CB_1', 'CB_2') ORDER BY id").Rows.Cast<System.Data.DataRow>().Select(r => r[0])));
         }
     }

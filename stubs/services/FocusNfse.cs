@@ -1,6 +1,9 @@
 // Stand-in for the NFS-e provider's API (Focus NFe v2, ws row FOCUSNFSE: dsurl = .../nfse/v2):
 // POST nfse?ref= (municipal) and nfsen?ref= (national) take a note for authorisation and answer
-// from what was sent; GET /nfse/recebidas lists the notes received.
+// from what was sent; GET nfse/{ref} and nfsen/{ref} give a note's state to the token that sent it;
+// POST /nfse/processa/{ref} puts in the municipality's outcome for a note received (status
+// autorizado with numero and links, or erro_autorizacao), for the tests; GET /nfse/recebidas lists
+// the notes received.
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -21,6 +24,27 @@ public static class FocusNfse
             Recebe(req, @ref, "nfsen", corpo, (string)(corpo as JsonObject)?["cnpj_prestador"],
                    (corpo as JsonObject)?["cnpj_tomador"] ?? (corpo as JsonObject)?["cpf_tomador"], (corpo as JsonObject)?["valor_servico"]));
         app.MapGet("/nfse/recebidas", () => { lock (notas) return notas.ToList(); });
+        app.MapGet("/nfse/v2/{tipo}/{ref}", (HttpRequest req, string tipo, string @ref) =>
+        {
+            string token = Token(req.Headers.Authorization.ToString());
+            lock (notas)
+            {
+                Nota nota = notas.LastOrDefault(n => n.@ref == @ref && n.status == 202 && n.token == token);
+                return nota == null ? Results.Json(new { codigo = "nao_encontrado", mensagem = "Nota fiscal não encontrada" }, statusCode: 404) : Results.Json(nota.resposta);
+            }
+        });
+        app.MapPost("/nfse/processa/{ref}", (string @ref, JsonObject desfecho) =>
+        {
+            lock (notas)
+            {
+                Nota nota = notas.LastOrDefault(n => n.@ref == @ref && n.status == 202);
+                if (nota == null)
+                    return Results.Json(new { codigo = "nao_encontrado", mensagem = "Nota fiscal não encontrada" }, statusCode: 404);
+                foreach (var campo in desfecho)
+                    nota.resposta[campo.Key] = campo.Value?.DeepClone();
+                return Results.Json(nota.resposta);
+            }
+        });
     }
 
     private static IResult Recebe(HttpRequest req, string @ref, string tipo, JsonNode corpo, string cnpj, JsonNode tomador, JsonNode valor)

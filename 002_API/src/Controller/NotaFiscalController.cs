@@ -638,6 +638,38 @@ namespace API.Controller
                 sc.Dispose();
             }
         }
+        /// <summary>The note as the provider has it (GET {tipo}/{ref} with its unit's token): a callback's body is not taken on its word.</summary>
+        private RetornoWebHook ConsultaNFSe(string tipo, string @ref)
+        {
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+
+            cWS WS_origem = null;
+            using (WS_origem = new cWS())
+            {
+                WS_origem.addWhere("dssigla", "FOCUSNFSE");
+                WS_origem.CarregarObj();
+            }
+
+            string tokenusuario = "";
+            using (cNFSe nota = new cNFSe())
+            using (cUnidade obj_Unidade = new cUnidade())
+            {
+                nota.addWhere("ref", @ref);
+                nota.Carregar();
+                obj_Unidade.addWhere("idunidade", nota.getValorAsInt("Unidade"));
+                obj_Unidade.Carregar();
+                tokenusuario = $"{obj_Unidade.getValorAsString("TokenFocus")}:";
+            }
+
+            var request = new RestRequest(Method.GET);
+            request.AddHeader("accept", "application/json");
+            request.AddHeader("Authorization", $"Basic {Convert.ToBase64String(Encoding.ASCII.GetBytes(tokenusuario))}");
+            IRestResponse response = new RestClient($"{WS_origem.dsurl}/{tipo}/{Uri.EscapeDataString(@ref ?? "")}").Execute(request);
+            if (!response.IsSuccessful)
+                throw new Exception("Erro ao consultar a nota " + @ref + ": " + response.Content);
+            return JsonConvert.DeserializeObject<RetornoWebHook>(response.Content);
+        }
+
         [HttpPost]
         [Route("NotificacaoFocusNacional")]
         public RetornoWebHook WebHookNac(RetornoWebHook json)
@@ -646,6 +678,7 @@ namespace API.Controller
             cNFSe cNFSe = new cNFSe();
             try
             {
+                json = ConsultaNFSe("nfsen", json.@ref);
                 switch (json.status)
                 {
                     case "erro_autorizacao":
@@ -684,6 +717,7 @@ namespace API.Controller
             cNFSe cNFSe = new cNFSe();
             try
             {
+                json = ConsultaNFSe("nfse", json.@ref);
                 switch (json.status)
                 {
                     case "erro_autorizacao":
