@@ -249,6 +249,7 @@ namespace Tests
             Assert.Equal(10m, Convert.ToDecimal(hotel["NPERCOMISSAOREPASSE"]));       // the agency's commission
             Assert.Equal(200.00m, Convert.ToDecimal(hotel["NCOMISSAOREPASSE"]));      // 10% of the fare
             Assert.Equal(1800.00m, Convert.ToDecimal(hotel["NETCLIENTE"]));
+            Assert.Equal(2, Convert.ToInt32(hotel["NADT"]));                          // the room's adults
 
             // the ride in dollars: listed 60.00 USD, closed at 300.00 BRL, net 50.00 USD at the rate 5
             var passeio = itens[1];
@@ -264,6 +265,7 @@ namespace Tests
             Assert.Equal(50.00m, Convert.ToDecimal(passeio["NTARIFANETMO"]));
             Assert.Equal(250.00m, Convert.ToDecimal(passeio["NTARIFANET"]));
             Assert.Equal(30.00m, Convert.ToDecimal(passeio["NCOMISSAOREPASSE"]));
+            Assert.Equal(2, Convert.ToInt32(passeio["NADT"]));                        // the ride's adults
 
             // both travellers on each item, with the item's locator
             var pax = banco.Tabela($"SELECT * FROM vendapax WHERE idVenda = {venda} ORDER BY idSeqItens, idSeqPax").Rows.Cast<DataRow>().ToList();
@@ -305,6 +307,7 @@ namespace Tests
             Assert.Equal(new[] { 1000.00m, 1300.00m }, boletos.Select(b => Convert.ToDecimal(b["nValorCartao"])));   // together the 2 300.00 paid
             Assert.Equal(new[] { linha1, linha2 }, boletos.Select(b => (string)b["nNumeroCartao"]));
             Assert.Equal(new[] { 10, 15 }, boletos.Select(b => Convert.ToInt32(b["nDiaVencimentoCC"])));
+
         }
 
         [Fact]

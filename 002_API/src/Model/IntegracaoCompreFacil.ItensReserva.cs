@@ -341,6 +341,8 @@ namespace API.Model
                     };
 
                     var item = MontarItemVenda(reserva, venda, dados, ref sequenciaItens, ref comissao, operadora);
+                    item.NADT = quarto.Adultos;
+                    item.NCHD = quarto.Criancas;
                     lista.Add(item);
                     int totalPax = 0;
                     AdicionarPax(reserva, item, ref ListaDePaxs, quartoSequencia, ref totalPax);
@@ -448,6 +450,8 @@ namespace API.Model
                 };
 
                 var item = MontarItemVenda(reserva, venda, dados, ref sequenciaItens, ref comissao, operadora);
+                item.NADT = servico.Adt;
+                item.NCHD = servico.Chd;
                 lista.Add(item);
                 int totalPax = 0;
                 AdicionarPax(reserva, item, ref ListaDePaxs, 0, ref totalPax, true);

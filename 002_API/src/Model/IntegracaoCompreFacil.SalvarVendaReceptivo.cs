@@ -841,12 +841,11 @@ namespace API.Model
                                 objVendaItens.addCampo("IDSTATUSSERVICO", statusServ.getValorAsInt("idstatusservico"), true);
                             }
                         }
-                        // Without a combo, the total net is the adult net base times the whole
-                        // passenger count, so children are priced at the adult net in the total.
-                        // Example: NetBase 80 and NPAX 3 give 240, in both local and foreign
-                        // currency.
-                        objVendaItens.addCampo("NTOTALNET", tItem.ADT.NetBase * servico.NPAX, true);
-                        objVendaItens.addCampo("NTOTALNETMO", tItem.ADT.NetBase * servico.NPAX, true);
+                        // Without a combo, the total net is each passenger type's net base times
+                        // its count. Example: adult NetBase 80 for 2 adults and child NetBase 40
+                        // for 1 child give 200, in both local and foreign currency.
+                        objVendaItens.addCampo("NTOTALNET", tItem.ADT.NetBase * servico.NADT + tItem.CHD.NetBase * servico.NCHD, true);
+                        objVendaItens.addCampo("NTOTALNETMO", tItem.ADT.NetBase * servico.NADT + tItem.CHD.NetBase * servico.NCHD, true);
                         objVendaItens.addCampo("NTARIFANET", tItem.ADT.NetBase, true);
                         objVendaItens.addCampo("NTARIFANETMO", tItem.ADT.NetBase, true);
                         objVendaItens.addCampo("NTARIFANETADT", tItem.ADT.NetBase, true);
