@@ -308,6 +308,25 @@ namespace Tests
             Assert.Equal(new[] { linha1, linha2 }, boletos.Select(b => (string)b["nNumeroCartao"]));
             Assert.Equal(new[] { 10, 15 }, boletos.Select(b => Convert.ToInt32(b["nDiaVencimentoCC"])));
 
+            // a third booking, with a house, by an agency without commission: the house's supplier and service from
+            // the integrator's code, and the pass-on suggested for them (12%)
+            banco.Sql("INSERT INTO Integrador (dsChave, onasys, flativo, servicopadrao) VALUES ('fornecedornaolocalizadoCasa', 19723, 1, 'Casas')");
+            int dono = banco.Id("INSERT INTO pessoas (dsRazao, idCategoria) VALUES ('Casas de Praia P15M', 'FOR')");
+            int servicoCasa = banco.Id("INSERT INTO Servicos (dsNome) VALUES ('Casa P15M')");
+            banco.Sql($"INSERT INTO Integrador (dsChave, onasys, nacional, internacional) VALUES ('CASAS-P15M', {dono}, {servicoCasa}, {servicoCasa})");
+            banco.Sql($"INSERT INTO PerRepasse (idcliente, idfornecedor, idservico, idempresa, perrepasse) VALUES ({c.Agencia}, {dono}, {servicoCasa}, {c.Unidade}, 12)");
+            JObject comCasa = Reserva(880103, c, "2026-03-13T10:00:00");
+            comCasa["Agencia"]["Comissao"] = 0.0;
+            var real = comCasa["Hoteis"][0]["Quartos"][0]["MoedaNet"];
+            comCasa["Casas"] = JArray.FromObject(new[] { new { Titulo = "Casa na praia", Fornecedor = "CASAS-P15M", Checkin = "2026-04-01T00:00:00", Checkout = "2026-04-05T00:00:00",
+                StatusDesc = "RESERVADO", MoedaListagem = real, MoedaNet = real, Taxa = 1.0, ValorListagem = 1000.00, ValorFechamento = 1000.00, ValorNet = 850.00 } });
+            Publica(comCasa);
+            var (status3, corpo3) = Envia("Integrador/ImportarReservasCompreFacil", new { Reserva = 880103, TipoImportacao = "IMP.MANUAL ", Integrador = "Portal Genius" });
+            Assert.True(status3 == HttpStatusCode.OK, corpo3);
+            var casa = Linha($"SELECT * FROM vendaitens WHERE IDVENDA = {VendaDaReserva(880103)} AND IDSEQITENS = 3");
+            Assert.Equal(dono, Convert.ToInt32(casa["IDFORNECEDOR"]));
+            Assert.Equal(servicoCasa, Convert.ToInt32(casa["IDSERVICO"]));
+            Assert.Equal(12m, Convert.ToDecimal(casa["NPERCOMISSAOREPASSE"]));
         }
 
         [Fact]

@@ -49,6 +49,8 @@ namespace API.Model
                     itemvenda.DDATAOUT = casa.Checkout;
                     itemvenda.DSTIPOPAX = "ADT";
                     Dictionary<string, dynamic> fornecedordados = Integrador.PegarDadoIntegrador(casa.Fornecedor, ServicosPadroes["Casas"]);
+                    itemvenda.IDFORNECEDOR = Convert.ToInt32(fornecedordados["Id"]);
+                    itemvenda.IDSERVICO = Convert.ToInt32(fornecedordados["Nacional"]);
                     itemvenda.NIMPORTADORVENDA = reserva.Id.ToString();
                     itemvenda.DDATAEMISSAOITEM = Convert.ToDateTime(reserva.DataPagamento);
                     itemvenda.DSDESCRICAO1 = casa.Titulo;
