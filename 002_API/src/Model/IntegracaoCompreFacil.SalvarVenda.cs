@@ -23,8 +23,8 @@ namespace API.Model
             // The item writer is built on the sale's transaction, so the duplicate check and every
             // item insert run inside the same unit of work as the header.
             cVendaItensEmissivo _litens = new cVendaItensEmissivo(_lVendas.trasacao);
-            // Starts as true so that, unless the lookup positively says otherwise, the booking is
-            // treated as already saved and skipped.
+            // Starts as true, so only a lookup that positively finds no active sale lets the
+            // booking be written.
             bool reservaJaExiste = true;
 
             try
@@ -39,11 +39,12 @@ namespace API.Model
             }
             catch (Exception ex)
             {
-                // A failed lookup counts as "already exists", so the method cancels the
-                // transaction and returns without writing or reporting anything. Nothing can be
-                // saved when the duplicate check itself cannot run.
+                // A failed lookup cancels the transaction and is reported like the other steps,
+                // so nothing is written and the caller learns why. Nothing can be saved when the
+                // duplicate check itself cannot run.
                 reservaJaExiste = true;
                 _lVendas.cancelaTransacao();
+                Utils.OnException(reserva, "#Validar Localizador - " + ex.Message, System.Net.HttpStatusCode.BadRequest, true);
             }
 
             if (!reservaJaExiste)
