@@ -404,7 +404,7 @@ namespace API.Model
                 _aereo.NCOMISSAONORMALREPASSEMO = 0;
                 _aereo.NCOMISSAOREMARCREPASSE = 0;
                 _aereo.NCOMISSAOREMARCREPASSEMO = 0;
-                _aereo.NADICBONUSMO = 0;
+                _aereo.NADICBONUS = 0;
                 _aereo.NADICBONUSMO = 0;
                 _aereo.NRAV = 0;
                 _aereo.NRAVMO = 0;
