@@ -208,8 +208,10 @@ namespace Tests
             Assert.Equal(HttpStatusCode.InternalServerError, status);
             Assert.Contains("Venda não encontrada ou não processada", corpo);
 
-            var (_, fatura, _) = Fatura("Viagens Quitadas", "quitadas@cliente.example", -5, pago: 890);
+            var (_, fatura, venda) = Fatura("Viagens Quitadas", "quitadas@cliente.example", -5, pago: 890);
             Assert.Equal(1, (int)JObject.Parse(Envia(HttpMethod.Get, $"Fatura/FaturasDetalhadas/{fatura}", token: token).corpo)["Situacao"]);
+            banco.Sql($"UPDATE vendames SET idEmissor = NULL WHERE idVenda = {venda}");
+            Assert.Equal(0, (int)JObject.Parse(Envia(HttpMethod.Get, $"Fatura/buscaFatura/{fatura}", token: token).corpo)["Venda"].Single()["idEmissor"]);
             Assert.Empty(JObject.Parse(Envia(HttpMethod.Get, "Fatura/buscaFatura/987654", token: token).corpo)["Venda"]);
             Assert.Equal(HttpStatusCode.Unauthorized, Envia(HttpMethod.Get, $"Fatura/FaturasDetalhadas/{fatura}").status);
         }
@@ -231,6 +233,14 @@ namespace Tests
             Assert.Single(MensagensPara("carla@cliente.example"));
             Assert.Single(MensagensPara("davi@cliente.example"));
             Assert.Equal(DateTime.Today.AddDays(-2), Convert.ToDateTime(banco.Sql($"SELECT vencimento FROM faturasenviadas WHERE tipoFatura = 'Financiamento' AND fatura = {segunda}")));
+
+            // A malformed address is not recorded as notified, the next debtor still gets his notice, and the call fails.
+            int malformado = Financiamento("Eva Rocha", "22233344405", "eva.cliente.example", -6);
+            Financiamento("Gil Souza", "55566677788", "gil@cliente.example", -6);
+            Assert.Equal(HttpStatusCode.InternalServerError, Envia(HttpMethod.Post, "Fatura/EnviarCobrancaFianciamento", new { PrimeiroVencimento = false }, token).status);
+            Assert.Null(banco.Sql($"SELECT 1 FROM faturasenviadas WHERE tipoFatura = 'Financiamento' AND fatura = {malformado}"));
+            Assert.Single(MensagensPara("gil@cliente.example"));
+            banco.Sql($"UPDATE contas SET naberfech = 1 WHERE idvenda = {malformado}");
         }
     }
 }

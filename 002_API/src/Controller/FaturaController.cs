@@ -45,7 +45,7 @@ namespace API.Controller
                             Pax = dtVenda.Rows[x]["Pax"].ToString(),
                             Bilhete = dtVenda.Rows[x]["Bilhete"].ToString(),
                             LocalizadorPortal = dtVenda.Rows[x]["LocPortal"].ToString(),
-                            idEmissor = Convert.ToInt32(dtVenda.Rows[x]["idemissor"]),
+                            idEmissor = dtVenda.Rows[x]["idemissor"] != DBNull.Value ? Convert.ToInt32(dtVenda.Rows[x]["idemissor"]) : 0,
                             Emissor = dtVenda.Rows[x]["NomeEmissor"].ToString(),
                             Descricao = dtVenda.Rows[x]["Descricao"].ToString(),
                             DataIn = dtVenda.Rows[x]["DataIn"] != DBNull.Value ? Convert.ToDateTime(dtVenda.Rows[x]["DataIn"]).ToString("dd/MM/yyyy") : "0001/01/01",
@@ -72,6 +72,7 @@ namespace API.Controller
                 fatura_cliente.fechaConexao();
                 Email mensagemDeErro = new Email();
                 mensagemDeErro.EnviarAvisoDeErro("", $"Reserva: - {ex.Message} - {ex.InnerException}");
+                throw;
             }
             
 
@@ -304,10 +305,9 @@ namespace API.Controller
             string email_title = "";
             string email_body = "";
             List<String> controle = new List<string>();
-            try
+            foreach (Dictionary<string, dynamic> financiamento in fianciamentoVencido)
             {
-
-                foreach (Dictionary<string, dynamic> financiamento in fianciamentoVencido)
+                try
                 {
                     email_title = string.Format("{0} – {1} – NR {2}", financiamento["Cliente"], funcoes.MascararDocumento(financiamento["CPF"]), financiamento["Venda"]);
                     email_body = string.Format(@"
@@ -321,15 +321,15 @@ namespace API.Controller
                         </a>                         
                         ", financiamento["Cliente"], financiamento["Agencia"]);
                     EnviarAvisoCobranca(smtpClient, email, email_title, email_body, financiamento, _primeiroVencimento);
-
-
-
+                }
+                catch (Exception ex)
+                {
+                    funcoes.GravarErro($"Erroa ao enviar financiamento Monta Email - PRIMEIRO VENCIMENTO: {_primeiroVencimento} - {ex.Message}");
+                    controle.Add(Convert.ToString(financiamento["Venda"]));
                 }
             }
-            catch (Exception ex)
-            {
-                funcoes.GravarErro($"Erroa ao enviar financiamento Monta Email - PRIMEIRO VENCIMENTO: {_primeiroVencimento} - {ex.Message}");
-            }
+            if (controle.Count > 0)
+                throw new Exception("Cobrança não enviada das vendas: " + string.Join(", ", controle));
         }
 
         private void EnviarAvisoCobranca(SmtpClient smtpClient, Email email, string assunto, string corpo, Dictionary<string, dynamic> financiamento, bool _primeiroVencimento)
@@ -357,6 +357,7 @@ namespace API.Controller
             {
                 funcoes.GravarErro($"Erroa ao enviar financiamento Envia Email - PRIMEIRO VENCIMENTO: {_primeiroVencimento} - {ex.Message}");
                 enviados.cancelaTransacao();
+                throw;
             }
         }
 
@@ -384,6 +385,7 @@ namespace API.Controller
             catch (Exception ex)
             {
                 GravarErro($"Erro Ao enviar Cobrança Financiamento: {ex.Message} - {ex.StackTrace} - {ex.InnerException}");
+                throw;
             }
         }
 
