@@ -60,6 +60,7 @@ namespace Tests
             Assert.Equal("0", (string)info["codigoretorno"]);
             Assert.Equal("Agencia Sol", (string)info["Empresa"]);
             Assert.Equal("200.1.1.1", (string)info["IpExterno"]);
+            Assert.Equal("Agencia Sol", (string)JObject.Parse(banco.Api.GetStringAsync("Empresa/ObterInformacoesDaEmpresa/?cnpj=11222333000181").Result)["Empresa"]);
 
             var lista = JArray.Parse(banco.Api.GetStringAsync("Empresa/BuscarListaEmpresa").Result);
             Assert.Contains(lista, e => (string)e["Nome"] == "Agencia Sol");

@@ -16,10 +16,11 @@ namespace API.Controller
 
         [HttpGet]
         [Route("ObterInformacoesDaEmpresa/")]
-        public JObject ObterInformacoesDaEmpresa([FromBody] JObject cnpj)
+        public JObject ObterInformacoesDaEmpresa([FromBody] JObject cnpj, [FromUri(Name = "cnpj")] string cnpjConsulta = null)
         {
             try
             {
+                cnpj = cnpj ?? new JObject { ["cnpj"] = cnpjConsulta };
                 funcoes.ValidaDocumento(cnpj.ToString());
                 cEmpresaAPI emp = new cEmpresaAPI();
                 cGeradorSql gerador = emp;
