@@ -575,7 +575,7 @@ namespace API.Controller
                 request.AddHeader("Accept", "application/json");
                 request.AddHeader("Content-Type", "application/json");
                 request.AddParameter("grant_type", "password");
-                var json = "{   \"Usuario\": \"usuario@empresa.example\",\"Senha\":\"<SENHA>\" }";
+                var json = JsonConvert.SerializeObject(new { Usuario = System.Configuration.ConfigurationManager.AppSettings["UsuarioFunPay"], Senha = System.Configuration.ConfigurationManager.AppSettings["SenhaFunPay"] });
                 request.AddParameter("application/json", json, ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
 
