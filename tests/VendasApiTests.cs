@@ -112,8 +112,8 @@ namespace Tests
 
         private static string Itens(int venda, params string[] itens) => $"{{\"Venda\": {venda}, \"Itens\": [{string.Join(",", itens)}]}}";
 
-        private static string ItemJson(int status, int tarifa, string dia = "2024-06-01", string hora = "08:00") =>
-            $"{{\"idStatusServico\": {status}, \"idTarifario\": {tarifa}, \"DataReserva\": \"2024-05-10\", \"DataApresentacao\": \"{dia}\", " +
+        private static string ItemJson(int status, int tarifa, string dia = "2024-06-01", string hora = "08:00", int seq = 0) =>
+            $"{{\"idStatusServico\": {status}, \"idSeqItens\": {seq}, \"idTarifario\": {tarifa}, \"DataReserva\": \"2024-05-10\", \"DataApresentacao\": \"{dia}\", " +
             $"\"HoraApresentacao\": \"{hora}\", \"DataServico\": \"{dia}\", \"HoraServico\": \"{hora}\", \"Adulto\": 2, \"CHD\": 1, " +
             "\"ADTVenda\": 100, \"CHDVenda\": 50, \"ADTDesconto\": 10, \"CHDDesconto\": 0}";
 
@@ -141,25 +141,28 @@ namespace Tests
         }
 
         [Fact]
-        public void P3_remarcacao_muda_a_data_do_primeiro_item_e_outro_status_ignora_desconto()
+        public void P3_remarcacao_muda_a_data_do_item_pedido_e_outro_status_ignora_desconto()
         {
             var c = Cadastro("P3b");
             string token = Token("guia.p3b");
             int pendente = banco.Id("INSERT INTO statusservicos (dsNome, flinterno) VALUES ('Pendente P3b', 'PENDENTE')");
             Item(c.venda, 1, "DATAAPRESENTACAO, HORAAPRESENTACAO", "'2024-06-01', '08:00'");
+            Item(c.venda, 2, "DATAAPRESENTACAO, HORAAPRESENTACAO", "'2024-06-01', '08:00'");
 
             var (_, corpo) = Chama(HttpMethod.Post, "Vendas/CadastrarVendasReceptivo/", token,
-                Itens(c.venda, ItemJson(c.remarcacao, c.tarifa, "2024-06-03", "14:30"), ItemJson(pendente, c.tarifa)));
+                Itens(c.venda, ItemJson(c.remarcacao, c.tarifa, "2024-06-03", "14:30", 2), ItemJson(pendente, c.tarifa)));
             Assert.Equal("0", (string)JObject.Parse(corpo)["codigoretorno"]);
 
             var itens = banco.Tabela($"SELECT IDSEQITENS, DATAAPRESENTACAO, HORAAPRESENTACAO, DSHORAIN, NTOTALITEM FROM vendaitens WHERE IDVENDA = {c.venda} ORDER BY IDITEM").Rows;
-            Assert.Equal(2, itens.Count);
-            Assert.Equal(new DateTime(2024, 6, 3), Convert.ToDateTime(itens[0]["DATAAPRESENTACAO"]));
-            Assert.Equal("14:30", itens[0]["HORAAPRESENTACAO"]);
-            Assert.Equal("14:30", itens[0]["DSHORAIN"]);
+            Assert.Equal(3, itens.Count);
+            // The item named by idSeqItens is rescheduled; the first stays as it was.
+            Assert.Equal(new DateTime(2024, 6, 1), Convert.ToDateTime(itens[0]["DATAAPRESENTACAO"]));
+            Assert.Equal(new DateTime(2024, 6, 3), Convert.ToDateTime(itens[1]["DATAAPRESENTACAO"]));
+            Assert.Equal("14:30", itens[1]["HORAAPRESENTACAO"]);
+            Assert.Equal("14:30", itens[1]["DSHORAIN"]);
             // The new item follows the highest sequence; without confirmation no discount: 100 × 2 + 50.
-            Assert.Equal(2, Convert.ToInt32(itens[1]["IDSEQITENS"]));
-            Assert.Equal(250m, Convert.ToDecimal(itens[1]["NTOTALITEM"]));
+            Assert.Equal(3, Convert.ToInt32(itens[2]["IDSEQITENS"]));
+            Assert.Equal(250m, Convert.ToDecimal(itens[2]["NTOTALITEM"]));
         }
 
         [Fact]

@@ -101,7 +101,7 @@ namespace API.Controller
                 {
                     // BUSCAR ITEM E ATUALIZAR
                     item.AllClean();
-                    item.addWhere("IDSEQITENS", 1);
+                    item.addWhere("IDSEQITENS", itens.idSeqItens);
                     item.addWhere("IDVENDA", vendas.Venda);
                     item.Carregar();
                     item.addCampo("DATAAPRESENTACAO", Convert.ToDateTime(itens.DataApresentacao), true);

@@ -3,13 +3,14 @@ using System;
 namespace API.Model
 {
     /// <summary>
-    /// An item sent to Vendas/CadastrarVendasReceptivo: the service status, the tariff chosen
-    /// (idTarifario), dates and times, passengers per type and the sale value and discount of each
+    /// An item sent to Vendas/CadastrarVendasReceptivo: the service status, the item's sequence in
+    /// the sale (idSeqItens, the item that a rescheduling changes), the tariff chosen (idTarifario), dates and times, passengers per type and the sale value and discount of each
     /// type (adult, child, reduced, senior; FREE passengers pay nothing).
     /// </summary>
     public class VendaItens
     {
         public int idStatusServico { get; set; }
+        public int idSeqItens { get; set; }
         public int idTarifario { get; set; }
         public DateTime DataReserva { get; set; }
         public DateTime DataApresentacao { get; set; }
