@@ -136,6 +136,10 @@ namespace Tests
             Assert.Equal("Dolar R5", dolares["moeda"]);
             Assert.Equal(100m, decimal.Parse(dolares["faltadistribuirMO"], System.Globalization.CultureInfo.InvariantCulture));   // 500 - 300 - 100
             Assert.Equal(100m, Convert.ToDecimal(vendas.calcularRentabilidadeVendaPorMoeda(venda).Rows[0]["resultado"]));
+            // Provision and credit fees are expenses in the per-currency report as in the other queries: 100 - 10 - 5.
+            banco.Sql($"UPDATE vendaitens SET NTAXAPROVISAOMO = 10, NTAXACREDITOSMO = 5 WHERE IDVENDA = {venda}");
+            Assert.Equal(85m, decimal.Parse(Assert.Single(vendas.CalcularRentabilidadePorMoeda(venda, 0))["resultadoMO"], System.Globalization.CultureInfo.InvariantCulture));
+            Assert.Equal(85m, Convert.ToDecimal(vendas.calcularRentabilidadeVendaPorMoeda(venda).Rows[0]["resultado"]));
 
             int soReembolso = Venda(cliente, 1);
             Item(soReembolso, 1, "TIPOVENDA, NQUANTIDADE, NTOTALITEM", "'REEMBOLSO', 1, 90");

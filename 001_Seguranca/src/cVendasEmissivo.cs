@@ -671,10 +671,9 @@ public System.Data.DataTable calcularRentabilidadeVenda(object IDVENDA, bool fec
             else
             {
                 // The full layout has one row per item currency, with vlCambio fixed at 1. itens
-                // counts every item of the sale, not only that currency's. Here totaldespesaMO
-                // leaves out the provision and credit-fee columns that the two queries above
-                // include. faltadistribuirMO is sale minus cards minus paid direct: 500 - 300 -
-                // 100 = 100.
+                // counts every item of the sale, not only that currency's. totaldespesaMO counts
+                // the same expenses as the two queries above, provision and credit fees included.
+                // faltadistribuirMO is sale minus cards minus paid direct: 500 - 300 - 100 = 100.
                 sql = string.Format(@"SELECT	idmoeda,simbolo,moeda,vlCambio,itens,
                         totaldistribuidoMO,
                         totalvendaMO -totaldistribuidoMO - totalpagodiretoMO as faltadistribuirMO, 
@@ -703,8 +702,8 @@ public System.Data.DataTable calcularRentabilidadeVenda(object IDVENDA, bool fec
                                     ISNULL(SUM(ISNULL(NTOTALITEMMO, 0)), 0) AS totalvendaMO,											
                                     ISNULL(SUM(ISNULL(NCOMISSAOREPASSEMO, 0) * ISNULL(NQUANTIDADE, 0)), 0) AS totalrepasseMO,
                                     ISNULL(SUM(ISNULL(NTOTALNETMO, 0)), 0) AS totalfornecedorMO,									
-                                    ISNULL(SUM(ISNULL(NVALORIRRFMO, 0)) + SUM((ISNULL(NADICBONUSMO, 0) + ISNULL(NADICBRINDESMO, 0) + ISNULL(NADICDESPESAMO, 0)) +  
-                                    (ISNULL(NTAXACCEMPRESAMO, 0) + ISNULL(NTAXAANTECCCEMPRESAMO, 0) + ISNULL(NCOMISSAOPROMOTORMO, 0)) * ISNULL(NQUANTIDADE, 0)), 0) AS totaldespesaMO,
+                                    ISNULL(SUM(ISNULL(NVALORIRRFMO, 0)) + SUM((ISNULL(NADICBONUSMO, 0) + ISNULL(NADICBRINDESMO, 0) + ISNULL(NADICDESPESAMO, 0) + ISNULL(NTAXAPROVISAOMO, 0)) +  
+                                    (ISNULL(NTAXACCEMPRESAMO, 0) + ISNULL(NTAXAANTECCCEMPRESAMO, 0) + ISNULL(NCOMISSAOPROMOTORMO, 0) + ISNULL(NTAXACREDITOSMO,0)) * ISNULL(NQUANTIDADE, 0)), 0) AS totaldespesaMO,
                                     ISNULL(SUM(ISNULL(NCOMISSAOEMISSORMO, 0) * ISNULL(NQUANTIDADE, 0)), 0) AS totalemissorMO,
                                     ISNULL(SUM(ISNULL(NPAGODIRETOMO, 0)), 0) AS totalpagodiretoMO,
                                     (	SELECT	ISNULL(SUM(ISNULL(NPAGODIRETOMO, 0)), 0)  
