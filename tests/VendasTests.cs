@@ -282,6 +282,51 @@ namespace Tests
                 // A card of 300 leaves the payments 100 short of the sale.
                 banco.Sql($"UPDATE cartoesdavenda SET nValorCartao = 300 WHERE IdVenda = {venda}");
                 Assert.StartsWith("#A soma dos valores de pagamento", valida());
+
+                // Processing with the conference by currency: 1000 in reais (repasse 100) and 100 dollars (500 in reais, repasse 10 dollars or 50),
+                // each paid by a card in its currency. The sale is saved before the card fees and accounts, which this unit has no parameters for.
+                banco.Sql("INSERT INTO parametros (nmparametro, vlparametro) VALUES ('conferirpagtomoeda', '1'), ('faturadotabelacv', '1')");
+                int dolar = banco.Id("INSERT INTO Moedas (dsNome, dsSimbolo, dssigla, dsFatorConversao, dsFatorConversaoInverso) VALUES ('Dolar P5', 'US$', 'USD', '*', '/')");
+                int fornecedor = Pessoa("Hotel P5M", ", idCategoria", ", 'FOR'");
+                int emMoedas = Venda(cliente, unidade, ", dVencimentoRepasse", ", '2024-06-10'");
+                string colunas = "IDFORNECEDOR, IDMOEDA, NQUANTIDADE, NPAX, NTOTALITEM, NTOTALITEMMO, NCOMISSAOREPASSE, NCOMISSAOREPASSEMO, NCAMBIOCLIENTE, NCAMBIOFORNECEDOR, " +
+                                 "NPERCOMISSAO, NCOMISSAONORMALMO, NPERCOMISSAOREPASSE, NCOMISSAONORMALREPASSEMO, NCOMISSAOPROMOTOR, NVALORDESCONTO, NVALORDESCONTOAUTORIZADO";
+                int emReais = Item(emMoedas, 1, colunas, $"{fornecedor}, 1, 1, 1, 1000, 1000, 100, 100, 1, 1, 0, 0, 0, 0, 0, 0, 0");
+                Item(emMoedas, 2, colunas, $"{fornecedor}, {dolar}, 1, 0, 500, 100, 50, 10, 5, 5, 0, 0, 0, 0, 0, 0, 0");
+                banco.Sql($"INSERT INTO vendapax (idVenda, IDITEM, idSeqItens, idSeqPax, dsNome, dsSobrenome, nStatusFornecedor) VALUES ({emMoedas}, {emReais}, 1, 1, 'RUI', 'SOUSA', 0)");
+                banco.Sql($"INSERT INTO cartoesdavenda (IdVenda, idMoeda, tpConta, nValorCartao, nValorCartaoMO, juros, nTaxaCC, nTaxaAntecip) VALUES ({emMoedas}, 1, 1, 1000, 1000, 0, 0, 0), ({emMoedas}, {dolar}, 1, 500, 100, 0, 0, 0)");
+                var processa = new cVendasEmissivo();
+                processa.addWhere("idVenda", emMoedas);
+                processa.CarregarObj();
+                try
+                {
+                    Record.Exception(() => processa.processarPagamentosVendaEmissivo(1, "/tmp"));
+                    // The sale is saved with its totals in reais, not the last currency's (100 and 10 dollars).
+                    DataRow salva = processa.executaQuerySql($"SELECT nTotaldaVenda, nValorRepasse FROM vendames WHERE idVenda = {emMoedas}", false).Rows[0];
+                    Assert.Equal(new[] { 1500m, 150m }, new[] { Convert.ToDecimal(salva["nTotaldaVenda"]), Convert.ToDecimal(salva["nValorRepasse"]) });
+                }
+                finally
+                {
+                    processa.cancelaTransacao();
+                    banco.Sql("DELETE FROM parametros WHERE nmparametro IN ('conferirpagtomoeda', 'faturadotabelacv')");
+                }
+
+                // The validation's check by currency (tipovalores 0, no exchange asked) leaves the sale's stored totals in place too.
+                banco.Sql($"UPDATE vendames SET nTotaldaVenda = 1500, nValorRepasse = 150 WHERE idVenda = {emMoedas}");
+                banco.Sql("INSERT INTO parametros (nmparametro, vlparametro) VALUES ('tipovalores', '0'), ('solicitarcambio', '0')");
+                var confere = new cVendasEmissivo();
+                confere.addWhere("idVenda", emMoedas);
+                confere.CarregarObj();
+                try
+                {
+                    confere.validarPagamentosVendaEmissivo(1, "/tmp");
+                    Assert.Equal(new[] { 1500m, 150m }, new[] { confere.nTotaldaVenda, confere.nValorRepasse });
+                }
+                finally
+                {
+                    confere.cancelaTransacao();
+                    banco.Sql("DELETE FROM parametros WHERE nmparametro IN ('tipovalores', 'solicitarcambio')");
+                }
             }
             finally
             {

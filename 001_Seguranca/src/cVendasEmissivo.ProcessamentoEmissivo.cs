@@ -241,13 +241,13 @@ namespace Seguranca
                 List<Dictionary<string, string>> rentabilidadePorMoeda = CalcularRentabilidadePorMoeda(this.idVenda, 0, false);
                 for (int i = 0; i < rentabilidadePorMoeda.Count; i++)
                 {
-                    // These fields are overwritten for each currency, so after the loop they hold
-                    // the last currency's totals. The repasse and direct-payment checks further
-                    // down then use those values.
-                    this.nTotaldaVenda = Convert.ToDecimal(rentabilidadePorMoeda[i]["totalvendaMO"]);
-                    this.nValorRepasse = Convert.ToDecimal(rentabilidadePorMoeda[i]["totalrepasseMO"]);
-                    this.nPagoCartaoCccf = Convert.ToDecimal(rentabilidadePorMoeda[i]["totalpagodiretoMO"]);
-                    nPagoCartaoCccfLoja = Convert.ToDecimal(rentabilidadePorMoeda[i]["totalpagodiretolojaMO"]);
+                    // Each currency's totals stay in locals, so the sale's fields keep the local
+                    // totals that the parcel, anticipation and accounting checks below and the
+                    // save use.
+                    decimal totalVendaMoeda = Convert.ToDecimal(rentabilidadePorMoeda[i]["totalvendaMO"]);
+                    decimal valorRepasseMoeda = Convert.ToDecimal(rentabilidadePorMoeda[i]["totalrepasseMO"]);
+                    decimal pagoCartaoCccfMoeda = Convert.ToDecimal(rentabilidadePorMoeda[i]["totalpagodiretoMO"]);
+                    decimal pagoCartaoCccfLojaMoeda = Convert.ToDecimal(rentabilidadePorMoeda[i]["totalpagodiretolojaMO"]);
                     if (Convert.ToInt32(rentabilidadePorMoeda[i]["itens"]) == 0)
                     {
                         throw new System.Exception("#Não foi informado item para a venda.");

@@ -124,10 +124,12 @@ namespace Seguranca
                 List<Dictionary<string, string>> calculos = this.CalcularRentabilidadePorMoeda(idVenda, vendaslite, false);
                 for (int i = 0; i < calculos.Count; i++)
                 {
-                    nTotaldaVenda = Convert.ToDecimal(calculos[i]["totalvendaMO"]);
-                    nValorRepasse = Convert.ToDecimal(calculos[i]["totalrepasseMO"]);
-                    nPagoCartaoCccf = Convert.ToDecimal(calculos[i]["totalpagodiretoMO"]);
-                    nPagoCartaoCccfLoja = Convert.ToDecimal(calculos[i]["totalpagodiretolojaMO"]);
+                    // Each currency's totals stay in locals, so the sale's totals are not replaced
+                    // by the last currency's.
+                    decimal totalVendaMoeda = Convert.ToDecimal(calculos[i]["totalvendaMO"]);
+                    decimal valorRepasseMoeda = Convert.ToDecimal(calculos[i]["totalrepasseMO"]);
+                    decimal pagoCartaoCccfMoeda = Convert.ToDecimal(calculos[i]["totalpagodiretoMO"]);
+                    decimal pagoCartaoCccfLojaMoeda = Convert.ToDecimal(calculos[i]["totalpagodiretolojaMO"]);
                     if (Convert.ToInt32(calculos[i]["itens"]) == 0)
                         throw new System.Exception("#Não foi informado item para a venda.");
                     if (Convert.ToDecimal(calculos[i]["faltadistribuirMO"]) != 0)
@@ -259,8 +261,8 @@ namespace Seguranca
 
                     // Instalments must cover the store credit minus the supplier transfer.
                     // Example: store credit 1000 and transfer 200 need instalments summing to 800.
-                    // The transfer value comes from whichever calculation block ran above, and
-                    // after the currency loop it holds the last currency's figure.
+                    // The transfer value is the profitability total when solicitarcambio is "1",
+                    // and the sale's stored value otherwise.
                     if (((nPagoCreditoLoja - nValorRepasse) != valorparcelas) && (tipovalores != "0"))
                         throw new Exception(string.Format("#A soma dos valores das distribuições das parcelas do valor faturado - Repasses não condizem com o valor do campo Faturado loja. VALOR FATURADO: {0} " +
                                                                         "\r\n                                         VALOR TOTAL PARCELAS: {1}", (nPagoCreditoLoja - nValorRepasse), valorparcelas));
