@@ -241,6 +241,20 @@ namespace Tests
             var denovo = JObject.Parse(banco.Api.PostAsync("Integrador/ImportarReceptivo", null).Result.Content.ReadAsStringAsync().Result);
             Assert.Empty(denovo["nVendasImportadas"]);
             Assert.Equal(1, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM VendaItens WHERE NIMPORTADORVENDA = 'AF{ids[0]}'")));
+
+            // a combo booked onto that sale (its OS): the combo's item takes the sale's client for the pass-on, and its payables are generated
+            int pacote = banco.Id($"INSERT INTO TarifariosPacoteServico (idPacote, idServico, idFornecedor) VALUES (8105, {c.servico}, {c.fornecedor})");
+            banco.Sql($"INSERT INTO TarifariosItensCombo (idTarifarioPacoteServico, nValorADT, nNetADT) VALUES ({pacote}, 80.00, 60.00)");
+            banco.Sql($"INSERT INTO PerRepasse (idcliente, idfornecedor, idservico, perrepasse) VALUES ({c.cliente}, {c.fornecedor}, {c.servico}, 10)");
+            var combo = JObject.FromObject(Reserva(8105, c, "Ana Lima", 2, 0));
+            combo["vc_os"] = venda.ToString();
+            combo["produtos"][0]["produto"]["vc_codigo_back_office"] = "";
+            combo["produtos"][0]["produto"]["vc_codigo_back_office_combo"] = "8105";
+            Servico("afiliados/reservas", combo);
+            Assert.Contains(venda, JObject.Parse(banco.Api.PostAsync("Integrador/ImportarReceptivo", null).Result.Content.ReadAsStringAsync().Result)["nVendasImportadas"].Select(v => (int)v));
+            var itemCombo = banco.Tabela($"SELECT IDSEQITENS, NTOTALITEM, NPERCOMISSAOREPASSE FROM VendaItens WHERE NIMPORTADORVENDA = 'AF8105' AND IDVENDA = {venda}").Rows[0];
+            Assert.Equal(new[] { 2, 160, 10 }, itemCombo.ItemArray.Select(Convert.ToInt32).ToArray());
+            Assert.Equal(120.00m, Convert.ToDecimal(banco.Sql($"SELECT vltitulo FROM contas WHERE idvenda = {venda} AND idseqitens = 2 AND dsoperacao = 'FATPAGARITEM'")));
         }
 
         [Fact]

@@ -58,6 +58,11 @@ namespace API.Model
             // One commission calculator is created for the whole loop and reused for every item.
             cPerEmissorDife comissaoEmissorDelficinte = new cPerEmissorDife(VENDASEM.trasacao);
 
+            // The sale is loaded once for every item: the pass-on lookup and the receivables read
+            // its company and client, whether or not the sale already had an OS.
+            VENDASEM.addWhere("idVenda", idVenda);
+            VENDASEM.CarregarObj();
+
 
             foreach (Dictionary<string, dynamic> item in ItensCombo)
             {
@@ -329,9 +334,8 @@ namespace API.Model
                 DataTable dtRepasse = new DataTable();
                 cPerRepasse repasse = new cPerRepasse();
                 var transacaoRepasse = repasse.trasacao;
-                // The reseller share is looked up by supplier, service, company and client.
-                // VENDASEM only holds the sale's company and client if it was loaded above in this
-                // or an earlier iteration.
+                // The reseller share is looked up by supplier, service, company and client of the
+                // sale loaded before the loop.
                 dtRepasse = repasse.getSugestaoPercentualComissaoRepasse(transacaoRepasse, vendaItensReceptivo.IDFORNECEDOR.ToString(), vendaItensReceptivo.IDSERVICO.ToString(), VENDASEM.idEmpresa.ToString(), VENDASEM.idCliente.ToString());
                 if (dtRepasse.Rows.Count > 0)
                 {
