@@ -301,6 +301,9 @@ namespace Tests
             // the seller has no user of his own: the sale's user is the seller; the placeholder passengers have no document and no phone
             Assert.Equal(c.emissor, Convert.ToInt32(banco.Sql($"SELECT idUsuario FROM vendames WHERE idvenda = {venda}")));
             Assert.Equal("1 1", banco.Sql($"SELECT CONVERT(VARCHAR(5), COUNT(dsDocumento)) + ' ' + CONVERT(VARCHAR(5), COUNT(dsTelefone)) FROM paxreceptivo WHERE idVenda = {venda}"));
+            // the new sale's payables are generated from the sale itself: the supplier's net and the pass-on
+            Assert.Equal(new[] { "FATPAGARITEM 175", "FATPAGARREPASSE 25" }, banco.Tabela($"SELECT dsoperacao, vltitulo FROM contas WHERE idvenda = {venda} AND dsoperacao LIKE 'FATPAGAR%' ORDER BY dsoperacao")
+                .Rows.Cast<System.Data.DataRow>().Select(r => r[0] + " " + Convert.ToInt32(r[1])));
 
             // a second booking, paid by Pix, is a sale of its own
             int pix = Operadora("PIX");

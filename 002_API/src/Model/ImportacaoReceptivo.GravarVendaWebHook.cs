@@ -286,10 +286,11 @@ namespace API.Model
                     // the flag unset, so the next item writes it again.
                     if (isNovaVenda && !atualizouFlagPax)
                     {
-                        // AllClean clears the loaded sale fields. From here on, `vendas` is used
-                        // as an update target filtered by idVenda.
+                        // The sale is reloaded before its counts are set, so that `vendas` keeps
+                        // the whole sale for the receivables generated below.
                         vendas.AllClean();
                         vendas.addWhere("idVenda", vendaItem.IDVENDA);
+                        vendas.CarregarObj();
                         vendas.nAdt = vendaItem.NADT;
                         vendas.nChd = vendaItem.NCHD;
                         vendas.nColo = vendaItem.NCOLO;
