@@ -362,6 +362,19 @@ namespace Tests
             item = banco.Tabela($"SELECT IDITEM, NPAX FROM vendaitens WHERE IDVENDA = {(int)JObject.Parse(texto)["Venda"]}").Rows.Cast<DataRow>().Single();
             Assert.Equal(2, Convert.ToInt32(item["NPAX"]));
             Assert.Equal(2, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM vendapax WHERE IDITEM = {item["IDITEM"]}")));
+
+            // a hotel of two rooms for two nights, a distribution entry for each: each room has its persons and half the price
+            JObject hotel = ReservaTravelCompositor("TC2003", "20");
+            ((JArray)hotel["distribution"]).Add(JObject.FromObject(new { id = "2", person = new[] { new { name = "Eva", lastName = "Lima", birthDate = "1960-01-05", email = "", phone = "" } } }));
+            hotel["hotelservice"] = JArray.FromObject(new[] { new { id = "H1", status = "BOOKED", provider = "Passeios 20", country = "BR", bookingReference = "HT-TC2003", hotelName = "Hotel Serra",
+                locationName = "Gramado", destinationCode = "GRA", startDate = "2027-04-05T00:00:00", endDate = "2027-04-07T00:00:00",
+                pricebreakdown = hotel["ticketservice"][0]["pricebreakdown"], room = new[] { new { id = "R1", roomTypeDescription = "Duplo" }, new { id = "R2", roomTypeDescription = "Single" } } } });
+            hotel["ticketservice"] = new JArray();
+            Servico("travelcompositor/reservas/42", hotel);
+            (status, texto) = Envia("Integrador/TravelCompositor", new { Integrador = "Travel Compositor", Localizador = "TC2003", TipoImportacao = "IMP.MANUAL" });
+            Assert.True(status == HttpStatusCode.OK, texto);
+            Assert.Equal(new[] { "2 300 240 Carla Davi", "1 300 240 Eva" }, banco.Tabela($"SELECT IDITEM, NPAX, NTOTALITEM, NTOTALNET FROM vendaitens WHERE IDVENDA = {(int)JObject.Parse(texto)["Venda"]} ORDER BY IDSEQITENS")
+                .Rows.Cast<DataRow>().Select(r => $"{r["NPAX"]} {Convert.ToInt32(r["NTOTALITEM"])} {Convert.ToInt32(r["NTOTALNET"])} " + string.Join(" ", banco.Tabela($"SELECT dsNome FROM vendapax WHERE IDITEM = {r["IDITEM"]} ORDER BY idSeqPax").Rows.Cast<DataRow>().Select(p => p[0]))));
         }
 
         [Fact]

@@ -167,8 +167,9 @@ namespace API.Model
             return listaItens;
         }
         /// <summary>
-        /// Builds one sale item per room of each hotel service with status "BOOKED". Every room
-        /// item carries the full booking passenger count and the whole service price breakdown.
+        /// Builds one sale item per room of each hotel service with status "BOOKED". The rooms share
+        /// the service: each room item carries the persons of its own distribution entry (the
+        /// booking has one per room) and an equal part of the service price breakdown.
         /// </summary>
         private static List<VendaItensEmissivo> CarregarHotel(TravelCompositorBooking booking, VendasEmissivo vendas, ref int sequenciaItens)
         {
@@ -187,8 +188,17 @@ namespace API.Model
             var itens_servicos = booking.hotelservice.Where(x => x.status == "BOOKED").ToList();
             foreach (var itemServico in itens_servicos)
             {
+                // The service's price is for all its rooms, so each room is priced with its part.
+                var precoQuarto = JsonConvert.DeserializeObject<Pricebreakdown>(JsonConvert.SerializeObject(itemServico.pricebreakdown));
+                precoQuarto.totalPrice.Operator.amount /= itemServico.room.Count;
+                precoQuarto.netProvider.microsite.amount /= itemServico.room.Count;
+                precoQuarto.netProviderPrice.amount /= itemServico.room.Count;
+                precoQuarto.providerNetPrice.amount /= itemServico.room.Count;
                 foreach (var room in itemServico.room)
                 {
+                    // A room's passengers are the persons of its distribution entry; a booking whose
+                    // entries do not match its rooms puts all its persons on each room.
+                    var distribuicaoQuarto = booking.distribution.Count == itemServico.room.Count ? booking.distribution.GetRange(itemServico.room.IndexOf(room), 1) : booking.distribution;
                     itemVenda.IDSEQITENS = ++sequenciaItens;
                     itemVenda.DSTIPOPAX = "ADT";
                     itemVenda.NNOITES = 1;
@@ -202,10 +212,10 @@ namespace API.Model
                     // item always shows at least one night.
                     itemVenda.NNOITES = funcoes.PegarIntervaloDeDias(itemServico.startDate, itemServico.endDate);
                     itemVenda.NNOITES = itemVenda.NNOITES == 0 ? 1 : itemVenda.NNOITES;
-                    itemVenda.NPAX = booking.distribution.Where(x => x.person != null).Sum(x => x.person.Count);
+                    itemVenda.NPAX = distribuicaoQuarto.Where(x => x.person != null).Sum(x => x.person.Count);
 
                     // This has to come before the values derived from the fare further down.
-                    MontarTarifas(booking, itemVenda, itemServico.pricebreakdown, tarifas);
+                    MontarTarifas(booking, itemVenda, precoQuarto, tarifas);
 
                     itemVenda.DDATAEMISSAOITEM = PegarDataEmissao(booking);
                     itemVenda.DSDESTINOHOTEL = itemServico.hotelName;
@@ -297,7 +307,7 @@ namespace API.Model
 
                     // Passengers are attached with the "ticket" tag here, while transport uses
                     // "transporte".
-                    AdicionarPax(booking.distribution, itemVenda, "ticket");
+                    AdicionarPax(distribuicaoQuarto, itemVenda, "ticket");
 
                     listaItens.Add(itemVenda);
 
