@@ -327,6 +327,20 @@ namespace Tests
             Assert.Equal(dono, Convert.ToInt32(casa["IDFORNECEDOR"]));
             Assert.Equal(servicoCasa, Convert.ToInt32(casa["IDSERVICO"]));
             Assert.Equal(12m, Convert.ToDecimal(casa["NPERCOMISSAOREPASSE"]));
+
+            // a fourth booking, once the unit is receptive, with a child on the ride: the ride's total net
+            // from the service's tariff, each adult and child at its own net (2 × 50.00 + 1 × 20.00)
+            banco.Sql($"UPDATE unidades SET flreceptivo = 1 WHERE idunidade = {c.Unidade}");
+            banco.Sql($"INSERT INTO tarifaservicos (idservico, nValorADT, nValorCHD, nNetADT, nNetCHD) VALUES ({c.ServicoPasseio}, 60, 30, 50, 20)");
+            JObject receptiva = Reserva(880104, c, "2026-03-14T10:00:00");
+            ((JArray)receptiva["Pessoas"]).Add(JObject.FromObject(new { Id = 8801043, ReservaId = 880104, Nome = "Caio", Sobrenome = "Souza", Quarto = 1, Tipo = 1, TipoDesc = "CHD", Idade = 8, Nascimento = "2017-08-01T00:00:00" }));
+            receptiva["Servicos"][0]["Chd"] = 1;
+            Publica(receptiva);
+            var (status4, corpo4) = Envia("Integrador/ImportarReservasCompreFacil", new { Reserva = 880104, TipoImportacao = "IMP.MANUAL ", Integrador = "Portal Genius" });
+            Assert.True(status4 == HttpStatusCode.OK, corpo4);
+            var passeioReceptivo = Linha($"SELECT * FROM vendaitens WHERE IDVENDA = {VendaDaReserva(880104)} AND IDSEQITENS = 2");
+            Assert.Equal(120.00m, Convert.ToDecimal(passeioReceptivo["NTOTALNET"]));
+            Assert.Equal(120.00m, Convert.ToDecimal(passeioReceptivo["NTOTALNETMO"]));
         }
 
         [Fact]
