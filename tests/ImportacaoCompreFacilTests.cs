@@ -341,6 +341,9 @@ namespace Tests
             var passeioReceptivo = Linha($"SELECT * FROM vendaitens WHERE IDVENDA = {VendaDaReserva(880104)} AND IDSEQITENS = 2");
             Assert.Equal(120.00m, Convert.ToDecimal(passeioReceptivo["NTOTALNET"]));
             Assert.Equal(120.00m, Convert.ToDecimal(passeioReceptivo["NTOTALNETMO"]));
+            // the ride's travellers: its two adults and the child, each once
+            Assert.Equal(new[] { "ADT Ana Souza", "ADT Bruno Souza", "CHD Caio Souza" }, banco.Tabela($"SELECT dsTipoPax, dsNome FROM vendapax WHERE IDITEM = {passeioReceptivo["iditem"]} ORDER BY dsTipoPax, dsNome")
+                .Rows.Cast<DataRow>().Select(p => $"{p["dsTipoPax"]} {p["dsNome"]}"));
         }
 
         [Fact]

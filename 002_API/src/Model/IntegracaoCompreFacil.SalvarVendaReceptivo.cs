@@ -1025,9 +1025,10 @@ namespace API.Model
                         var paxs = paxsPorTipo[key];
                         if (paxs.quantidade > 0)
                         {
-                            // As for hotels, the search is capped by the total number of service
-                            // travellers, and the per-type counter restarts at 1 for each type.
-                            retornoBusca = paxReceptivo.BuscarPaxReceptivoPorQuantidadeETipo(idVenda, key, ListaDePaxsServicos.Count, false);
+                            // The search is capped by this type's count of service travellers, as
+                            // the sale may already hold the hotel section's rows of the same type;
+                            // the per-type counter restarts at 1 for each type.
+                            retornoBusca = paxReceptivo.BuscarPaxReceptivoPorQuantidadeETipo(idVenda, key, paxs.quantidade, false);
                             contadorDeIdTipoPax = 0;
                             idItem = objVendaItens.BuscarIdItem(idVenda, idSeqItens);
                             for (int i = 0; i < retornoBusca.Count; i++)
