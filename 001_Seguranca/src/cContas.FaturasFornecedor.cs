@@ -416,7 +416,7 @@ namespace Seguranca
                     ORDER BY	p.dsbilhetelocinicial " + orderby + @"
                 ";
 
-            return listaObj(strQuery, new SqlParameter("@Datainicial", dataInicial), new SqlParameter("@DataFinal", dataFinal));
+            return executaQuerySqlListObj(strQuery, false, new SqlParameter("@Datainicial", dataInicial), new SqlParameter("@DataFinal", dataFinal));
         }
 
         private static string EscapaAspas(object valor)

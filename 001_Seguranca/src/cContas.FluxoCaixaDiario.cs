@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Data.SqlClient;
 
@@ -81,15 +80,8 @@ namespace Seguranca
         public List<Dictionary<string, object>> getExtratosGruposPacotesContas(object idPacote, object idCliente, object abertoFechado, object statusPacote)
         {
             string sql = @"exec dbo.CTAS_EXTRATO_GRUPOS_PACOTES @idPacote,@idCliente,@abertoFechado,@statusPacote";
-            return listaObj(sql, new SqlParameter("@idPacote", idPacote), new SqlParameter("@idCliente", idCliente),
+            return executaQuerySqlListObj(sql, false, new SqlParameter("@idPacote", idPacote), new SqlParameter("@idCliente", idCliente),
                 new SqlParameter("@abertoFechado", abertoFechado), new SqlParameter("@statusPacote", statusPacote));
-        }
-
-        private List<Dictionary<string, object>> listaObj(string sql, params SqlParameter[] parametros)
-        {
-            return executaQuerySql(sql, false, parametros).Rows.Cast<DataRow>()
-                .Select(r => r.Table.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => r[c] == DBNull.Value ? null : r[c]))
-                .ToList();
         }
 
         private static string ListaSql(string valores)

@@ -326,16 +326,16 @@ namespace Seguranca
         }
 
         /// <summary>Each row as column name → value (null for SQL NULL when nuloComoDBNull is false).</summary>
-        public List<Dictionary<string, dynamic>> executaQuerySqlListDynamic(string sql, bool fechaConexao = false, bool nuloComoDBNull = false)
+        public List<Dictionary<string, dynamic>> executaQuerySqlListDynamic(string sql, bool fechaConexao = false, bool nuloComoDBNull = false, params SqlParameter[] parametros)
         {
-            return executaQuerySql(sql, fechaConexao).Rows.Cast<DataRow>()
+            return executaQuerySql(sql, fechaConexao, parametros).Rows.Cast<DataRow>()
                 .Select(r => r.Table.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => (dynamic)(r[c] == DBNull.Value && !nuloComoDBNull ? null : r[c])))
                 .ToList();
         }
 
-        public List<Dictionary<string, object>> executaQuerySqlListObj(string sql, bool fechaConexao = false)
+        public List<Dictionary<string, object>> executaQuerySqlListObj(string sql, bool fechaConexao = false, params SqlParameter[] parametros)
         {
-            return executaQuerySqlListDynamic(sql, fechaConexao, false).Select(d => d.ToDictionary(k => k.Key, k => (object)k.Value)).ToList();
+            return executaQuerySqlListDynamic(sql, fechaConexao, false, parametros).Select(d => d.ToDictionary(k => k.Key, k => (object)k.Value)).ToList();
         }
 
         public object executaEscalar(string sql, bool fechaConexao = false, params SqlParameter[] parametros)
