@@ -31,13 +31,13 @@ namespace Tests
             return unidade;
         }
 
-        private static object Nota(int unidade, string lote, string idVendaPax, string valor, string documento = "12345678909") => new
+        private static object Nota(int unidade, string lote, string idVendaPax, string valor, string documento = "12345678909", string aliquota = "5") => new
         {
             idempresanota = unidade, siglaunidadenota = "SP", origem = "VENDAS", idvendapax = idVendaPax, idvenda = "4321", lotenfe = lote,
             data_emissao = DateTime.Today.ToString("yyyy-MM-dd"), valordanota = valor, prestador_cnpj = "11222333000181",
             prestador_inscricao_municipal = "12345", prestador_codigo_municipio = "3550308", tom_cnpj = documento,
             tom_razao_social = "Ana Silva", tomador_email = "ana@cliente.example", tom_logradouro = "Rua A", tom_numero = "1",
-            tom_bairro = "Centro", tom_codigo_municipio = "3550308", tom_cep = "01001000", tom_uf = "SP", servico_aliquota = "5",
+            tom_bairro = "Centro", tom_codigo_municipio = "3550308", tom_cep = "01001000", tom_uf = "SP", servico_aliquota = aliquota,
             valor_servicos = valor, discriminacao = "Intermediação de viagem", item_lista_servico = "09.02", codigo_tributario_municipio = "09.02",
             tributos_federais_nfsen = "4.5", tributos_estaduais_nfsen = "0", tributos_municipais_nfsen = "5",
         };
@@ -115,7 +115,7 @@ namespace Tests
         public void P8_lote_enviado_ao_provedor_gravado_e_autorizado_pelo_callback()
         {
             int unidade = Unidade("Filial NFSe", "NFSe", "token-filial");
-            var (status, corpo) = EnviaLote("ana.p8", "L-P8", Nota(unidade, "L-P8", "701", "150.00"));
+            var (status, corpo) = EnviaLote("ana.p8", "L-P8", Nota(unidade, "L-P8", "701", "150.00", aliquota: "2.5"));
             Assert.Equal(HttpStatusCode.OK, status);
             Assert.Equal("PROCESSANDO", (string)corpo["status"]);
             Assert.Equal("L-P8", (string)corpo["lote"]);
@@ -127,7 +127,8 @@ namespace Tests
 
             var recebida = Recebidas(@ref).Single();
             Assert.Equal("token-filial", (string)recebida["token"]);
-            Assert.Equal(7.5m, (decimal)recebida["corpo"]["servico"]["valor_iss"]);
+            Assert.Equal(2.5m, (decimal)recebida["corpo"]["servico"]["aliquota"]);
+            Assert.Equal(3.75m, (decimal)recebida["corpo"]["servico"]["valor_iss"]);
             Assert.Equal("12345678909", (string)recebida["corpo"]["tomador"]["cpf"]);
             Assert.Equal((string)recebida["resposta"]["numero_rps"], banco.Sql($"SELECT RPS FROM NFSe WHERE ref = '{@ref}'"));
             Assert.Equal(150m, Convert.ToDecimal(banco.Sql($"SELECT Valor FROM NFSe WHERE ref = '{@ref}'")));

@@ -83,6 +83,8 @@ namespace Tests
             Assert.Equal(300m, emissivo.getTotal_SP_ReembEmissivo("2000-01-01", "2000-01-01", cliente.ToString(), 0, 0, 0, 0, 9106));
             // An invoiced refund no longer shows among those still to bill.
             Assert.Equal(200m, emissivo.getTotal_SP_ReembEmissivo("2024-06-01", "2024-06-30", cliente.ToString(), 0, 0, 0, 0, 0));
+            // Situation 1 totals the invoiced ones instead.
+            Assert.Equal(300m, emissivo.getTotal_SP_ReembEmissivo("2024-06-01", "2024-06-30", cliente.ToString(), 0, 0, 1, 0, 0));
 
             var desfaz = new cReembolsosEmissivo();
             desfaz.RemoveFaturaCliente(desfaz, 9106);

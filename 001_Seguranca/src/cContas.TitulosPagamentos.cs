@@ -255,7 +255,7 @@ ORDER BY CP.dtemissao, CP.dtvencimento, US.nmusuario";
                 sql = sql + " OR contratos.idcontrato LIKE '%" + dsfiltro + "%'";
                 sql = sql + " OR contratos.dsstatus LIKE '%" + dsfiltro + "%'";
                 sql = sql + " OR contratos.nrcontrato LIKE '%" + dsfiltro + "%'";
-                sql = sql + " OR unidades.nmunidade LIKE '%" + dsfiltro + "%')";
+                sql = sql + " OR unidades.nmunidade LIKE '%" + dsfiltro + "%'";
                 sql = sql + " OR contratos.idvendedor LIKE '%" + dsfiltro + "%')";
             }
 

@@ -173,7 +173,7 @@ namespace Seguranca
 
         public decimal getTotal_SP_ReembEmissivo(string dtInicial, string dtFinal, string cliente, int emissor, int filial, int situacao,int porPrestador, int nrfatura)
         {
-            DataTable dt = getSP_ReembolsosEmissivo(dtInicial, dtFinal, cliente, 0, 0, 0, 0, nrfatura);
+            DataTable dt = getSP_ReembolsosEmissivo(dtInicial, dtFinal, cliente, emissor, filial, situacao, porPrestador, nrfatura);
 
             if (dt == null ||  dt.Rows.Count == 0)
             {

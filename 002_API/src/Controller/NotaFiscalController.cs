@@ -207,7 +207,7 @@ namespace API.Controller
 
 
                 API.Model.Servico objservico = new API.Model.Servico();
-                objservico.aliquota = Convert.ToInt32(data.servico_aliquota);
+                objservico.aliquota = Convert.ToDecimal(data.servico_aliquota);
                 objservico.valor_servicos = Convert.ToDecimal(data.valor_servicos);
                 objservico.base_calculo = Convert.ToDecimal(data.valor_servicos);
                 Decimal valor_iss = Convert.ToDecimal(data.servico_aliquota) / 100 * objservico.valor_servicos;
