@@ -495,7 +495,7 @@ namespace API.Model
                     nTarifaPaxSemDesconto = item.NTARIFA - item.NVALORDESCONTOMO;
 
                     nBaseImposto = nTarifaPaxSemDesconto * item.NPAX;
-                    nBaseImposto += (item.NNOITES > 0 ? nTarifaPaxSemDesconto * item.NNOITES : 0);
+                    nBaseImposto *= (item.NNOITES > 0 ? item.NNOITES : 1);
 
                     nBaseImposto += item.NADICLUCROMO + item.NADICDESPESAMO + item.NDIFERENCACAMBIOMO + item.NADICBONUSMO + item.NADICBRINDESMO;
 
@@ -510,7 +510,7 @@ namespace API.Model
                 case "ISS-RETIDO":
                     nTarifaPaxSemDesconto = item.NTARIFA;
 
-                    nBaseImposto = (nTarifaPaxSemDesconto * item.NPAX) + (item.NNOITES > 0 ? nTarifaPaxSemDesconto * item.NNOITES : 0);
+                    nBaseImposto = (nTarifaPaxSemDesconto * item.NPAX) * (item.NNOITES > 0 ? item.NNOITES : 1);
 
                     nBaseImposto = Math.Round((nBaseImposto * 25) / 100, 2);
 
