@@ -346,6 +346,7 @@ namespace Tests
             Assert.Equal(agrupamento, Convert.ToInt32(cartao["idAgrupamentoPagamento"]));
             Assert.Equal(1160.00m, Convert.ToDecimal(cartao["nValorCartao"]));
             Assert.Equal(29.00m, Convert.ToDecimal(cartao["nValorLiquido"]));
+            Assert.Equal(2.5m, Convert.ToDecimal(cartao["nTaxaCC"]));          // the operation rate, not the anticipation one
             Assert.Equal("WBK001", (string)cartao["localizador"]);
             Assert.Equal(DBNull.Value, cartao["dPrimeiroVcto"]);
             Assert.Equal(0, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM integracaocartoes WHERE Venda = {item["IDVENDA"]}")));

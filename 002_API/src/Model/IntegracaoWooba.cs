@@ -178,7 +178,7 @@ namespace API.Model
                 pagamento.idAgrupamentoPagamento = _integrador["Agrupamento"];
                 pagamento.IdOperadora = _integrador["Id"];
                 pagamento.nNumParcelas = 1;
-                pagamento.nTaxaCC = Convert.ToDouble(juros.ntaxaantecipacao);
+                pagamento.nTaxaCC = Convert.ToDouble(juros.ntaxaoperacao);
                 pagamento.nTaxaAntecip = Convert.ToDouble(juros.ntaxaantecipacao);
                 pagamento.nValorCartao = Convert.ToDouble(valorCartaos);
                 pagamento.nValorCartaoMO = pagamento.nValorCartao;
