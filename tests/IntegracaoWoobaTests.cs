@@ -350,6 +350,11 @@ namespace Tests
             Assert.Equal("WBK001", (string)cartao["localizador"]);
             Assert.Equal(DBNull.Value, cartao["dPrimeiroVcto"]);
             Assert.Equal(0, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM integracaocartoes WHERE Venda = {item["IDVENDA"]}")));
+
+            // a later sale paid by a plain card is not taken for a corporate one
+            NovaVenda(c, "WBK002", dia);
+            Assert.Equal(HttpStatusCode.OK, Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", Localizador = "WBK002" }).status);
+            Assert.NotEqual(4, Convert.ToInt32(banco.Sql("SELECT NFORMAPAGAMENTO FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-WBK002'")));
         }
 
         [Fact]

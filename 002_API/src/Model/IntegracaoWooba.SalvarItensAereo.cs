@@ -159,7 +159,7 @@ namespace API.Model
         private static int Markup = 0;
         /// <summary>
         /// These fields are static, so every call in the process reads and writes the same values;
-        /// concurrent imports share them.
+        /// IntegrarVenda is synchronized, so one import at a time uses them.
         /// </summary>
         private static (int id, int Unidade) Cliente = (0, 0);
         private static int sequenciaPax = 0;

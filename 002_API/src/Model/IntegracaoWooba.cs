@@ -26,6 +26,8 @@ namespace API.Model
         public static string MenssagemWooba { get; set; }
         public static int VendaWooba { get; set; }
         public static List<string> Localizador { get; set; }
+        // Synchronized: the per-sale fields are static, so one import runs at a time.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static string IntegrarVenda(Seguranca.cWS API, List<Transaction> Localizadores, Dictionary<string, Seguranca.cIntegrador.Integrador> ServicosPadroes, int idVenda)
         {
             IntegracaoCartoes IntegracaoCartoes = new IntegracaoCartoes();
@@ -44,6 +46,7 @@ namespace API.Model
             // such as Comissao must be reset at the start of every import or they would carry over
             // from the previous sale.
             Comissao = 0.0M;
+            CartaoCorporativo = false;
 
             // Operadora is kept at class level because SalvarVenda reads it later to decide
             // whether the boarding fee is split into a separate item.
@@ -162,8 +165,8 @@ namespace API.Model
             if (_integrador.Any())
             {
                 Pagamentos pagamento = new Pagamentos();
-                // CartaoCorporativo is static and is set here only; nothing in this method sets it
-                // back to false.
+                // CartaoCorporativo is static; IntegrarVenda sets it back to false at the start of
+                // every import.
                 CartaoCorporativo = true;
                 if (juros.temregistro)
                 {
