@@ -67,11 +67,12 @@ namespace API.Controller
         [Authorize]
         [HttpGet]
         [Route("apiFinanciamentosVencidos")]
-        public List<Dictionary<string, object>> finaciamentosVencidos(JObject data)
+        public List<Dictionary<string, object>> finaciamentosVencidos(JObject data, [FromUri(Name = "idPessoa")] string idPessoaConsulta = null, [FromUri(Name = "dtVencimento")] string dtVencimentoConsulta = null)
         {
             List<Dictionary<string, object>> retorno = new List<Dictionary<string, object>>();
             Seguranca.cPessoas pes = new Seguranca.cPessoas();
 
+            data = data ?? new JObject { ["idPessoa"] = idPessoaConsulta, ["dtVencimento"] = dtVencimentoConsulta };
             String idPessoa = data["idPessoa"].ToString();
             String dtVencimento = Convert.ToDateTime(data["dtVencimento"]).ToString("yyyy-MM-dd");
 
@@ -1024,6 +1025,7 @@ namespace API.Controller
             catch (Exception ex)
             {
                 pagamento.cancelaTransacao();
+                throw;
             }
             pagamento.fechaTransacao();
             return idpagamento;
@@ -1111,6 +1113,7 @@ namespace API.Controller
             catch (Exception ex)
             {
                 pagamentos.cancelaTransacao();
+                throw;
             }
             pagamentos.fechaTransacao();
             return idpagamento;
@@ -1351,7 +1354,7 @@ namespace API.Controller
         [Authorize]
         [HttpGet]
         [Route("ConsultarLinkPagamentos/{id}")]
-        public List<Dictionary<string, object>> ConsultarLinkPagamentos(string id)
+        public async Task<List<Dictionary<string, object>>> ConsultarLinkPagamentos(string id)
         {
             List<Dictionary<string, object>> listaRetorno = new List<Dictionary<string, object>>();
             List<Dictionary<string, object>> listaPagamentos = new List<Dictionary<string, object>>();
@@ -1388,7 +1391,7 @@ namespace API.Controller
                                     JsonConvert.DeserializeObject<Model.IntegracaoPagSeguro.ResponseOrder>(
                                         orders.Content);
 
-                                AtualizarPagamentosPagSeguro(confirmacao);
+                                await AtualizarPagamentosPagSeguro(confirmacao);
 
                                 retorno.Add("status", confirmacao.charges != null ?
                                                         "LINK: " + id + " Pagamento Efetuado." : "LINK: " + id + " Pagamento Pendente.");
