@@ -52,7 +52,24 @@ namespace Tests
             API.WebApiConfig.Register(config);
             config.IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always;
             config.EnsureInitialized();
-            Api = new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
+            Api = new HttpClient(new PrincipalDoChamador(new HttpServer(config))) { BaseAddress = new Uri("http://localhost/") };
+        }
+
+        /// <summary>
+        /// Gives the caller's thread its principal back once the request is sent: the token handler
+        /// signs that thread in, and when an action awaits, HttpServer puts the principal back on the
+        /// thread that ends the request, not on the caller's, whose next request would go on signed in.
+        /// </summary>
+        private class PrincipalDoChamador : DelegatingHandler
+        {
+            public PrincipalDoChamador(HttpMessageHandler interno) : base(interno) { }
+
+            protected override System.Threading.Tasks.Task<HttpResponseMessage> SendAsync(HttpRequestMessage pedido, System.Threading.CancellationToken cancelamento)
+            {
+                var principal = System.Threading.Thread.CurrentPrincipal;
+                try { return base.SendAsync(pedido, cancelamento); }
+                finally { System.Threading.Thread.CurrentPrincipal = principal; }
+            }
         }
 
         /// <summary>Runs SQL on a connection of its own; the first column of the first row, if any.</summary>
