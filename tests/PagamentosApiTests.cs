@@ -227,6 +227,17 @@ namespace Tests
             Assert.Equal("PAGO", StatusLink(link));
             Assert.Equal((int)pago["IdLancamento"], Convert.ToInt32(banco.Sql($"SELECT idLancamento FROM pagamentosPixPagSeguro WHERE id = {link}")));
             Assert.Equal("RetornoOrderWebHook", (string)banco.Sql($"SELECT Operacao FROM PagarMeLog WHERE Reference = 'hook_{venda}'"));
+
+            // An Amex card, whose operator account (PM_AMEX) is not set up: the payment is not saved and the link stays pending.
+            int outra = banco.NovaVenda("ididioma", "NULL");
+            JObject amex = JObject.FromObject(PedidoPagarMe(outra, "321"));
+            amex["payments"][0]["credit_card"]["card"]["number"] = "378282246310005";
+            JObject pedidoAmex = JObject.Parse(Envia(HttpMethod.Post, "Pagamentos/pagamentoPagarMe", amex, Token("pm.amex" + outra)).corpo);
+            int linkAmex = Link(outra, (string)pedidoAmex["id"], "CARTAO_PM");
+            var semConta = Envia(HttpMethod.Post, "Pagamentos/NotificacaoPagarMe", new { id = "hook_" + outra, type = "charge.paid", data = pedidoAmex["charges"][0] });
+            Assert.Equal(HttpStatusCode.InternalServerError, semConta.status);
+            Assert.Equal("PENDENTE", StatusLink(linkAmex));
+            Assert.Equal(0, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM cartoesdavenda WHERE IdVenda = {outra}")));
         }
 
         [Fact]
@@ -435,6 +446,17 @@ namespace Tests
 
             Assert.Equal("Sem Pagamentos para importar", (string)JArray.Parse(Envia(HttpMethod.Get, "Pagamentos/consultaPagamentos/999999", null).corpo)[0]["Mensagem"]);
             Assert.Equal(HttpStatusCode.Unauthorized, Envia(HttpMethod.Get, "Pagamentos/ConsultarLinkPagamentos/" + link, null).status);
+
+            // An Elo card, whose operator account (PGS_OUTRAS) is not set up: the save fails and the answer says so.
+            int outra = banco.NovaVenda("ididioma", "NULL");
+            JObject elo = JObject.FromObject(PedidoPagSeguro(outra, "123"));
+            elo["pagamentos"][0]["metodo_pagamento"]["cartao"]["encrypted"] = "6062825624254001";
+            JObject pedidoElo = JObject.Parse(Envia(HttpMethod.Post, "Pagamentos/pagamentoPagSeguro", elo, Token("p13.elo")).corpo);
+            int linkElo = Link(outra, (string)pedidoElo["id"], "CARTAO");
+            JObject erro = (JObject)JArray.Parse(Envia(HttpMethod.Get, "Pagamentos/ConsultarLinkPagamentos/" + linkElo, null, token).corpo)[0];
+            Assert.DoesNotContain("Pagamento Efetuado", erro.ToString());
+            Assert.Contains("PGS_OUTRAS", (string)erro["Mensagem Erro"]);
+            Assert.Equal("PENDENTE", StatusLink(linkElo));
         }
 
         #endregion
@@ -474,12 +496,20 @@ namespace Tests
             banco.Sql($"INSERT INTO contas (idcreddev, tpconta, naberfech, dtvencimento, vltitulo) VALUES ({cliente}, 1, 0, '2024-05-10', 500)");   // not due yet
             banco.Sql($"INSERT INTO contas (idcreddev, tpconta, naberfech, dtvencimento, vltitulo) VALUES ({cliente}, 1, 1, '2024-02-10', 500)");   // closed
 
-            var pedido = banco.Pedido(HttpMethod.Get, "Pagamentos/apiFinanciamentosVencidos", Token("p14.fin"));
+            string token = Token("p14.fin");
+            var pedido = banco.Pedido(HttpMethod.Get, "Pagamentos/apiFinanciamentosVencidos", token);
             pedido.Content = new StringContent($"{{\"idPessoa\": \"{cliente}\", \"dtVencimento\": \"2024-04-01\"}}", Encoding.UTF8, "application/json");
             var lista = JArray.Parse(banco.Api.SendAsync(pedido).Result.Content.ReadAsStringAsync().Result);
             Assert.Single(lista);
             Assert.Equal(vencida, (int)lista[0]["idconta"]);
             Assert.Equal(380m, (decimal)lista[0]["vlaberto"]);
+
+            // The same lookup without a body, from the query string (typed JSON, as the host wants of a GET).
+            var semCorpo = banco.Pedido(HttpMethod.Get, $"Pagamentos/apiFinanciamentosVencidos?idPessoa={cliente}&dtVencimento=2024-04-01", token);
+            semCorpo.Content = new StringContent("", Encoding.UTF8, "application/json");
+            var resposta = banco.Api.SendAsync(semCorpo).Result;
+            Assert.Equal(HttpStatusCode.OK, resposta.StatusCode);
+            Assert.Equal(lista.ToString(), JArray.Parse(resposta.Content.ReadAsStringAsync().Result).ToString());
         }
 
         [Fact]
