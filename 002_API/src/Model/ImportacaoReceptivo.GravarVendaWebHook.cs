@@ -87,7 +87,7 @@ namespace API.Model
                 List<TarifaAF> todasTarifas = ItensReserva
                 .SelectMany(produto => produto.TARIFAS, (produto, tarifas) => tarifas)
                 .ToList();
-                // Private-product tariffs count as ADT even without TIPO_PAX. Other tariffs with a
+                // Private-product tariffs count as ADT whatever their TIPO_PAX. Other tariffs with a
                 // null TIPO_PAX are skipped.
                 List<string> tiposPax = ItensReserva
             .SelectMany(produto => produto.TARIFAS) 
@@ -111,7 +111,7 @@ namespace API.Model
                 {
                     // Filtra todas as tarifas que correspondem ao tipo de pax atual e obtém o valor máximo de QUANTIDADE
                     tetoMaxPax = todasTarifas
-                        .Where(_pax => _pax.TIPO_PAX == tipoPax || (_pax.TIPO_PAX == null && _pax.TIPO_PRODUTO.ToUpper() == "PRIVATIVO"))
+                        .Where(_pax => (_pax.TIPO_PRODUTO.ToUpper() == "PRIVATIVO" ? "ADT" : _pax.TIPO_PAX) == tipoPax)
                         .Max(pax => pax.QUANTIDADE);
                     // Dictionary.Add throws if two partner codes map to the same internal code, so
                     // the mapping must stay one-to-one.
