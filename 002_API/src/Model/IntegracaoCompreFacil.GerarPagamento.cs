@@ -606,6 +606,7 @@ namespace API.Model
                                 p.nTaxaAntecip = 0;
                                 p.nValorCartao = valorOriginal;// pagamento válido
                                 p.nValorCartaoMO = p.nValorCartao;
+                                pagamentoDiretoFornecedor += Convert.ToDecimal(p.nValorCartao);
                                 p.nValorLiquido = vlLiquido;
                                 p.nValorLiquidoMO = p.nValorLiquido;
                                 p.dsTipo = "C";
