@@ -342,6 +342,8 @@ namespace Tests
             Assert.Equal(240.00m, Convert.ToDecimal(item["NTARIFANET"]));
             Assert.Equal(600.00m, Convert.ToDecimal(item["NTOTALITEM"]));
             Assert.Equal(480.00m, Convert.ToDecimal(item["NTOTALNET"]));
+            // in the house currency the MO commission is the plain one: fare less net (300.00 - 240.00)
+            Assert.Equal(new[] { 60.00m, 60.00m, 60.00m }, new[] { "NCOMISSAONORMAL", "NCOMISSAONORMALMO", "NCOMISSAOEMPRESAMO" }.Select(k => Convert.ToDecimal(item[k])));
             Assert.Equal(new[] { "Carla Lima", "Davi Lima" }, banco.Tabela($"SELECT dsNome, dsSobrenome FROM vendapax WHERE idVenda = {venda} ORDER BY idSeqPax")
                 .Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
 

@@ -99,6 +99,7 @@ namespace API.Model
                 Item.NADICLUCROMO = Tarifas.operatorFee.valor;
                 Item.NADICLUCRO = Item.NADICLUCROMO;
                 Item.NCOMISSAONORMAL = Math.Round(Item.NTARIFA - Item.NTARIFANET, 2);
+                Item.NCOMISSAONORMALMO = Item.NCOMISSAONORMAL;
                 Item.NTAXAEMBARQUEMO = 0;
                 Item.NTAXAEMBARQUE = Item.NTAXAEMBARQUEMO;
                 Item.NTOTALITEM = Utils.CalcularValorPorPax("*", Item.NTARIFA, Item.NPAX, Item.NNOITES);
