@@ -25,9 +25,10 @@ namespace API.Model
             Pagamentos p = new Pagamentos();
             var pagamentos = new List<Pagamentos>();
 
-            // JurosTaxas is reset before any entry is read, so totals from an earlier booking
-            // never carry over into this one.
+            // JurosTaxas and pagamentoDiretoFornecedor are reset before any entry is read, so
+            // totals from an earlier booking never carry over into this one.
             JurosTaxas = new IntegracaoCompreFacil.Juros();
+            pagamentoDiretoFornecedor = 0;
 
             // Computes due dates from the sale's company, emission date and client before any
             // payment is mapped. Every numeric argument is passed as zero.
