@@ -319,43 +319,20 @@ namespace Tests
             Assert.Equal("2 0 1 240", string.Join(" ", banco.Tabela($"SELECT nAdt, nChd, nMidade, (SELECT SUM(nValorCartao) FROM cartoesdavenda WHERE IdVenda = {venda2} AND IdOperadora = {pix}) FROM vendames WHERE idvenda = {venda2}").Rows[0].ItemArray.Select(Convert.ToInt32)));
             Assert.Equal(1, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM VendaItens WHERE IDVENDA = {venda}")));
 
+            // a private tariff that names CHD, with no ADT tariff: its quantity counts as adults
+            var privativa = JObject.FromObject(reserva);
+            privativa["RESERVA"]["id_reserva"] = 9303;
+            privativa["ITENS"][0]["RESERVA_ITEM_ID"] = "930301";
+            privativa["ITENS"][0]["TARIFAS"] = JArray.FromObject(new[] { new { NOME = "Privativo", QUANTIDADE = 3, PRECO_UNITARIO = 100.00m, PRECO_TOTAL = 300.0, TIPO_PRODUTO = "PRIVATIVO", TIPO_PAX = "CHD" } });
+            privativa["PAGAMENTOS"] = JArray.FromObject(new[] { new { ID = "4403", ID_RESERVAS = "9303", TIPO = "pix", VALOR = 300.0, STATUS = "pago", CRIADO_EM = "2027-05-01T10:00:00", ATUALIZADO_EM = "2027-05-01T10:00:00" } });
+            int venda3 = (int)Envia("Integrador/ImportarAfiliados", privativa).corpo["idVenda"];
+            Assert.Equal(3, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM paxreceptivo WHERE idVenda = {venda3} AND tpPax = 'ADT'")));
+
             // the same booking again: not imported twice
             var denovo = Envia("Integrador/ImportarAfiliados", reserva).corpo;
             Assert.Equal(500, (int)denovo["StatusCode"]);
             Assert.Contains($"Reserva já importada Venda {venda}", (string)denovo["Mensagem"]);
         }
 
-        [Fact]
-        public void P23_tarifa_privativa_com_tipo_de_pax_conta_como_adultos()
-        {
-            var c = Catalogo();
-            Operadora("visa");
-            banco.SequenciaAposVendas("AF");
-            // a private tariff that names CHD, with no ADT tariff: its quantity counts as adults
-            var reserva = new
-            {
-                RESERVA = new { id_reserva = 9311, titular_nome = "Rita", titular_sobrenome = "Lima", titular_doc_numero = "11122233344", titular_telefone = "4597776666",
-                    titular_email = "rita@cliente.example", usuario_cod_briverix = c.emissor, cliente_cod_briverix = c.cliente.ToString(), hospedagem_nome = "Hotel Parceiro",
-                    idioma_id = "1", tipo_turismo_id = c.turismo.ToString(), criado_em = "2027-05-02 08:00:00", atualizado_em = "2027-05-02T08:00:00" },
-                ITENS = new[]
-                {
-                    new { RESERVA_ITEM_ID = "931101", ITEM_ID = "78", ITEM_NOME = "Cataratas", ITEM_TIPO = "servico", COD_BRIVERIX_ITEM = c.servico.ToString(), ITEM_DATA_SERVICO = "2027-05-11",
-                          ITEM_CRIADO_EM = "2027-05-02T08:00:00", ITEM_ATUALIZADO_EM = "2027-05-02T08:00:00",
-                          TARIFAS = new[] { new { NOME = "Privativo", QUANTIDADE = 3, PRECO_UNITARIO = 100.00m, PRECO_TOTAL = 300.0, TIPO_PRODUTO = "PRIVATIVO", TIPO_PAX = "CHD" } } },
-                },
-                PAGAMENTOS = new[]
-                {
-                    new { ID = "4411", ID_RESERVAS = "9311", TIPO = "credit_card", VALOR = 300.0, STATUS = "pago", CRIADO_EM = "2027-05-02T08:05:00", ATUALIZADO_EM = "2027-05-02T08:05:00",
-                          CARTAO_CREDITO = new { CARTAO_NUMERO = "411111******1111", CARTAO_BANDEIRA = "visa", CARTAO_NOME = "RITA LIMA", CARTAO_VALOR = 300.0, CARTAO_PARCELAS = 1, AUTH = "778811" } },
-                },
-            };
-
-            var resposta = Envia("Integrador/ImportarAfiliados", reserva).corpo;
-            Assert.Equal(200, (int)resposta["StatusCode"]);
-            int venda = (int)resposta["idVenda"];
-            Assert.Equal("AFW9311", banco.Sql($"SELECT NIMPORTADORVENDA FROM VendaItens WHERE IDVENDA = {venda}"));
-            // the lead passenger and two adult placeholders: the tariff's quantity
-            Assert.Equal(3, Convert.ToInt32(banco.Sql($"SELECT COUNT(*) FROM paxreceptivo WHERE idVenda = {venda} AND tpPax = 'ADT'")));
-        }
     }
 }
