@@ -333,6 +333,5 @@ namespace Tests
             Assert.Equal(500, (int)denovo["StatusCode"]);
             Assert.Contains($"Reserva já importada Venda {venda}", (string)denovo["Mensagem"]);
         }
-
     }
 }

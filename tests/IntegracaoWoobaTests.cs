@@ -293,19 +293,19 @@ namespace Tests
             // the room's guests numbered from 1, whatever the imports before it left
             Assert.Equal(new[] { "1 ANA", "2 RUI" }, banco.Tabela($"SELECT idSeqPax, dsNome FROM vendapax WHERE idVenda = {item["IDVENDA"]} ORDER BY idSeqPax").Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
 
-            // the same stay for an agency with 5% ISS withheld: 5% of 25% of (150 * 2 guests * 3 nights), once
-            banco.Sql($"UPDATE pessoas SET tpimposto = 'ISS-RETIDO', nPerImposto = 5 WHERE idPessoa = {c.Agencia}");
-            using (var http = new HttpClient())
-                Assert.Equal(HttpStatusCode.Created, http.PostAsync(banco.Servicos + "wooba/vendas", new StringContent(JsonConvert.SerializeObject(venda).Replace("WBH001", "WBH002"), Encoding.UTF8, "application/json")).Result.StatusCode);
-            Assert.Equal(HttpStatusCode.OK, Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", Localizador = "WBH002" }).status);
-            Assert.Equal(11.25m, Convert.ToDecimal(banco.Sql("SELECT NVALORIRRF FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-WBH002'")));
-
-            // and with 10% IVA: 10% of 25% of (150 * 2 guests * 3 nights)
-            banco.Sql($"UPDATE pessoas SET tpimposto = 'IVA', nPerImposto = 10 WHERE idPessoa = {c.Agencia}");
-            using (var http = new HttpClient())
-                Assert.Equal(HttpStatusCode.Created, http.PostAsync(banco.Servicos + "wooba/vendas", new StringContent(JsonConvert.SerializeObject(venda).Replace("WBH001", "WBH003"), Encoding.UTF8, "application/json")).Result.StatusCode);
-            Assert.Equal(HttpStatusCode.OK, Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", Localizador = "WBH003" }).status);
-            Assert.Equal(22.50m, Convert.ToDecimal(banco.Sql("SELECT NVALORIRRFMO FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-WBH003'")));
+            // the same stay again, under another locator, for the agency under this tax: its item
+            var comImposto = new Func<string, int, string, DataRow>((imposto, percentual, localizador) =>
+            {
+                banco.Sql($"UPDATE pessoas SET tpimposto = '{imposto}', nPerImposto = {percentual} WHERE idPessoa = {c.Agencia}");
+                using (var http = new HttpClient())
+                    Assert.Equal(HttpStatusCode.Created, http.PostAsync(banco.Servicos + "wooba/vendas", new StringContent(JsonConvert.SerializeObject(venda).Replace("WBH001", localizador), Encoding.UTF8, "application/json")).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.OK, Envia("Integrador/IntegrarWooba", new { Integrador = "Wooba", Localizador = localizador }).status);
+                return Linha($"SELECT * FROM vendaitens WHERE NIMPORTADORVENDA = 'WB-{localizador}'");
+            });
+            // 5% ISS withheld: 5% of 25% of (150 * 2 guests * 3 nights), once
+            Assert.Equal(11.25m, Convert.ToDecimal(comImposto("ISS-RETIDO", 5, "WBH002")["NVALORIRRF"]));
+            // 10% IVA: 10% of 25% of (150 * 2 guests * 3 nights)
+            Assert.Equal(22.50m, Convert.ToDecimal(comImposto("IVA", 10, "WBH003")["NVALORIRRFMO"]));
         }
 
         [Fact]
